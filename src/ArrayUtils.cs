@@ -1,0 +1,30 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+public static class ArrayUtils
+{
+  /// <summary>
+  /// Copies length elements starting at index; an out-of-range index or length throws.
+  /// </summary>
+  public static T[] SubArray<T>(this T[] data, int index, int length)
+  {
+    T[] objArray = new T[length];
+    Array.Copy((Array) data, index, (Array) objArray, 0, length);
+    return objArray;
+  }
+
+  public static T[] ConcatArrays<T>(params T[][] list)
+  {
+    // Total size is the sum of lengths, e.g. {1,2} and {3} give a 3-element array; a null member
+    // throws.
+    T[] objArray = new T[((IEnumerable<T[]>) list).Sum<T[]>((Func<T[], int>) (a => a.Length))];
+    int destinationIndex = 0;
+    for (int index = 0; index < list.Length; ++index)
+    {
+      list[index].CopyTo((Array) objArray, destinationIndex);
+      destinationIndex += list[index].Length;
+    }
+    return objArray;
+  }
+}

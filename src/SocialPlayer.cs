@@ -1,0 +1,10 @@
+/// <summary>
+/// Holds no data. Its only member is a parameterless constructor.
+/// </summary>
+public class SocialPlayer
+{
+    public SocialPlayer()
+    {
+
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty component; adds no behaviour.
+/// </summary>
+public class TutorialTextureController : MonoBehaviour
+{
+
+}

@@ -1,0 +1,19 @@
+using System.Xml.Serialization;
+
+namespace com.fenbenix.td.core
+{
+    public enum AnimationStates
+    {
+        None,
+        Run,
+        Walk,
+        Stun,
+        Fall,
+        Death,
+        Idle,
+        /// <summary>
+        /// MAX counts the states and must stay last.
+        /// </summary>
+        MAX
+    }
+}

@@ -1,0 +1,11 @@
+using System.Xml.Serialization;
+
+namespace com.fenbenix.td.core
+{
+    public enum GlobalModes
+    {
+        Menu,
+        Session
+    }    
+
+}

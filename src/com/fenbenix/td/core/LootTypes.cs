@@ -1,0 +1,10 @@
+using System.Xml.Serialization;
+
+namespace com.fenbenix.td.core
+{
+    public enum LootTypes
+    {
+        LootGame,
+        Booster
+    }
+}

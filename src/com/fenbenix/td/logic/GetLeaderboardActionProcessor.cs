@@ -1,0 +1,39 @@
+using System;
+using com.fenbenix.td.model;
+using com.fenbenix.td.transaction;
+using UnityEngine;
+
+namespace com.fenbenix.td.logic
+{
+    /// <summary>
+    /// Builds single-entry leaderboards from the local profile, with the player always at position
+    /// 1.
+    /// </summary>
+    public class GetLeaderboardActionProcessor : IActionProcessor
+    {
+        public object Process(ServerAction action)
+        {
+            LeaderboardActionResult result = new LeaderboardActionResult() { Type = ServerActionTypes.GetLeaderboard };
+            result.Leaderboard = new PlayerScorePosition[]
+            {
+                new PlayerScorePosition((Player)ProfileManager.Instance.Profile)
+                {
+                    score = ProfileManager.Instance.Profile.Score, 
+                    position = 1
+                }
+            };
+
+            // The event board uses EventScore in place of Score.
+            result.EventLeaderboard = new PlayerScorePosition[]
+            {
+                new PlayerScorePosition((Player)ProfileManager.Instance.Profile)
+                {
+                    score = ProfileManager.Instance.Profile.EventScore, 
+                    position = 1
+                }
+            };
+
+            return result;
+        }
+    }
+}

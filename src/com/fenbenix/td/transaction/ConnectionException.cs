@@ -1,0 +1,11 @@
+using System;
+
+namespace com.fenbenix.td.transaction
+{
+    public class ConnectionException : Exception
+    {
+        public ConnectionException(string msg) : base(msg)
+        {
+        }
+    }
+}
