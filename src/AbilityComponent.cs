@@ -4,7 +4,6 @@ using System.Linq;
 using com.fenbenix.td.affecting.abilities;
 using com.fenbenix.td.core;
 using com.fenbenix.td.utils.pool;
-using Logging;
 using com.fenbenix.td.affecting.modifiers;
 using UnityEngine;
 

@@ -331,7 +331,7 @@ ITriggerDelegate
 		base.Deactivate();
     }
 	
-	public void InitializeAffect(Modifier modifier, List<IAbility> abilities, int abPriority)
+	public void InitializeAffect(Modifier modifier, List<IAbility> abilities, int abPriority = 1)
 	{
 		info.transform.localPosition = Vector3.zero;
 		

@@ -134,7 +134,7 @@ public class AnimatorComponent : GameEntityComponent
 				PauseAnimation();
 			}
 		}
-		else if (state.Equals(GameStates.Lost))
+		else if (state.Equals(GameStates.Lose))
 		{
 			// On a lost game every animation stops except Death and Despawn, which are left to
 			// finish.
@@ -146,7 +146,7 @@ public class AnimatorComponent : GameEntityComponent
 				StopAnimations();
 			}
 		}
-		else if (state.Equals(GameStates.Play) || state.Equals(GameStates.NewGameInit))
+		else if (state.Equals(GameStates.Play) || state.Equals(GameStates.Start))
 		{
 			if (_pausedAnimation != null)
 			{

@@ -7,7 +7,6 @@ using com.fenbenix.td.level;
 using com.fenbenix.td.utils;
 using com.fenbenix.td.utils.pool;
 using com.fenbenix.td.core;
-using com.fenbenix.td.utils.extentions;
 
 public class AudioManager : Mediator {
 	public const float FADE_SPEED = 0.01f;
@@ -135,7 +134,7 @@ public class AudioManager : Mediator {
             Library.Instance.SoundsByLocal(Localization.instance.currentLanguage)!= null &&
 		    towerSounds && _voiceGroups.Count > 0 && 
      		(Time.time*1000 - _lastVoiceCall*1000) > _nextVoiceTimeout ) {
-			if (GameManager.Instance.currentPlayState == PlayState.WavesRun &&
+			if (GameManager.Instance.currentPlayState == GamePlayStates.None &&
 				GameManager.Instance.currentGameState != GameStates.Pause &&
 			    GameManager.Instance.currentGameState != GameStates.StageOver &&
 			    GameManager.Instance.currentGameState != GameStates.GameOver &&

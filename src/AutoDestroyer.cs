@@ -34,8 +34,8 @@ public class AutoDestroyer : MonoBehaviour
 
   public void GameStateHasChangedDelegate(object state, EventArgs e)
   {
-    // Only Victory and GameOver clear the object.
-    if ((GameStates) state != GameStates.Victory && (GameStates) state != GameStates.GameOver)
+    // Only Win and GameOver clear the object.
+    if ((GameStates) state != GameStates.Win && (GameStates) state != GameStates.GameOver)
       return;
     if (this._reusableObject != null)
       this._reusableObject.Release(false);

@@ -3,7 +3,6 @@ using UnityEngine;
 using System.Collections.Generic;
 
 using com.fenbenix.td.core;
-using com.fenbenix.td.pooling;
 
 // Как правило является дальним одноразовым, 
 // Этот тип обстрела является самым логически корректным при дальних обстрелах. 
@@ -110,7 +109,7 @@ public class BallisticShooter : InterceptorShooter
        {
            if (null != bullet.modifierComponent && null != modifierComponent && null != modifierComponent.currentModifier)
            {
-               bullet.modifierComponent.ApplyModifier(modifierComponent.currentModifier);
+               bullet.modifierComponent.ApplyModifier(modifierComponent.currentModifier, true);
            }
            
            timeToTarget = 1 / (bullet.bulletSpeed);
@@ -148,7 +147,7 @@ public class BallisticShooter : InterceptorShooter
             (_enemiesToShoot[0].attackPriority != currentEnemyToShoot.attackPriority)))
         {
             // ищем новую цель если есть
-            GetTarget();
+            GetTarget(null, null);
         }
         
         if (null != _currentEnemyToShoot)

@@ -156,7 +156,7 @@ public class BaseEnchantEntity : GameEntity, IReusable {
             if(_geEntitySL.setting.modifier != null) {
                 Modifier newModi = new Modifier(_geEntitySL.setting.modifier.CloneFields());
                 newModi.parentComponent = targetGameEntity.modifierComponent;
-                targetGameEntity.modifierComponent.ApplyModifier(newModi);
+                targetGameEntity.modifierComponent.ApplyModifier(newModi, false);
             }
 
             // Links both ways so the target can remove this enchant and Update can time it.

@@ -314,7 +314,7 @@ public class BaseEnemyEntity : GameEntity, IMediatable, IKillable, IReusable
 		abilityComponent.RemoveAllAbilities();
 		if (onspawnAbilities != null)
 		{
-			abilityComponent.AddAbilities(onspawnAbilities);
+			abilityComponent.AddAbilities(onspawnAbilities, true);
 		}
 		if (_geEntitySL.setting.abilities != null && _geEntitySL.setting.abilities.Length > 0)
 		{

@@ -78,7 +78,7 @@ public class BaseMagicEntity : GameEntity {
 		if (abilityComponent.HasAbilities()) {
 			Affect affect = GameManager.Instance.AffectsPool.GetFreeObject() as Affect;
 			if (null != affect) {
-				affect.InitializeAffect(new Modifier(), abilityComponent.Clone() as AbilityComponent, 1);
+				affect.InitializeAffect(new Modifier(), abilityComponent.Clone(), 1);
 				affect.Activate();
 				affect.ApplyToEntityBy(this, this);
 			}
@@ -247,8 +247,8 @@ public class BaseMagicEntity : GameEntity {
 	
 	protected override void GameStateHasChangedDelegate(object state, System.EventArgs e) {
     	switch ((GameStates)state) {
-		case GameStates.Victory:
-    	case GameStates.Defeat:
+		case GameStates.Win:
+    	case GameStates.Lose:
 		if (null != shootFX) {
 			shootFX.Release();
 			spawnFX = null;

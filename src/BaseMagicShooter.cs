@@ -92,7 +92,7 @@ public class BaseMagicShooter : GameEntity {
 				// modifier is added in turn, and the sum is applied once.
 				Modifier modifier = parentEntity.CardItem.Params.GetModifier(modifierComponent.currentModifier);
 				
-				ModifierSL[] talentModificators = com.fenbenix.td.core.BaseTalent.Instance.GetAllModificationTalentByEntityByName(
+				ModifierSL[] talentModificators = BaseTalent.Instance.GetAllModificationTalentByEntityByName(
 														entityType, parentEntity.shooterType);
 
 				if (talentModificators != null) {

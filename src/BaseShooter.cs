@@ -5,7 +5,7 @@ using com.fenbenix.td.core;
 using com.fenbenix.td.affecting.abilities;
 using com.fenbenix.td.firing;
 using Logger = com.fenbenix.td.utils.Logger;
-public abstract class BaseShooter : GameEntity, com.fenbenix.td.utils.ITriggerDelegate
+public abstract class BaseShooter : GameEntity, com.fenbenix.td.utils.ITriggerDelegate, com.fenbenix.td.entities.enchants.IEnchantable
 {
 	public bool useLOS = false;
 	

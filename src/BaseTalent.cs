@@ -218,7 +218,7 @@ public class BaseTalent
     /// Talents with a null gameEntityTypes are skipped. Every description of a matching talent
     /// contributes one modifier.
     /// </summary>
-    public ModifierSL[] GetAllModificationTalentByEntityByName(string entityType, string entityName) {
+    public ModifierSL[] GetAllModificationTalentByEntityByName(string entityType, string entityName = null) {
        return ProfileManager.Instance.Profile.Talents.Values
                                                      .Where(t => t.Level > 0 && t.TalentSL.gameEntityTypes != null && t.TalentSL.gameEntityTypes.Contains(entityType))
                                                      .SelectMany(t => t.TalentSL.description)

@@ -10,10 +10,8 @@ using com.fenbenix.td.utils.render;
 using UnityEngine;
 using com.fenbenix.td.utils.pool;
 using System.Collections.Generic;
-using com.fenbenix.td.model.talents;
 using System;
 using com.fenbenix.td.gamecenter;
-using com.fenbenix.td.affecting.abilities.stuns;
 
 /// <summary>
 /// Ванильная БАШНЯ
@@ -39,7 +37,7 @@ public class BaseTowerEntity : GameEntity, IEnchantable
         get { return _cardItem; }
         set { _cardItem = value; }
     }
-	protected Cards _towerType = Cards.Tower01; //Тип(id) башни
+	protected Cards _towerType = Cards.AOE_tower; //Тип(id) башни
 	public Cards towerType
 	{
 		get { return _towerType; }
@@ -101,7 +99,7 @@ public class BaseTowerEntity : GameEntity, IEnchantable
 	/// </summary>
 	private Vector3 _towerOffset = Vector3.zero; //смещение башни относительно масштаба
 
-	private GCPlayer _appliedFriend = null; //Игрок который выбрал данную башню в друзья
+	private GCPlayer _appliedFriend; //Игрок который выбрал данную башню в друзья
 
 	private Transform _bone_rotY = null; //Трансформ поворота, на его локал ось навидится точка trunsform.position
 	public Transform Bone_Y
@@ -1453,14 +1451,14 @@ public class BaseTowerEntity : GameEntity, IEnchantable
     protected override void GamePlayStateHasChangedDelegate(object state, EventArgs e)
     {
         GamePlayStates gs = (GamePlayStates)state;
-        if (gs == GamePlayStates.BuildTower)
+        if (gs == GamePlayStates.BuildingTower)
         {
             if (null != _towerIcon && _towerIcon.activeSelf)
             {
                 _towerIcon.SetActive(false);
             }
         }
-        else if (gs == GamePlayStates.Normal)
+        else if (gs == GamePlayStates.None)
         {
             // Back in normal play, the icon comes back only if the tower has been upgraded at
             // least once.

@@ -3,8 +3,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using com.fenbenix.td.core;
-using com.fenbenix.td.affecting.obj;
-using com.fenbenix.td.affecting.effects;
 using com.fenbenix.td.affecting.abilities;
 using com.fenbenix.td.affecting.modifiers;
 using com.fenbenix.td.utils.pool;

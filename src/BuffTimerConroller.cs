@@ -31,7 +31,7 @@ public class BuffTimerConroller : MonoBehaviour
         ProfileManager.Instance.Profile.Buffs.PropertiesChanged += ProfileBuffs_PropertiesChanged;
 
         // The buff name carries the login type suffix, so each login type tracks its own boost.
-        _currentBuff = ProfileManager.Instance.Profile.GetActiveBuff(Cards.Red_Diamond_buff + ProfileManager.LoginType);
+        _currentBuff = ProfileManager.Instance.Profile.GetActiveBuff(Cards.Red_Diamond_buff.ToString() + ProfileManager.LoginType);
 
         // All boost visuals start hidden; UpdateView turns them on once a boost is found.
         if (buffPanel != null)
@@ -68,7 +68,7 @@ public class BuffTimerConroller : MonoBehaviour
 
     private void ProfileBuffs_PropertiesChanged(object sender, PropertiesChangedEventArgs e)
     {
-        var newRaidBuff = ProfileManager.Instance.Profile.GetActiveBuff(Cards.Red_Diamond_buff + ProfileManager.LoginType);
+        var newRaidBuff = ProfileManager.Instance.Profile.GetActiveBuff(Cards.Red_Diamond_buff.ToString() + ProfileManager.LoginType);
         // Only a change of buff object passes on; repeated notices for the same buff are ignored.
         if (newRaidBuff != _currentBuff)
         {

@@ -10,8 +10,6 @@ using com.fenbenix.td.map;
 using com.fenbenix.td.core;
 using com.fenbenix.td.utils;
 using com.fenbenix.td.utils.pool;
-using com.fenbenix.td.visual;
-using com.fenbenix.td.data;
 
 public class BulletShooter : BaseShooter
 {
@@ -206,7 +204,7 @@ public class BulletShooter : BaseShooter
                 bullet.InitializeWithTargetAndModifier(targets,
                     modifierComponent.currentModifier,
                     abilityComponent.Clone(entityType, false),
-                    ShootAlgorithm);
+                    ShootAlgorithm, Vector3.zero);
 
                 if (null != bullet.currentTarget)
                     _lastTargetPoint = bullet.currentTarget.info.transform.position;

@@ -1063,7 +1063,7 @@ public class CameraManager : GameEntity, ITouchable
                     if(item.occupied && item.occupiedBy is BaseTowerEntity)
                     {
                         BaseTowerEntity tow = (BaseTowerEntity)item.occupiedBy;
-                        if (WavesManager.Instance.CurrentTimerStage==null || WavesManager.Instance.CurrentTimerStage.type == StageType.Passive)
+                        if (WavesManager.Instance.CurrentTimerStage==null || WavesManager.Instance.CurrentTimerStage.type == StageType.Build)
                         {
                             if (PadControllerManager.Instance.isPressed(ControllerButtons.BUTY) && GameManager.Instance.currentPlayState != GamePlayStates.AlterTower && GameManager.Instance.currentPlayState == GamePlayStates.UpgradeTower)
                             {
@@ -1119,7 +1119,7 @@ public class CameraManager : GameEntity, ITouchable
                     if(item.occupied && item.occupiedBy is BaseTowerEntity)
                     {
                         BaseTowerEntity tow = (BaseTowerEntity)item.occupiedBy;
-                        if (WavesManager.Instance.CurrentTimerStage == null || WavesManager.Instance.CurrentTimerStage.type == StageType.Passive)
+                        if (WavesManager.Instance.CurrentTimerStage == null || WavesManager.Instance.CurrentTimerStage.type == StageType.Build)
                         {
                             if (PadControllerManager.Instance.isPressed(ControllerButtons.BUTY) && GameManager.Instance.currentPlayState != GamePlayStates.AlterTower && GameManager.Instance.currentPlayState == GamePlayStates.UpgradeTower)
                             {

@@ -1,18 +1,10 @@
 using UnityEngine;
 
 using com.fenbenix.td.core;
-using com.fenbenix.td.core.network;
 using com.fenbenix.td.entities;
-using com.fenbenix.td.bonuses;
-using com.fenbenix.td.utils.math;
 using com.fenbenix.td.ai;
-using com.fenbenix.td.challenges;
 
-using com.fenbenix.td.client;
-using com.fenbenix.td.control;
-using com.fenbenix.td.affecting.buffs;
 using com.fenbenix.td.affecting.modifiers;
-using com.fenbenix.td.bonuses.pickups;
 using com.fenbenix.td.utils.render;
 
 /// <summary>

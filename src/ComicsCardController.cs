@@ -1,7 +1,6 @@
 using UnityEngine;
 using com.fenbenix.td.model;
 using com.fenbenix.td.resource;
-using com.dranotix.aux;
 
 /// <summary>
 /// Holds only references to the widgets of one comic card slot.

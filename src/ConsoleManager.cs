@@ -362,16 +362,16 @@ public class ConsoleManager : BaseMediator {
                         for (var i = 0; i < ProfileManager.Instance.Profile.StoryLevels.Count; i++)
                         {
                             var level = ProfileManager.Instance.Profile.GetLevelByIndex(i + 1);
-                            if (level.Status == Progress.Inaccessible)
+                            if (level.Status == LevelStatisticStates.Locked)
                             {
-                                level.Status = Progress.Completed;
+                                level.Status = LevelStatisticStates.Done;
                             }
                         }
                     }
                     else
                     {
                         var levelMain = ProfileManager.Instance.Profile.GetLevelByIndex(value);
-                        levelMain.Status = Progress.Completed;
+                        levelMain.Status = LevelStatisticStates.Done;
                     }
                 }
                 break;
@@ -513,7 +513,7 @@ public class ConsoleManager : BaseMediator {
                     {
                         if (cardEnt.key.ToString().ToUpper() == textValue)
                         {
-                            CardItemModel card = ProfileHelper.CreateCard(cardEnt.key);
+                            Card card = ProfileHelper.CreateCard(cardEnt.key);
                             var pp = ProfileParts.Main;
                             ProfileHelper.CollectCard(card, ProfileManager.Instance.Profile, "Cheat", false, ref pp);
                             ProfileStorage.Instance.SaveCurrentProfile(pp);
@@ -532,7 +532,7 @@ public class ConsoleManager : BaseMediator {
                     {
                         if (cardEnt.key.ToString().ToUpper() == textValue)
                         {
-                            CardItemModel card = ProfileHelper.CreateCard(cardEnt.key);
+                            Card card = ProfileHelper.CreateCard(cardEnt.key);
                             var pp = ProfileParts.Main;
                             ProfileHelper.TryBufferingCard(card, ProfileManager.Instance.Profile, "Cheat", true, ref pp);
                             ProfileStorage.Instance.SaveCurrentProfile(pp);
@@ -575,7 +575,7 @@ public class ConsoleManager : BaseMediator {
                         notification.Text = "Your friend BLABLA overtook you on level 7 hard";
                         notification.Type = PushNotificationType.Leaderboard;
                         notification.LevelName = "Level07";
-                        notification.Difficulty = (int)LevelDifficulty.Normal;
+                        notification.Difficulty = (int)GameModes.Normal;
 
                         IosNotificationManager.Instance.DebugQueuePendingNotification(notification);
                     }
@@ -596,7 +596,7 @@ public class ConsoleManager : BaseMediator {
                     notification.Text = "Your friend BLABLA overtook you on level 7 hard";
                     notification.Type = PushNotificationType.Leaderboard;
                     notification.LevelName = "Level02";
-                    notification.Difficulty = (int)LevelDifficulty.Hard;
+                    notification.Difficulty = (int)GameModes.Hard;
 
                     IosNotificationManager.Instance.DebugQueuePendingNotification(notification);
                 }

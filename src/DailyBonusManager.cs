@@ -462,7 +462,7 @@ public class DailyBonusManager : MonoBehaviour
         }
 
         // The returned UID keys BufferCollection, which holds the taken card.
-        TransactionUID uid = (sender.GetResult() as ReturnActionResult).Return;
+        string uid = (sender.GetResult() as ReturnActionResult).Return;
         Card card = ProfileManager.Instance.Profile.BufferCollection[uid];
         infoCardController.Show(card, 
             InfoCardController.InfoCardModes.InfoRewardMode, _openedTargetPos, _openedTargetLocalScale);

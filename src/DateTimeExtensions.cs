@@ -29,7 +29,7 @@ public static class DateTimeExtensions
 		return (long)Math.Floor((d - UnixEpoch).TotalDays);
 	}
 
-	public static string ToStringTimeSpan( TimeSpan timeSpan )
+	public static string ToStringTimeSpan( this TimeSpan timeSpan )
 	{
 		// 1 day 5 h gives "1d:5h", 90 min gives "1h:30" and 75 s gives "1:15". Exactly 24 h takes
 		// the hours branch, where Hours is 0.
@@ -45,13 +45,13 @@ public static class DateTimeExtensions
 		return string.Format("{0}:{1:00}", timeSpan.Minutes, timeSpan.Seconds);
 	}
 
-	public static DateTime FromUnixTimeSeconds(long seconds)
+	public static DateTime FromUnixTimeSeconds(this long seconds)
 	{
 		// The result has Kind Utc.
 		return UnixEpoch.AddSeconds(seconds);
 	}
 
-	public static DateTime FromUnixTimeMiliseonds(long milliseconds)
+	public static DateTime FromUnixTimeMiliseonds(this long milliseconds)
 	{
 		return UnixEpoch.AddMilliseconds(milliseconds);
 	}

@@ -5,7 +5,6 @@ using com.fenbenix.td.core;
 using com.fenbenix.td.logic;
 using com.fenbenix.td.model;
 using com.fenbenix.td.social;
-using com.fenbenix.td.system;
 using com.fenbenix.td.transaction;
 using UnityEngine;
 
@@ -612,7 +611,7 @@ public class EndGamePanelController : UIPanelController
             _achives.Add(achieve1.gameObject);
             _achives.Add(achieve2.gameObject);
             HideHint();
-            _AchivePanelController.firstElement = PadPanelController.CreateNodeGrid(_achives, setBackFalse: false, wrap: true);
+            _AchivePanelController.firstElement = PadPanelController.CreateNodeGrid(_achives, false, true);
         }
 
         float lives = GameManager.Instance.modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.Lives).modValue;

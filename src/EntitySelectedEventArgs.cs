@@ -1,5 +1,4 @@
 using System;
-using Field;
 using com.fenbenix.td.core;
 using com.fenbenix.td.model;
 

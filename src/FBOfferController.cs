@@ -4,7 +4,6 @@ using UnityEngine;
 using com.fenbenix.td.resource;
 using com.fenbenix.td.social;
 using com.fenbenix.td.model;
-using com.dranotix.aux;
 
 
 

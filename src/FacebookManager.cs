@@ -1,7 +1,4 @@
 using System;
-using com.fenbenix.td.gamemain;
-using com.fenbenix.td.mainmenu;
-using com.fenbenix.td.battle;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;

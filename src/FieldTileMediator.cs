@@ -3,7 +3,6 @@ using UnityEngine;
 using com.fenbenix.td.map;
 using com.fenbenix.td.core;
 using com.fenbenix.td.ai;
-using com.fenbenix.td.core.network;
 using com.fenbenix.td.entities;
 using com.fenbenix.td.affecting.modifiers;
 

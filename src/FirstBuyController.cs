@@ -2,7 +2,6 @@ using System;
 using com.fenbenix.objectmodel;
 using UnityEngine;
 using com.fenbenix.td.model;
-using com.dranotix.aux;
 using com.fenbenix.td.core;
 using com.fenbenix.td.logic;
 

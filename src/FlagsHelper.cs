@@ -15,7 +15,7 @@ public static class FlagsHelper
 		return (((target) & (1L << bitNumber)) != 0);
 	}
 
-	public static int SetBit(int target, int bitNumber)
+	public static int SetBit(this int target, int bitNumber)
 	{
 		return ((target) | (1 << bitNumber));
 	}
@@ -33,14 +33,14 @@ public static class FlagsHelper
 	/// <summary>
 	/// True if any bit of flag is set, not all of them: IsSet(Info, All) is true.
 	/// </summary>
-	public static bool IsSet<T>(T flags, T flag) where T : struct
+	public static bool IsSet<T>(this T flags, T flag) where T : struct
 	{
 		long lflags = Convert.ToInt64(flags);
 		long lflag = Convert.ToInt64(flag);
 		return (lflags & lflag) != 0;
 	}
 
-	public static T Set<T>(T flags, T flag) where T : struct
+	public static T Set<T>(this T flags, T flag) where T : struct
 	{
 		long lflags = Convert.ToInt64(flags);
 		long lflag = Convert.ToInt64(flag);
@@ -48,7 +48,7 @@ public static class FlagsHelper
 		return flags;
 	}
 
-	public static T Unset<T>(T flags, T flag) where T : struct
+	public static T Unset<T>(this T flags, T flag) where T : struct
 	{
 		long lflags = Convert.ToInt64(flags);
 		long lflag = Convert.ToInt64(flag);

@@ -123,7 +123,7 @@ public class FriendsPanelController : BaseMediator {
 	private PlayerScorePosition[] GetFriendsWithoutMine()
 	{
 		List<PlayerScorePosition> list = new List<PlayerScorePosition>();
-		ListBase<PlayerScorePosition> friendLeaderboard = ProfileManager.Instance.Profile.GetFriendLeaderboard();
+		PlayerScorePosition[] friendLeaderboard = ProfileManager.Instance.Profile.GetFriendLeaderboard();
 		foreach (PlayerScorePosition current in friendLeaderboard)
 		{
 			if (current.id != ProfileManager.Instance.Profile.Id)
@@ -143,7 +143,7 @@ public class FriendsPanelController : BaseMediator {
 	{
 		List<PlayerScorePosition> list = new List<PlayerScorePosition>();
 		bool flag = false;
-		ListBase<PlayerScorePosition> friendLeaderboard = ProfileManager.Instance.Profile.GetFriendLeaderboard();
+		PlayerScorePosition[] friendLeaderboard = ProfileManager.Instance.Profile.GetFriendLeaderboard();
 		foreach (PlayerScorePosition current in friendLeaderboard)
 		{
 			if (current.id == ProfileManager.Instance.Profile.Id)

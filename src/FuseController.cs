@@ -199,7 +199,7 @@ public class FuseController : MonoBehaviour
       // rarity exists.
       bool isProductMaxAvailable = _mainCard != null && ProfileManager.Instance.Profile.ShopOpened() && ProfileHelper.GetBuyOfferCard("Fuse" + _mainCard.Params.Rarity, ProfileManager.Instance.Profile) != null;
 
-      scController.StartSelector( maxSelectable: 6, cardArray: cardsArray, selectedArray: selectedCards.ToArray (), isBuyEnabled: isProductMaxAvailable);
+      scController.StartSelector( 6, cardsArray, selectedCards.ToArray (), isProductMaxAvailable);
 		}
 		
 
@@ -264,7 +264,7 @@ public class FuseController : MonoBehaviour
 			scController.enabledTouchMaxFuse = true;
       scController.enabledTouchMaxRarity = false;
 			
-			scController.StartSelector(maxSelectable: 1, cardArray: cardsArray, selectedArray: selectedCards.ToArray(), isBuyEnabled: false);
+			scController.StartSelector(1, cardsArray, selectedCards.ToArray(), false);
 		}
 		
 		if(cardsArray != null && cardsArray.Length > 0)

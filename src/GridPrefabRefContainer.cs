@@ -1,4 +1,3 @@
-using com.og.utils;
 using UnityEngine;
 
 /// <summary>

@@ -1112,12 +1112,12 @@ public class InfoCardController : MonoBehaviour
         if (repositionList.Count > 0)
         {
             float totalWidth = 0;
-            foreach(UIButtonController button in repositionList)
+            foreach(UIButtonController btn in repositionList)
             {
                 // Widths are summed before any button moves, because the first button's position
                 // depends on the total.
-                totalWidth += button.background.transform.localScale.x;
-                PadControllerClick click = button.GetComponent<PadControllerClick>();
+                totalWidth += btn.background.transform.localScale.x;
+                PadControllerClick click = btn.GetComponent<PadControllerClick>();
                 if(null != click)
                 {
                     // BUTA is the panel's own select key (set in Awake), so a button that also

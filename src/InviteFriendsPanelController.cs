@@ -3,7 +3,6 @@ using System.Collections;
 using com.fenbenix.td.core;
 using com.fenbenix.td.model;
 using com.fenbenix.td.transaction;
-using Mediators;
 using UnityEngine;
 
 /// <summary>

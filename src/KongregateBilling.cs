@@ -2,8 +2,6 @@ using System.Collections.Generic;
 
 using com.fenbenix.td.core;
 
-using Kongregate.Managers;
-using Kongregate.Data;
 
 
 public class KongregateBilling : Billing

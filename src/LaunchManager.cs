@@ -2,11 +2,9 @@ using System;
 using System.Linq;
 using UnityEngine;
 using System.Collections;
-using com.fenbenix.core.sl.transport;
 using com.fenbenix.td.resource;
 using com.fenbenix.td.transaction;
 using com.fenbenix.td.utils;
-using com.fenbenix.td.transaction.actions;
 using com.fenbenix.td.core;
 using com.fenbenix.td.model;
 

@@ -1,6 +1,4 @@
 using UnityEngine;
-using XmlConfigsManager;
-using com.fenbenix.test;
 using com.fenbenix.td.core;
 
 public class Launcher : MonoBehaviour

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using com.fenbenix.core;
 using com.fenbenix.td.core;
 using com.fenbenix.td.gui;
 using com.fenbenix.td.level;
@@ -412,8 +411,8 @@ public class LevelInfoController : MonoBehaviour
                         // Setup Reward and Drop spitefull positions
                         if (GameModesExpansions.IsSurvival(_levelStatistic.Mode))
                         {
-                            var expValue = _levelStatistic.LevelSL.GetSurvivalRewardExp();
-                            var silverValue = _levelStatistic.LevelSL.GetSurvivalRewardMoney();
+                            float expValue = _levelStatistic.LevelSL.GetSurvivalRewardExp();
+                            float silverValue = _levelStatistic.LevelSL.GetSurvivalRewardMoney();
                             silverValue = BaseTalent.Instance.ModFloatType(silverValue, TalentsNameTypes.IncreaseSilverBonus);
                             expValue = BaseTalent.Instance.ModFloatType(expValue, TalentsNameTypes.IncreaseExpBonus);
 
@@ -423,8 +422,8 @@ public class LevelInfoController : MonoBehaviour
                         }
                         else
                         {
-                            var expValue = _levelStatistic.LevelSL.reward.rewardXP.baseXP;
-                            var silverValue = _levelStatistic.LevelSL.reward.rewardMoney.baseMoney;
+                            float expValue = _levelStatistic.LevelSL.reward.rewardXP.baseXP;
+                            float silverValue = _levelStatistic.LevelSL.reward.rewardMoney.baseMoney;
                             silverValue = BaseTalent.Instance.ModFloatType(silverValue, TalentsNameTypes.IncreaseSilverBonus);
                             expValue = BaseTalent.Instance.ModFloatType(expValue, TalentsNameTypes.IncreaseExpBonus);
                             // The first-win bonus is added before the penalty. With no wins the
@@ -598,8 +597,8 @@ public class LevelInfoController : MonoBehaviour
                         grindDropLabel.enabled = true;
                         grindDropLabel.text = "x" + _levelStatistic.LevelSL.stages.Length;
 
-                        var expValue = _levelStatistic.LevelSL.GetSurvivalRewardExp();
-                        var silverValue = _levelStatistic.LevelSL.GetSurvivalRewardMoney();
+                        float expValue = _levelStatistic.LevelSL.GetSurvivalRewardExp();
+                        float silverValue = _levelStatistic.LevelSL.GetSurvivalRewardMoney();
                         silverValue = BaseTalent.Instance.ModFloatType(silverValue, TalentsNameTypes.IncreaseSilverBonus);
                         expValue = BaseTalent.Instance.ModFloatType(expValue, TalentsNameTypes.IncreaseExpBonus);
 
@@ -610,11 +609,11 @@ public class LevelInfoController : MonoBehaviour
                     {
                         grindDropLabel.enabled = false;
 
-                        var expValue = _levelStatistic.LevelSL.reward.rewardXP.baseXP;
+                        float expValue = _levelStatistic.LevelSL.reward.rewardXP.baseXP;
                         expValue = BaseTalent.Instance.ModFloatType(expValue, TalentsNameTypes.IncreaseExpBonus);
                         grindExpLabel.text = Mathf.FloorToInt(expValue).ToString();
 
-                        var silverValue = _levelStatistic.LevelSL.reward.rewardMoney.baseMoney;
+                        float silverValue = _levelStatistic.LevelSL.reward.rewardMoney.baseMoney;
                         silverValue = BaseTalent.Instance.ModFloatType(silverValue, TalentsNameTypes.IncreaseSilverBonus);
                         grindMoneyLabel.text = Mathf.FloorToInt(silverValue).ToString();
                         // A loot drop is only shown before the first win. Without a random group,

@@ -57,11 +57,11 @@ public class LevelInfoPanelController : MonoBehaviour
 	{
 		if (vdi.cardItem != null)
 		{
-            // Arena levels show GIVING where other modes show BUY. BAN and PLAY are offered in
-            // both cases.
+            // Arena cards are given, not bought: they get the plain info card, other modes the
+            // shop one.
             InfoCardController.InfoCardModes infoMode = levelInfo.LevelStatistic.Mode != GameModes.Arena
-                ? InfoCardController.InfoCardModes.BAN | InfoCardController.InfoCardModes.BUY | InfoCardController.InfoCardModes.PLAY
-                : InfoCardController.InfoCardModes.BAN | InfoCardController.InfoCardModes.GIVING | InfoCardController.InfoCardModes.PLAY;
+                ? InfoCardController.InfoCardModes.ShopMode
+                : InfoCardController.InfoCardModes.InfoMode;
 			infoCardController.Show(vdi.cardItem, infoMode, vdi.border.transform);
 		}
 	}
@@ -146,7 +146,7 @@ public class LevelInfoPanelController : MonoBehaviour
             // Random-mode levels have no fixed point on the map, so the map does not scroll for
             // them.
             if (!ls.Mode.IsRandom())
-                map.StartMoveToLevelPoint(ls.LevelKey);
+                map.StartMoveToLevelPoint(ls.LevelKey, map.showTime);
 			if (showSwype)
 			{
 				levelInfo.ShowSwypeAnim(true);

@@ -188,6 +188,14 @@ public class LevelPointControl : MonoBehaviour
 
         UpdateView();
     }
+    public void PlayShowingParticels()
+    {
+        StartFx("fxItemOpen");
+    }
+    public void PlayShowingSound()
+    {
+        AudioManager.Instance.PlayGUISound("FlashCard");
+    }
     private void StartFx(string key)
     {
         // A null or empty key releases the current effect; the null key also skips the lookup

@@ -151,7 +151,7 @@ public class LevelSelectMap : MonoBehaviour
             survivalRandom.transform.parent = transform;
         }
 
-        GameModes gmLocal = normal ? GameModes.Local : GameModes.Local_Hard;
+        GameModes gmLocal = normal ? GameModes.Normal : GameModes.Hard;
         GameModes gmSurvival = normal ? GameModes.RandomEasy : GameModes.RandomHard;
 
         foreach (LevelPointControl point in _levelPointsDict.Values)
@@ -234,26 +234,26 @@ public class LevelSelectMap : MonoBehaviour
 
                 if (result)
                 {
-                    // A met prerequisite only lifts LOCKED to UNLOCKED and keeps any further
-                    // progress. An unmet one forces LOCKED on every call, even for a previously
+                    // A met prerequisite only lifts Locked to New and keeps any further
+                    // progress. An unmet one forces Locked on every call, even for a previously
                     // opened level.
-                    if (stat.Status == LevelStatisticStatus.LOCKED)
-                        stat.Status = LevelStatisticStatus.UNLOCKED;
+                    if (stat.Status == LevelStatisticStates.Locked)
+                        stat.Status = LevelStatisticStates.New;
                 }
                 else
                 {
-                    stat.Status = LevelStatisticStatus.LOCKED;
+                    stat.Status = LevelStatisticStates.Locked;
                 }
             }
 
-            // Points above UNLOCKED are shown at once, and COMPLETE ones with wins are also queued
-            // for the animation. UNLOCKED points stay hidden until ShowNewPoints reveals them, and
+            // Points above New are shown at once, and Opened ones with wins are also queued
+            // for the animation. New points stay hidden until ShowNewPoints reveals them, and
             // lower statuses stay hidden.
-            if (stat.Status > LevelStatisticStatus.UNLOCKED)
+            if (stat.Status > LevelStatisticStates.New)
             {
                 point.LevelStat = stat;
                 point.button.IsVisible = true;
-                if (stat.Status == LevelStatisticStatus.COMPLETE && stat.Wins > 0)
+                if (stat.Status == LevelStatisticStates.Opened && stat.Wins > 0)
                 {
                     if (_newPoints == null)
                         _newPoints = new List<LevelPointControl>();
@@ -265,7 +265,7 @@ public class LevelSelectMap : MonoBehaviour
             {
                 point.button.IsVisible = false;
                 point.LevelStat = stat;
-                if (stat.Status == LevelStatisticStatus.UNLOCKED)
+                if (stat.Status == LevelStatisticStates.New)
                 {
                     if (_newPoints == null)
                         _newPoints = new List<LevelPointControl>();

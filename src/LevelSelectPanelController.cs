@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Assets.Scripts.FluffyUtils;
-using FluffyUnderware.Curvy;
 using UnityEngine;
 
 using System.Collections;
@@ -322,10 +320,10 @@ public class LevelSelectPanelController : MonoBehaviour
                 isLootEmpty = true;
             }
 
-            // Card loot has different thresholds. Daily loot is empty only at 0 cards. Regular
+            // Loot-game loot has different thresholds. Daily loot is empty only at 0 cards. Regular
             // loot counts as empty at 2 or fewer cards, so 3 cards keeps the minigame pending and
             // 2 clears it.
-            if (loot.Type == LootTypes.Card)
+            if (loot.Type == LootTypes.LootGame)
             {
                 if (daily)
                 {
@@ -587,7 +585,7 @@ public class LevelSelectPanelController : MonoBehaviour
             IosNotificationManager.Instance.EnableRemoteNotifications();
         }
 
-        if (LevelManager.Instance.CurrentMode == GameModes.Story
+        if (LevelManager.Instance.CurrentMode == GameModes.Normal
             && ProfileManager.Instance.Profile.CanForgeHelpShow(LevelManager.Instance.LastSessionResult))
         {
             TutorialManager.Instance.OnTrigger(TutorialTrigger.ChangePanel, "ForgeHelp");
@@ -651,7 +649,7 @@ public class LevelSelectPanelController : MonoBehaviour
             // collected and saved, and if collecting it produced loot, the minigame opens.
             if (ProfileManager.Instance.Profile.BufferCollection.Count > 0)
             {
-                if (ProfileManager.Instance.Profile.BufferContainesSimpleCards())
+                if (ProfileManager.Instance.Profile.BufferContainesSimpleCards(false))
                 {
                     secondaryMenu.StartSetCurrentPanel("PANEL_Reward");
                     return;
@@ -820,7 +818,7 @@ public class LevelSelectPanelController : MonoBehaviour
 		// HandleMapEventTutorial_FinishedTween turns it off when it fires the OpenLevel trigger.
 		foreach (var lStat in ProfileManager.Instance.Profile.StoryLevels.Values)
 		{
-			if (lStat.Mode == GameModes.Story && lStat.Wins == 0 && lStat.Status > 0 && TutorialManager.Instance.checkTrigger(TutorialTrigger.OpenLevel,lStat.LevelKey))
+			if (lStat.Mode == GameModes.Normal && lStat.Wins == 0 && lStat.Status > 0 && TutorialManager.Instance.checkTrigger(TutorialTrigger.OpenLevel,lStat.LevelKey))
 			{
 				TutorialManager.Instance.PrefabColliderOn();
 				break;
@@ -842,7 +840,7 @@ public class LevelSelectPanelController : MonoBehaviour
             bInitialTween = false;
             foreach (var lStat in ProfileManager.Instance.Profile.StoryLevels.Values)
             {
-                if (lStat.Mode == GameModes.Story && lStat.Wins == 0 && lStat.Status > 0)
+                if (lStat.Mode == GameModes.Normal && lStat.Wins == 0 && lStat.Status > 0)
                 {
                     if (TutorialManager.Instance.isShown)
                         TutorialManager.Instance.PrefabColliderOff();

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using com.fenbenix.td.utils;
 using com.fenbenix.td.utils.pool;
-using com.fenbenix.td.utils.file;
 using UnityEngine;
 
 /// <summary>

@@ -3,13 +3,8 @@ using System.Collections.Generic;
 
 using System;
 
-using XmlConfigsManager;
-using XmlConfigsManager.XmlParsers;
 
-using UnityPooling;
 using com.fenbenix.td.core;
-using com.fenbenix.test;
-using com.fenbenix.td.audit;
 
 [System.Serializable]
 public class LibraryObject

@@ -2,9 +2,7 @@ using com.fenbenix.td.core;
 using com.fenbenix.td.logic;
 using com.fenbenix.td.model;
 using com.fenbenix.td.transaction;
-using com.fenbenix.gcnetwork;
 using com.fenbenix.objectmodel;
-using com.fenbenix.utils;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -658,7 +656,7 @@ public class LootMiniGameManager : MonoBehaviour
 				_cardsAnimation.vector3Tweens[j].from = ((Component)_gridList[j]).gameObject.transform.localPosition;
 				SecretCardPatchPrefabController component2 = UnityEngine.Object.Instantiate(SecretCardPatchPrefab).GetComponent<SecretCardPatchPrefabController>();
 				// Standard loot patches stay hidden until the first shuffle finishes.
-				component2.Enabled = _currentLoot.Type != LootTypes.Standard;
+				component2.Enabled = _currentLoot.Type != LootTypes.LootGame;
 				component2.IsBlocked = false;
 				((Component)component2).transform.parent = ((Component)_gridList[j]).gameObject.transform;
 				((Component)component2).transform.localScale = new Vector3(1f, 1f, 1f);
@@ -676,7 +674,7 @@ public class LootMiniGameManager : MonoBehaviour
 				allowToOpen.Add(0);
 			}
 			UpdatePanelsItems();
-			if (PadControllerManager.Exists && PadControllerManager.Instance.PadCount() > 0 && _currentLoot.Type != LootTypes.Standard && panelController != null)
+			if (PadControllerManager.Exists && PadControllerManager.Instance.PadCount() > 0 && _currentLoot.Type != LootTypes.LootGame && panelController != null)
 			{
 				panelController.panel_EventActivated(null, null);
 			}
@@ -818,7 +816,7 @@ public class LootMiniGameManager : MonoBehaviour
 	/// </summary>
 	private void ButtonClickedWithTaleAllCheck()
 	{
-		if (_currentLoot.Type == LootTypes.Standard && _currentState == LootStates.BeforeMix && !_cardsAnimation.Playing)
+		if (_currentLoot.Type == LootTypes.LootGame && _currentState == LootStates.BeforeMix && !_cardsAnimation.Playing)
 		{
 			GUIUtils.LockUICamera(true);
 			_button.IsEnabled = false;
@@ -831,7 +829,7 @@ public class LootMiniGameManager : MonoBehaviour
 			PlayMixFX();
 			dir = !dir;
 		}
-		if (_currentState >= LootStates.AfterMix && _currentLoot.Type == LootTypes.Standard || (_currentState >= LootStates.Bought3 && _currentLoot.Type == LootTypes.Booster))
+		if (_currentState >= LootStates.AfterMix && _currentLoot.Type == LootTypes.LootGame || (_currentState >= LootStates.Bought3 && _currentLoot.Type == LootTypes.Booster))
 		{
 			if (!LootIsNull())
 			{
@@ -886,7 +884,7 @@ public class LootMiniGameManager : MonoBehaviour
 			{
 				return;
 			}
-			if (_currentLoot.Type == LootTypes.Standard && _currentState == LootStates.BeforeMix && !_cardsAnimation.Playing)
+			if (_currentLoot.Type == LootTypes.LootGame && _currentState == LootStates.BeforeMix && !_cardsAnimation.Playing)
 			{
 				GUIUtils.LockUICamera(true);
 				_button.IsEnabled = false;
@@ -899,7 +897,7 @@ public class LootMiniGameManager : MonoBehaviour
 				PlayMixFX();
 				dir = !dir;
 			}
-			if (_currentState >= LootStates.AfterMix && _currentLoot.Type == LootTypes.Standard && !LootIsNull())
+			if (_currentState >= LootStates.AfterMix && _currentLoot.Type == LootTypes.LootGame && !LootIsNull())
 			{
 				ProfileManager.Instance.LootComplete(_daily);
 				ClearLoot();
@@ -910,7 +908,7 @@ public class LootMiniGameManager : MonoBehaviour
 				// transaction handles them.
 				ClearLoot();
 			}
-			if (_currentState >= LootStates.AfterMix && _currentLoot.Type == LootTypes.Standard || (_currentState >= LootStates.Bought3 && _currentLoot.Type == LootTypes.Booster))
+			if (_currentState >= LootStates.AfterMix && _currentLoot.Type == LootTypes.LootGame || (_currentState >= LootStates.Bought3 && _currentLoot.Type == LootTypes.Booster))
 			{
 				if (SessionReward != null)
 				{
@@ -1092,7 +1090,7 @@ public class LootMiniGameManager : MonoBehaviour
 		{
 			for (int j = 0; j < _gridList.Count; j++)
 			{
-				if (_currentLoot.Type == LootTypes.Standard)
+				if (_currentLoot.Type == LootTypes.LootGame)
 				{
 					_gridList[j].infoButton.isVisible = false;
 				}
@@ -1200,7 +1198,7 @@ public class LootMiniGameManager : MonoBehaviour
 			((Behaviour)tweenAlphaButton).enabled = true;
 			// For standard loot, reaching Opened skips one further step, so after the free pick
 			// the state lands on the first bought stage and the continue button is re-enabled.
-			if (_currentLoot.Type == LootTypes.Standard && _currentLoot.State == LootStates.Opened)
+			if (_currentLoot.Type == LootTypes.LootGame && _currentLoot.State == LootStates.Opened)
 			{
 				_currentLoot.State++;
 				if (_currentLoot.State >= LootStates.AfterMix)
@@ -1217,7 +1215,7 @@ public class LootMiniGameManager : MonoBehaviour
 			// A tap on a closed slot marks it 2 so the purchase callbacks know which slot to open
 			// once payment or the video succeeds.
 			allowToOpen[((SecretCardPatchPrefabController)sender).count] = 2;
-			if (_currentLoot.Type == LootTypes.Standard)
+			if (_currentLoot.Type == LootTypes.LootGame)
 			{
 				BuyMorePlease(sender, e);
 			}
@@ -1236,7 +1234,7 @@ public class LootMiniGameManager : MonoBehaviour
 		}
 		// From OpenedCheckAlert on, standard loot stops taking clicks at all by unsubscribing
 		// every patch.
-		if (_currentLoot.State >= LootStates.OpenedCheckAlert && _currentLoot.Type == LootTypes.Standard)
+		if (_currentLoot.State >= LootStates.OpenedCheckAlert && _currentLoot.Type == LootTypes.LootGame)
 		{
 			ShowPrice(false);
 			foreach (SecretCardPatchPrefabController item in _patchList)
@@ -1262,7 +1260,7 @@ public class LootMiniGameManager : MonoBehaviour
 
 	private void ShowPrice(bool flag)
 	{
-		if (_currentLoot.Type == LootTypes.Standard)
+		if (_currentLoot.Type == LootTypes.LootGame)
 		{
 			foreach (SecretCardPatchPrefabController patch in _patchList)
 			{
@@ -1362,7 +1360,7 @@ public class LootMiniGameManager : MonoBehaviour
 					num = i;
 				}
 			}
-			if (_currentLoot.Type == LootTypes.Standard && StatisticManager.Exists)
+			if (_currentLoot.Type == LootTypes.LootGame && StatisticManager.Exists)
 			{
 				StatisticManager.Instance.SendCustomEvent("purchase", "Silver", "Farm", "Card_" + num, ChancePrice.ToString(), ProfileManager.Instance.Profile.Level.ToString(), StatisticManager.GetProgressLevelDictionary());
 			}
@@ -1490,7 +1488,7 @@ public class LootMiniGameManager : MonoBehaviour
 			list.Add(((Component)secretCardPatchPrefabController).gameObject);
 		}
 		list = list.OrderBy((GameObject item) => item.transform.parent.localPosition.x).ToList();
-		if (_currentLoot.Type == LootTypes.Standard)
+		if (_currentLoot.Type == LootTypes.LootGame)
 		{
 			if (finishButton.IsVisible)
 			{
@@ -1519,7 +1517,7 @@ public class LootMiniGameManager : MonoBehaviour
 			panelController.firstElement.left = _buttonPadClick;
 		}
 		panelController.panel_EventActivated(null, null);
-		if (_currentLoot.Type == LootTypes.Standard)
+		if (_currentLoot.Type == LootTypes.LootGame)
 		{
 			config.Clear();
 			if (_currentState == LootStates.BeforeMix)
@@ -1587,7 +1585,7 @@ public class LootMiniGameManager : MonoBehaviour
 	/// </summary>
 	private void CollectCard(object sender, EventArgs e)
 	{
-		if (_currentLoot.Cards.Count == 0 || (_currentLoot.Cards.Count == 2 && _currentLoot.Type == LootTypes.Standard))
+		if (_currentLoot.Cards.Count == 0 || (_currentLoot.Cards.Count == 2 && _currentLoot.Type == LootTypes.LootGame))
 		{
 			if (!GameManager.Exists)
 			{
@@ -1600,7 +1598,7 @@ public class LootMiniGameManager : MonoBehaviour
 
 	private void TraidResult(object sender, ResultEventArgs e)
 	{
-		if (_currentLoot.Cards.Count == 0 || (_currentLoot.Cards.Count == 2 && _currentLoot.Type == LootTypes.Standard))
+		if (_currentLoot.Cards.Count == 0 || (_currentLoot.Cards.Count == 2 && _currentLoot.Type == LootTypes.LootGame))
 		{
 			if (!GameManager.Exists)
 			{

@@ -48,7 +48,7 @@ public class MapScoreController : MonoBehaviour
     {
         // Story and survival levels with a LevelSL, ordered by LevelSL.index; this order defines
         // paging, and levels of any other mode cannot be shown.
-        mapKeys = ProfileManager.Instance.Profile.StoryLevels.Values.Where(ls => ( ls.Mode == GameModes.Story || ls.Mode == GameModes.Survival ) && ls.LevelSL != null).OrderBy(ls => ls.LevelSL.index).Select(ls => ls.LevelKey).ToList();
+        mapKeys = ProfileManager.Instance.Profile.StoryLevels.Values.Where(ls => ( ls.Mode == GameModes.Normal || ls.Mode == GameModes.Survival ) && ls.LevelSL != null).OrderBy(ls => ls.LevelSL.index).Select(ls => ls.LevelKey).ToList();
         _panel = GetComponent<UIPanelController>();
         _panel.EventActivated += Handle_panelEventActivated;
         _panel.EventDeactivated += Handle_panelDeactivated;

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using com.fenbenix.td.model;
 using com.fenbenix.td.core;
-using com.fenbenix.td.config;
 
 /// <summary>
 /// Displays one card: border by rarity, evolution badge, price and currency, deck marker, shop

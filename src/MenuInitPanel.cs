@@ -21,7 +21,7 @@ public class MenuInitPanel : MonoBehaviour
         {
             //-------- ON ANDROID USER CHOOSE
 #if !UNITY_ANDROID
-            var fullscreenButtonOld = mainMenu.GetPanel("PauseMenuPanel").GetComponentsInChildren<UIImageCheckbox>(true).First(x=>x.name == "FullscreenButton");
+            var fullscreenButtonOld = mainMenu.panels[mainMenu.GetPanelIndexByName("PauseMenuPanel")].GetComponentsInChildren<UIImageCheckbox>(true).First(x=>x.name == "FullscreenButton");
             var parent = fullscreenButtonOld.transform.parent;
             var fullscreenButton = ((UIImageCheckbox)Instantiate(fullscreenButtonOld));
             fullscreenButton.transform.SetParent(parent);
@@ -29,9 +29,9 @@ public class MenuInitPanel : MonoBehaviour
             fullscreenButtonOld.gameObject.SetActive(false);
             _fullscreenButton = fullscreenButton;
 
-            _fullscreenButton.IsChecked = (ScreenResolutionManager.Instance.targetFullscreen);
+            _fullscreenButton.SetState(ScreenResolutionManager.Instance.targetFullscreen);
 
-            EventDelegate.Add(_fullscreenButton.onClick, ToggleFullscreen);
+            _fullscreenButton.IsCheckedChanged += (s, e) => ToggleFullscreen();
 #endif
 
 #if STEAM_ENABLED
@@ -92,7 +92,7 @@ public class MenuInitPanel : MonoBehaviour
 #if !UNITY_ANDROID
         if (_fullscreenButton)
         {
-            _fullscreenButton.IsChecked = (ScreenResolutionManager.Instance.targetFullscreen);
+            _fullscreenButton.SetState(ScreenResolutionManager.Instance.targetFullscreen);
         }
 #endif
     }

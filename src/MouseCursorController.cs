@@ -1,7 +1,6 @@
 using UnityEngine;
 using com.fenbenix.td.core;
 using com.fenbenix.td.resource;
-using com.fenbenix.td.shared;
 
 public class MouseCursorController : Mediator {
 

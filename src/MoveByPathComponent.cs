@@ -1,7 +1,6 @@
 using com.fenbenix.td.affecting.modifiers;
 using com.fenbenix.td.core;
 using com.fenbenix.td.entities.enemies;
-using com.fenbenix.td.entities.surface;
 using com.fenbenix.td.ai;
 using com.fenbenix.td.map;
 using UnityEngine;

@@ -4,7 +4,6 @@ using com.fenbenix.td.ai;
 using com.fenbenix.td.entities.enemies;
 using com.fenbenix.td.map;
 using com.fenbenix.td.core;
-using com.fenbenix.td.extensions;
 using com.fenbenix.td.affecting.modifiers;
 
 

@@ -318,9 +318,9 @@ public class PanelCollectionController : MonoBehaviour {
         // card seen, and the profile is saved once, only if a bit changed.
         foreach (var item in ProfileManager.Instance.Profile.CurrentCollection.Values)
         {
-            if(!FlagsHelper.CheckBit(item.Status, FlagsHelper.IdentifyCardStatusFlag.UnseenCard))
+            if(!FlagsHelper.CheckBit(item.Status, CardStatusFlags.UnseenCard))
             {
-                item.Status = FlagsHelper.SetBit(item.Status, FlagsHelper.IdentifyCardStatusFlag.UnseenCard);
+                item.Status = FlagsHelper.SetBit(item.Status, CardStatusFlags.UnseenCard);
                 isUpdateUnseenCards = true;
             }
         }
@@ -366,7 +366,7 @@ public class PanelCollectionController : MonoBehaviour {
                 
                 // A clear UnseenCard bit means the card has not been viewed yet, so it shows the
                 // "new" mark.
-                if(!FlagsHelper.CheckBit(c.Status, FlagsHelper.IdentifyCardStatusFlag.UnseenCard))
+                if(!FlagsHelper.CheckBit(c.Status, CardStatusFlags.UnseenCard))
                 {
                     itemScript.SetAsNew(true);
                 }
@@ -437,10 +437,10 @@ public class PanelCollectionController : MonoBehaviour {
 
             // Opening info counts as seeing the card: the "new" mark is cleared and the profile is
             // told.
-            if(!FlagsHelper.CheckBit(MCC.Card.Status, FlagsHelper.IdentifyCardStatusFlag.UnseenCard))
+            if(!FlagsHelper.CheckBit(MCC.Card.Status, CardStatusFlags.UnseenCard))
             {
                 MCC.SetAsNew(false);
-                MCC.Card.Status = FlagsHelper.SetBit(MCC.Card.Status, FlagsHelper.IdentifyCardStatusFlag.UnseenCard);
+                MCC.Card.Status = FlagsHelper.SetBit(MCC.Card.Status, CardStatusFlags.UnseenCard);
                 ProfileManager.Instance.CardShown(MCC.Card);
             }
 

@@ -97,9 +97,9 @@ public class PanelEncyclopediaController : MonoBehaviour
 
 
 		cardGrid.sorted = false;
-		// Only the trap call passes setSecond, so secondKey is the first encyclopedia trap; the
-		// card tab dereferences secondKey and needs at least one trap.
-		CreateGrid(cardGrid, ResourceManager.Instance.CardResources.Values.Where(cr => cr.CardSL.category == CardCategories.Trap && cr.CardSL.inEncyclopedia).ToArray(), false, true, true);
+		// Only the tower call passes setSecond, so secondKey is the first encyclopedia tower; the
+		// card tab dereferences secondKey and needs at least one tower.
+		CreateGrid(cardGrid, ResourceManager.Instance.CardResources.Values.Where(cr => cr.CardSL.category == CardCategories.Tower && cr.CardSL.inEncyclopedia).ToArray(), false, true, true);
 		CreateGrid(cardGrid, ResourceManager.Instance.CardResources.Values.Where(cr => (cr.CardSL.category == CardCategories.Enchant || cr.CardSL.category == CardCategories.Mirror || cr.CardSL.category == CardCategories.RarityUpgrade) && cr.CardSL.inEncyclopedia).ToArray(), false, false, true);
 		CreateGrid(cardGrid, ResourceManager.Instance.CardResources.Values.Where(cr => cr.CardSL.category == CardCategories.Magic && cr.CardSL.inEncyclopedia).ToArray(), false, false, true);
 		CreateStoryGrid();

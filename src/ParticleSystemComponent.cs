@@ -36,11 +36,11 @@ public class ParticleSystemComponent : GameEntityComponent {
 		if(Owner != null && null != Owner.info.gameObject && !Owner.info.gameObject.activeSelf)
 			return;
 
-        // Victory fade and pause both freeze effects; defeat fade and unpause resume them.
-        if ((GameStates)state == GameStates.VictoryFadeIn || (GameStates)state == GameStates.Pause) {
+        // Win and Pause freeze effects; Lose and Resume resume them.
+        if ((GameStates)state == GameStates.Win || (GameStates)state == GameStates.Pause) {
 		    if(!updateOnPauseState)
 		    	PauseAll();
-		} else if((GameStates)state == GameStates.PlayerDefeatFadeIn || (GameStates)state == GameStates.Unpause) {
+		} else if((GameStates)state == GameStates.Lose || (GameStates)state == GameStates.Resume) {
 		    if(!updateOnPauseState && Owner != null && Owner.isActive && Owner.info.gameObject.activeSelf)
 		    	ResumeAll();
 		}

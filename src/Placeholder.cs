@@ -1,5 +1,3 @@
-using Engine.Source.Common.Stats;
-using Field;
 using UnityEngine;
 using com.fenbenix.td.core;
 using com.fenbenix.td.model;

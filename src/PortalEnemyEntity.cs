@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 using com.fenbenix.td.core;
 using com.fenbenix.td.affecting.modifiers;
-using com.fenbenix.td.affecting.modifiers.logic;
 using com.fenbenix.td.utils;
 
 /// <summary>

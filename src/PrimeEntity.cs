@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 
 using com.fenbenix.td.core;
-using com.fenbenix.td.module.sound;
 using com.fenbenix.td.entities.enemies;
 using com.fenbenix.td.utils;
 

@@ -117,7 +117,7 @@ public class ProfileManager : BaseMediator
 				card.Id = shopCard.key.ToString();
 				card.EvolLevel = shopCard.evolLevel;
 				card.FuseLevel = shopCard.power;
-				card.Status = FlagsHelper.SetBit(card.Status, CardStatus.Happened);
+				card.Status = FlagsHelper.SetBit(card.Status, CardStatusFlags.InShop);
 				profile.GeneralShop.Add(card.Id, card);
 			}
 		}
@@ -128,7 +128,7 @@ public class ProfileManager : BaseMediator
 			{
 				Card card = Card.Create(shopCard.key);
 				card.Id = shopCard.key.ToString();
-				card.Status = FlagsHelper.SetBit(card.Status, CardStatus.Happened);
+				card.Status = FlagsHelper.SetBit(card.Status, CardStatusFlags.InShop);
 				profile.PremiumShop.Add(card.Id, card);
 			}
 		}
@@ -139,7 +139,7 @@ public class ProfileManager : BaseMediator
 			{
 				Card card = Card.Create(shopCard.key);
 				card.Id = shopCard.key.ToString();
-				card.Status = FlagsHelper.SetBit(card.Status, CardStatus.Happened);
+				card.Status = FlagsHelper.SetBit(card.Status, CardStatusFlags.InShop);
 				profile.RedDiamondShop.Add(card.Id, card);
 			}
 		}
@@ -150,7 +150,7 @@ public class ProfileManager : BaseMediator
 			{
 				Card card = Card.Create(shopCard.key);
 				card.Id = shopCard.key.ToString();
-				card.Status = FlagsHelper.SetBit(card.Status, CardStatus.Happened);
+				card.Status = FlagsHelper.SetBit(card.Status, CardStatusFlags.InShop);
 				profile.SpecialShop.Add(card.Id, card);
 			}
 		}
@@ -435,20 +435,20 @@ public class ProfileManager : BaseMediator
 
 	public ITransaction LootTakeAll(bool daily)
 	{
-		return CreateTransaction(new ServerAction(daily ? ServerActionTypes.LootTakeAllLimit : ServerActionTypes.LootTakeAll));
+		return CreateTransaction(new ServerAction(daily ? ServerActionTypes.DailyTakeAll : ServerActionTypes.LootTakeAll));
 	}
 
 	public ITransaction LootTakeCard(string cardId, LootTypes lootType, bool daily)
 	{
 		ServerActionTypes action = lootType == LootTypes.Booster
-															 ? daily ? ServerActionTypes.LootTakeBoosterLimit : ServerActionTypes.LootTakeBooster
-															 : daily ? ServerActionTypes.LootTakeCardLimit : ServerActionTypes.LootTakeCard;
+															 ? daily ? ServerActionTypes.DailyOpenCard : ServerActionTypes.LootOpenCard
+															 : daily ? ServerActionTypes.DailyTakeCard : ServerActionTypes.LootTakeCard;
 		return CreateTransaction(new ParamAction(action, cardId));
 	}
 
 	public ITransaction LootComplete(bool daily)
 	{
-		return CreateTransaction(new ServerAction(daily ? ServerActionTypes.LootCompleteLimit : ServerActionTypes.LootComplete));
+		return CreateTransaction(new ServerAction(daily ? ServerActionTypes.DailyComplete : ServerActionTypes.LootComplete));
 	}
 
 	public ITransaction FixTutorialStep(string stepId)
@@ -525,7 +525,7 @@ public class ProfileManager : BaseMediator
 
 	public ITransaction SyncProfile()
 	{
-		string jsonProfile = ProfileJsonSerializer.Serialize(Profile);
+		string jsonProfile = ProfileStorage.Instance.GetProfileString(Profile);
 		return SyncProfile(jsonProfile);
 	}
 
@@ -740,7 +740,7 @@ public class ProfileManager : BaseMediator
 
 				if ((result.ModelDiff != null) && (result.Type != ServerActionTypes.ResetProfile))
 				{
-					// обновление параметров карт. чтобы это сработало в клиентской логике - третий аргумент ContainesNode(_, _, stack=1) - сравнение по уровню вхождения
+					// обновление параметров карт. чтобы это сработало в клиентской логике - второй аргумент ContainesNode(_, stack: 1) - сравнение по уровню вхождения
 
 					if ((result.Type == ServerActionTypes.GetProfile) || (result.Type == ServerActionTypes.OfflineGetProfile) || result.ModelDiff.ContainesNode("Talents", stack: 1)) Card.ParamsVersion++;
 
@@ -756,7 +756,7 @@ public class ProfileManager : BaseMediator
 						Profile.LockNotification();
 						Updater.Update(result.ModelDiff, Profile);
 
-						if (result.ModelDiff.ContainesNode("Grinds", stack: 1)) GrindsHelper.UpdateGrinds(Profile, isNoGrindsRequests: false);
+						if (result.ModelDiff.ContainesNode("Grinds", stack: 1)) GrindsHelper.UpdateGrinds(Profile, save: false);
 						if (result.ModelDiff.ContainesNode("CurrentCollection", stack: 1)) AchieveHelper.CheckGetCardAchieves();
 
 						if (result.ModelDiff.ContainesNode("Name", stack: 1))
@@ -837,7 +837,7 @@ public class ProfileManager : BaseMediator
 
 						if (result.ModelDiff.ContainesNode("Id", stack: 1))
 						{
-							StatisticManager.Instance.UpdateProfileId(Profile.Id, sendInLowLevel: false);
+							StatisticManager.Instance.UpdateProfileId(Profile.Id, forceUpdate: false);
 						}
 					}
 

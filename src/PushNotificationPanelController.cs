@@ -40,7 +40,7 @@ public class PushNotificationPanelController : MonoBehaviour
 				return;
 			}
 
-			if (_notification.Type == PushNotificationInfo.NotificationType.Leaderboard)
+			if (_notification.Type == PushNotificationType.Leaderboard)
 			{
 				// Any difficulty above zero is passed as true.
 				_menuPanel.GoToScorePanel(_notification.LevelName, _notification.Difficulty > 0);       
@@ -57,7 +57,7 @@ public class PushNotificationPanelController : MonoBehaviour
 
 			_textLabel.text = notify.Text;
 			_button2.Text = Localization.instance.Get("#PUSH_NOTIFICATION_PANEL_CLOSE");
-			if (notify.Type == PushNotificationInfo.NotificationType.Leaderboard)
+			if (notify.Type == PushNotificationType.Leaderboard)
 			{
 				_button1.Text = Localization.instance.Get("#PUSH_NOTIFICATION_PANEL_LEADEROARDS");
 			}

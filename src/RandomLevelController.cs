@@ -65,12 +65,12 @@ public class RandomLevelController : MonoBehaviour {
 					break;
 				}
 
-				// Only an Open (new) level is queued for the appear animation; any other status is
+				// Only a New level is queued for the appear animation; any other status is
 				// forced to Done, so it shows without animating.
-				if (_levelStat.Status == (int)com.fenbenix.td.logic.LevelStatistics.Status.Open) {
+				if (_levelStat.Status == (int)com.fenbenix.td.model.LevelStatisticStates.New) {
 					_map.AddAnimObject(this);
 				} else {
-					_levelStat.Status = (int)com.fenbenix.td.logic.LevelStatistics.Status.Done;
+					_levelStat.Status = (int)com.fenbenix.td.model.LevelStatisticStates.Done;
 				}
 			}
         }
@@ -113,7 +113,7 @@ public class RandomLevelController : MonoBehaviour {
 	{
 		// A new level must stay hidden while it waits for its animation; Showing makes it visible
 		// again.
-		if (_levelStat != null && _levelStat.Status == (int)com.fenbenix.td.logic.LevelStatistics.Status.Open && button.isVisible) {
+		if (_levelStat != null && _levelStat.Status == (int)com.fenbenix.td.model.LevelStatisticStates.New && button.isVisible) {
 			// если уровень новый, то ставим видимость на фолс(до анимации будет установлен в тру)
 			button.IsVisible = false;
 			return;
@@ -173,16 +173,16 @@ public class RandomLevelController : MonoBehaviour {
 		}
 
 		// Animation starts only once the map allows new points and the source level point is
-		// visible. The inner Open check is always true here, so the Done branch never runs.
-		if (_levelStat != null && _levelStat.Status == (int)com.fenbenix.td.logic.LevelStatistics.Status.Open && _map.canShowNewPoints && _levelPointControl != null && _levelPointControl.button.isVisible) {
+		// visible. The inner New check is always true here, so the Done branch never runs.
+		if (_levelStat != null && _levelStat.Status == (int)com.fenbenix.td.model.LevelStatisticStates.New && _map.canShowNewPoints && _levelPointControl != null && _levelPointControl.button.isVisible) {
 			// если уровень новый, но появилась возможность для анимации, анимируем
-			if (_levelStat.Status == (int)com.fenbenix.td.logic.LevelStatistics.Status.Open) {
+			if (_levelStat.Status == (int)com.fenbenix.td.model.LevelStatisticStates.New) {
 				_map.AddAnimObject(this);
 				// StartShow hides the button and starts the coroutine; Showing sets the status to
-				// Opening at once, so this block does not fire again on later frames.
+				// Opened at once, so this block does not fire again on later frames.
 				StartShow(.5f);
 			} else {
-				_levelStat.Status = (int)com.fenbenix.td.logic.LevelStatistics.Status.Done;
+				_levelStat.Status = (int)com.fenbenix.td.model.LevelStatisticStates.Done;
 			}
 		}
 	}
@@ -192,7 +192,7 @@ public class RandomLevelController : MonoBehaviour {
 		bool visible = (sender as UIControl).isVisible;
 		// While the level is still new, a visible source keeps this button hidden; Update runs the
 		// reveal instead.
-		if (visible && _levelStat != null && _levelStat.Status == (int)com.fenbenix.td.logic.LevelStatistics.Status.Open) {
+		if (visible && _levelStat != null && _levelStat.Status == (int)com.fenbenix.td.model.LevelStatisticStates.New) {
 			// анимацию запускает Update, не меняем видимость здесь
 			button.IsVisible = false;
 		} else {
@@ -256,9 +256,9 @@ public class RandomLevelController : MonoBehaviour {
 			yield return new WaitForSeconds(delta);
 		}
 		if (_levelStat != null) {
-			// Opening makes UpdateView play the open effect; one second later Done switches to the
+			// Opened makes UpdateView play the open effect; one second later Done switches to the
 			// idle effect.
-			_levelStat.Status = (int)com.fenbenix.td.logic.LevelStatistics.Status.Opening;
+			_levelStat.Status = (int)com.fenbenix.td.model.LevelStatisticStates.Opened;
 		}
 		
 		button.IsVisible = true;
@@ -269,7 +269,7 @@ public class RandomLevelController : MonoBehaviour {
 		yield return new WaitForSeconds(1);
 
 		if (_levelStat != null) {
-			_levelStat.Status = (int)com.fenbenix.td.logic.LevelStatistics.Status.Done;
+			_levelStat.Status = (int)com.fenbenix.td.model.LevelStatisticStates.Done;
 		}
 		UpdateView();
 		
@@ -354,9 +354,9 @@ public class RandomLevelController : MonoBehaviour {
 			if (_levelStat != null) {
 	            button.background.spriteName = _levelIcoName;
 	            button.background.MakePixelPerfect();
-				if (_levelStat.Status == (int)com.fenbenix.td.logic.LevelStatistics.Status.Opening) {
+				if (_levelStat.Status == (int)com.fenbenix.td.model.LevelStatisticStates.Opened) {
 		            StartFx("fxItemOpen");
-				} else if (_levelStat.Status == (int)com.fenbenix.td.logic.LevelStatistics.Status.Done) {
+				} else if (_levelStat.Status == (int)com.fenbenix.td.model.LevelStatisticStates.Done) {
 		            StartFx(_normalfxName);
 				} else {
 		            StartFx(null);

@@ -9,7 +9,6 @@ using com.fenbenix.td.core;
 using com.fenbenix.td.utils;
 using com.fenbenix.td.resource;
 using com.fenbenix.td.level;
-using com.fenbenix.td.config.tower;
 using com.fenbenix.td.randomgroups;
 using com.fenbenix.td.achieve;
 using com.fenbenix.td.talents;
@@ -577,7 +576,7 @@ public class ResourceManager : BaseMediator {
             shooter = null;
             entity = null;
             setting = ShopCards.GetByKey(i.key);
-            if (i.category == CardCategories.Towers)
+            if (i.category == CardCategories.Tower)
             {
                 entity = Towers.GetEntityWithName(i.key.ToString());
                 if (entity != null && !string.IsNullOrEmpty(entity.type))

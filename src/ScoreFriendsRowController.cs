@@ -1,7 +1,5 @@
 using com.fenbenix.td.model;
-using com.fenbenix.td.resources;
 using com.fenbenix.td.transaction;
-using com.fenbenix.utils;
 using UnityEngine;
 
 public class ScoreFriendsRowController : MonoBehaviour

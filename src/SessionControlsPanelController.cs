@@ -1,19 +1,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using com.game.VendingMachine;
 using UnityEngine;
-using com.fenbenix.td.core.modules.execution;
 using com.fenbenix.td.core;
-using com.fenbenix.td.core.inventory.balance.misc;
-using com.fenbenix.td.core.inventory.balance.spell;
-using com.fenbenix.td.core.inventory;
-using com.fenbenix.td.core.inventory.balance.common;
-using com.names;
-using com.game;
-using com.game.utils;
-using com.fenbenix.innerspace.userprofile;
-using com.game.utils.localization;
 
 /// <summary>
 /// Battle HUD buttons for pause, double speed, settings and level info, also driven by a gamepad.

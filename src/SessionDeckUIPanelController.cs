@@ -5,7 +5,6 @@ using com.fenbenix.td.affecting.modifiers;
 using com.fenbenix.td.core;
 using com.fenbenix.td.model;
 using UnityEngine;
-using Controller;
 
 public class SessionDeckUIPanelController : Mediator
 {
@@ -27,6 +26,7 @@ public class SessionDeckUIPanelController : Mediator
     public GameObject deckCardPrefab;
     public GameObject infoCardPrefab;
     public CardCategories cardsCategory;
+    public SessionDeckRule sessionDeckRule;
 
     public Vector2 dragCardThreshold = new Vector2(25,35);
     public Vector3 dragCardOffsetFromFinger = new Vector3(0, 40, -50);
@@ -558,7 +558,7 @@ public class SessionDeckUIPanelController : Mediator
                 }
             }
         }
-        else if (playState == GamePlayStates.Selecting)
+        else if (playState == GamePlayStates.None)
         {
             foreach (var cardItemButton in _deckCards)
             {

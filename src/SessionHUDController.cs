@@ -253,7 +253,7 @@ public class SessionHUDController : Mediator {
 						}
 				}
 		}
-		else if (playState == GamePlayStates.Idle || playState == GamePlayStates.BuildingTower || playState == GamePlayStates.ApplyingEnchant || playState == GamePlayStates.ApplyingMagic)
+		else if (playState == GamePlayStates.None || playState == GamePlayStates.BuildingTower || playState == GamePlayStates.ApplyingEnchant || playState == GamePlayStates.ApplyingMagic)
 		{
 				if (null != _towerMenu && null != _towerMenu.alteringTower)
 				{

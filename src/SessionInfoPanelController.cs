@@ -1,7 +1,6 @@
 using UnityEngine;
 using com.fenbenix.td.core;
 using com.fenbenix.td.affecting.modifiers;
-using com.fenbenix.td.view;
 
 /// <summary>
 /// Shows gold and lives. Each counter rolls toward its target value, and the label pops up in size

@@ -11,7 +11,7 @@ using Logger = com.fenbenix.td.utils.Logger;
 /// <summary>
 /// Implementation whose methods all do nothing, so every analytics call through it has no effect.
 /// </summary>
-public class KontagentNativeImplementation : IStatisticImplementation
+public class KontagentNativeImplementation : IKontagentImplementation
 {
   public KontagentNativeImplementation() 
   {
@@ -53,7 +53,7 @@ public class KontagentNativeImplementation : IStatisticImplementation
 public class StatisticManager : BaseMediator
 {
   private static StatisticManager _instance;
-  private IStatisticImplementation _impl;
+  private IKontagentImplementation _impl;
   private Dictionary<string, string> _updatedXML = new Dictionary<string, string>();
 
   public const string GLOBAL_VERSION = "3";

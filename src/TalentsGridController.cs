@@ -83,7 +83,7 @@ public class TalentsGridController : MonoBehaviour
             icon.objectName = iconGo.name;
             _talentIconsList.Add(icon);
             icon.Talent = talent;
-            icon.IsDisabled = talent.Status == Talent.Statuses.INACTIVE;
+            icon.IsDisabled = talent.Status == TalentState.Lock;
             icon.icon.MakePixelPerfect();
         }
         grid.Reposition();

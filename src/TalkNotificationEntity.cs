@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using com.fenbenix.td.core;
 
 /// <summary>
 /// Dialogue box that waits for its linked hints to finish their tweens before enabling dismissal,
@@ -119,7 +120,7 @@ public class TalkNotificationEntity : NotificationEntity
     {
       // Only hints with no game-state or play-state dismiss trigger are closed here; hints with
       // their own triggers stay up.
-      if (dependentHint.setting.dismissOnGameState == DismissTrigger.NONE && dependentHint.setting.dismissOnPlayState == DismissTrigger.NONE && dependentHint.isActive)
+      if (dependentHint.setting.dismissOnGameState == GameStates.None && dependentHint.setting.dismissOnPlayState == GamePlayStates.None && dependentHint.isActive)
         dependentHint.Dismiss();
     }
     ((GameEntity) this).info.transform.parent = this._notificationsContainer;

@@ -168,7 +168,7 @@ public static class TextUtils
         return str.ToUpper();
     }
     
-    public static string SpacesToUnderscores(string str)
+    public static string SpacesToUnderscores(this string str)
     {
         if (str != null)
         {

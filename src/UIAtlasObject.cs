@@ -1,6 +1,5 @@
 using System;
 using com.fenbenix.td.core;
-using UnityEditor;
 using UnityEngine;
 
 /// <summary>

@@ -1,11 +1,7 @@
-using com.fenbenix.test;
 using com.fenbenix.td.core;
-using DigitalOpus.MB.Core;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using XmlConfigsManager;
-using XmlConfigsManager.XmlParsers;
 
 /// <summary>
 /// Plays pooled UI particle effects for the widget's enable, click, hover and action events,

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using com.fenbenix.td.core;
-using com.fenbenix.td.extensions;
 
 /// <summary>
 /// Binds a UI trigger event to the effects it spawns.

@@ -146,7 +146,7 @@ public class UILoadScreen : BaseMediator
 	/// Progress moves from start to end over frameDuration frames; from 0.2 to 0.8 over 30 frames
 	/// gives 0.02 per frame.
 	/// </summary>
-	public void StartLoadScreen(float start, float end, string text, int frameDuration, bool updateHints, bool closeAtEnd)
+	public void StartLoadScreen(float start, float end, string text, int frameDuration, bool updateHints = false, bool closeAtEnd = false)
 	{
 		Show(true);
 

@@ -490,7 +490,7 @@ public class UITweenContainer : IgnoreTimeScale
     /// </summary>
     /// <param name="forward">Направленность анимации</param>
     /// <param name="finishAgrs"></param>
-    public void Play(bool forward, EventArgs finishAgrs = null)
+    public void Play(bool forward = true, EventArgs finishAgrs = null)
     {
         //перед началом анимации, необходимо установить сначальные значения для анимируемых объектов:
         //например, позиции,масштаба или цвета

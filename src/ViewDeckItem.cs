@@ -253,10 +253,10 @@ public class ViewDeckItem : MonoBehaviour
 				price.icon.spriteName = "hourglassVerySmall";
 				price.label.text = cci.Params.CooldownString;
 			}
-			else if (cci.Params.Category == CardCategories.Unit)
+			else if (cci.Params.Category == CardCategories.Tower)
 			{
 				price.icon.spriteName = "primeVerySmall";
-				price.label.text = cci.Params.PrimeCostsString();
+				price.label.text = cci.Params.PrimeCostsString(0);
 			}
             price.icon.MakePixelPerfect();
 

@@ -6,7 +6,6 @@ using com.fenbenix.td.firing;
 using com.fenbenix.td.affecting.abilities;
 using com.fenbenix.td.affecting.modifiers;
 using com.fenbenix.td.core;
-using com.fenbenix.td.firing.weapons.projectiles;
 
 /// <summary>
 /// Zone tower: applies its first ability, or its modifier, to every enemy in range and takes it off

@@ -112,24 +112,24 @@ namespace com.fenbenix.objectmodel
         /// Recursive check child node in node tree
         /// </summary>
         /// <param name="nodeName">Name of node</param>
-        /// <param name="nestingLevel">
+        /// <param name="stack">
         /// How deep do we have to search it?
         /// 0 - only this node. 1 - children. 2 ... 
         /// Infinitive recursive operation if set negative value
         /// </param>
         /// <returns>Result of operation</returns>
-        public bool ContainesNode(string nodeName, int nestingLevel = 0)
+        public bool ContainesNode(string nodeName, int stack = 0)
         {
             if (this.Name == nodeName)
             {
                 return true;
             }
 
-            if (nestingLevel != 0 && ChildCount > 0)
+            if (stack != 0 && ChildCount > 0)
             {
                 foreach (var child in _children)
                 {
-                     if(child.ContainesNode(nodeName, nestingLevel <= 0 ? -1 : nestingLevel - 1))
+                     if(child.ContainesNode(nodeName, stack <= 0 ? -1 : stack - 1))
                      {
                          return true;
                      }

@@ -70,7 +70,7 @@ namespace com.fenbenix.objectmodel
         /// A missing property is stored with the default value, so later reads return it even if
         /// the default changes; no notification is raised for it.
         /// </summary>
-        public virtual object Get(string propertyName, object defaultResult)
+        public virtual object Get(string propertyName, object defaultResult = null)
         {
             object value;
             if (!_properties.TryGetValue(propertyName, out value))

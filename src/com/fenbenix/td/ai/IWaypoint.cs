@@ -2,11 +2,7 @@ using UnityEngine;
 
 using com.fenbenix.td.core;
 using com.fenbenix.td.entities;
-using com.fenbenix.td.field;
 using com.fenbenix.td.utils.render;
-using com.fenbenix.td.lombard;
-using com.fenbenix.td.lombard.Tower;
-using com.fenbenix.td.renderutils.utils;
 
 namespace com.fenbenix.td.ai
 {

@@ -96,9 +96,9 @@ namespace com.fenbenix.td.ai
           for (int i = 0; i < neighbors.Count; i++)
           {
             GridNode<T> neighbor = neighbors[i];
-            // Tile types below Road are impassable, and occupied tiles are also refused here,
+            // Tile types below Path are impassable, and occupied tiles are also refused here,
             // although Neighbors checks only the type.
-            if (findGraphNode(closed, neighbor) || neighbor._fieldTile.tileType < TileTypes.Road || neighbor._fieldTile.occupied)
+            if (findGraphNode(closed, neighbor) || neighbor._fieldTile.tileType < TileTypes.Path || neighbor._fieldTile.occupied)
             {
               // not a valid node to process, skip to next neighbor
               continue;
@@ -157,13 +157,13 @@ namespace com.fenbenix.td.ai
       List<GridNode<T>> neighbors = new List<GridNode<T>>();
       int x = node._x;
       int y = node._y;
-      if (x > 0 && _grid[x - 1][y]._fieldTile.tileType >= TileTypes.Road)
+      if (x > 0 && _grid[x - 1][y]._fieldTile.tileType >= TileTypes.Path)
         neighbors.Add(_grid[x - 1][y]);
-      if (x < _grid.Length - 1 && _grid[x + 1][y]._fieldTile.tileType >= TileTypes.Road)
+      if (x < _grid.Length - 1 && _grid[x + 1][y]._fieldTile.tileType >= TileTypes.Path)
         neighbors.Add(_grid[x + 1][y]);
-      if (y > 0 && _grid[x][y - 1]._fieldTile.tileType >= TileTypes.Road)
+      if (y > 0 && _grid[x][y - 1]._fieldTile.tileType >= TileTypes.Path)
         neighbors.Add(_grid[x][y - 1]);
-      if (y < _grid[x].Length - 1 && _grid[x][y + 1]._fieldTile.tileType >= TileTypes.Road)
+      if (y < _grid[x].Length - 1 && _grid[x][y + 1]._fieldTile.tileType >= TileTypes.Path)
         neighbors.Add(_grid[x][y + 1]);
       return neighbors;
     }

@@ -3,7 +3,6 @@ using System.Linq;
 using com.fenbenix.td.core;
 using UnityEngine;
 using System.Runtime.InteropServices;
-using com.fenbenix.td.time;
 using com.fenbenix.td.utils;
 
 namespace com.fenbenix.td.appstore

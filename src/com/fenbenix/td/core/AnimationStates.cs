@@ -11,6 +11,7 @@ namespace com.fenbenix.td.core
         Fall,
         Death,
         Idle,
+        Attack,
         /// <summary>
         /// MAX counts the states and must stay last.
         /// </summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Xml.Serialization;
-using com.fenbenix.td.enviroment;
 using com.fenbenix.td.prerequisits;
 using com.fenbenix.td.resource;
 using com.fenbenix.td.utils;

@@ -1,6 +1,5 @@
 using System;
 using System.Xml.Serialization;
-using com.fenbenix.td.data.binary;
 
 namespace com.fenbenix.td.core
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using Object = System.Object;
 
-using XmlConfigsManager.XmlParsers;
 using System.Xml.Serialization;
 
 namespace com.fenbenix.td.core
@@ -460,6 +459,7 @@ namespace com.fenbenix.td.core
         private Bounds _bounds;
 
         private Transform _model;
+        public Vector3 mapOffset;
         public Transform transform
         {
             get { return _transform; }

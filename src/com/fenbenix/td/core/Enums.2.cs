@@ -243,6 +243,9 @@ namespace com.fenbenix.td.core
 		Random_Totem_Portal,
 		Random_Start_Portal,
 		MAX,
+		// Editor colour keys of FieldTileMediator, above MAX so no map tile takes them.
+		Tower_earth, Gray, Tower_wood, Tower_fire, Tower_bio, Tower_water, Tower_light, Tower_magma,
+		Tower_sand, GateWay, Tower_ice, Tower_metal_ice, Tower_metal_sand,
 	}
 
 	/// <summary>

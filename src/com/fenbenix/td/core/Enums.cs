@@ -14,7 +14,8 @@ namespace com.fenbenix.td.core
         [XmlEnum("Attack")]    Attack,
         [XmlEnum("Death")]     Death,
         [XmlEnum("Timer")]     Timer,
-        [XmlEnum("Hit")]       Hit
+        [XmlEnum("Hit")]       Hit,
+        [XmlEnum("Passive")]   Passive
 	}
 
     /// <summary>
@@ -59,6 +60,9 @@ namespace com.fenbenix.td.core
         [XmlEnum("Bomb")]               Bomb             = 0x20000000,
         [XmlEnum("MagicSplash")]        MagicSplash      = 0x40000000,
         [XmlEnum("RangeAccelerator")]   RangeAccelerator = 0x80000000,
-        [XmlEnum("Deminishing")]        Deminishing      = 0x100000000
+        [XmlEnum("Deminishing")]        Deminishing      = 0x100000000,
+        [XmlEnum("Magic")]              Magic            = 0x200000000,
+        [XmlEnum("Volley")]             Volley           = 0x400000000,
+        [XmlEnum("Spell")]              Spell            = 0x800000000
     }
 }

@@ -2,10 +2,7 @@ namespace com.fenbenix.td.core
 {
 	using System;
 	using System.Collections;
-	using com.fenbenix.td.localization;
-	using com.fenbenix.td.localization.newtables;
 
-	using com.fenbenix.td.soundManager;
 	using UnityEngine;
 
 	using com.fenbenix.td.core;
@@ -294,7 +291,7 @@ namespace com.fenbenix.td.core
 			}
 		}
 
-		public void Reload(bool localProfile)
+		public void Reload(bool localProfile = false)
 		{
 			StopManagers();
 			StartCoroutine(StartReload(localProfile));

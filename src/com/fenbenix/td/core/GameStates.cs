@@ -28,6 +28,8 @@ namespace com.fenbenix.td.core
         Resume,
         Exit,
         StageOver,
-        NewStage
+        NewStage,
+        Debug,
+        GameModeNegotiation
     }
 }

@@ -12,6 +12,10 @@ namespace com.fenbenix.td.core
         Opened,
         Bought1,
         Bought2,
-        Bought3
+        Bought3,
+        /// <summary>
+        /// Every pick is made; State++ reaches it after Bought3.
+        /// </summary>
+        OpenedCheckAlert
     }
 }

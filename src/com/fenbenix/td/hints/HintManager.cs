@@ -1,7 +1,5 @@
 using UnityEngine;
-using com.fenbenix.td.triggers;
 using System;
-using com.fenbenix.td.common;
 
 
 namespace com.fenbenix.td.hints

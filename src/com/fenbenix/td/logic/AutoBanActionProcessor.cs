@@ -2,6 +2,7 @@ using System;
 using com.fenbenix.td.core;
 using com.fenbenix.td.model;
 using com.fenbenix.td.transaction;
+using com.fenbenix.td.utils.multithreading;
 
 namespace com.fenbenix.td.logic
 {
@@ -13,6 +14,11 @@ namespace com.fenbenix.td.logic
         public object Process(ServerAction action)
         {
             return new ReturnActionResult() {Type = ServerActionTypes.AutoBan};
+        }
+
+        public ITask StartProcess(ServerAction action)
+        {
+            throw new NotSupportedException();
         }
     }
 }

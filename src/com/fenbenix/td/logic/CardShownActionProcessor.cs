@@ -2,6 +2,7 @@ using System;
 using com.fenbenix.td.core;
 using com.fenbenix.td.model;
 using com.fenbenix.td.transaction;
+using com.fenbenix.td.utils.multithreading;
 
 namespace com.fenbenix.td.logic
 {
@@ -15,6 +16,11 @@ namespace com.fenbenix.td.logic
         {
             ProfileStorage.Instance.SaveCurrentProfile(ProfileParts.CurrentCollection);
             return new ReturnActionResult { Type = ServerActionTypes.CardShown, Return = string.Empty };
+        }
+
+        public ITask StartProcess(ServerAction action)
+        {
+            throw new NotSupportedException();
         }
     }
 }

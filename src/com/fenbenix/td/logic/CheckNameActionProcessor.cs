@@ -1,5 +1,6 @@
 using System;
 using com.fenbenix.td.transaction;
+using com.fenbenix.td.utils.multithreading;
 
 namespace com.fenbenix.td.logic
 {
@@ -11,6 +12,11 @@ namespace com.fenbenix.td.logic
         public object Process(ServerAction action)
         {
             return new ReturnActionResult { Type = ServerActionTypes.CheckName, Return = string.Empty };
+        }
+
+        public ITask StartProcess(ServerAction action)
+        {
+            throw new NotSupportedException();
         }
     }
 }

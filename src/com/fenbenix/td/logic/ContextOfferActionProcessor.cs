@@ -51,7 +51,7 @@ namespace com.fenbenix.td.logic
                         Card[] cards = ProfileHelper.GenerateCards((int)card.Params.Param);
                         foreach (var c in cards)
                         {
-                            c.Status = FlagsHelper.SetBit(c.Status, (int)CardStateFlags.FirstSeen);
+                            c.Status = FlagsHelper.SetBit(c.Status, CardStatusFlags.FirstSeen);
                             ProfileHelper.CollectCard(c, ProfileManager.Instance.Profile, card.Key.ToString(), false, ref flag);
                         }
 
@@ -128,6 +128,11 @@ namespace com.fenbenix.td.logic
             }
 
             return result;
+        }
+
+        public ITask StartProcess(ServerAction action)
+        {
+            throw new NotSupportedException();
         }
     }
 }

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using com.fenbenix.td.appstore;
 using com.fenbenix.td.core;
-using com.fenbenix.td.facebook.utils;
 using com.fenbenix.td.level;
 using com.fenbenix.td.model;
 using com.fenbenix.td.resource;
@@ -38,7 +37,7 @@ namespace com.fenbenix.td.logic
       }
     }
 
-    public static bool IsContextOffer(Cards booster)
+    public static bool IsContextOffer(this Cards booster)
     {
       return contextOfferList.Contains(booster);
     }
@@ -183,7 +182,7 @@ namespace com.fenbenix.td.logic
     {
       if (tr.StartLevelIndex <= storyLevel.LevelSL.index && storyLevel.LevelSL.index <= tr.EndLevelIndex)
       {
-        if (tr.type == ContextTriggerTypes.LevelOpen && storyMode && storyLevel.GamesCount == 1)
+        if (tr.type == ContextTriggerTypes.FirstPlay && storyMode && storyLevel.GamesCount == 1)
         {
           profile.CurrentOffer = GetOffer(profile, tr);
           done = true;

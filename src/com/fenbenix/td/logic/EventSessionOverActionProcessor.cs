@@ -235,7 +235,7 @@ namespace com.fenbenix.td.logic
             ProfileManager.Instance.SyncProfile();
 
           if (SyncManager.Instance != null && SyncManager.Instance.CanSendStatistics)
-            ProfileManager.Instance.SendStatistics(_sessionAction.Mode.IsRandom() ? StatEventTypes.eventRandomLevelComplete : StatEventTypes.eventLevelComplete, _sessionAction);
+            ProfileManager.Instance.SendStatistics(_sessionAction.Mode.IsRandom() ? StatEventTypes.GrindSession : StatEventTypes.Session, _sessionAction);
 
           if (_result.Return != null)
           {

@@ -1,7 +1,9 @@
 using System;
+using com.fenbenix.td.core;
 using com.fenbenix.td.model;
 using com.fenbenix.td.transaction;
 using UnityEngine;
+using com.fenbenix.td.utils.multithreading;
 
 namespace com.fenbenix.td.logic
 {
@@ -54,16 +56,16 @@ namespace com.fenbenix.td.logic
                     }
                     // The price comes from the result card's params, which are the source card's.
                     int price = resultCard.Params.GetEvolPrice();
-                    resultCard.Status = resultCard.Status.SetBit((int) CardProperties.ForgeReady);
-                    resultCard.Status = resultCard.Status.SetBit((int) CardProperties.New);
+                    resultCard.Status = resultCard.Status.SetBit(CardStatusFlags.ForgeReady);
+                    resultCard.Status = resultCard.Status.SetBit(CardStatusFlags.New);
                     if(ProfileHelper.TryRemoveCardFromDeck(sourceCard, ProfileManager.Instance.Profile))
                     {
-                        operationParts |= sourceCard.Params.Category != CardCategories.Unit ? ProfileParts.MagicCardSet : ProfileParts.UnitCardSet;
+                        operationParts |= sourceCard.Params.Category != CardCategories.Tower ? ProfileParts.MagicDeck : ProfileParts.TowerDeck;
                     }
 
                     if(ProfileHelper.TryRemoveCardFromDeck(targetCard, ProfileManager.Instance.Profile))
                     {
-                        operationParts |= targetCard.Params.Category != CardCategories.Unit ? ProfileParts.MagicCardSet : ProfileParts.UnitCardSet;
+                        operationParts |= targetCard.Params.Category != CardCategories.Tower ? ProfileParts.MagicDeck : ProfileParts.TowerDeck;
                     }
                     
                     // Both originals must leave the collection before the result is added; the
@@ -134,6 +136,11 @@ namespace com.fenbenix.td.logic
             }
 
             return result;
+        }
+
+        public ITask StartProcess(ServerAction action)
+        {
+            throw new NotSupportedException();
         }
     }
 }

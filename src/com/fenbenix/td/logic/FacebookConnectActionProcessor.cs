@@ -2,6 +2,7 @@ using System;
 using com.fenbenix.td.model;
 using com.fenbenix.td.transaction;
 using UnityEngine;
+using com.fenbenix.td.utils.multithreading;
 
 namespace com.fenbenix.td.logic
 {
@@ -45,6 +46,11 @@ namespace com.fenbenix.td.logic
             {
                 SyncManager.Instance.Relogin();
             }
+        }
+
+        public ITask StartProcess(ServerAction action)
+        {
+            throw new NotSupportedException();
         }
     }
 }

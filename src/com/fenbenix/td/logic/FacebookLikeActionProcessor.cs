@@ -1,7 +1,9 @@
 using System;
+using com.fenbenix.td.core;
 using com.fenbenix.td.model;
 using com.fenbenix.td.transaction;
 using UnityEngine;
+using com.fenbenix.td.utils.multithreading;
 
 namespace com.fenbenix.td.logic
 {
@@ -60,6 +62,11 @@ namespace com.fenbenix.td.logic
             }
 
             return result;
+        }
+
+        public ITask StartProcess(ServerAction action)
+        {
+            throw new NotSupportedException();
         }
     }
 }

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using com.fenbenix.td.utils;
+using com.fenbenix.td.utils.multithreading;
 
 namespace com.fenbenix.td.logic
 {
@@ -56,6 +57,11 @@ namespace com.fenbenix.td.logic
 			}
 
 			return result;
+		}
+
+		public ITask StartProcess(ServerAction action)
+		{
+			throw new NotSupportedException();
 		}
 	}
 }

@@ -1,9 +1,9 @@
 using com.fenbenix.td.core;
-using com.fenbenix.td.game;
 using com.fenbenix.td.model;
 using com.fenbenix.td.transaction;
 using System;
 using UnityEngine;
+using com.fenbenix.td.utils.multithreading;
 
 namespace com.fenbenix.td.logic
 {
@@ -32,6 +32,11 @@ namespace com.fenbenix.td.logic
 			}
 
 			return result;
+		}
+
+		public ITask StartProcess(ServerAction action)
+		{
+			throw new NotSupportedException();
 		}
 	}
 }

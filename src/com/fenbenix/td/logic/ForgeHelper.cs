@@ -80,7 +80,7 @@ namespace com.fenbenix.td.logic
                 differenceString += TextUtils.FirstLetterToUpper(Localization.instance.Get("#RANGE")) + ": " + "[b33c15]+" + rangeDifference.ToString("0.##") + "[000000] ";
             }
 
-            if (originalCard.Params.Category == CardCategories.Unit || originalCard.Params.Category == CardCategories.Magic)
+            if (originalCard.Params.Category == CardCategories.Tower || originalCard.Params.Category == CardCategories.Magic)
             {
                 var originalEffects = originalCard.Params.GetForgeAbilities();
                 var resultEffects = resultCard.Params.GetForgeAbilities();

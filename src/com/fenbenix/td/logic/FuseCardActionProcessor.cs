@@ -1,8 +1,10 @@
 using System;
+using com.fenbenix.td.core;
 using System.Collections.Generic;
 using com.fenbenix.td.model;
 using com.fenbenix.td.transaction;
 using System.Linq;
+using com.fenbenix.td.utils.multithreading;
 
 namespace com.fenbenix.td.logic
 {
@@ -46,8 +48,8 @@ namespace com.fenbenix.td.logic
                     resultCard.FuseLevel = fuseResult;
                     resultCard.Id = Guid.NewGuid().ToString();
                     resultCard.Source = "Fuse";
-                    resultCard.Status = resultCard.Status.SetBit((int) CardProperties.ForgeReady);
-                    resultCard.Status = resultCard.Status.SetBit((int) CardProperties.New);
+                    resultCard.Status = resultCard.Status.SetBit(CardStatusFlags.ForgeReady);
+                    resultCard.Status = resultCard.Status.SetBit(CardStatusFlags.New);
 
                     // The price depends on how many cards were consumed, not on how many ids were
                     // sent.
@@ -62,7 +64,7 @@ namespace com.fenbenix.td.logic
                         // its slot if one is still in the collection.
                         if(ProfileHelper.TryRemoveCardFromDeck(sourceCard, ProfileManager.Instance.Profile))
                         {
-                            operationParts |= sourceCard.Params.Category != CardCategories.Unit ? ProfileParts.MagicCardSet : ProfileParts.UnitCardSet;
+                            operationParts |= sourceCard.Params.Category != CardCategories.Tower ? ProfileParts.MagicDeck : ProfileParts.TowerDeck;
                             // Source cards still waiting for removal can be picked as that copy,
                             // and a later pass may then take them out of the deck again.
                             var otherInstanceCard = ProfileManager.Instance.Profile.CurrentCollection.Values.FirstOrDefault(c => c.Key == sourceCard.Key && c.Id != sourceCard.Id);
@@ -79,7 +81,7 @@ namespace com.fenbenix.td.logic
 
                     if(ProfileHelper.TryRemoveCardFromDeck(targetCard, ProfileManager.Instance.Profile))
                     {
-                        operationParts |= targetCard.Params.Category != CardCategories.Unit ? ProfileParts.MagicCardSet : ProfileParts.UnitCardSet;
+                        operationParts |= targetCard.Params.Category != CardCategories.Tower ? ProfileParts.MagicDeck : ProfileParts.TowerDeck;
                     }
 
                     // The target is removed last and replaced by the result clone. The clone keeps
@@ -140,6 +142,11 @@ namespace com.fenbenix.td.logic
             }
 
             return result;
+        }
+
+        public ITask StartProcess(ServerAction action)
+        {
+            throw new NotSupportedException();
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using com.fenbenix.td.model;
 using com.fenbenix.td.transaction;
 using UnityEngine;
+using com.fenbenix.td.utils.multithreading;
 
 namespace com.fenbenix.td.logic
 {
@@ -34,6 +35,11 @@ namespace com.fenbenix.td.logic
             };
 
             return result;
+        }
+
+        public ITask StartProcess(ServerAction action)
+        {
+            throw new NotSupportedException();
         }
     }
 }

@@ -2,6 +2,7 @@ using System.Linq;
 using com.fenbenix.td.resource;
 using com.fenbenix.td.transaction;
 using UnityEngine;
+using com.fenbenix.td.utils.multithreading;
 
 namespace com.fenbenix.td.logic
 {
@@ -47,6 +48,11 @@ namespace com.fenbenix.td.logic
 
             // Without a ParamAction or a file, data is left unset and no error is reported.
             return localizationSL;
+        }
+
+        public ITask StartProcess(ServerAction action)
+        {
+            throw new System.NotSupportedException();
         }
     }
 }

@@ -81,7 +81,7 @@ namespace com.fenbenix.td.logic {
             }
         }
 
-        public static void GenerateGrind(string levelKey, GameModes mode, Profile profile, bool generateLevelSL) {
+        public static void GenerateGrind(string levelKey, GameModes mode, Profile profile, bool generateLevelSL = false) {
             if (!mode.IsRandom()) {
                 return;
             }

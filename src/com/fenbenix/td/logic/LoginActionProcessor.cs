@@ -2,7 +2,6 @@ using System;
 using com.fenbenix.td.transaction;
 using com.fenbenix.td.utils;
 using com.fenbenix.td.utils.multithreading;
-using LevelEditor;
 namespace com.fenbenix.td.logic
 {
     /// <summary>

@@ -4,7 +4,6 @@ using com.fenbenix.td.model;
 using com.fenbenix.td.transaction;
 using com.fenbenix.td.utils;
 using com.fenbenix.td.utils.multithreading;
-using LevelEditor;
 namespace com.fenbenix.td.logic
 {
     /// <summary>

@@ -49,7 +49,7 @@ namespace com.fenbenix.td.logic
                     foreach (Card crd in cards)
                     {
                         // Each granted card is marked in-deck before it is collected.
-                        crd.Status = FlagsHelper.SetBit(crd.Status, (int)CardStates.InDeck);
+                        crd.Status = FlagsHelper.SetBit(crd.Status, CardStatusFlags.InDeck);
                         ProfileHelper.CollectCard(crd, ProfileManager.Instance.Profile, card.Key.ToString(), false, ref parts);
                     }
                     ProfileStorage.Instance.SaveCurrentProfile(parts);

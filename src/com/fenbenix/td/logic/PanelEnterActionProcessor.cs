@@ -132,10 +132,10 @@ namespace com.fenbenix.td.logic
             ProfileManager.Instance.Profile.SetFlag(FlagProperties.NewTalents, false);
             foreach (Talent talent in ProfileManager.Instance.Profile.Talents.Values)
             {
-                // Only talents still in Added go back to Initial; other states are kept.
-                if (talent.Status == (int)TalentStates.Added)
+                // Only talents still in Unlock move to Opened; other states are kept.
+                if (talent.Status == TalentState.Unlock)
                 {
-                    talent.Status = (int)TalentStates.Initial;
+                    talent.Status = TalentState.Opened;
                 }
             }
             ProfileStorage.Instance.SaveCurrentProfile(ProfileParts.Main | ProfileParts.Talents);

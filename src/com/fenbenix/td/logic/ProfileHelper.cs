@@ -39,7 +39,7 @@ namespace com.fenbenix.td.logic
 
 		public static bool TrySetFuseLevel(Card card, float fuseLevel)
 		{
-			if (card.Params.Rarity != CardRarity.Base && (card.Params.Category == CardCategories.Tower || card.Params.Category == CardCategories.Magic))
+			if (card.Params.Rarity != CardRarity.None && (card.Params.Category == CardCategories.Tower || card.Params.Category == CardCategories.Magic))
 			{
 				if (fuseLevel < 1f)
 				{
@@ -60,7 +60,7 @@ namespace com.fenbenix.td.logic
 
 		public static bool TrySetEvolLevel(Card card, int evolLevel)
 		{
-			if (card.Params.Rarity != CardRarity.Base && card.Params.Category == CardCategories.Tower)
+			if (card.Params.Rarity != CardRarity.None && card.Params.Category == CardCategories.Tower)
 			{
 				if (evolLevel < 0)
 				{
@@ -137,7 +137,7 @@ namespace com.fenbenix.td.logic
 		/// </summary>
 		static float CalcChance(CardResource res, float defaultChance)
 		{
-			if (res.CardSL.category == CardCategories.Tower && res.CardSL.rarity != CardRarity.Base)
+			if (res.CardSL.category == CardCategories.Tower && res.CardSL.rarity != CardRarity.None)
 			{
 				Card[] cards = ProfileManager.Instance.Profile.CurrentCollection.Values.Where(c => c.Key == res.CardSL.key).ToArray();
 				if (cards.Length == 0 || cards.Length >= 2)
@@ -617,8 +617,8 @@ namespace com.fenbenix.td.logic
 					}
 
 					profile.CurrentCollection.Add(cl.Id, cl);
-					// Only cards not yet marked Watched raise the new-collection flag.
-					if (!(cl.Status.CheckBit((int)CardPropertyMasks.Watched)))
+					// Only cards not yet marked seen (UnseenCard) raise the new-collection flag.
+					if (!(cl.Status.CheckBit(CardStatusFlags.UnseenCard)))
 					{
 						profile.SetFlag(FlagProperties.NewCollection, true);
 						parts |= ProfileParts.Main;
@@ -633,7 +633,7 @@ namespace com.fenbenix.td.logic
 					parts |= ProfileParts.CurrentCollection;
 
 					//Проверка на вхождение в список уникальных карт! По тз
-					if (cl.Params.Rarity != CardRarity.Base && (cl.Params.Category == CardCategories.Tower || cl.Params.Category == CardCategories.Magic))
+					if (cl.Params.Rarity != CardRarity.None && (cl.Params.Category == CardCategories.Tower || cl.Params.Category == CardCategories.Magic))
 					{
 						AchieveHelper.CheckGetCardAchieves(cl.Params.Rarity, ref parts);
 					}
@@ -669,7 +669,7 @@ namespace com.fenbenix.td.logic
 					}
 					// Any running buff of the same key and login type is removed first, so a new
 					// one restarts the timer from now for Param hours and never stacks.
-					ProfileManager.Instance.Profile.Buffs.Remove(card.Key + ProfileManager.LoginType);
+					ProfileManager.Instance.Profile.Buffs.Remove(card.Key.ToString() + ProfileManager.LoginType);
 					Buff buff = new Buff { Name = card.Key.ToString() + ProfileManager.LoginType, EndTime = DateTime.UtcNow.AddHours(card.Params.Param).ToUnixTimeMiliseonds() };
 					ProfileManager.Instance.Profile.Buffs.Add(buff.Name, buff);
 					parts |= ProfileParts.Buffs;

@@ -4,6 +4,7 @@ using com.fenbenix.objectmodel;
 using com.fenbenix.td.core;
 using com.fenbenix.td.model;
 using com.fenbenix.td.transaction;
+using com.fenbenix.td.utils;
 using com.fenbenix.td.utils.xml;
 using UnityEngine;
 

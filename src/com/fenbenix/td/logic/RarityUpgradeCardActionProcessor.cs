@@ -4,7 +4,6 @@ using com.fenbenix.td.core;
 using com.fenbenix.td.model;
 using com.fenbenix.td.transaction;
 using UnityEngine;
-using com.fenbenix.td.connection;
 using com.fenbenix.td.utils;
 using com.fenbenix.td.utils.multithreading;
 
@@ -44,8 +43,8 @@ namespace com.fenbenix.td.logic {
                     newCard.FuseLevel = target.FuseLevel;
                     newCard.Source = "RarityUpgrade";
 
-                    newCard.Status = FlagsHelper.SetBit(newCard.Status, (int)CardStatusBits.New);
-                    newCard.Status = FlagsHelper.SetBit(newCard.Status, (int)CardStatusBits.NotVisited);
+                    newCard.Status = FlagsHelper.SetBit(newCard.Status, CardStatusFlags.New);
+                    newCard.Status = FlagsHelper.SetBit(newCard.Status, CardStatusFlags.NotVisited);
 
                     // The price is read from the new card's params, not the target's.
                     int price = newCard.Params.GetRarityUpgradePrice();
@@ -57,9 +56,9 @@ namespace com.fenbenix.td.logic {
                         ProfileManager.Instance.Profile.CurrentCollection.Remove(sources[i].Id);
                     }
                     // Only when the target was in a deck is the matching deck part added to the
-                    // save mask; limited cards live in the event deck.
+                    // save mask: towers in the tower deck, the rest in the magic deck.
                     if (ProfileHelper.TryRemoveCardFromDeck(target, ProfileManager.Instance.Profile)) {
-                        parts |= target.Params.Category == Categories.Limited ? ProfileParts.EventDeck : ProfileParts.MainDeck;
+                        parts |= target.Params.Category == CardCategories.Tower ? ProfileParts.TowerDeck : ProfileParts.MagicDeck;
                     }
                     ProfileManager.Instance.Profile.CurrentCollection.Remove(target.Id);
                     // The upgraded card goes to the buffer collection, not the current one, which

@@ -4,10 +4,8 @@ using System.Collections.Generic;
 using com.fenbenix.objectmodel;
 using com.fenbenix.td.core;
 using com.fenbenix.td.model;
-using com.fenbenix.td.configurationInfo;
 using com.fenbenix.td.transaction;
 using UnityEngine;
-using com.fenbenix.td.connection;
 using com.fenbenix.td.utils.multithreading;
 
 namespace com.fenbenix.td.logic {
@@ -51,7 +49,7 @@ namespace com.fenbenix.td.logic {
                             // a different id from the current collection is put into the deck in
                             // its place. The first match is used.
                             if (ProfileHelper.TryRemoveCardFromDeck(card, ProfileManager.Instance.Profile)) {
-                                parts |= card.Params.Category == Categories.Limited ? ProfileParts.EventDeck : ProfileParts.MainDeck;
+                                parts |= card.Params.Category == CardCategories.Tower ? ProfileParts.TowerDeck : ProfileParts.MagicDeck;
                                 //try add another copy of the card to deck, if existing
                                 Card cardOut = ProfileManager.Instance.Profile.CurrentCollection.Values.FirstOrDefault(c => c.Key == card.Key && c.Id != card.Id);
                                 if (cardOut != null)

@@ -3,7 +3,6 @@ using com.fenbenix.td.core;
 using com.fenbenix.td.model;
 using com.fenbenix.td.transaction;
 using UnityEngine;
-using com.fenbenix.td.connection;
 using com.fenbenix.td.utils.multithreading;
 
 namespace com.fenbenix.td.logic {

@@ -4,7 +4,6 @@ using com.fenbenix.td.model;
 using com.fenbenix.td.transaction;
 using UnityEngine;
 using System.Collections.Generic;
-using com.fenbenix.td.connection;
 using com.fenbenix.td.utils;
 using com.fenbenix.td.utils.multithreading;
 namespace com.fenbenix.td.logic {

@@ -6,7 +6,6 @@ using com.fenbenix.td.transaction;
 using com.fenbenix.td.utils;
 using com.fenbenix.td.utils.multithreading;
 using UnityEngine;
-using ThinksquirrelSoftware.PlayhavenUnity.iOS;
 
 namespace com.fenbenix.td.logic
 {
@@ -17,7 +16,7 @@ namespace com.fenbenix.td.logic
 	/// </summary>
 	public class SessionOverActionProcessor : IActionProcessor, ITask
 	{
-		ITaskStatus _taskStatus = new TaskStatus(){ Status = TaskStates.ToDo };
+		TaskStatus _taskStatus = new TaskStatus(){ Status = TaskStates.ToDo };
 
 		SessionAction _sessionAction;
 		SessionActionResult _result;
@@ -191,7 +190,7 @@ namespace com.fenbenix.td.logic
 									_parts |= ProfileParts.Grinds;
 								}
 							} 
-							else if (_ls.Mode == GameModes.Easy)
+							else if (_ls.Mode == GameModes.Normal)
 							{
 								nextLevel = ProfileManager.Instance.Profile.StoryLevels["Level01" + GameModes.Hard];
 								nextLevel.Status = 1;

@@ -117,7 +117,7 @@ namespace com.fenbenix.td.logic
 
                             if ( _ls.LevelSL.reward.rewardDrop != null && _ls.LevelSL.reward.rewardDrop.rg > 0 )
                             {
-                                List<Card> l = ProfileHelper.GenerateCards( _ls.LevelSL.reward.rewardDrop.rg );
+                                Card[] l = ProfileHelper.GenerateCards( _ls.LevelSL.reward.rewardDrop.rg );
                                 foreach ( var item in l )
                                 {
                                     Card card = ProfileHelper.CreateCard( item.Key );
@@ -176,7 +176,7 @@ namespace com.fenbenix.td.logic
 
                 if ( SyncManager.Instance != null && SyncManager.Instance.CanSendStatistics )
                 {
-                    ProfileManager.Instance.SendStatistics( _sessionAction.Mode.IsRandom() ? StatEventTypes.RandomSessionCompleted : StatEventTypes.SessionCompleted, _sessionAction );
+                    ProfileManager.Instance.SendStatistics( _sessionAction.Mode.IsRandom() ? StatEventTypes.GrindSession : StatEventTypes.Session, _sessionAction );
                     while ( AchieveHelper.AchieveStatistics.Count > 0 )
                     {
                         AchieveGainedParam param = AchieveHelper.AchieveStatistics.Dequeue();

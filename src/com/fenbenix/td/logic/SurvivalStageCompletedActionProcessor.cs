@@ -1,5 +1,6 @@
 using System;
 using com.fenbenix.td.core;
+using com.fenbenix.td.model;
 using com.fenbenix.td.transaction;
 using com.fenbenix.td.utils;
 using com.fenbenix.td.utils.multithreading;

@@ -8,7 +8,6 @@ using com.fenbenix.td.ai;
 using com.fenbenix.td.core;
 using com.fenbenix.td.entities.enemies;
 using com.fenbenix.td.affecting.modifiers;
-using com.fenbenix.td.utils.collections;
 using com.fenbenix.td.utils.render;
 
 
@@ -125,7 +124,7 @@ namespace com.fenbenix.td.map
         }
 
         /// <summary>
-        /// Searches at once and sets the status to Ready or NotFound. It always appends, even when
+        /// Searches at once and sets the status to Valid or Invalid. It always appends, even when
         /// the pair is already cached.
         /// </summary>
         public Path<T> AddPath(Node<T> fromNode, Node<T> toNode)
@@ -134,7 +133,7 @@ namespace com.fenbenix.td.map
             pathToAdd.fromNode = fromNode;
             pathToAdd.toNode = toNode;
             pathToAdd.foundedPath = FindGraphPath(pathToAdd);
-			pathToAdd.status = (null != pathToAdd.foundedPath) ? PathStatuses.Ready : PathStatuses.NotFound;
+			pathToAdd.status = (null != pathToAdd.foundedPath) ? PathStatuses.Valid : PathStatuses.Invalid;
 
             _paths.AddLast(pathToAdd);
 
@@ -157,7 +156,7 @@ namespace com.fenbenix.td.map
         }
 
         /// <summary>
-        /// A cached path is checked again first. If it is still Ready it is returned; otherwise it
+        /// A cached path is checked again first. If it is still Valid it is returned; otherwise it
         /// is searched again in place. A pair that is not cached goes to AddPath.
         /// </summary>
         public Path<T> GetPath(Path<T> pathToGet)
@@ -177,11 +176,11 @@ namespace com.fenbenix.td.map
                 {
 					ValidatePath(ref founded);
                     
-					if ((null != founded.foundedPath) && (founded.status == PathStatuses.Ready) )
+					if ((null != founded.foundedPath) && (founded.status == PathStatuses.Valid) )
                         return founded;
 
                     founded.foundedPath = FindGraphPath(founded);
-					founded.status = (null != founded.foundedPath) ? PathStatuses.Ready : PathStatuses.NotFound;
+					founded.status = (null != founded.foundedPath) ? PathStatuses.Valid : PathStatuses.Invalid;
 					
                     return founded;
                 }
@@ -191,7 +190,7 @@ namespace com.fenbenix.td.map
         }
 
         /// <summary>
-        /// Never searches. It returns Calculating or Ready paths as they are, and marks any other
+        /// Never searches. It returns Calculating or Valid paths as they are, and marks any other
         /// path NeedToCalculate so a caller can compute it.
         /// </summary>
         public Path<T> GetPathWithoutFinding(Path<T> pathToGet)
@@ -210,7 +209,7 @@ namespace com.fenbenix.td.map
                 if (founded != null)
                 {
 					ValidatePath(ref founded);
-                    if ( (founded.status == PathStatuses.Calculating) || ((null != founded.foundedPath) && (founded.status == PathStatuses.Ready)) )
+                    if ( (founded.status == PathStatuses.Calculating) || ((null != founded.foundedPath) && (founded.status == PathStatuses.Valid)) )
                         return founded;
 
                     founded.status = PathStatuses.NeedToCalculate;
@@ -224,9 +223,9 @@ namespace com.fenbenix.td.map
 		// Check if path is still valid: i.e. not blocked by any tower ( occupied )
 		public void ValidatePath( ref Path<T> path )
 		{
-			// Only Ready paths are checked. Any occupied node makes the path Invalid, and any
+			// Only Valid paths are checked. Any occupied node makes the path Invalid, and any
 			// other status is left unchanged.
-			if ( null != path.foundedPath && path.status == PathStatuses.Ready )
+			if ( null != path.foundedPath && path.status == PathStatuses.Valid )
 			{
 				foreach ( Node<T> n in path.foundedPath )
 				{

@@ -177,7 +177,7 @@ namespace com.fenbenix.td.model
         public static Card Create(Cards key)
         {
             CardResource resource = ResourceManager.Instance.CardResources[key];
-            if (resource.CardSL.category == CardCategory.Hero && resource.CardSL.rarity != Rarity.Common)
+            if (resource.CardSL.category == CardCategories.Tower && resource.CardSL.rarity != CardRarity.None)
                 return new Card() { Key = key, EvolLevel = 1 };
 
             return new Card() { Key = key };

@@ -1,8 +1,6 @@
 using UnityEngine;
-using GameLogic.FightField;
 using com.fenbenix.td.affecting.modifiers;
 using com.fenbenix.td.core;
-using com.fenbenix.td.review;
 using System;
 using com.fenbenix.td.affecting.abilities;
 using System.Collections.Generic;
@@ -527,7 +525,7 @@ namespace com.fenbenix.td.model
 			return _descriptions [upLevel];
 		}
 
-		public float Damage (int upLevel) {
+		public float Damage (int upLevel = 0) {
 			if (_damages == null) {
 				_damages = new SecureFloat[3]{ SecureFloat.MinusOne, SecureFloat.MinusOne, SecureFloat.MinusOne};
 			}
@@ -547,7 +545,7 @@ namespace com.fenbenix.td.model
 			return Mathf.RoundToInt(Damage(upLevel) * 10f).ToString();
 		}
 
-		public float FireRange(int upLevel)  {
+		public float FireRange(int upLevel = 0)  {
 			if (_fireRanges == null) {
 				_fireRanges = new SecureFloat[3]{ SecureFloat.MinusOne, SecureFloat.MinusOne, SecureFloat.MinusOne};
 			}
@@ -563,7 +561,7 @@ namespace com.fenbenix.td.model
 			return Mathf.RoundToInt ( FireRange (upLevel) ).ToString ();
 		}
 
-		public float FireRate (int upLevel) {
+		public float FireRate (int upLevel = 0) {
 			if (_fireRates == null) {
 				_fireRates = new SecureFloat[3]{ SecureFloat.MinusOne, SecureFloat.MinusOne, SecureFloat.MinusOne};
 			}
@@ -778,7 +776,7 @@ namespace com.fenbenix.td.model
         /// Same value pipeline as GetAbilityValues, but grouped by the forge localization key of
         /// each ability type; abilities without a key are left out.
         /// </summary>
-        public Dictionary<string, List<float>> GetForgeAbilities(int upLevel)
+        public Dictionary<string, List<float>> GetForgeAbilities(int upLevel = 0)
         {
             if (Category != CardCategories.Tower)
             {

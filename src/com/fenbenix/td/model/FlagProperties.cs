@@ -22,5 +22,9 @@ namespace com.fenbenix.td.model
 		TegraOffer,
 		FacebookLoginByInvite,
 		NeedPurcheseRestore,
+		LastGameDay,
+		AvatarChoosed,
+		GlobalChatExpand,
+		NotifyMsg,
 	}
 }

@@ -15,7 +15,7 @@ namespace com.fenbenix.td.model
 		/// int.
 		/// </summary>
 		private string _levelKey = string.Empty;
-        private GameModes _mode = GameModes.Story;
+        private GameModes _mode = GameModes.Normal;
         private SecureInt32 _score = SecureInt32.Zero;
         private SecureInt32 _wins = SecureInt32.Zero;
         private SecureInt32 _loses = SecureInt32.Zero;

@@ -761,7 +761,7 @@ namespace com.fenbenix.td.model
                 newCard.Id = card.key.ToString();
                 newCard.EvolLevel = card.evolLevel;
                 newCard.FuseLevel = card.power;
-                newCard.Status = FlagsHelper.SetBit(newCard.Status, (int)CardFlagProperties.InShop);
+                newCard.Status = FlagsHelper.SetBit(newCard.Status, CardStatusFlags.InShop);
                 // Add throws if the config lists one key twice, because the Id is the key name.
                 GeneralShop.Add(newCard.Id, newCard);
             }
@@ -777,7 +777,7 @@ namespace com.fenbenix.td.model
                     var newCard = Card.Create(card.key);
 
                     newCard.Id = card.key.ToString();
-                    newCard.Status = FlagsHelper.SetBit(newCard.Status, (int)CardFlagProperties.InShop);
+                    newCard.Status = FlagsHelper.SetBit(newCard.Status, CardStatusFlags.InShop);
                     PremiumShop.Add(newCard.Id, newCard);
                 }
             }
@@ -793,7 +793,7 @@ namespace com.fenbenix.td.model
                     var newCard = Card.Create(card.key);
 
                     newCard.Id = card.key.ToString();
-                    newCard.Status = FlagsHelper.SetBit(newCard.Status, (int)CardFlagProperties.InShop);
+                    newCard.Status = FlagsHelper.SetBit(newCard.Status, CardStatusFlags.InShop);
                     RedDiamondShop.Add(newCard.Id, newCard);
                 }
             }
@@ -810,7 +810,7 @@ namespace com.fenbenix.td.model
                     var newCard = Card.Create(card.key);
 
                     newCard.Id = card.key.ToString();
-                    newCard.Status = FlagsHelper.SetBit(newCard.Status, (int)CardFlagProperties.InShop);
+                    newCard.Status = FlagsHelper.SetBit(newCard.Status, CardStatusFlags.InShop);
                     SpecialShop.Add(newCard.Id, newCard);
                 }
             }
@@ -1654,7 +1654,7 @@ namespace com.fenbenix.td.model
 
             var cards = new List<Card>();
 
-            foreach (var kp in ContextShop)
+            foreach (KeyValuePair<string, ContextOffer> kp in ContextShop)
             {
                 cards.Add(kp.Value.Card);
             }
@@ -1868,7 +1868,7 @@ namespace com.fenbenix.td.model
             // Card counts for which the next drop is a magic card; every other count gets a tower.
             if ((towerCount == 2 && magicCount == 0) ||
                 (towerCount == 4 && magicCount == 1))
-                return CardCategories.ArenaMagic;
+                return CardCategories.Magic;
 
             return CardCategories.Tower;
         }

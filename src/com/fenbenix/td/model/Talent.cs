@@ -1,8 +1,6 @@
 using com.fenbenix.td.talents;
 using com.fenbenix.objectmodel;
 using com.fenbenix.td.core;
-using com.fenbenix.td.component;
-using com.fenbenix.td.resources;
 using UnityEngine;
 using System;
 using Random = UnityEngine.Random;

@@ -5,20 +5,10 @@ using System.Security.Cryptography;
 
 
 
-using com.fenbenix.statemachine;
 using com.fenbenix.objectmodel;
-using com.fenbenix.rmg.core;
-using com.fenbenix.rmg.core.system;
-using com.fenbenix.rmg.effects;
-using com.fenbenix.rmg.core.Subsys.Marketing;
-using Fenbenix.Support.BLStat;
-using com.fenbenix.cold.report;
-using com.fenbenix.rmg.model.special.rare;
 using System.Diagnostics.CodeAnalysis;
-using com.fenbenix.td.math;
 using com.fenbenix.td.core;
 using com.fenbenix.td.model;
-using com.fenbenix.tdtournament.core;
 using System.CodeDom.Compiler;
 
 

@@ -2,7 +2,6 @@ using System;
 
 using UnityEngine;
 using com.fenbenix.td.core;
-using com.fenbenix.td.frontend;
 using com.fenbenix.td.transaction;
 using com.fenbenix.td.utils;
 using com.fenbenix.td.level;
@@ -12,6 +11,7 @@ using com.fenbenix.td.talents;
 using com.fenbenix.td.affecting.modifiers;
 using com.fenbenix.td.appstore;
 using com.fenbenix.td.social;
+using com.fenbenix.td.hints;
 
 namespace com.fenbenix.td.resource {
     [Serializable]

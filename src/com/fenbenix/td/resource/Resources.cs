@@ -63,7 +63,7 @@ public class AssetBundleManager
     /// This may be called only once per process. A second call logs and throws, and Instance is
     /// null until the first call.
     /// </summary>
-    public static void Init(bool useBundles, MonoBehaviour component, string[] bundleNames, float[] bundleApproxSize, Action firstDownloaded)
+    public static void Init(bool useBundles, MonoBehaviour component = null, string[] bundleNames = null, float[] bundleApproxSize = null, Action firstDownloaded = null)
     {
         if (_instance != null)
         {

@@ -553,7 +553,7 @@ namespace com.fenbenix.td.social
 				var level = sender as LevelStatistic;
 				// Leaderboard key is the lowercase level key plus the mode: for example, "Level1"
 				// in normal mode gives "level1N", and any other mode gives "level1H".
-				var leadboardKey = level.LevelKey.ToLower() + (level.Mode == GameMode.Normal ? "N" : "H");
+				var leadboardKey = level.LevelKey.ToLower() + (level.Mode == core.GameModes.Normal ? "N" : "H");
                 foreach (SocialPlatform pl in _platforms.Values)
 				{
 					pl.ReportScore(level.Score, leadboardKey);

@@ -59,7 +59,7 @@ namespace com.fenbenix.td.transaction
         /// Returns fbname only when Facebook is logged in, fbname is non-empty and forceGC is
         /// false; otherwise it returns name.
         /// </summary>
-        public string GetName(bool forceGC)
+        public string GetName(bool forceGC = false)
         {
             return !FacebookManager.Instance.IsFBLoggedIn ||
                 String.IsNullOrEmpty(fbname) || forceGC ? name : fbname;
@@ -68,7 +68,7 @@ namespace com.fenbenix.td.transaction
         /// <summary>
         /// Uses the same rule as GetName, but tests fbavatarURL instead of fbname.
         /// </summary>
-        public string GetAvatarURL(bool forceGC)
+        public string GetAvatarURL(bool forceGC = false)
         {
             return !FacebookManager.Instance.IsFBLoggedIn ||
                 String.IsNullOrEmpty(fbavatarURL) || forceGC ? avatarURL : fbavatarURL;
@@ -78,7 +78,7 @@ namespace com.fenbenix.td.transaction
         /// Tests fbname rather than fbavatarURL, adding "_fb" to the id when GetName would pick the
         /// Facebook name. For example, "42" becomes "42_fb".
         /// </summary>
-        public string GetAvatarId(bool forceGC)
+        public string GetAvatarId(bool forceGC = false)
         {
             return !FacebookManager.Instance.IsFBLoggedIn ||
                 String.IsNullOrEmpty(fbname) || forceGC ? id : id + "_fb";

@@ -12,7 +12,7 @@ namespace com.fenbenix.td.utils
 		/// Looks only at the first non-whitespace character, so a top-level array starting with '['
 		/// returns false.
 		/// </summary>
-		public static bool IsJson(string str)
+		public static bool IsJson(this string str)
 		{
 			if (string.IsNullOrEmpty(str))
 			{
@@ -30,7 +30,7 @@ namespace com.fenbenix.td.utils
 			return false;
 		}
 
-		public static bool IsXml(string str)
+		public static bool IsXml(this string str)
 		{
 			if (string.IsNullOrEmpty(str))
 			{
@@ -51,7 +51,7 @@ namespace com.fenbenix.td.utils
 		/// <summary>
 		/// Any mode other than Compress decompresses.
 		/// </summary>
-		public static byte[] Zip(byte[] source, CompressionMode mode)
+		public static byte[] Zip(this byte[] source, CompressionMode mode)
 		{
 			if (mode == CompressionMode.Compress)
 			{

@@ -7,7 +7,6 @@ using Debug = UnityEngine.Debug;
 using com.fenbenix.td;
 using com.fenbenix.td.core;
 using com.fenbenix.td.entities;
-using com.fenbenix.td.gameplay;
 using com.fenbenix.td.entities.towers;
 using com.fenbenix.td.ai;
 using com.fenbenix.td.utils;
@@ -15,8 +14,6 @@ using com.fenbenix.td.utils.render;
 using com.fenbenix.td.utils.pool;
 using com.fenbenix.td.utils.xml;
 using com.fenbenix.td.affecting.modifiers;
-using com.fenbenix.td.affecting.abilities.settings;
-using com.fenbenix.td.affecting.abilities.enchants;
 
 
 namespace com.fenbenix.td.affecting.abilities

@@ -4,7 +4,6 @@ using com.fenbenix.td.affecting.abilities;
 using com.fenbenix.td.affecting.modifiers;
 using com.fenbenix.td.core;
 using com.fenbenix.td.entities;
-using com.fenbenix.td.tools;
 using com.fenbenix.td.utils;
 using UnityEngine;
 using Object = UnityEngine.Object;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using com.fenbenix.td.core;
 using com.fenbenix.td.utils;
-using com.fenbenix.td.tools;
 
 namespace com.fenbenix.td.affecting.abilities
 {

@@ -2,9 +2,7 @@ using System;
 using UnityEngine;
 using com.fenbenix.td.core;
 using com.fenbenix.td.utils;
-using com.fenbenix.td.affecting.targeting;
 using com.fenbenix.td.affecting.modifiers;
-using com.fenbenix.td.tools;
 
 namespace com.fenbenix.td.affecting.abilities
 {

@@ -2,7 +2,6 @@ using System;
 using com.fenbenix.td.affecting.modifiers;
 using com.fenbenix.td.core;
 using UnityEngine;
-using com.fenbenix.td.tools;
 
 namespace com.fenbenix.td.affecting.abilities
 {

@@ -3,7 +3,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using com.fenbenix.td.core;
 using com.fenbenix.td.affecting.modifiers;
-using com.fenbenix.td.tools;
 using com.fenbenix.td.utils;
 
 namespace com.fenbenix.td.affecting.abilities

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using com.fenbenix.td.core;
 using com.fenbenix.td.affecting.modifiers;
-using com.fenbenix.td.affecting.affects;
 using com.fenbenix.td.utils;
 using com.fenbenix.td.map;
 using com.fenbenix.td.entities;

@@ -1,6 +1,5 @@
 using com.fenbenix.td.core;
 using com.fenbenix.td.affecting.modifiers;
-using com.fenbenix.td.config;
 
 using UnityEngine;
 

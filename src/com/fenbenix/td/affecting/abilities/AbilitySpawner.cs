@@ -1,4 +1,3 @@
-using com.fenbenix.td.config;
 using com.fenbenix.td.core;
 using com.fenbenix.td.affecting.modifiers;
 using com.fenbenix.td.ai;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using com.fenbenix.td.core;
 using com.fenbenix.td.affecting.modifiers;
-using com.fenbenix.td.affecting.fx;
 using com.fenbenix.td.utils;
 
 using UnityEngine;

@@ -1,6 +1,6 @@
 using com.fenbenix.td.core;
 using com.fenbenix.td.affecting.modifiers;
-using com.fenbenix.td.config;
+using com.fenbenix.td.entities;
 
 using UnityEngine;
 

@@ -8,7 +8,6 @@ using com.fenbenix.td.core;
 using com.fenbenix.td.affecting.modifiers;
 using com.fenbenix.td.utils;
 using com.fenbenix.td.map;
-using com.fenbenix.td.config;
 using com.fenbenix.td.ai;
 
 namespace com.fenbenix.td.affecting.abilities

@@ -1,12 +1,10 @@
 using System;
 
-using com.fenbenix.td.contents.bears;
 using com.fenbenix.td.core;
 using com.fenbenix.td.affecting.modifiers;
 using com.fenbenix.td.affecting.abilities;
 using com.fenbenix.td.ai;
 using com.fenbenix.td.map;
-using com.fenbenix.td.config;
 
 using UnityEngine;
 

@@ -454,7 +454,7 @@ namespace com.fenbenix.td.affecting.modifiers
                         }
 
                         float bufferValue = modField.modValue;
-                        if (modCompField.applyType == ModifierApplyTypes.simpleApply)
+                        if (modCompField.applyType == ModifierApplyTypes.Additive)
                         {
                             if (ModifierValueTypes.isPercent == modCompField.valueType.type)
                             {
@@ -671,7 +671,7 @@ namespace com.fenbenix.td.affecting.modifiers
                                 if (operand1.fieldsStack[modValue.modType].Count > 0)
                                     modCompField = operand1.fieldsStack[modValue.modType][0];
 
-                                if (modCompField.applyType == ModifierApplyTypes.simpleApply)
+                                if (modCompField.applyType == ModifierApplyTypes.Additive)
                                 {
                                     if (ModifierValueTypes.isPercent == modCompField.valueType.type)
                                     {
