@@ -121,11 +121,22 @@ public class GameManager : GameEntity
 		return null == field ? 0f : field.modValue;
 	}
 
+	/// <summary>
+	/// Wide limits, so that saving the start values as defaults does not cap the totals there.
+	/// </summary>
+	private static ModifierField CreateWalletField(ModifierFieldTypes type, float value)
+	{
+		ModifierField field = CreateField(type, value);
+		field.minValue = -1e9f;
+		field.maxValue = 1e9f;
+		return field;
+	}
+
 	private void InitWallet(LevelSL levelSL)
 	{
 		Modifier wallet = new Modifier();
-		wallet.AddField(CreateField(ModifierFieldTypes.Gold, levelSL.gold));
-		wallet.AddField(CreateField(ModifierFieldTypes.Lives, levelSL.health));
+		wallet.AddField(CreateWalletField(ModifierFieldTypes.Gold, levelSL.gold));
+		wallet.AddField(CreateWalletField(ModifierFieldTypes.Lives, levelSL.health));
 		_modifierComponent.ApplyModifier(wallet, true);
 		if (MapManager.Instance.map != null && MapManager.Instance.map.modifier != null && !MapManager.Instance.map.modifier.isEmpty)
 			_modifierComponent.ApplyModifier(MapManager.Instance.map.modifier.GetModifier(), false, false);

@@ -43,6 +43,7 @@ public class MapManager : BaseMediator
 	private HashSet<BaseTowerEntity> _soldWithoutPenalty = new HashSet<BaseTowerEntity>();
 	private Transform _entitiesContainer;
 	private bool _subscribed;
+	private List<PrimeEntity> _primes = new List<PrimeEntity>();
 
 	public Map<MapWaypointEntity> map { get; private set; }
 	public GraphPathFinder2<MapWaypointEntity> PathManager { get; private set; }
@@ -98,6 +99,8 @@ public class MapManager : BaseMediator
 		if (null == TileEditorPrefab)
 			TileEditorPrefab = Library.Instance.tileEditorPrefab;
 
+		map = null;
+		PathManager = null;
 		if (!string.IsNullOrEmpty(levelSL.mapFile))
 			map = XMLMapLoader.LoadMapFile(levelSL.mapFile, false, true, levelSL.grindMap);
 		else if (null != levelSL.map)
@@ -113,6 +116,39 @@ public class MapManager : BaseMediator
 			return;
 		}
 		PathManager = new GraphPathFinder2<MapWaypointEntity>(map.graph.Nodes);
+		SpawnPrimes();
+	}
+
+	/// <summary>
+	/// The prime tile holds as many primes as its Prime field counts.
+	/// </summary>
+	private void SpawnPrimes()
+	{
+		foreach (PrimeEntity prime in _primes)
+		{
+			if (null != prime)
+				Destroy(prime.info.gameObject);
+		}
+		_primes.Clear();
+		if (null == map.primeTile)
+			return;
+		ModifierField field = map.primeTile.modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.Prime);
+		int count = null == field ? 0 : Mathf.Abs((int)field.modValue);
+		GameObject prefab = count > 0 ? Library.Instance.GetOthersByName("primeEntity") : null;
+		for (int i = 0; i < count && null != prefab; i++)
+		{
+			GameObject go = (GameObject)Instantiate(prefab, Vector3.zero, Quaternion.identity);
+			PrimeEntity prime = go.GetComponent<PrimeEntity>();
+			if (null == prime)
+			{
+				Destroy(go);
+				return;
+			}
+			prime.WarmUp();
+			prime.SpawnAtTile(map.primeTile);
+			prime.Activate();
+			_primes.Add(prime);
+		}
 	}
 
 	public void InitWays(com.fenbenix.td.entities.enemies.WaySL[] ways)
@@ -137,6 +173,11 @@ public class MapManager : BaseMediator
 			{
 				if (tile.occupied && !(tile.occupiedBy is BaseTowerEntity) && tile.tileType != TileTypes.Obstacle)
 					tile.ResetEntity();
+			}
+			if (null != map.primeTile)
+			{
+				map.primeTile.modifierComponent.currentModifier.ResetToDefault();
+				SpawnPrimes();
 			}
 		}
 		if (null != PathManager)

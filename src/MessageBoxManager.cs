@@ -7,7 +7,7 @@ using com.fenbenix.td.model;
 using com.fenbenix.td.talents;
 using com.fenbenix.td.transaction;
 
-public class MessageBoxManager : MonoBehaviour
+public class MessageBoxManager : BaseMediator
 {
 	public enum PadHelpPriorities
 	{
@@ -61,8 +61,9 @@ public class MessageBoxManager : MonoBehaviour
 		get { return _wait != null; }
 	}
 
-	private void Awake()
+	public override void Awake()
 	{
+		base.Awake();
 		if (_instance != null && _instance != this)
 		{
 			Destroy(gameObject);

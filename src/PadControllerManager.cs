@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class PadControllerManager : MonoBehaviour
+public class PadControllerManager : BaseMediator
 {
 	private const float ClickThreshold = 0.5f;
 	private const float DeadZone = 0.2f;
@@ -40,8 +40,9 @@ public class PadControllerManager : MonoBehaviour
 		get { return Exists && _instance.PadCount() > 0; }
 	}
 
-	private void Awake()
+	public override void Awake()
 	{
+		base.Awake();
 		if (_instance != null && _instance != this)
 		{
 			Destroy(gameObject);
@@ -57,7 +58,7 @@ public class PadControllerManager : MonoBehaviour
 			_instance = null;
 	}
 
-	private void Update()
+	public override void Update()
 	{
 		Refresh();
 		if (DEBUG)

@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 
-public class ScreenResolutionManager : MonoBehaviour
+public class ScreenResolutionManager : BaseMediator
 {
 	private static ScreenResolutionManager _instance;
 
@@ -24,8 +24,9 @@ public class ScreenResolutionManager : MonoBehaviour
 		get { return _current; }
 	}
 
-	private void Awake()
+	public override void Awake()
 	{
+		base.Awake();
 		if (_instance != null && _instance != this)
 		{
 			Destroy(gameObject);
@@ -43,7 +44,7 @@ public class ScreenResolutionManager : MonoBehaviour
 			_instance = null;
 	}
 
-	private void Update()
+	public override void Update()
 	{
 		if (Screen.width == _current.width && Screen.height == _current.height)
 			return;

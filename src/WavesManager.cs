@@ -334,7 +334,7 @@ public class WavesManager : BaseMediator
 					StartWave(ws);
 			}
 		}
-		foreach (WaveState ws in _started)
+		foreach (WaveState ws in _started.ToArray())
 		{
 			if (ws.isRunning)
 				SpawnDue(ws);

@@ -4,6 +4,9 @@ using com.fenbenix.td.utils;
 using com.fenbenix.td.utils.pool;
 using Xunit;
 
+// The engine stand-in keeps one world in static state, so tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 public class UtilsTests
 {
 	[Serializable]

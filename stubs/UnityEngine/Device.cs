@@ -23,7 +23,7 @@ namespace UnityEngine
 	}
 
 	// There is no Java VM here: each call is logged and answers the default.
-	public class AndroidJavaObject : IDisposable
+	public class AndroidJavaObject
 	{
 		readonly string className;
 
@@ -45,7 +45,6 @@ namespace UnityEngine
 			Debug.Log("AndroidJavaObject: " + className + "." + fieldName);
 			return default(T);
 		}
-		public void Dispose() { }
 	}
 
 	public class AndroidJavaClass : AndroidJavaObject

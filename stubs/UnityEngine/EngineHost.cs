@@ -17,7 +17,7 @@ namespace UnityEngine
 			Resources.loaded[path + "|" + asset.GetType().FullName] = asset;
 		}
 		public static void Pause(bool paused) { PlayerLoop.SendToAll("OnApplicationPause", paused); }
-		public static void Quit() { PlayerLoop.SendToAll("OnApplicationQuit", Messages.NoValue); PlayerPrefs.Save(); }
+		public static void Quit() { PlayerLoop.SendToAll("OnApplicationQuit", Messages.NoValue); PlayerPrefs.Save(); PlayerLoop.DestroyAll(); }
 		public static bool QuitRequested { get { return Application.quitRequested; } }
 
 		public static Vector3 MousePosition { get { return Input.mouse; } set { Input.mouse = value; } }

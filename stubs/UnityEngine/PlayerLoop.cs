@@ -271,6 +271,7 @@ namespace UnityEngine
 			RunLoads();
 			Time.NextFrame();
 			RunStarts();
+			Physics.Simulate();
 			RunPhase("Update");
 			RunInvokes();
 			RunCoroutines();
@@ -281,9 +282,10 @@ namespace UnityEngine
 			Input.EndFrame();
 		}
 
+		internal static void DestroyAll() { foreach (GameObject go in AllObjects()) if (go.transform.parent == null) DestroyNow(go); }
 		internal static void Reset()
 		{
-			foreach (GameObject go in AllObjects()) if (go.transform.parent == null) DestroyNow(go);
+			DestroyAll();
 			objects.Clear(); behaviours.Clear(); startQueue.Clear(); invokers.Clear(); routines.Clear();
 			destroyQueue.Clear(); timedDestroy.Clear(); suspended.Clear(); suspendedSet.Clear(); loads.Clear(); scenes.Clear();
 			suspendDepth = 0; loadedLevel = -1; loadedLevelName = "";

@@ -7,6 +7,7 @@ public class UIAtlas : MonoBehaviour
 {
 	public enum Coordinates { Pixels, TexCoords }
 
+	[System.Serializable]
 	public class Sprite
 	{
 		public string name = "Unity Bug";
@@ -17,7 +18,7 @@ public class UIAtlas : MonoBehaviour
 	public Material spriteMaterial;
 	public List<Sprite> spriteList = new List<Sprite>();
 	public Coordinates coordinates = Coordinates.Pixels;
-	UIAtlas mReplacement;
+	[SerializeField] UIAtlas mReplacement;
 
 	public UIAtlas replacement { get { return mReplacement; } set { mReplacement = value == this ? null : value; } }
 	public Texture texture { get { return mReplacement != null ? mReplacement.texture : (spriteMaterial != null ? spriteMaterial.mainTexture : null); } }
@@ -32,6 +33,7 @@ public class UIAtlas : MonoBehaviour
 	}
 }
 
+[System.Serializable]
 public class BMGlyph
 {
 	public int index;
@@ -47,6 +49,7 @@ public class BMGlyph
 	}
 }
 
+[System.Serializable]
 public class BMFont
 {
 	public int charSize = 16;
@@ -61,6 +64,7 @@ public class BMFont
 	}
 }
 
+[System.Serializable]
 public class BMSymbol
 {
 	public string sequence;
@@ -75,9 +79,9 @@ public class UIFont : MonoBehaviour
 
 	public BMFont mFont = new BMFont();
 	public List<BMSymbol> symbols = new List<BMSymbol>();
-	int mSpacingX;
-	int mSpacingY;
-	UIFont mReplacement;
+	[SerializeField] int mSpacingX;
+	[SerializeField] int mSpacingY;
+	[SerializeField] UIFont mReplacement;
 
 	public UIFont replacement { get { return mReplacement; } set { mReplacement = value == this ? null : value; } }
 	public BMFont bmFont { get { return mReplacement != null ? mReplacement.bmFont : mFont; } }

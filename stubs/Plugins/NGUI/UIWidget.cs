@@ -5,11 +5,11 @@ public class UIWidget : MonoBehaviour
 {
 	public enum Pivot { TopLeft, Top, TopRight, Left, Center, Right, BottomLeft, Bottom, BottomRight }
 
-	protected Color mColor = Color.white;
-	protected Pivot mPivot = Pivot.Center;
-	protected int mDepth;
-	protected Material mMat;
-	protected Texture mTex;
+	[SerializeField] protected Color mColor = Color.white;
+	[SerializeField] protected Pivot mPivot = Pivot.Center;
+	[SerializeField] protected int mDepth;
+	[SerializeField] protected Material mMat;
+	[SerializeField] protected Texture mTex;
 	protected bool mChanged = true;
 	Transform mTrans;
 
@@ -51,10 +51,10 @@ public class UILabel : UIWidget
 {
 	public enum Effect { None, Shadow, Outline }
 
-	UIFont mFont;
-	string mText = "";
-	int mLineWidth;
-	int mMaxLineCount;
+	[SerializeField] UIFont mFont;
+	[SerializeField] string mText = "";
+	[SerializeField] int mLineWidth;
+	[SerializeField] int mMaxLineCount;
 	public bool supportEncoding = true;
 	public UIFont.SymbolStyle symbolStyle = UIFont.SymbolStyle.None;
 	public Effect effectStyle = Effect.None;
@@ -94,8 +94,8 @@ public class UILabel : UIWidget
 
 public class UISprite : UIWidget
 {
-	UIAtlas mAtlas;
-	string mSpriteName;
+	[SerializeField] UIAtlas mAtlas;
+	[SerializeField] string mSpriteName;
 
 	public UIAtlas atlas { get { return mAtlas; } set { if (mAtlas != value) { mAtlas = value; mChanged = true; } } }
 	public string spriteName { get { return mSpriteName; } set { if (mSpriteName != value) { mSpriteName = value; mChanged = true; } } }
@@ -142,7 +142,7 @@ public class UISlicedSprite : UISprite
 
 public class UIFilledSprite : UISprite
 {
-	float mFillAmount = 1f;
+	[SerializeField] float mFillAmount = 1f;
 
 	public float fillAmount { get { return mFillAmount; } set { value = Mathf.Clamp01(value); if (mFillAmount != value) { mFillAmount = value; mChanged = true; } } }
 }

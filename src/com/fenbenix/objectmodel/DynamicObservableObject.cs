@@ -63,7 +63,7 @@ namespace com.fenbenix.objectmodel
 
         public TResult Get<TResult>(string propertyName, TResult defaultResult)
         {
-            return (TResult) Get(propertyName, defaultResult);
+            return (TResult) Get(propertyName, (object) defaultResult);
         }
 
         /// <summary>

@@ -9,9 +9,9 @@ namespace com.fenbenix.td.core
         Walk,
         Stun,
         Fall,
+        Attack,
         Death,
         Idle,
-        Attack,
         /// <summary>
         /// MAX counts the states and must stay last.
         /// </summary>

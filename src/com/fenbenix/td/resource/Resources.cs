@@ -47,7 +47,7 @@ public class AssetBundleManager
         // in this session.
         _sessionId = System.Guid.NewGuid().ToString().Replace("-", string.Empty); // 32 hex digits
 
-        if (useBundles)
+        if (component != null)
         {
             component.StartCoroutine(DownloadBundles(onFirstDownloaded, bundleNames, bundleApproxSize));
         }
