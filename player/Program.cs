@@ -19,15 +19,14 @@ public static class Program
 		EngineHost.LoadFirstScene();
 		Step();
 		string line;
-		while (!EngineHost.QuitRequested && (line = Console.ReadLine()) != null)
-		{
-			if (!Command(line.Trim()))
-				break;
-		}
-		while (!EngineHost.QuitRequested && frame < limit)
+		bool quit = false;
+		while (!quit && !EngineHost.QuitRequested && (line = Console.ReadLine()) != null)
+			quit = !Command(line.Trim());
+		while (!quit && !EngineHost.QuitRequested && frame < limit)
 			Step();
 		EngineHost.Quit();
 		Console.WriteLine("[player] stopped at frame " + frame + " in " + scene);
+		Environment.Exit(0);
 		return 0;
 	}
 

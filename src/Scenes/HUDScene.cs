@@ -14,7 +14,14 @@ public static class HUDScene
 
 		Add<GameManager>("GameManager").gameObject.AddComponent<ModifierComponent>();
 		Add<WavesManager>("WavesManager");
-		Add<MapManager>("MapManager");
+		GameObject tile = Obj("FieldTilePrefab");
+		tile.AddComponent<MeshFilter>().sharedMesh = new Mesh();
+		tile.AddComponent<MeshRenderer>();
+		tile.AddComponent<BoxCollider>();
+		tile.AddComponent<ModifierComponent>();
+		tile.AddComponent<FieldTileEntity>();
+		EngineHost.RegisterResource("Prefabs/Entities/MapObjects/FieldTilePrefab", tile);
+		Add<MapManager>("MapManager").tilePrefab = tile;
 		Add<NotificationManager>("NotificationManager");
 	}
 }

@@ -13,7 +13,7 @@ public static class InitScene
 		cam.AddComponent<Camera>();
 		cam.AddComponent<AudioListener>();
 
-		Keep<AudioManager>("AudioManager");
+		Keep<AudioManager>("AudioManager").gameThemeList = new[] { new GameMusicLib { levelKey = "Main_menu" }, new GameMusicLib { levelKey = "Level01" } };
 		AtlasSwitcher atlases = Add<AtlasSwitcher>("AtlasSwitcher", levelManager.gameObject);
 		atlases.atlasReferences = new UIAtlas[0];
 		atlases.fontsReferences = new UIFont[0];

@@ -46,7 +46,7 @@ public static class LaunchScene
 
 		Add<MockServer>("MockServer");
 		Add<WaiterWWW>("WaiterWWW");
-		Keep<GlobalEventManager>("GlobalEventManager");
+		Keep<GlobalEventManager>("GlobalEventManager").debug = true;
 		Keep<StatisticManager>("StatisticManager");
 		ResourceManager resourceManager = Keep<ResourceManager>("ResourceManager");
 		resourceManager.resourceSettings = resources.Select((name, i) => new ResourceSetting { resourceName = name, resourceType = resourceTypes[i] }).ToArray();

@@ -464,6 +464,7 @@ namespace com.fenbenix.td.level
     /// <summary>
     /// A stage's wave count feeds the per-wave reward formulas.
     /// </summary>
+    [XmlType("LevelStageSL")]
     public class StageSL
     {
         [XmlAttribute("wavesCount")]
