@@ -14,6 +14,7 @@ public static class Program
 	public static int Main(string[] args)
 	{
 		int limit = args.Length > 0 ? int.Parse(args[0]) : 3000;
+		Console.SetError(Console.Out);
 		EngineHost.Reset();
 		SceneTable.RegisterAll();
 		EngineHost.LoadFirstScene();

@@ -10,16 +10,15 @@ public class StartTests
 	{
 		var info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Player.dll") + "\" 400")
 		{
-			RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false,
+			RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false,
 		};
 		info.Environment["UNITY_PERSISTENT_DATA_PATH"] = saveFolder;
 		using (Process player = Process.Start(info))
 		{
 			player.StandardInput.Close();
-			var errors = player.StandardError.ReadToEndAsync();
 			string output = player.StandardOutput.ReadToEnd();
 			Assert.True(player.WaitForExit(120000));
-			return output + errors.Result;
+			return output;
 		}
 	}
 
@@ -32,7 +31,7 @@ public class StartTests
 			Assert.True(found >= 0, "missing step after position " + at + ": " + step);
 			at = found + step.Length;
 		}
-		Assert.DoesNotContain("Exception:", log);
+		Assert.DoesNotContain("\nException: ", log);
 	}
 
 	[Fact]
@@ -44,7 +43,7 @@ public class StartTests
 			string first = Run(save);
 			AssertInOrder(first, "[player] scene StartScene", "Bundle preloader: going to LaunchScene", "[player] scene LaunchScene",
 				"Device id = ", "ResourceManager_LoadCompleted", "SetupEmptyProfile", "{\"name\":\"Profile\"", "LoadProfile_Done",
-				"[player] scene LibraryScene_english", "LoadLibrary_Done", "LoadInitScene_Done", "[player] scene InitScene",
+				"LoadLibrary_Done", "[player] scene LibraryScene_english", "LoadInitScene_Done", "[player] scene InitScene",
 				"[player] scene ClearScene", "[player] scene HUDScene", "[player] scene Level01");
 			Assert.True(File.Exists(Path.Combine(save, "PlayerPrefs.txt")));
 

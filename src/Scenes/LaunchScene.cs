@@ -51,9 +51,41 @@ public static class LaunchScene
 		ResourceManager resourceManager = Keep<ResourceManager>("ResourceManager");
 		resourceManager.resourceSettings = resources.Select((name, i) => new ResourceSetting { resourceName = name, resourceType = resourceTypes[i] }).ToArray();
 		Keep<TaskManager>("TaskManager");
-		Keep<MessageBoxManager>("MessageBoxManager");
+		MessageBoxManager boxes = Keep<MessageBoxManager>("MessageBoxManager");
+		boxes.gameObject.AddComponent<UIRoot>();
+		boxes.messageBoxTemplate = MessageBox(boxes.gameObject);
 		Keep<BillingController>("BillingController");
 		Keep<ErrorManager>("ErrorManager");
+	}
+
+	// The template MessageBoxManager clones for every box: caption, message and the three buttons the handlers tell apart by name.
+	static GameObject MessageBox(GameObject parent)
+	{
+		GameObject go = Obj("MessageBox", parent);
+		go.AddComponent<UIPanel>();
+		MessageBoxController box = go.AddComponent<MessageBoxController>();
+		UIFont font = Add<UIFont>("Font", go);
+		box.panelBg = Sprite<UISlicedSprite>("PanelBg", go);
+		box.captionBg = Sprite<UISlicedSprite>("CaptionBg", go);
+		box.captionLabel = Label("Caption", go);
+		box.messageLabel = Label("Message", go);
+		box.captionLabel.font = box.messageLabel.font = font;
+		box.buttonPanel = Obj("Buttons", go);
+		box.buttonLeft = Button("ButtonLeft", box.buttonPanel, font);
+		box.buttonCenter = Button("ButtonCenter", box.buttonPanel, font);
+		box.buttonRight = Button("ButtonRight", box.buttonPanel, font);
+		go.SetActive(false);
+		return go;
+	}
+
+	static UIButtonController Button(string name, GameObject parent, UIFont font)
+	{
+		UIButtonController button = Add<UIButtonController>(name, parent);
+		button.gameObject.AddComponent<BoxCollider>();
+		button.background = Sprite<UISlicedSprite>("Background", button.gameObject);
+		button.label = Label("Label", button.gameObject);
+		button.label.font = font;
+		return button;
 	}
 
 	static void Settings(string name, GameObject parent, string serverAddressKey)
