@@ -4,7 +4,7 @@ using UnityEngine;
 
 // The start: does the engine player's part. Registers the scenes, loads scene 0, runs frames and feeds the
 // commands read from standard input, one a line:
-//   click <name or path>   tap <x> <y>   key <KeyCode>   frames <n>   screen   quit
+//   click <name or path>[#n, the n-th of that name]   tap <x> <y>   touch <world object name>   key <KeyCode>   frames <n>   screen   quit
 // At the end of input it runs on until the game quits or the frame limit (first argument, default 3000) is reached.
 public static class Program
 {
@@ -60,13 +60,27 @@ public static class Program
 				PrintScreen();
 				return true;
 			case "click":
-				GameObject go = GameObject.Find(arg) ?? UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).FirstOrDefault(g => g.name == arg);
+				string[] nth = arg.Split('#');
+				GameObject go = nth.Length > 1 ? UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(g => g.name == nth[0]).ElementAtOrDefault(int.Parse(nth[1]))
+					: GameObject.Find(arg) ?? UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).FirstOrDefault(g => g.name == arg);
 				Console.WriteLine(go != null && UICamera.Click(go) ? "[player] clicked " + Path(go.transform) : "[player] nothing to click: " + arg);
 				break;
 			case "tap":
 				float[] xy = arg.Split(' ').Select(float.Parse).ToArray();
 				GameObject hit = UICamera.Tap(new Vector2(xy[0], xy[1]));
 				Console.WriteLine("[player] tapped " + (hit != null ? Path(hit.transform) : "nothing"));
+				break;
+			case "touch":
+				GameObject target = GameObject.Find(arg);
+				Vector2 at = target == null ? Vector2.zero : (Vector2)Camera.main.WorldToScreenPoint(target.transform.position);
+				Console.WriteLine(target != null ? "[player] touched " + Path(target.transform) + " at " + at : "[player] nothing to touch: " + arg);
+				UICamera.Tap(at);
+				foreach (TouchPhase phase in new[] { TouchPhase.Began, TouchPhase.Ended })
+				{
+					EngineHost.SetTouches(new Touch { position = at, phase = phase });
+					Step();
+				}
+				EngineHost.SetTouches();
 				break;
 			case "key":
 				KeyCode key = Enum.Parse<KeyCode>(arg, true);

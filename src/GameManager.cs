@@ -225,6 +225,7 @@ public class GameManager : GameEntity
 		}
 
 		currentGameState = state;
+		Debug.Log("GameManager: " + state + " (gold " + Gold + ", lives " + Lives + ")");
 		if (null != onStateChanged)
 			onStateChanged(state, e);
 
@@ -234,6 +235,7 @@ public class GameManager : GameEntity
 				InitLevel();
 				SetState(GameStates.Initialized, EventArgs.Empty);
 				SetState(GameStates.Ready, EventArgs.Empty);
+				StartCoroutine(HideLoadScreen());
 				break;
 			case GameStates.Reset:
 				ResetLevel();
@@ -241,6 +243,7 @@ public class GameManager : GameEntity
 				SetState(GameStates.Ready, EventArgs.Empty);
 				break;
 			case GameStates.Start:
+				WalletChanged(null);
 				SetState(GameStates.Play, EventArgs.Empty);
 				WavesManager.Instance.StartWaves();
 				break;
@@ -297,6 +300,15 @@ public class GameManager : GameEntity
 		MapManager.Instance.LoadMap(levelSL);
 		WavesManager.Instance.LoadWaves(levelSL);
 		InitWallet(levelSL);
+	}
+
+	private IEnumerator HideLoadScreen()
+	{
+		yield return null;
+		while (null != UILoadScreen.Instance && UILoadScreen.Instance.InProgress)
+			yield return null;
+		if (null != UILoadScreen.Instance)
+			UILoadScreen.Instance.Show(false);
 	}
 
 	private void ResetLevel()

@@ -325,6 +325,7 @@ public class MapManager : BaseMediator
 			return null;
 		}
 		Pay(price);
+		Debug.Log("MapManager: built " + card.Key + " on " + tile.name + " for " + price);
 		_placedTowers.Add(tower);
 		if (null == WavesManager.Instance || !WavesManager.Instance.IsBattle)
 			_soldWithoutPenalty.Add(tower);
@@ -354,6 +355,7 @@ public class MapManager : BaseMediator
 		if (null == tower || !_placedTowers.Contains(tower))
 			return;
 		FieldTileEntity tile = tower.masterTileMediator;
+		Debug.Log("MapManager: sold " + tower.towerType + " on " + (null == tile ? "" : tile.name));
 		tower.RemoveTower(false);
 		_placedTowers.Remove(tower);
 		_soldWithoutPenalty.Remove(tower);
@@ -393,6 +395,7 @@ public class MapManager : BaseMediator
 			return null;
 		}
 		Pay(price);
+		Debug.Log("MapManager: cast " + card.Key + " on " + target.name + " for " + price);
 		magic.info.transform.position = target.info.transform.position;
 		magic.ApplyAtGameEntity(target);
 		if (null != GameManager.Instance.SessionState)
@@ -511,9 +514,9 @@ public class MapManager : BaseMediator
 	}
 
 	/// <summary>
-	/// taps is 1 for a tap and 2 for a double tap. With a card selected the first tap places the
-	/// preview and a tap on the preview (or a double tap) builds or casts; otherwise a tap on a
-	/// tower opens its menu and a tap on a map object describes it.
+	/// taps is 1 for a tap and 2 for a double tap. With a card selected a tap on a tile where it can
+	/// go builds or casts (the camera clears the preview when the finger is released); otherwise a
+	/// tap on a tower opens its menu and a tap on a map object describes it.
 	/// </summary>
 	public void CheckRaycastHit(RaycastHit[] hits, int taps)
 	{
@@ -531,10 +534,9 @@ public class MapManager : BaseMediator
 				GameManager.Instance.SetPlayState(GamePlayStates.None, EventArgs.Empty, false);
 				return;
 			}
-			bool onPreview = (object)_entityPlaceholder.entity == tile;
-			if (!onPreview)
+			if ((object)_entityPlaceholder.entity != tile)
 				CheckTileRollover(hit.Value);
-			if ((onPreview || taps > 1) && AbleToBuild)
+			if (AbleToBuild)
 			{
 				if (playState == GamePlayStates.BuildingTower)
 					BuildTower(tile, SelectedItem);

@@ -431,6 +431,7 @@ public class WavesManager : BaseMediator
 			move.swarmIndex = swarmIndex;
 			move.isAbleToMove = null != move.CurrentVectorNode;
 		}
+		Debug.Log("WavesManager: spawned " + enemyType + " at " + enemy.info.transform.position + (null == move || move.isAbleToMove ? "" : " (no path)"));
 		return enemy;
 	}
 
@@ -499,6 +500,7 @@ public class WavesManager : BaseMediator
 
 	public void AddCreepKillList(WaveState ws, BaseEnemyEntity enemy)
 	{
+		Debug.Log("WavesManager: " + enemy.creepType + (enemy.isAlive ? " reached the end" : " killed"));
 		CountGone(ws, enemy);
 	}
 

@@ -1,27 +1,131 @@
 using UnityEngine;
+using com.fenbenix.td.core;
 using static SceneTable;
+using static PrefabsHUD;
 
-// HUDScene: the session's managers (the HUD and the battle come with their own issues).
+// HUDScene: the session's managers and the battle HUD (panels 0 start, 1 in play, 2 end game, 3 empty, 4 reward,
+// 5 loot, 6 defeat), with the widgets the session controllers bind.
 public static class HUDScene
 {
 	public static void Build()
 	{
+		Prefabs.Register();
+		if (!PadControllerManager.Exists)
+			Add<PadControllerManager>("PadControllerManager");
+		Add<GameManager>("GameManager");
+		Add<WavesManager>("WavesManager");
+		Add<MapManager>("MapManager").tilePrefab = Library.Instance.GetMapObjectByName("FieldTilePrefab");
+		Obj("_Bullets");
+
 		GameObject root = Obj("HUDRoot");
 		root.AddComponent<UIRoot>();
-		GameObject cam = Obj("Camera", root);
+		GameObject cam = Obj("GUICamera", root);
 		cam.AddComponent<Camera>();
 		cam.AddComponent<UICamera>();
 
-		Add<GameManager>("GameManager").gameObject.AddComponent<ModifierComponent>();
-		Add<WavesManager>("WavesManager");
-		GameObject tile = Obj("FieldTilePrefab");
-		tile.AddComponent<MeshFilter>().sharedMesh = new Mesh();
-		tile.AddComponent<MeshRenderer>();
-		tile.AddComponent<BoxCollider>();
-		tile.AddComponent<ModifierComponent>();
-		tile.AddComponent<FieldTileEntity>();
-		EngineHost.RegisterResource("Prefabs/Entities/MapObjects/FieldTilePrefab", tile);
-		Add<MapManager>("MapManager").tilePrefab = tile;
+		GameObject hud = Obj("HUD", cam);
+		UIPanelManager panels = hud.AddComponent<UIPanelManager>();
+		panels.initPanelIndex = 3;
+		UIPanelController start = Panel("PANEL_Start", hud);
+		Message("StartButton", start.gameObject, hud, "StartGameButtonHandler");
+		UIPanelController play = Panel("PANEL_InPlay", hud);
+		play.deactivateOnDismiss = false;
+		EndGamePanelController end = Add<EndGamePanelController>("PANEL_EndGame", hud);
+		end.gameObject.AddComponent<UIPanel>();
+		end.deactivateOnDismiss = true;
+		UIPanelController reward = Panel("PANEL_Reward", hud);
+		SessionRewardPanelController rewards = reward.gameObject.AddComponent<SessionRewardPanelController>();
+		rewards.panel = reward;
+		rewards.infoCard = Fill(Add<InfoCardController>("InfoCard", reward.gameObject));
+		end.rewardPanel = rewards;
+		end.replayButton = Message("ReplayButton", end.gameObject, end.gameObject, "OnReplayButton").gameObject;
+		Message("NextButton", end.gameObject, end.gameObject, "OnNextButton");
+		end.star1FX = Add<UIFXComponent>("star1FX", end.gameObject);
+		end.star2FX = Add<UIFXComponent>("star2FX", end.gameObject);
+		end.star3FX = Add<UIFXComponent>("star3FX", end.gameObject);
+		foreach (UIFXComponent fx in new[] { end.star1FX, end.star2FX, end.star3FX })
+			fx.fxs = new UIFXS[0];
+		Fill(end);
+		UIPanelController defeat = Panel("PANEL_Defeat", hud);
+		SessionDefeatPanelController defeats = defeat.gameObject.AddComponent<SessionDefeatPanelController>();
+		Message("RestartButton", defeat.gameObject, defeat.gameObject, "OnReplayClick");
+		Message("ContinueButton", defeat.gameObject, defeat.gameObject, "OnContinueClick");
+		Fill(defeats);
+		panels.panels = new[] { start, play, end, Panel("PANEL_Empty", hud), reward, Panel("PANEL_Loot", hud), defeat };
+
+		SessionTowerMenuUIPanelController menu = Add<SessionTowerMenuUIPanelController>("TowerUpgradePanel", hud);
+		GameObject m = menu.gameObject;
+		m.AddComponent<UIPanel>();
+		m.AddComponent<UITweenContainer>();
+		UIButtonMessage sell = Message("SellButton", m, m, "SellTowerButtonHandler");
+		Label("SellLabel", sell.gameObject);
+		Sprite<UISprite>("Icon", sell.gameObject);
+		Sprite<UISprite>("LockSprite", m);
+		UIButtonMessage upgrade = Message("UpgradeButton", m, m, "UpgradeButtonHandler");
+		upgrade.gameObject.AddComponent<PadControllerClick>();
+		Label("UpgradeLabel", upgrade.gameObject);
+		Label("MaxLabel", upgrade.gameObject);
+		Sprite<UISprite>("IconX2", upgrade.gameObject);
+		Add<AutoTweener>("Splash", m);
+		GameObject towerInfo = Obj("InfoPanel", m);
+		towerInfo.AddComponent<UIPanel>();
+		towerInfo.AddComponent<UITweenContainer>();
+		for (int i = 1; i <= 3; i++)
+			Label("Label", Obj("param" + i, towerInfo));
+		Obj("BackgroundPanel", towerInfo);
+		for (int i = 1; i <= 5; i++)
+			TextField("abilityItem" + i, towerInfo);
+		Checkbox("InfoButton", m, false);
+		Fill(menu);
+		hud.AddComponent<SessionHUDController>();
+
+		GameObject p = play.gameObject;
+		SessionControlsPanelController controls = Add<SessionControlsPanelController>("ControlsPanel", p);
+		Checkbox("PauseButton", controls.gameObject, false);
+		Checkbox("SpeedButton", controls.gameObject, false);
+		Checkbox("SettingsButton", controls.gameObject, false);
+		Checkbox("InfoButton", controls.gameObject, false);
+		GameObject waveIcon = WaveIcon();
+		controls.SessionLevelInfoPrefab = LevelInfo(waveIcon);
+
+		SessionInfoPanelController wallet = Add<SessionInfoPanelController>("InfoPanel", p);
+		Label("PrimesLabel", wallet.gameObject);
+		Label("LivesLabel", wallet.gameObject);
+		Sprite<UISprite>("PrimeFX", wallet.gameObject);
+		Sprite<UISprite>("LiveFX", wallet.gameObject);
+
+		SessionWavesInfoPanelController waves = Add<SessionWavesInfoPanelController>("WavesPanel", p);
+		UIButtonWithImageController call = Button<UIButtonWithImageController>("CallWaveButton", waves.gameObject);
+		call.image = Sprite<UISprite>("Image", call.gameObject, "waveIco");
+		call.gameObject.AddComponent<UIImageButton>().target = call.image;
+		UITweenContainer bonus = TextField("CallWaveBonus", waves.gameObject).gameObject.AddComponent<UITweenContainer>();
+		waves.wavesTimeLine = Add<WavesTimeLine>("WavesTimeLine", waves.gameObject);
+		waves.wavesTimeLine.waveIconPrefab = waveIcon;
+		waves.wavesTimeLine.hintLabel = Label("HintLabel", waves.gameObject);
+		waves.stageTimeLabel = Label("StageTimeLabel", waves.gameObject);
+		waves.wavesLabel = Label("WavesLabel", waves.gameObject);
+		waves.hintLabel = waves.wavesTimeLine.hintLabel;
+
+		DeckPanelController deck = Add<DeckPanelController>("DeckPanel", p);
+		GameObject card = DeckCard();
+		deck.infoCardController = Fill(Add<InfoCardController>("InfoCard", deck.gameObject));
+		foreach (CardCategories category in new[] { CardCategories.Magic, CardCategories.Tower })
+		{
+			SessionDeckUIPanelController slots = Add<SessionDeckUIPanelController>(category + "Deck", deck.gameObject);
+			slots.cardsCategory = category;
+			slots.deckCardPrefab = card;
+			Add<UIGrid>("Cards", slots.gameObject);
+			Obj("Background", slots.gameObject).AddComponent<BoxCollider>();
+		}
+
 		Add<NotificationManager>("NotificationManager");
+		Obj("CamContainer");
+		Camera main = Camera.main;
+		if (main != null && main.GetComponent<AnimatorComponent>() == null)
+		{
+			main.gameObject.AddComponent<Animation>().AddClip(new AnimationClip(), "Level01_camera");
+			main.gameObject.AddComponent<AnimatorComponent>();
+		}
+		Add<CameraManager>("CameraManager");
 	}
 }

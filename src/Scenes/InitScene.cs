@@ -18,7 +18,8 @@ public static class InitScene
 		atlases.atlasReferences = new UIAtlas[0];
 		atlases.fontsReferences = new UIFont[0];
 		Keep<SyncManager>("SyncManager");
-		Keep<TutorialManager>("TutorialManager");
+		Obj("TutorialPrefab", Keep<TutorialManager>("TutorialManager").gameObject).AddComponent<BoxCollider>();
+		Keep<PadControllerManager>("PadControllerManager");
 		Keep<SocialPlatformsController>("SocialPlatformsController");
 		Keep<MonetizationManager>("MonetizationManager");
 		Keep<FacebookManager>("FacebookManager");

@@ -50,20 +50,77 @@ public static class LaunchScene
 		Keep<StatisticManager>("StatisticManager");
 		ResourceManager resourceManager = Keep<ResourceManager>("ResourceManager");
 		resourceManager.resourceSettings = resources.Select((name, i) => new ResourceSetting { resourceName = name, resourceType = resourceTypes[i] }).ToArray();
+		resourceManager.defaultAvatarMaterial = new Material(Shader.Find("Unlit/Transparent Colored"));
 		Keep<TaskManager>("TaskManager");
 		MessageBoxManager boxes = Keep<MessageBoxManager>("MessageBoxManager");
 		boxes.gameObject.AddComponent<UIRoot>();
 		boxes.messageBoxTemplate = MessageBox(boxes.gameObject);
+		boxes.tradeDialogTemplate = TradeDialog(boxes.gameObject);
+		boxes.settingsTemplate = SettingsDialog(boxes.gameObject, boxes.messageBoxTemplate.GetComponent<MessageBoxController>().messageLabel.font);
 		Keep<BillingController>("BillingController");
 		Keep<ErrorManager>("ErrorManager");
 	}
 
 	// The template MessageBoxManager clones for every box: caption, message and the three buttons the handlers tell apart by name.
-	static GameObject MessageBox(GameObject parent)
+	// The options dialog: volume sliders and the buttons its click handler tells apart by name.
+	static GameObject SettingsDialog(GameObject parent, UIFont font)
 	{
-		GameObject go = Obj("MessageBox", parent);
+		GameObject go = Obj("Settings", parent);
 		go.AddComponent<UIPanel>();
-		MessageBoxController box = go.AddComponent<MessageBoxController>();
+		SettingsMessageBoxController settings = go.AddComponent<SettingsMessageBoxController>();
+		GameObject tint = MenuWidgets.MessageButton("Tint", go, go, "ButtonClickHandler");
+		tint.AddComponent<UISprite>();
+		tint.AddComponent<InputController>();
+		foreach (string name in new[] { "MusicIco", "VolumeIco", "VoiceIco", "RestoreButton", "flag1", "flag2", "flag3", "flag4", "flag5" })
+			MenuWidgets.MessageButton(name, go, go, "ButtonClickHandler");
+		settings.creditsButton = MenuWidgets.MessageButton("CreditsButton", go, go, "ButtonClickHandler").transform;
+		settings.resetButton = MenuWidgets.MessageButton("ResetButton", go, go, "ButtonClickHandler").transform;
+		settings.exitButton = MenuWidgets.MessageButton("ExitButton", go, go, "ButtonClickHandler").transform;
+		settings.restartButton = MenuWidgets.MessageButton("RestartButton", go, go, "ButtonClickHandler").transform;
+		settings.profileButton = MenuWidgets.MessageButton("ProfileButton", go, go, "ButtonClickHandler").transform;
+		settings.continueButton = MenuWidgets.MessageButton("ContinueButton", go, go, "ButtonClickHandler").transform;
+		settings.linkButton = MenuWidgets.MessageButton("LinkButton", go, go, "ButtonClickHandler").transform;
+		settings.mailButton = MenuWidgets.MessageButton("MailButton", go, go, "ButtonClickHandler").transform;
+		MenuWidgets.font = font;
+		MenuWidgets.Wire(settings);
+		foreach (UISlider slider in new[] { settings.sliderMusic, settings.sliderVolume, settings.sliderVoice })
+		{
+			slider.thumb = MenuWidgets.Widget<UISprite>("Thumb", slider.gameObject).transform;
+			slider.thumb.gameObject.AddComponent<BoxCollider>();
+			slider.eventReceiver = go;
+		}
+		settings.sliderMusic.functionName = "OnMusicSliderChange";
+		settings.sliderVolume.functionName = "OnVolumeSliderChange";
+		settings.sliderVoice.functionName = "OnVoiceSliderChange";
+		go.SetActive(false);
+		return go;
+	}
+
+	// The trade dialog: a message box with the traded thing and its price.
+	static GameObject TradeDialog(GameObject parent)
+	{
+		GameObject go = MessageBox(parent, "TradeDialog");
+		TradeDialogController trade = go.GetComponent<TradeDialogController>();
+		trade.target = IconText("Target", go, trade.messageLabel.font);
+		trade.price = IconText("Price", go, trade.messageLabel.font);
+		return go;
+	}
+
+	static IconTextFieldController IconText(string name, GameObject parent, UIFont font)
+	{
+		IconTextFieldController field = Add<IconTextFieldController>(name, parent);
+		field.bg = Sprite<UISlicedSprite>("Bg", field.gameObject);
+		field.icon = Sprite<UISprite>("Icon", field.gameObject);
+		field.label = Label("Label", field.gameObject);
+		field.label.font = font;
+		return field;
+	}
+
+	static GameObject MessageBox(GameObject parent, string name = "MessageBox")
+	{
+		GameObject go = Obj(name, parent);
+		go.AddComponent<UIPanel>();
+		MessageBoxController box = name == "MessageBox" ? go.AddComponent<MessageBoxController>() : go.AddComponent<TradeDialogController>();
 		UIFont font = Add<UIFont>("Font", go);
 		box.panelBg = Sprite<UISlicedSprite>("PanelBg", go);
 		box.captionBg = Sprite<UISlicedSprite>("CaptionBg", go);

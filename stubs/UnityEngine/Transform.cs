@@ -118,7 +118,7 @@ namespace UnityEngine
 			}
 			return t;
 		}
-		public Transform FindChild(string name) { return Find(name); }
+		public Transform FindChild(string name) { return name == null ? null : Find(name); }
 
 		public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
 

@@ -14,7 +14,8 @@ namespace JsonFx.Json
 		protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
 		{
 			JsonProperty property = base.CreateProperty(member, memberSerialization);
-			if (member.IsDefined(typeof(JsonIgnoreAttribute), true))
+			// Read-only properties are left out: JsonFx writes only what it can read back.
+			if (member.IsDefined(typeof(JsonIgnoreAttribute), true) || member is PropertyInfo p && !p.CanWrite)
 			{
 				property.Ignored = true;
 			}

@@ -240,7 +240,7 @@ namespace com.fenbenix.td.logic {
             result.index = 1;
             result.difficultyCoef = randomLevel.difficultyCoef;
 
-            var map = availableMaps[SystemRandom.Range(0, availableMaps.Count - 1)];
+            var map = availableMaps[SystemRandom.Range(0, availableMaps.Count)];
             var randomMapSL = ResourceManager.Instance.RandomLevels.GetMapWithKey(map);
             // An unknown map key yields null. Callers then set index on the result, so the map
             // list must only hold known keys.

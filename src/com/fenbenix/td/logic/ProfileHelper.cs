@@ -862,7 +862,7 @@ namespace com.fenbenix.td.logic
 						var temp = CreateCard(bestCard.Key);
 						if (canOverlfow)
 						{
-							temp.Status = bestCard.Status.SetBit(1);
+							temp.Status = temp.Status.SetBit(1);
 						}
 						temp.Source = cardSource;
 

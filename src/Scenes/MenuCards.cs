@@ -1,0 +1,51 @@
+using UnityEngine;
+using static SceneTable;
+using static MenuWidgets;
+
+// The card views the menu screens share: the card detail popup, the deck view with its slots, the card tile and the
+// card picker.
+public static class MenuCards
+{
+	internal static GameObject mediumCard, deckSlot;
+
+	public static InfoCardController InfoCard(GameObject parent)
+	{
+		GameObject go = Obj("InfoCardMain", parent);
+		go.AddComponent<UIPanel>();
+		Obj("Card", go);
+		InfoCardController info = Wire(go.AddComponent<InfoCardController>());
+		info.hideOnStart = true;
+		info.collectTween = info.disappearTween = null;
+		return info;
+	}
+
+	public static GameObject MediumCard()
+	{
+		return mediumCard != null ? mediumCard : mediumCard = Prefab("MediumCard", go =>
+		{
+			go.AddComponent<BoxCollider>();
+			Wire(go.AddComponent<MediumCardController>());
+			go.AddComponent<DragDirect>();
+		});
+	}
+
+	public static GameObject DeckSlot()
+	{
+		return deckSlot != null ? deckSlot : deckSlot = Prefab("DeckSlot", go =>
+		{
+			go.AddComponent<BoxCollider>();
+			Wire(go.AddComponent<ViewDeckItem>());
+		});
+	}
+
+	public static DeckPanelViewController DeckView(GameObject parent)
+	{
+		DeckSlot();
+		GameObject view = Obj("DeckView", parent);
+		Add<UISlicedSprite>("Light", view);
+		view.AddComponent<EqualizationStruct>();
+		DeckPanelViewController deck = view.AddComponent<DeckPanelViewController>();
+		deck.ViewCardItemPref = deckSlot;
+		return Wire(deck);
+	}
+}

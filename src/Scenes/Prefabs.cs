@@ -1,0 +1,76 @@
+using UnityEngine;
+using static SceneTable;
+
+// The battle's prefabs, registered for Resources.Load under the paths Library loads them from: the objects,
+// components and named children the entities use; no art.
+public static class Prefabs
+{
+	static GameObject Asset(string path, GameObject go)
+	{
+		EngineHost.RegisterResource("Prefabs/" + path, go);
+		return go;
+	}
+
+	static T Entity<T>(string name) where T : Component
+	{
+		GameObject go = Obj(name);
+		go.AddComponent<MeshRenderer>();
+		return go.AddComponent<T>();
+	}
+
+	static void Tower(string name)
+	{
+		BaseTowerEntity tower = Entity<BaseTowerEntity>(name);
+		tower.gameObject.layer = LayerMask.NameToLayer("Towers");
+		tower.gameObject.AddComponent<BoxCollider>();
+		GameObject shooter = Obj("Shooter", tower.gameObject);
+		shooter.AddComponent<CapsuleCollider>().isTrigger = true;
+		shooter.AddComponent<BulletShooter>();
+		Asset("Entities/Towers/" + name, tower.gameObject);
+	}
+
+	static void Creep(string name)
+	{
+		BaseEnemyEntity creep = Entity<BaseEnemyEntity>(name);
+		creep.gameObject.layer = LayerMask.NameToLayer("Enemies");
+		creep.gameObject.AddComponent<MoveByPathComponent>().rotationSmoothness = 10f;
+		creep.gameObject.AddComponent<SphereCollider>().radius = 10f;
+		creep.gameObject.AddComponent<Rigidbody>();
+		Animation anim = creep.gameObject.AddComponent<Animation>();
+		foreach (string clip in new[] { "walk", "death" })
+			anim.AddClip(new AnimationClip { name = clip }, clip);
+		Asset("Entities/Creeps/" + name, creep.gameObject);
+	}
+
+	public static void Register()
+	{
+		GameObject tile = Obj("FieldTilePrefab");
+		tile.layer = LayerMask.NameToLayer("Tiles");
+		tile.AddComponent<MeshFilter>().sharedMesh = new Mesh();
+		tile.AddComponent<MeshRenderer>();
+		tile.AddComponent<BoxCollider>().size = new Vector3(60f, 1f, 60f);
+		tile.AddComponent<FieldTileEntity>();
+		Asset("Entities/MapObjects/FieldTilePrefab", tile);
+		Asset("Entities/MapObjects/fx_rune_health", Entity<GameEntity>("fx_rune_health").gameObject);
+
+		Tower("shoot_tower");
+		Tower("aoe_tower");
+		BuildPlaceholderMediator none = Entity<BuildPlaceholderMediator>("none");
+		Obj("grid_enabled", none.gameObject);
+		Obj("grid_disabled", none.gameObject);
+		Asset("Entities/Towers/none", none.gameObject);
+
+		BaseMagicEntity magic = Entity<BaseMagicEntity>("aoe_magic");
+		Obj("Shooter", magic.gameObject).AddComponent<BaseMagicBulletShooter>();
+		Asset("Entities/Magics/aoe_magic", magic.gameObject);
+
+		foreach (string creep in new[] { "n_small_creep", "n_base_creep", "n_fly_creep" })
+			Creep(creep);
+		foreach (string bullet in new[] { "bullet_arrow", "bullet_cannon", "bullet_fireball" })
+			Asset("Entities/Bullets/" + bullet, Entity<OneHitBulletEntity>(bullet).gameObject);
+
+		Asset("Entities/Others/primeEntity", Entity<PrimeEntity>("primeEntity").gameObject);
+		Asset("Entities/Others/upgradeEntity", Entity<BaseUpgradeEntity>("upgradeEntity").gameObject);
+		Asset("FX/placeholder_fx", Entity<GameEntity>("placeholder_fx").gameObject);
+	}
+}

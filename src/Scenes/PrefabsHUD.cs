@@ -1,0 +1,124 @@
+using System;
+using System.Reflection;
+using UnityEngine;
+using static SceneTable;
+
+// The HUD's widgets: children named as the controllers look them up, and the inspector references a controller holds.
+public static class PrefabsHUD
+{
+	static readonly Type[] Widgets = { typeof(UIWidget), typeof(UISlider), typeof(UIPanel), typeof(UIButtonController), typeof(UIControl) };
+
+	// Every unset inspector reference (public or [SerializeField]) to a GameObject or a widget gets a blank child of
+	// that name.
+	public static T Fill<T>(T c) where T : Component
+	{
+		for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null || f.GetValue(c) as UnityEngine.Object != null)
+					continue;
+				if (f.FieldType == typeof(GameObject))
+					f.SetValue(c, Obj(f.Name, c.gameObject));
+				else if (f.FieldType == typeof(Transform))
+					f.SetValue(c, Obj(f.Name, c.gameObject).transform);
+				else if (!f.FieldType.IsAbstract && Array.Exists(Widgets, w => w.IsAssignableFrom(f.FieldType)))
+				{
+					Component w = Obj(f.Name, c.gameObject).AddComponent(f.FieldType);
+					f.SetValue(c, w is UIControl ? Fill(w) : w);
+				}
+			}
+		return c;
+	}
+
+	internal static T Button<T>(string name, GameObject parent) where T : Component
+	{
+		T b = Add<T>(name, parent);
+		b.gameObject.AddComponent<BoxCollider>();
+		return b;
+	}
+
+	internal static UIButtonMessage Message(string name, GameObject parent, GameObject target, string function)
+	{
+		UIButtonMessage m = Button<UIButtonMessage>(name, parent);
+		m.target = target;
+		m.functionName = function;
+		return m;
+	}
+
+	internal static UIPanelController Panel(string name, GameObject parent)
+	{
+		UIPanelController panel = Add<UIPanelController>(name, parent);
+		panel.gameObject.AddComponent<UIPanel>();
+		panel.deactivateOnDismiss = true;
+		return panel;
+	}
+
+	internal static IconTextFieldController TextField(string name, GameObject parent)
+	{
+		IconTextFieldController f = Add<IconTextFieldController>(name, parent);
+		f.label = Label("Label", f.gameObject);
+		f.icon = Sprite<UISprite>("Icon", f.gameObject);
+		return f;
+	}
+
+	internal static UIImageCheckbox Checkbox(string name, GameObject parent, bool isChecked)
+	{
+		UIImageCheckbox box = Button<UIImageCheckbox>(name, parent);
+		box.isChecked = isChecked;
+		box.target = Sprite<UISprite>("Sprite (playIco)", box.gameObject);
+		box.target.atlas = Add<UIAtlas>("Atlas", box.gameObject);
+		Add<TweenScale>("Tween", box.gameObject);
+		return box;
+	}
+
+	// The deck card a SessionDeckUIPanelController instantiates for each slot.
+	internal static GameObject DeckCard()
+	{
+		GameObject card = Obj("DeckCard");
+		card.AddComponent<BoxCollider>();
+		UICheckbox box = card.AddComponent<UICheckbox>();
+		box.startsChecked = false;
+		box.checkSprite = Sprite<UISprite>("Check", card);
+		box.checkSprite.gameObject.AddComponent<TweenScale>();
+		card.AddComponent<InputController>();
+		Sprite<UISprite>("CardSprite", card);
+		Add<UITweenContainer>("Splash", card);
+		Sprite<UISprite>("LockSprite", card);
+		TextField("Price", card);
+		Sprite<UIFilledSprite>("CooldownBar", card);
+		Sprite<UISprite>("LockUnlocked", card);
+		Sprite<UISprite>("Blink", card);
+		Sprite<UISprite>("Border", card);
+		Sprite<UISprite>("EvolBlob", card);
+		Sprite<UISprite>("InfoButton", card).gameObject.AddComponent<BoxCollider>();
+		card.AddComponent<SessionDeckCardUIButton>();
+		EngineHost.RegisterResource("Prefabs/GUI/DeckCard", card);
+		return card;
+	}
+
+	internal static GameObject WaveIcon()
+	{
+		GameObject icon = Obj("WaveIcon");
+		WaveIconController w = icon.AddComponent<WaveIconController>();
+		w.sprite = Sprite<UISprite>("Sprite", icon);
+		w.background = Sprite<UISprite>("Background", icon);
+		w.tweener = icon.AddComponent<UITweenContainer>();
+		w.tween = icon.AddComponent<TweenAlpha>();
+		w.tweener.alfaTweens = new[] { new UITweenContainer.TargetTweenColorAlfa { target = icon, duration = 0.5f } };
+		EngineHost.RegisterResource("Prefabs/GUI/WaveIcon", icon);
+		return icon;
+	}
+
+	internal static GameObject LevelInfo(GameObject waveIcon)
+	{
+		GameObject go = Obj("SessionLevelInfo");
+		go.AddComponent<UIPanel>();
+		SessionLevelInfoController info = go.AddComponent<SessionLevelInfoController>();
+		info.WaveIconPrefab = waveIcon;
+		info.AchieveItemPrefab = Obj("AchieveItem", go);
+		info.AchieveItemPrefab.AddComponent<AchieveItemController>();
+		Fill(info);
+		EngineHost.RegisterResource("Prefabs/GUI/SessionLevelInfo", go);
+		return go;
+	}
+}
