@@ -500,7 +500,7 @@ public class WavesManager : BaseMediator
 
 	public void AddCreepKillList(WaveState ws, BaseEnemyEntity enemy)
 	{
-		Debug.Log("WavesManager: " + enemy.creepType + (enemy.isAlive ? " reached the end" : " killed"));
+		Debug.Log("WavesManager: " + enemy.creepType + " killed");
 		CountGone(ws, enemy);
 	}
 

@@ -216,7 +216,7 @@ public class MenuRulesTests
 	public void TalentIsUnlockedThenBoughtForItsPricesAndTheCardLimitTalentRaisesTheLimit()
 	{
 		Profile profile = Boot();
-		Talent talent = profile.Talents["CardLimit"];
+		Talent talent = profile.Talents["3"];
 		Assert.Equal(TalentState.Lock, talent.Status);
 		Ok(Manager.UnlockTalent(talent));
 		Assert.Equal(TalentState.Unlock, talent.Status);

@@ -10,12 +10,12 @@ public static class HUDScene
 	public static void Build()
 	{
 		Prefabs.Register();
-		if (!PadControllerManager.Exists)
-			Add<PadControllerManager>("PadControllerManager");
 		Add<GameManager>("GameManager");
 		Add<WavesManager>("WavesManager");
 		Add<MapManager>("MapManager").tilePrefab = Library.Instance.GetMapObjectByName("FieldTilePrefab");
 		Obj("_Bullets");
+		Obj("_Upgrades");
+		Obj("_Enchants");
 
 		GameObject root = Obj("HUDRoot");
 		root.AddComponent<UIRoot>();
@@ -37,6 +37,7 @@ public static class HUDScene
 		SessionRewardPanelController rewards = reward.gameObject.AddComponent<SessionRewardPanelController>();
 		rewards.panel = reward;
 		rewards.infoCard = Fill(Add<InfoCardController>("InfoCard", reward.gameObject));
+		rewards.infoCard.hideOnStart = false;
 		end.rewardPanel = rewards;
 		end.replayButton = Message("ReplayButton", end.gameObject, end.gameObject, "OnReplayButton").gameObject;
 		Message("NextButton", end.gameObject, end.gameObject, "OnNextButton");
@@ -87,6 +88,8 @@ public static class HUDScene
 		Checkbox("InfoButton", controls.gameObject, false);
 		GameObject waveIcon = WaveIcon();
 		controls.SessionLevelInfoPrefab = LevelInfo(waveIcon);
+		if (null != TutorialManager.Instance && null == TutorialManager.Instance.SessionHintsPanelPrefab)
+			TutorialManager.Instance.SessionHintsPanelPrefab = SessionHints();
 
 		SessionInfoPanelController wallet = Add<SessionInfoPanelController>("InfoPanel", p);
 		Label("PrimesLabel", wallet.gameObject);
@@ -98,7 +101,7 @@ public static class HUDScene
 		UIButtonWithImageController call = Button<UIButtonWithImageController>("CallWaveButton", waves.gameObject);
 		call.image = Sprite<UISprite>("Image", call.gameObject, "waveIco");
 		call.gameObject.AddComponent<UIImageButton>().target = call.image;
-		UITweenContainer bonus = TextField("CallWaveBonus", waves.gameObject).gameObject.AddComponent<UITweenContainer>();
+		TextField("CallWaveBonus", waves.gameObject).gameObject.AddComponent<UITweenContainer>();
 		waves.wavesTimeLine = Add<WavesTimeLine>("WavesTimeLine", waves.gameObject);
 		waves.wavesTimeLine.waveIconPrefab = waveIcon;
 		waves.wavesTimeLine.hintLabel = Label("HintLabel", waves.gameObject);
@@ -123,7 +126,7 @@ public static class HUDScene
 		Camera main = Camera.main;
 		if (main != null && main.GetComponent<AnimatorComponent>() == null)
 		{
-			main.gameObject.AddComponent<Animation>().AddClip(new AnimationClip(), "Level01_camera");
+			main.gameObject.AddComponent<Animation>();
 			main.gameObject.AddComponent<AnimatorComponent>();
 		}
 		Add<CameraManager>("CameraManager");

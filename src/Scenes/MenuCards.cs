@@ -46,6 +46,9 @@ public static class MenuCards
 		view.AddComponent<EqualizationStruct>();
 		DeckPanelViewController deck = view.AddComponent<DeckPanelViewController>();
 		deck.ViewCardItemPref = deckSlot;
-		return Wire(deck);
+		Wire(deck);
+		deck.towerDeckPanel.gameObject.AddComponent<PadPanelController>();
+		deck.magicDeckPanel.gameObject.AddComponent<PadPanelController>();
+		return deck;
 	}
 }

@@ -20,14 +20,15 @@ public static class MenuScene
 		font = Add<UIFont>("Font", root);
 
 		MenuInitPanel menu = Add<MenuInitPanel>("MenuInitPanel", cam);
-		main = menu.mainMenu = Add<UIPanelManager>("MainMenu", menu.gameObject);
+		// The options dialog's credits button finds the main menu's manager at this path.
+		main = menu.mainMenu = Add<UIPanelManager>("CreditsController", Obj("Credits", Obj("01_MainMenu_animation")));
 		secondary = menu.secondaryMenu = Add<UIPanelManager>("SecondaryMenu", menu.gameObject);
 		main.BackBtnImage = Sprite<UISprite>("BackButtonImage", main.gameObject);
 		infoCard = MenuCards.InfoCard(cam);
 
 		MenuCards.mediumCard = MenuCards.deckSlot = null;
 		MenuScreens.Reset();
-		main.panels = new[] { PlayMenu(), LevelSelect(), MenuScreens.Achieves(main) };
+		main.panels = new[] { PlayMenu(), LevelSelect(), MenuScreens.Achieves(main), Credits() };
 		secondary.panels = new[] { LevelInfo(), MenuScreens.LevelUp(secondary), MenuScreens.Collection(secondary, infoCard), MenuScreens.Shop(secondary, infoCard),
 			MenuScreens.Forge(secondary, infoCard), MenuScreens.Talents(secondary) };
 		main.panels[1].GetComponent<LevelSelectPanelController>().levelUpPanelController = secondary.panels[1].GetComponent<LevelUpPanelController>();
@@ -66,6 +67,23 @@ public static class MenuScene
 		MessageButton("ExitButton", go, go, "ExitClickHandler");
 		PanelButton("AchievesButton", go, main, "AchievesPanel", "PlayMenuPanel");
 		play.scoreButtonChangePanel = PanelButton("ScoreButton", go, main, "ScorePanel", "PlayMenuPanel");
+		return panel;
+	}
+
+	static UIPanelController Credits()
+	{
+		UIPanelController panel = Panel("CreditsPanel", main);
+		CreditsViewController credits = panel.gameObject.AddComponent<CreditsViewController>();
+		credits.panelController = panel;
+		credits.container = Obj("Container", panel.gameObject).transform;
+		credits.backButton = PanelButton("BackButton", panel.gameObject, main, "PlayMenuPanel").gameObject;
+		credits.SectionPrefab = Prefab("CreditSection", p =>
+		{
+			CreditSectionController section = p.AddComponent<CreditSectionController>();
+			section.sectionLabel = Label("Title", p);
+			section.sectionLabel.font = font;
+			section.NameLabelPrefab = Prefab("CreditName", n => n.AddComponent<UILabel>().font = font);
+		});
 		return panel;
 	}
 
@@ -110,6 +128,8 @@ public static class MenuScene
 			place.map = map;
 			place.useNewLevelAnim = false;
 		}
+		map.randomLevelPositions = new[] { "Level01", "Level02" }.SelectMany(key => Enumerable.Range(1, 4).Select(i =>
+			new LevelSelectMap.RandomLevelPos(key + "_" + i.ToString("00"), Obj(key + "_" + i.ToString("00"), map.gameObject).transform))).ToArray();
 		foreach (string name in new[] { "normalRandom", "mediumRandom", "hardRandom", "survivalRandom" })
 		{
 			RandomLevelController random = Add<RandomLevelController>(name, map.gameObject);
@@ -135,9 +155,12 @@ public static class MenuScene
 		info.infoCardController = infoCard;
 		info.levelInfo = Add<LevelInfoController>("LevelInfo", go);
 		info.levelInfo.gameObject.AddComponent<PositionMover>();
+		info.levelInfo.enemies = Wire(Add<IconEnemiesController>("enemies", info.levelInfo.gameObject));
+		info.levelInfo.enemies.waveIconPrefab = Prefab("WaveIcon", p => Wire(p.AddComponent<WaveIconController>()));
 		info.levelInfo.arenaMiniGame = Wire(Add<ArenaMiniGameManager>("ArenaMiniGame", go));
 		info.levelInfo.arenaMiniGame.cardsFolderAnim.vector3Tweens = Enumerable.Range(0, 5).Select(i => new UITweenContainer.TargetTweenVector3()).ToArray();
 		info.levelInfo.arenaMiniGame.MediumCardPrefab = MenuCards.MediumCard();
+		info.levelInfo.arenaMiniGame.SecretCardPatchPrefab = Prefab("SecretCardPatch", p => Wire(p.AddComponent<SecretCardPatchPrefabController>()));
 		info.levelInfo.arenaMiniGame.infoCardController = infoCard;
 		Wire(info.levelInfo);
 		info.deckPanel = MenuCards.DeckView(go);

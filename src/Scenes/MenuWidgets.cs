@@ -13,7 +13,7 @@ public static class MenuWidgets
 		typeof(UIWidget), typeof(UIControl), typeof(UICheckbox), typeof(UISlider), typeof(UIGrid), typeof(Collider), typeof(UIImageButton),
 		typeof(UITweenContainer), typeof(IconTextFieldController), typeof(UIDraggablePanel), typeof(UIDragPanelContents), typeof(UIPanel),
 		typeof(PadControllerClick), typeof(PadPanelController), typeof(UIButtonMessage), typeof(TweenPosition),
-		typeof(TweenScale), typeof(TweenColorAlfa), typeof(FriendsDeckCard), typeof(Animation), typeof(AtlasArraySprite), typeof(ParticleSystem), typeof(com.fenbenix.td.gui.UIRepositioner),
+		typeof(TweenScale), typeof(TweenAlpha), typeof(TweenColorAlfa), typeof(FriendsDeckCard), typeof(Animation), typeof(AtlasArraySprite), typeof(ParticleSystem), typeof(com.fenbenix.td.gui.UIRepositioner),
 	};
 
 	internal static UIFont font;

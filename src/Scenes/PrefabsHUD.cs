@@ -6,7 +6,7 @@ using static SceneTable;
 // The HUD's widgets: children named as the controllers look them up, and the inspector references a controller holds.
 public static class PrefabsHUD
 {
-	static readonly Type[] Widgets = { typeof(UIWidget), typeof(UISlider), typeof(UIPanel), typeof(UIButtonController), typeof(UIControl) };
+	static readonly Type[] Widgets = { typeof(UIWidget), typeof(UISlider), typeof(UIPanel), typeof(UIButtonController), typeof(UIControl), typeof(AtlasArraySprite) };
 
 	// Every unset inspector reference (public or [SerializeField]) to a GameObject or a widget gets a blank child of
 	// that name.
@@ -23,7 +23,12 @@ public static class PrefabsHUD
 					f.SetValue(c, Obj(f.Name, c.gameObject).transform);
 				else if (!f.FieldType.IsAbstract && Array.Exists(Widgets, w => w.IsAssignableFrom(f.FieldType)))
 				{
-					Component w = Obj(f.Name, c.gameObject).AddComponent(f.FieldType);
+					GameObject go = Obj(f.Name, c.gameObject);
+					if (f.FieldType == typeof(AtlasArraySprite))
+						go.AddComponent<UISprite>();
+					Component w = go.AddComponent(f.FieldType);
+					if (w is AtlasArraySprite a)
+						a._atlasArray = new UIAtlas[0];
 					f.SetValue(c, w is UIControl ? Fill(w) : w);
 				}
 			}
@@ -109,6 +114,16 @@ public static class PrefabsHUD
 		return icon;
 	}
 
+	internal static GameObject SessionHints()
+	{
+		GameObject go = Obj("SessionHintsPanel");
+		go.AddComponent<UIPanel>();
+		SessionHintPanelController hints = go.AddComponent<SessionHintPanelController>();
+		Fill(hints);
+		EngineHost.RegisterResource("Prefabs/GUI/SessionHintsPanel", go);
+		return go;
+	}
+
 	internal static GameObject LevelInfo(GameObject waveIcon)
 	{
 		GameObject go = Obj("SessionLevelInfo");
@@ -117,6 +132,8 @@ public static class PrefabsHUD
 		info.WaveIconPrefab = waveIcon;
 		info.AchieveItemPrefab = Obj("AchieveItem", go);
 		info.AchieveItemPrefab.AddComponent<AchieveItemController>();
+		Message("ContinueButton", go, go, "ContinueClickHandler");
+		info.helpButton = Message("HelpButton", go, go, "HelpScreenClickHandler").transform;
 		Fill(info);
 		EngineHost.RegisterResource("Prefabs/GUI/SessionLevelInfo", go);
 		return go;

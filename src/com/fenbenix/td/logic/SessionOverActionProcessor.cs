@@ -248,7 +248,7 @@ namespace com.fenbenix.td.logic
 					// the counter is 0, the offer is shown and the counter resets to 7. After
 					// that, each win lowers it by one.
 					if(!ProfileManager.Instance.Profile.CheckFlag(FlagProperties.UserLikedFacebookPage)
-					   && ProfileManager.Instance.Profile.GetStoryLevel("Level06" + GameModes.Normal)?.Wins > 0
+					   && ProfileManager.Instance.Profile.GetStoryLevel("Level06" + GameModes.Normal).Wins > 0
 					   && _likeRequestResult == FacebookManager.LikeInformation.NotLikes)
 					{
 						int orgFbLikeCounter = ProfileManager.Instance.Profile.Get<int>("FacebookLikeWinsCounter", 0);

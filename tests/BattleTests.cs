@@ -1,0 +1,263 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Runtime.CompilerServices;
+using UnityEngine;
+using com.fenbenix.td.core;
+using Xunit;
+
+// Plays Level01 from the player's start with the scripted input of player/scripts, on a fresh save folder.
+public class BattleTests
+{
+	static string Play(string script, string saveFolder, int frames)
+	{
+		var info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Player.dll") + "\" " + frames)
+		{
+			RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false,
+		};
+		info.Environment["UNITY_PERSISTENT_DATA_PATH"] = saveFolder;
+		using (Process player = Process.Start(info))
+		{
+			foreach (string line in File.ReadAllLines(script))
+				player.StandardInput.WriteLine(line);
+			player.StandardInput.Close();
+			string output = player.StandardOutput.ReadToEnd();
+			Assert.True(player.WaitForExit(120000));
+			return output;
+		}
+	}
+
+	static string Script(string name, [CallerFilePath] string here = "")
+	{
+		return Path.Combine(Path.GetDirectoryName(here), "..", "player", "scripts", name);
+	}
+
+	static void AssertInOrder(string log, params string[] steps)
+	{
+		int at = 0;
+		foreach (string step in steps)
+		{
+			int found = log.IndexOf(step, at, StringComparison.Ordinal);
+			Assert.True(found >= 0, "missing step after position " + at + ": " + step);
+			at = found + step.Length;
+		}
+	}
+
+	static string PlayFresh(string script, int frames)
+	{
+		string save = Path.Combine(Path.GetTempPath(), "battle-" + Guid.NewGuid().ToString("N"));
+		try
+		{
+			return Play(Script(script), save, frames);
+		}
+		finally
+		{
+			if (Directory.Exists(save))
+				Directory.Delete(save, true);
+		}
+	}
+
+	static readonly Lazy<string> Won = new Lazy<string>(() => PlayFresh("level01-win-next.txt", 3000));
+	static readonly Lazy<string> Lost = new Lazy<string>(() => PlayFresh("level01-lose.txt", 4000));
+
+	// The battle part of a run: up to the load of the menu.
+	static string Battle(Lazy<string> run)
+	{
+		string log = run.Value;
+		int menu = log.LastIndexOf("[player] scene ClearScene", StringComparison.Ordinal);
+		Assert.True(menu > 0, "the run never left the level");
+		string battle = log.Substring(0, menu);
+		Assert.DoesNotContain("\nException: ", battle);
+		return battle;
+	}
+
+	[Fact]
+	public void TheHUDComesUpWithGoldLivesAndTheDeckAndStartBeginsTheWaves()
+	{
+		AssertInOrder(Battle(Won), "[player] scene HUDScene", "GameManager: Ready (gold 100, lives 20)", "[player] scene Level01",
+			"panel HUDRoot/GUICamera/HUD/PANEL_Start", "label PrimesLabel: 100", "label LivesLabel: 20", "label WavesLabel: ",
+			"sprite CardSprite: aoe_magic", "sprite CardSprite: shoot_tower", "label Label: 30", "sprite CardSprite: aoe_tower", "label Label: 50",
+			"GameManager: Start", "GameManager: Play", "clicked HUDRoot/GUICamera/HUD/PANEL_Start/StartButton", "WavesManager: spawned n_small_creep");
+	}
+
+	[Fact]
+	public void ATowerCardTappedOntoABuildTileBuildsTheTowerForItsPrice()
+	{
+		AssertInOrder(Battle(Won), "clicked HUDRoot/GUICamera/HUD/PANEL_InPlay/DeckPanel/TowerDeck/Cards/DeckCard(Clone)", "touched _Map/Tile(0)_2",
+			"MapManager: built Shoot_tower on Tile(0)_2 for 30", "touched _Map/Tile(0)_12", "MapManager: built AOE_tower on Tile(0)_12 for 50");
+	}
+
+	[Fact]
+	public void TowersShootAndKillEnemiesForGold()
+	{
+		string log = Battle(Won);
+		AssertInOrder(log, "MapManager: built Shoot_tower", "Spawn bullet_arrow", "Hitted bullet_arrow", "WavesManager: n_small_creep killed");
+		Assert.Contains("Spawn bullet_cannon", log);
+	}
+
+	[Fact]
+	public void ATappedTowerOpensItsMenuAndIsSold()
+	{
+		AssertInOrder(Battle(Won), "MapManager: built Shoot_tower on Tile(0)_2", "touched _Map/Tile(0)_2", "panel HUDRoot/GUICamera/HUD/TowerUpgradePanel",
+			"label SellLabel: 21", "label Label: HITS THE NEAREST ENEMY.");
+		AssertInOrder(Battle(Lost), "MapManager: built Shoot_tower on Tile(0)_2 for 30", "MapManager: sold Shoot_tower on Tile(0)_2",
+			"clicked HUDRoot/GUICamera/HUD/TowerUpgradePanel/SellButton");
+	}
+
+	[Fact]
+	public void ASpellCardIsCastOnATile()
+	{
+		AssertInOrder(Battle(Won), "clicked HUDRoot/GUICamera/HUD/PANEL_InPlay/DeckPanel/MagicDeck/Cards/DeckCard(Clone)", "touched _Map/Tile(0)_7",
+			"MapManager: cast AOE_magic on Tile(0)_7");
+	}
+
+	[Fact]
+	public void TheNextWaveIsCalledEarlyAndPauseResumeAndSpeedRun()
+	{
+		AssertInOrder(Battle(Won), "GameManager: Play", "clicked HUDRoot/GUICamera/HUD/PANEL_InPlay/WavesPanel/CallWaveButton", "GameManager: Pause",
+			"clicked HUDRoot/GUICamera/HUD/PANEL_InPlay/ControlsPanel/PauseButton", "GameManager: Resume", "GameManager: Play",
+			"clicked HUDRoot/GUICamera/HUD/PANEL_InPlay/ControlsPanel/PauseButton", "clicked HUDRoot/GUICamera/HUD/PANEL_InPlay/ControlsPanel/SpeedButton");
+	}
+
+	[Fact]
+	public void TheLevelInfoWindowShowsTheWaveEnemiesAndForecastsTheAchievements()
+	{
+		AssertInOrder(Battle(Won), "GameManager: Pause", "clicked HUDRoot/GUICamera/HUD/PANEL_InPlay/ControlsPanel/InfoButton", "Type=ForecastAchieve LevelKey=Level01",
+			"panel HUDRoot/GUICamera/SessionLevelInfo(Clone)", "label CaptionLabel: Green valley", "sprite Sprite: n_small_creep", "sprite Sprite: n_base_creep",
+			"clicked HUDRoot/GUICamera/SessionLevelInfo(Clone)/ContinueButton");
+	}
+
+	[Fact]
+	public void TheHelpButtonShowsTheSessionHintsUntilAKeyIsPressed()
+	{
+		AssertInOrder(Battle(Won), "GameManager: Pause", "clicked HUDRoot/GUICamera/HUD/PANEL_InPlay/ControlsPanel/InfoButton",
+			"clicked HUDRoot/GUICamera/SessionLevelInfo(Clone)/HelpButton", "panel HUDRoot/GUICamera/SessionHintsPanel(Clone)",
+			"GameManager: Resume", "GameManager: Play", "clicked HUDRoot/GUICamera/HUD/PANEL_InPlay/DeckPanel/MagicDeck");
+	}
+
+	// Issue 7: the level started through LevelManager on the game's data; its waves walk to the end and cost lives.
+	[Fact]
+	public void EnemiesThatReachTheEndCostLives()
+	{
+		string log = Battle(Lost);
+		AssertInOrder(log, "GameManager: Start (gold 100, lives 20)", "WavesManager: spawned n_small_creep at (0.0, 0.0, -60.0)",
+			"WavesManager: spawned n_base_creep", "GameManager: GameOver", "lives 0)", "GameManager: Lose");
+		Assert.DoesNotContain("WavesManager: n_base_creep killed", log);
+	}
+
+	[Fact]
+	public void TheWonLevelShowsStarsScoreAndRewardsFromTheServerAndSavesThem()
+	{
+		Assert.Contains("\"achievement_full_name\":\"FirstWin\"", Battle(Won));
+		AssertInOrder(Battle(Won), "GameManager: GameOver", "GameManager: Win",
+			"Type=SessionOver LevelKey=Level01, Mode=Normal, Result=Win] com.fenbenix.td.transaction.SessionActionResult",
+			"panel HUDRoot/GUICamera/HUD/PANEL_EndGame", "label healthLabel: ", "label coinsLabel: ", "label expLabel: ", "label scoreLabel: ",
+			"sprite star1: star", "label titleLabel: Victory!", "clicked HUDRoot/GUICamera/HUD/PANEL_EndGame/NextButton",
+			"panel HUDRoot/GUICamera/HUD/PANEL_Reward", "label titleLabel: Cannon", "clicked HUDRoot/GUICamera/HUD/PANEL_Reward/InfoCard/collectButton",
+			"Type=TakeCard");
+	}
+
+	[Fact]
+	public void TheLostLevelShowsTheDefeatPanelWhoseReplayRestartsTheLevel()
+	{
+		AssertInOrder(Battle(Lost), "GameManager: Lose (gold", "panel HUDRoot/GUICamera/HUD/PANEL_Defeat", "label toolTipLabel: ",
+			"GameManager: Reset", "GameManager: Ready (gold 100, lives 20)", "clicked HUDRoot/GUICamera/HUD/PANEL_Defeat/RestartButton",
+			"panel HUDRoot/GUICamera/HUD/PANEL_Start", "GameManager: Start (gold 100, lives 20)", "GameManager: Lose");
+	}
+
+	[Fact]
+	public void ContinueAfterADefeatAndNextAfterAWinGoBackToTheMenu()
+	{
+		AssertInOrder(Lost.Value, "GameManager: Stop", "GameManager: Exit", "clicked HUDRoot/GUICamera/HUD/PANEL_Defeat/ContinueButton",
+			"[player] scene ClearScene", "[player] scene MenuScene");
+		AssertInOrder(Won.Value, "clicked HUDRoot/GUICamera/HUD/PANEL_EndGame/NextButton", "GameManager: Stop", "GameManager: Exit",
+			"[player] scene ClearScene", "[player] scene MenuScene");
+	}
+
+	// In process, as the player runs it: scene 0 to Level01 on a fresh save, then Start.
+	static void InLevel01(Action play)
+	{
+		string save = Path.Combine(Path.GetTempPath(), "battle-" + Guid.NewGuid().ToString("N"));
+		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", save);
+		try
+		{
+			EngineHost.Reset();
+			SceneTable.RegisterAll();
+			EngineHost.LoadFirstScene();
+			for (int i = 0; i < 600 && !(GameManager.Exists && GameManager.Instance.currentGameState == GameStates.Ready); i++)
+				EngineHost.Step();
+			Assert.True(GameManager.Exists, "stopped in " + Application.loadedLevelName);
+			Assert.Equal(100f, GameManager.Instance.Gold);
+			play();
+		}
+		finally
+		{
+			EngineHost.Reset();
+			if (Directory.Exists(save))
+				Directory.Delete(save, true);
+		}
+	}
+
+	static void Click(string path)
+	{
+		Assert.True(UICamera.Click(GameObject.Find(path)), path);
+		EngineHost.Step();
+	}
+
+	const string TowerCard = "HUDRoot/GUICamera/HUD/PANEL_InPlay/DeckPanel/TowerDeck/Cards/DeckCard(Clone)";
+
+	// One boot per test process (the game's singletons outlive EngineHost.Reset). A tower card on the path is refused;
+	// pause stops the clock and the speed button doubles it; the upgrade button shows only once the forge is open
+	// (progress level 4) and a tower has as many upgrades as its card's evolution level opens, so the test opens every
+	// panel on the profile as the game's console does and evolves the arrow tower card, then builds, taps and upgrades.
+	[Fact]
+	public void InProcessThePathRefusesATowerPauseAndSpeedWorkAndATappedTowerIsUpgraded()
+	{
+		InLevel01(() =>
+		{
+			ProfileManager.Instance.Profile.openAllPanels = true;
+			ProfileManager.Instance.Profile.CurrentCollection["1"].EvolLevel = 3;
+			Click("StartButton");
+			Click("PauseButton");
+			Assert.Equal(GameStates.Pause, GameManager.Instance.currentGameState);
+			float played = WavesManager.Instance.GlobalPlayTime;
+			EngineHost.RunFrames(30);
+			Assert.Equal(played, WavesManager.Instance.GlobalPlayTime);
+			Click("PauseButton");
+			Assert.Equal(GameStates.Play, GameManager.Instance.currentGameState);
+			Click("SpeedButton");
+			Assert.Equal(2f, Time.timeScale);
+			EngineHost.RunFrames(60);
+			Click("SpeedButton");
+			Assert.Equal(1f, Time.timeScale);
+
+			Click(TowerCard);
+			Touch("Tile(0)_7");
+			Assert.Empty(MapManager.Instance.placedTowers);
+			Assert.Equal(100f, GameManager.Instance.Gold);
+			Touch("Tile(0)_2");
+			BaseTowerEntity tower = MapManager.Instance.placedTowers[0];
+			Assert.Equal(70f, GameManager.Instance.Gold);
+			Touch("Tile(0)_2");
+			Assert.Equal(tower, GameObject.Find("TowerUpgradePanel").GetComponent<SessionTowerMenuUIPanelController>().alteringTower);
+			int level = tower.UpgradeLevel;
+			Click("HUDRoot/GUICamera/HUD/TowerUpgradePanel/UpgradeButton");
+			Assert.Equal(level + 1, tower.UpgradeLevel);
+			Assert.Equal(55f, GameManager.Instance.Gold);
+		});
+	}
+
+	// A finger on a world object, as the player's touch command gives it.
+	static void Touch(string name)
+	{
+		Vector2 at = Camera.main.WorldToScreenPoint(GameObject.Find(name).transform.position);
+		UICamera.Tap(at);
+		foreach (TouchPhase phase in new[] { TouchPhase.Began, TouchPhase.Ended })
+		{
+			EngineHost.SetTouches(new Touch { position = at, phase = phase });
+			EngineHost.Step();
+		}
+		EngineHost.SetTouches();
+		EngineHost.Step();
+	}
+}

@@ -1,0 +1,221 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Runtime.CompilerServices;
+using Xunit;
+
+// A save that has won Level01 with player/scripts/level01-win.txt, made once; each test copies it and drives the menu
+// screens from the player's start with clicks, then starts the player again to see the result kept.
+public class MenuSave : IDisposable
+{
+	public readonly string folder = Path.Combine(Path.GetTempPath(), "menu-won-" + Guid.NewGuid().ToString("N"));
+
+	public MenuSave()
+	{
+		string log = MenuTests.Play(File.ReadAllLines(MenuTests.Script("level01-win.txt")), folder, 3000);
+		Assert.Contains("Type=SessionOver LevelKey=Level01, Mode=Normal, Result=Win] com.fenbenix.td.transaction.SessionActionResult", log);
+	}
+
+	public void Dispose()
+	{
+		if (Directory.Exists(folder))
+			Directory.Delete(folder, true);
+	}
+}
+
+public class MenuTests : IClassFixture<MenuSave>
+{
+	const string Secondary = "Root/GUICamera/MenuInitPanel/SecondaryMenu/";
+	const string LevelSelect = "01_MainMenu_animation/Credits/CreditsController/LevelSelectPanel/";
+	readonly MenuSave won;
+
+	public MenuTests(MenuSave won)
+	{
+		this.won = won;
+	}
+
+	internal static string Play(string[] lines, string saveFolder, int frames)
+	{
+		var info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Player.dll") + "\" " + frames)
+		{
+			RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false,
+		};
+		info.Environment["UNITY_PERSISTENT_DATA_PATH"] = saveFolder;
+		using (Process player = Process.Start(info))
+		{
+			foreach (string line in lines)
+				player.StandardInput.WriteLine(line);
+			player.StandardInput.Close();
+			string output = player.StandardOutput.ReadToEnd();
+			Assert.True(player.WaitForExit(120000));
+			return output;
+		}
+	}
+
+	internal static string Script(string name, [CallerFilePath] string here = "")
+	{
+		return Path.Combine(Path.GetDirectoryName(here), "..", "player", "scripts", name);
+	}
+
+	// The silver and gold the won save starts the menu with (the win's reward varies with the lives kept).
+	static int Start(string log, string label)
+	{
+		string key = "label " + label + ": ";
+		int at = log.IndexOf(key, log.IndexOf("[player] scene MenuScene", StringComparison.Ordinal), StringComparison.Ordinal) + key.Length;
+		return int.Parse(log.Substring(at, log.IndexOfAny(new[] { '\n', '/' }, at) - at).Trim());
+	}
+
+	static int Last(string log, string label)
+	{
+		string key = "label " + label + ": ";
+		int at = log.LastIndexOf(key, StringComparison.Ordinal) + key.Length;
+		return int.Parse(log.Substring(at, log.IndexOfAny(new[] { '\n', '/' }, at) - at).Trim());
+	}
+
+	// The deck slots' card sprites as the last collection screen of the log shows them.
+	static string Deck(string log)
+	{
+		int at = log.LastIndexOf("panel Root/GUICamera/MenuInitPanel/SecondaryMenu/CollectionPanel\n", StringComparison.Ordinal);
+		string deck = "";
+		foreach (string line in log.Substring(at).Split('\n')[1..])
+		{
+			if (line.StartsWith("panel"))
+				break;
+			if (line.StartsWith("  sprite mainSprite: "))
+				deck += line.Trim() + ";";
+		}
+		return deck;
+	}
+
+	static void AssertInOrder(string log, params string[] steps)
+	{
+		int at = 0;
+		foreach (string step in steps)
+		{
+			int found = log.IndexOf(step, at, StringComparison.Ordinal);
+			Assert.True(found >= 0, "missing step after position " + at + ": " + step);
+			at = found + step.Length;
+		}
+		Assert.DoesNotContain("\nException: ", log);
+	}
+
+	// Runs the clicks after the menu has come up and the entry pop-up (survival opened) is closed, then a second start.
+	string[] Menu(params string[] clicks)
+	{
+		return Menu(clicks, new string[0]);
+	}
+
+	string[] Menu(string[] clicks, string[] after)
+	{
+		string save = Path.Combine(Path.GetTempPath(), "menu-" + Guid.NewGuid().ToString("N"));
+		try
+		{
+			Directory.CreateDirectory(save);
+			foreach (string file in Directory.GetFiles(won.folder))
+				File.Copy(file, Path.Combine(save, Path.GetFileName(file)));
+			string[] head = { "frames 200", "screen", "click " + Secondary + "LevelUpPanel/continueButton", "frames 20" };
+			string[] lines = new string[head.Length + clicks.Length + 2];
+			head.CopyTo(lines, 0);
+			clicks.CopyTo(lines, head.Length);
+			lines[lines.Length - 2] = "screen";
+			lines[lines.Length - 1] = "quit";
+			string first = Play(lines, save, 3000);
+			string[] again = new string[after.Length + 3];
+			again[0] = "frames 200";
+			after.CopyTo(again, 1);
+			again[again.Length - 2] = "screen";
+			again[again.Length - 1] = "quit";
+			string second = Play(again, save, 400);
+			return new[] { first, second };
+		}
+		finally
+		{
+			if (Directory.Exists(save))
+				Directory.Delete(save, true);
+		}
+	}
+
+	[Fact]
+	public void TheWonSaveOpensTheMenuWithTheTopBarTheEntryPopUpTheSettingsTheCreditsAndTheAchievements()
+	{
+		string[] log = Menu("click " + LevelSelect + "MenuButton", "frames 20", "click OptionsButton", "frames 10", "screen",
+			"click MusicIco", "frames 5", "click ContinueButton", "frames 5", "click OptionsButton", "frames 10", "click CreditsButton", "frames 30",
+			"screen", "click 01_MainMenu_animation/Credits/CreditsController/CreditsPanel/BackButton", "frames 20", "click AchievesButton", "frames 20");
+		AssertInOrder(log[0], "[player] scene MenuScene", "panel Root/GUICamera/MenuInitPanel/SecondaryMenu/LevelUpPanel",
+			"label mainTitleLabel: Survival mode opened", "panel Root/GUICamera/TopPanel", "label xpLabel: Level: 1", "label silverLabel: ",
+			"label goldLabel: ", "label limitLabel: ", "Type=PanelEnter, Param=SurvivalOpenedPanel", "panel 01_MainMenu_animation/Credits/CreditsController/PlayMenuPanel",
+			"panel MessageBoxManager/Settings(Clone)", "clicked MessageBoxManager/Settings(Clone)/ContinueButton",
+			"panel 01_MainMenu_animation/Credits/CreditsController/CreditsPanel", "label Title: Development", "label CreditName(Clone): The team",
+			"panel 01_MainMenu_animation/Credits/CreditsController/AchievesPanel", "label title: First blood", "label title: Builder", "label _loadText: 1/3");
+		Assert.DoesNotContain("LevelUpPanel", log[1].Substring(log[1].IndexOf("[player] scene MenuScene", StringComparison.Ordinal)));
+	}
+
+	[Fact]
+	public void ACollectionCardTappedThenADeckSlotTappedSwapsTheDeckAndTheDeckIsKept()
+	{
+		string[] open = { "click " + LevelSelect + "colletionButton", "frames 30" };
+		string[] log = Menu(new[] { open[0], open[1], "screen", "click " + Secondary + "CollectionPanel/Tabs/Tower/listTower/Grid/Tower_1", "frames 5",
+			"click " + Secondary + "CollectionPanel/DeckView/towerDeckPanel/DeckTower_0", "frames 10" },
+			new[] { "click " + Secondary + "LevelUpPanel/continueButton", "frames 20", open[0], open[1] });
+		AssertInOrder(log[0], "Type=PanelEnter, Param=CollectionPanel", "panel Root/GUICamera/MenuInitPanel/SecondaryMenu/CollectionPanel",
+			"sprite mainSprite: shoot_tower", "sprite mainSprite: aoe_tower", "[DeckAction: SlotChangesCount=2]",
+			"panel Root/GUICamera/MenuInitPanel/SecondaryMenu/CollectionPanel", "sprite mainSprite: aoe_tower", "sprite mainSprite: shoot_tower");
+		Assert.StartsWith("sprite mainSprite: aoe_tower;sprite mainSprite: shoot_tower;", Deck(log[0]));
+		Assert.Equal(Deck(log[0]), Deck(log[1]));
+	}
+
+	[Fact]
+	public void AShopCardIsBoughtWithSilverThroughTheTradeDialogAndARealMoneyItemIsRefusedUnpaid()
+	{
+		string[] log = Menu("click " + LevelSelect + "shopButton", "frames 30", "screen",
+			"click " + Secondary + "ShopPanel/Tabs/Boosters/boosters/Grid/boosters_1", "frames 10", "screen", "click ButtonRight", "frames 30",
+			"click Root/GUICamera/InfoCardMain/collectButton", "frames 30", "click " + Secondary + "ShopPanel/Tabs/MoneyTab", "frames 10",
+			"click " + Secondary + "ShopPanel/Tabs/Money/money/Grid/money_0", "frames 10");
+		AssertInOrder(log[0], "Type=PanelEnter, Param=ShopPanel", "label titleLabel: Arrow tower", "label priceLabel: 100",
+			"panel MessageBoxManager/TradeDialog(Clone)", "label Caption: Buy", "label Message: Arrow tower", "label Label: 100",
+			"Type=BuyCard, Param=Shoot_tower", "Type=TakeCard", "label silverLabel: " + (Start(log[0], "silverLabel") - 100), "label limitLabel: " + (Start(log[0], "limitLabel") + 1) + "/",
+			"label Caption: Connection error", "label Message: Appstore no purchase available");
+		AssertInOrder(log[1], "[player] scene MenuScene", "label silverLabel: " + (Start(log[0], "silverLabel") - 100), "label limitLabel: " + (Start(log[0], "limitLabel") + 1) + "/");
+	}
+
+	[Fact]
+	public void TheForgeFusesTwoArrowTowersForSilverAndTheFusedCardIsKept()
+	{
+		string[] log = Menu("click " + LevelSelect + "shopButton", "frames 30",
+			"click " + Secondary + "ShopPanel/Tabs/Boosters/boosters/Grid/boosters_1", "frames 10", "click ButtonRight", "frames 30",
+			"click Root/GUICamera/InfoCardMain/collectButton", "frames 30", "click " + Secondary + "ShopPanel/CloseButton", "frames 20",
+			"click " + LevelSelect + "fuseButton", "frames 30", "click changeButton1", "frames 10", "click ForgeCard_0", "frames 5",
+			"click " + Secondary + "ForgePanel/CardSelector/okButton", "frames 10", "click changeButton2", "frames 10", "click ForgeCard_0", "frames 5",
+			"click " + Secondary + "ForgePanel/CardSelector/okButton", "frames 10", "click splitButton", "frames 10", "screen",
+			"click ButtonRight", "frames 300", "screen", "click Root/GUICamera/InfoCardMain/collectButton", "frames 30");
+		int silver = Start(log[0], "silverLabel") - 100;
+		AssertInOrder(log[0], "label silverLabel: " + silver, "label Caption: Fuse split title", "[CardUpgradeAction: TargetId=", "SourceIdsCount=1]",
+			"label levelLabel: Level 2/", "label silverLabel: " + Last(log[0], "silverLabel"));
+		Assert.True(Last(log[0], "silverLabel") < silver);
+		AssertInOrder(log[1], "[player] scene MenuScene", "label silverLabel: " + Last(log[0], "silverLabel"), "label limitLabel: " + Start(log[0], "limitLabel") + "/");
+	}
+
+	[Fact]
+	public void ATalentIsUnlockedWithGoldThenBoughtWithSilverAndStaysBought()
+	{
+		string[] log = Menu("click " + LevelSelect + "talentButton", "frames 30", "click 001", "frames 5", "screen", "click PlusButton", "frames 5", "screen",
+			"click ButtonRight", "frames 20", "click PlusButton", "frames 5", "click ButtonRight", "frames 20");
+		AssertInOrder(log[0], "Type=PanelEnter, Param=TalentsPanel", "label talentName: Treasury", "label Buy: Unlock",
+			"label Message: Talents unlock", "[TalentAction: Type=BuyTalent, Param=1, Unlocked=False]", "[TalentAction: Type=BuyTalent, Param=1, Unlocked=True]",
+			"label Buy: Bought", "label silverLabel: " + (Start(log[0], "silverLabel") - 200), "label goldLabel: " + (Start(log[0], "goldLabel") - 5));
+		AssertInOrder(log[1], "[player] scene MenuScene", "label silverLabel: " + (Start(log[0], "silverLabel") - 200), "label goldLabel: " + (Start(log[0], "goldLabel") - 5));
+	}
+
+	[Fact]
+	public void ALevelPointOpensTheLevelInfoWithTheDeckAndPlayStartsTheLevel()
+	{
+		string[] log = Menu("click Level01", "frames 30", "screen", "click " + Secondary + "LevelInfoPanel/LevelInfo/play", "frames 150");
+		int load = log[0].LastIndexOf("Clearing scene...", StringComparison.Ordinal);
+		Assert.True(load > 0);
+		AssertInOrder(log[0].Substring(0, load), "clicked 01_MainMenu_animation/Credits/CreditsController/LevelSelectPanel/MapPanel/Map/Level01Place/Level01",
+			"panel Root/GUICamera/MenuInitPanel/SecondaryMenu/LevelInfoPanel", "label title: Green valley", "label description: Stop the first raid.",
+			"sprite mainSprite: shoot_tower", "clicked Root/GUICamera/MenuInitPanel/SecondaryMenu/LevelInfoPanel/LevelInfo/play");
+		AssertInOrder(log[0].Substring(load).Replace("\nException: ", "\nlevel exception: "), "[player] scene ClearScene", "[player] scene HUDScene",
+			"GameManager: Ready (gold 100, lives 20)", "[player] scene Level01");
+	}
+}
