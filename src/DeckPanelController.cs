@@ -315,13 +315,13 @@ public class DeckPanelController : Mediator
 	                }
                 }
 
-                if (sourceCard.cardCategory == com.fenbenix.td.core.CardCategories.Magic)
+                if (sourceCard.cardCategory == com.fenbenix.td.core.CardCategories.Magic || sourceCard.cardCategory == com.fenbenix.td.core.CardCategories.Enchant)
                 {
 					if (infoCardController.IsShowed)
 							infoCardController.Hide();
 
 					// если повторно выбрана та же карта - то она деселектится
-					GameManager.Instance.SetPlayState(com.fenbenix.td.core.GamePlayStates.ApplyingMagic, new EntitySelectedEventArgs(sourceCard.cardItem), (sourceCard.cardItem == MapManager.Instance.SelectedItem ? false : true));
+					GameManager.Instance.SetPlayState(sourceCard.cardCategory == com.fenbenix.td.core.CardCategories.Enchant ? com.fenbenix.td.core.GamePlayStates.ApplyingEnchant : com.fenbenix.td.core.GamePlayStates.ApplyingMagic, new EntitySelectedEventArgs(sourceCard.cardItem), (sourceCard.cardItem == MapManager.Instance.SelectedItem ? false : true));
 	                if (onCardSelected != null)
 	                {
 	                    onCardSelected(this, new EntitySelectedEventArgs(sourceCard.cardItem));

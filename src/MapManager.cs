@@ -39,6 +39,7 @@ public class MapManager : BaseMediator
 	private Placeholder _entityPlaceholder;
 	private ReusableObjectPool<BaseTowerEntity> _towerPool;
 	private ReusableObjectPool<BaseMagicEntity> _magicPool;
+	private ReusableObjectPool<BaseEnchantEntity> _enchantPool;
 	private List<BaseTowerEntity> _placedTowers = new List<BaseTowerEntity>();
 	private HashSet<BaseTowerEntity> _soldWithoutPenalty = new HashSet<BaseTowerEntity>();
 	private Transform _entitiesContainer;
@@ -62,6 +63,7 @@ public class MapManager : BaseMediator
 		_entitiesContainer = new GameObject("_Entities").transform;
 		_towerPool = new ReusableObjectPool<BaseTowerEntity>(new DefaultCreator<BaseTowerEntity>(arg => CreateTower((Cards)arg)));
 		_magicPool = new ReusableObjectPool<BaseMagicEntity>(new DefaultCreator<BaseMagicEntity>(arg => CreateMagic((Cards)arg)));
+		_enchantPool = new ReusableObjectPool<BaseEnchantEntity>(new DefaultCreator<BaseEnchantEntity>(arg => CreateEnchant((Cards)arg)));
 		Subscribe();
 	}
 
@@ -253,6 +255,25 @@ public class MapManager : BaseMediator
 		go.SetActive(false);
 		return magic;
 	}
+
+	private BaseEnchantEntity CreateEnchant(Cards key)
+	{
+		string name = key.ToString().ToLower();
+		GameObject prefab;
+		if (!Library.Instance.enchantPrefabs.TryGetValue(name, out prefab))
+		{
+			prefab = AssetBundleManager.Instance.Load("Prefabs/Entities/Enchants/" + name, typeof(GameObject)) as GameObject;
+			if (null == prefab)
+				return null;
+			Library.Instance.enchantPrefabs.Add(name, prefab);
+		}
+		BaseEnchantEntity enchant = ((GameObject)Instantiate(prefab, Vector3.zero, Quaternion.identity)).GetComponent<BaseEnchantEntity>();
+		if (null == enchant)
+			return null;
+		enchant.enchantType = key;
+		enchant.WarmUp();
+		return enchant;
+	}
 	#endregion
 
 	#region Building
@@ -404,6 +425,33 @@ public class MapManager : BaseMediator
 		GameManager.Instance.SetPlayState(GamePlayStates.ApplyMagic, new EntitySelectedEventArgs(card.Key, magic), true);
 		return magic;
 	}
+
+	/// <summary>
+	/// An enchant card on a placed tower: the enchant takes the tower if it is able to, and its price is paid.
+	/// </summary>
+	public BaseEnchantEntity ApplyEnchant(BaseTowerEntity tower, Card card)
+	{
+		if (null == card || null == tower || !_placedTowers.Contains(tower))
+			return null;
+		BaseEnchantEntity enchant = _enchantPool.GetFreeObject(en => en.enchantType == card.Key, card.Key);
+		if (null == enchant)
+			return null;
+		int price = GetPrice(enchant, card.Key, false);
+		if (!CanPay(price) || !enchant.ApplyEnchant(tower))
+		{
+			_enchantPool.ReleaseObject(enchant);
+			return null;
+		}
+		Pay(price);
+		Debug.Log("MapManager: enchanted " + tower.towerType + " on " + tower.masterTileMediator.name + " with " + card.Key + " for " + price);
+		enchant.info.transform.parent = tower.info.transform;
+		enchant.info.transform.localPosition = Vector3.zero;
+		enchant.Activate();
+		tower.PlaceEnchant(enchant);
+		ClearPlaceholder();
+		GameManager.Instance.SetPlayState(GamePlayStates.ApplyEnchant, new EntitySelectedEventArgs(card.Key, enchant), true);
+		return enchant;
+	}
 	#endregion
 
 	#region Hits
@@ -455,7 +503,7 @@ public class MapManager : BaseMediator
 		get
 		{
 			GamePlayStates s = GameManager.Instance.currentPlayState;
-			return null != SelectedItem && (s == GamePlayStates.BuildingTower || s == GamePlayStates.ApplyingMagic);
+			return null != SelectedItem && (s == GamePlayStates.BuildingTower || s == GamePlayStates.ApplyingMagic || s == GamePlayStates.ApplyingEnchant);
 		}
 	}
 
@@ -472,12 +520,13 @@ public class MapManager : BaseMediator
 			return false;
 		}
 		bool magic = GameManager.Instance.currentPlayState == GamePlayStates.ApplyingMagic;
-		AbleToBuild = magic || IsBuildTile(tile);
+		bool enchant = GameManager.Instance.currentPlayState == GamePlayStates.ApplyingEnchant;
+		AbleToBuild = enchant ? tile.occupiedBy is BaseTowerEntity && ((BaseTowerEntity)tile.occupiedBy).AbleToApplyEnchantWithType(SelectedItem.Key) : magic || IsBuildTile(tile);
 		_entityPlaceholder.entity = tile;
 		_entityPlaceholder.tileMediator = tile;
 		_entityPlaceholder.cardItem = SelectedItem;
-		_entityPlaceholder.cardCategory = magic ? CardCategories.Magic : CardCategories.Tower;
-		if (!magic && _entityPlaceholder.IsChangedTile && null != PathManager && tile.tileType != TileTypes.Build)
+		_entityPlaceholder.cardCategory = enchant ? CardCategories.Enchant : magic ? CardCategories.Magic : CardCategories.Tower;
+		if (!magic && !enchant && _entityPlaceholder.IsChangedTile && null != PathManager && tile.tileType != TileTypes.Build)
 		{
 			Node<MapWaypointEntity> node = PathManager.GetPathNodeByKey(tile.name);
 			PathManager.UpdateAllPreviewPaths(null == node ? new Node<MapWaypointEntity>[0] : new Node<MapWaypointEntity>[] { node });
@@ -540,6 +589,8 @@ public class MapManager : BaseMediator
 			{
 				if (playState == GamePlayStates.BuildingTower)
 					BuildTower(tile, SelectedItem);
+				else if (playState == GamePlayStates.ApplyingEnchant)
+					ApplyEnchant((BaseTowerEntity)tile.occupiedBy, SelectedItem);
 				else
 					ApplyMagic(tile, SelectedItem);
 			}
@@ -590,6 +641,7 @@ public class MapManager : BaseMediator
 		{
 			case GamePlayStates.BuildingTower:
 			case GamePlayStates.ApplyingMagic:
+			case GamePlayStates.ApplyingEnchant:
 				if (null != args && null != args.selectedItem)
 					SelectedItem = args.selectedItem;
 				ClearPlaceholder();

@@ -114,7 +114,7 @@ public class SessionDeckUIPanelController : Mediator
             {
                 if (cardButton.cardCategory == CardCategories.Tower && cardButton.cardItem != null)
                     cardButton.SetState(e.CurrentStage.type == StageType.Build ? StateEnum.Normal : StateEnum.Disabled);
-                else if (cardButton.cardCategory == CardCategories.Magic || cardButton.cardCategory == CardCategories.Booster || cardButton.cardCategory == CardCategories.Other)
+                else if (cardButton.cardCategory == CardCategories.Magic || cardButton.cardCategory == CardCategories.Enchant || cardButton.cardCategory == CardCategories.Booster || cardButton.cardCategory == CardCategories.Other)
                 {
                     if(cardButton.cardItem != null)
                         cardButton.SetState(e.CurrentStage.type == StageType.Battle ? StateEnum.Normal : StateEnum.Disabled);

@@ -104,6 +104,16 @@ public class BattleTests
 			"clicked HUDRoot/GUICamera/HUD/TowerUpgradePanel/SellButton");
 	}
 
+	// Tile(0)_8 takes towers but lies on the only route: a tower there would cut it, so the tap builds nothing.
+	[Fact]
+	public void ATileThatWouldCutEveryRouteIsRefused()
+	{
+		string log = Battle(Lost);
+		AssertInOrder(log, "clicked HUDRoot/GUICamera/HUD/PANEL_InPlay/DeckPanel/TowerDeck/Cards/DeckCard(Clone)", "touched _Map/Tile(0)_8",
+			"touched _Map/Tile(0)_2", "MapManager: built Shoot_tower on Tile(0)_2 for 30");
+		Assert.DoesNotContain("on Tile(0)_8", log);
+	}
+
 	[Fact]
 	public void ASpellCardIsCastOnATile()
 	{
@@ -133,6 +143,16 @@ public class BattleTests
 		AssertInOrder(Battle(Won), "GameManager: Pause", "clicked HUDRoot/GUICamera/HUD/PANEL_InPlay/ControlsPanel/InfoButton",
 			"clicked HUDRoot/GUICamera/SessionLevelInfo(Clone)/HelpButton", "panel HUDRoot/GUICamera/SessionHintsPanel(Clone)",
 			"GameManager: Resume", "GameManager: Play", "clicked HUDRoot/GUICamera/HUD/PANEL_InPlay/DeckPanel/MagicDeck");
+	}
+
+	// Level01's map dialogs: the first step shows once the play starts and goes on building a tower, which
+	// brings the next step; casting the spell dismisses it.
+	[Fact]
+	public void TheLevelsTutorialStepsAppearAndAdvanceOnTheActionsTheyName()
+	{
+		AssertInOrder(Battle(Won), "GameManager: Play", "panel HUDRoot/GUICamera/UINotifications", "label Text: Tap a tower card",
+			"MapManager: built Shoot_tower", "====>", "panel HUDRoot/GUICamera/UINotifications", "label Text: When the enemies come, tap the spell card",
+			"MapManager: cast AOE_magic", "====>");
 	}
 
 	// Issue 7: the level started through LevelManager on the game's data; its waves walk to the end and cost lives.
@@ -209,9 +229,9 @@ public class BattleTests
 	// One boot per test process (the game's singletons outlive EngineHost.Reset). A tower card on the path is refused;
 	// pause stops the clock and the speed button doubles it; the upgrade button shows only once the forge is open
 	// (progress level 4) and a tower has as many upgrades as its card's evolution level opens, so the test opens every
-	// panel on the profile as the game's console does and evolves the arrow tower card, then builds, taps and upgrades.
+	// panel on the profile as the game's console does and evolves the arrow tower card, then builds, taps, upgrades and enchants.
 	[Fact]
-	public void InProcessThePathRefusesATowerPauseAndSpeedWorkAndATappedTowerIsUpgraded()
+	public void InProcessThePathRefusesATowerPauseAndSpeedWorkAndATappedTowerIsUpgradedAndEnchanted()
 	{
 		InLevel01(() =>
 		{
@@ -244,6 +264,13 @@ public class BattleTests
 			Click("HUDRoot/GUICamera/HUD/TowerUpgradePanel/UpgradeButton");
 			Assert.Equal(level + 1, tower.UpgradeLevel);
 			Assert.Equal(55f, GameManager.Instance.Gold);
+
+			// An enchant card as its deck card selects it (the starting deck holds none), then a tap on the tower.
+			GameManager.Instance.SetPlayState(GamePlayStates.ApplyingEnchant, new EntitySelectedEventArgs(new com.fenbenix.td.model.Card { Key = Cards.Damage_enchant }), true);
+			Touch("Tile(0)_2");
+			Assert.Equal(Cards.Damage_enchant, tower.appliedEnchant.enchantType);
+			Assert.Equal(GamePlayStates.ApplyEnchant, GameManager.Instance.currentPlayState);
+			Assert.Equal(35f, GameManager.Instance.Gold);
 		});
 	}
 

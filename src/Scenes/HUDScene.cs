@@ -9,13 +9,13 @@ public static class HUDScene
 {
 	public static void Build()
 	{
+		Obj("_Enchants");
 		Prefabs.Register();
 		Add<GameManager>("GameManager");
 		Add<WavesManager>("WavesManager");
 		Add<MapManager>("MapManager").tilePrefab = Library.Instance.GetMapObjectByName("FieldTilePrefab");
 		Obj("_Bullets");
 		Obj("_Upgrades");
-		Obj("_Enchants");
 
 		GameObject root = Obj("HUDRoot");
 		root.AddComponent<UIRoot>();
@@ -121,6 +121,7 @@ public static class HUDScene
 			Obj("Background", slots.gameObject).AddComponent<BoxCollider>();
 		}
 
+		Notifications(cam);
 		Add<NotificationManager>("NotificationManager");
 		Obj("CamContainer");
 		Camera main = Camera.main;

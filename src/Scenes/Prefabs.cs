@@ -64,6 +64,11 @@ public static class Prefabs
 		Obj("Shooter", magic.gameObject).AddComponent<BaseMagicBulletShooter>();
 		Asset("Entities/Magics/aoe_magic", magic.gameObject);
 
+		GameObject enchant = Obj("damage_enchant");
+		Sprite<UISprite>("EnchantIconSprite", enchant);
+		enchant.AddComponent<BaseEnchantEntity>();
+		Asset("Entities/Enchants/damage_enchant", enchant);
+
 		foreach (string creep in new[] { "n_small_creep", "n_base_creep", "n_fly_creep" })
 			Creep(creep);
 		foreach (string bullet in new[] { "bullet_arrow", "bullet_cannon", "bullet_fireball" })

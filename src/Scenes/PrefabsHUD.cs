@@ -114,6 +114,21 @@ public static class PrefabsHUD
 		return icon;
 	}
 
+	// The talk and GUI hint notifications a map's dialogs show, under the anchors TalkNotificationEntity finds.
+	internal static void Notifications(GameObject cam)
+	{
+		Obj("UINotifications", cam).AddComponent<UIPanel>();
+		Obj("WarningsAnchor", cam);
+		GameObject talk = Obj("dialogNotification");
+		Label("Text", talk);
+		Label("CharacterName", talk);
+		talk.AddComponent<TalkNotificationEntity>();
+		EngineHost.RegisterResource("Prefabs/GUI/Notifications/dialogNotification", talk);
+		GameObject hint = Obj("GUIHintNotification");
+		hint.AddComponent<GUIHintNotificationEntity>();
+		EngineHost.RegisterResource("Prefabs/GUI/Notifications/GUIHintNotification", hint);
+	}
+
 	internal static GameObject SessionHints()
 	{
 		GameObject go = Obj("SessionHintsPanel");
