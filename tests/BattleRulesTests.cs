@@ -21,15 +21,7 @@ using Xunit;
 // damage, armour and damage types, ability triggers, rewards and stars.
 public class BattleRulesTests
 {
-	// The game's static data as the start loads it, then a new player's profile, as the start leaves them before a level.
-	static Profile NewPlayer()
-	{
-		GameBoot.Load("battlerules");
-		new GameObject("SyncManager").AddComponent<SyncManager>();
-		ProfileManager pm = ProfileManager.Instance;
-		pm.SetupEmptyProfile();
-		return pm.Profile;
-	}
+	static Profile NewPlayer() { return GameBoot.NewPlayer("battlerules"); }
 
 	// The session's own record of a level (SessionState) makes the action that SessionOver turns into rewards.
 	static SessionReward Finish(GameStates result, int life, int prime = 0, int sellPool = 0)

@@ -24,6 +24,15 @@ static class GameBoot
 		return ResourceManager.Instance;
 	}
 
+	// A new player's empty profile, with SyncManager (InitScene's) beside the managers, as the start leaves them before a level.
+	public static com.fenbenix.td.model.Profile NewPlayer(string tag)
+	{
+		Load(tag);
+		new GameObject("SyncManager").AddComponent<SyncManager>();
+		ProfileManager.Instance.SetupEmptyProfile();
+		return ProfileManager.Instance.Profile;
+	}
+
 	public static ITransaction Run(ITransaction t)
 	{
 		for (int i = 0; i < 100 && !t.IsDone; i++)

@@ -18,15 +18,7 @@ using Xunit;
 // survival and event stages, paid entry, the arena stacks and deck, random levels and the loot.
 public class ModesRulesTests
 {
-	// A fresh engine, the game's static data and a new player's profile, as LaunchScene leaves them.
-	static Profile NewPlayer()
-	{
-		GameBoot.Load("modes");
-		new GameObject("SyncManager").AddComponent<SyncManager>();
-		ProfileManager pm = ProfileManager.Instance;
-		pm.SetupEmptyProfile();
-		return pm.Profile;
-	}
+	static Profile NewPlayer() { return GameBoot.NewPlayer("modes"); }
 
 	static ReturnActionResult Run(IActionProcessor processor, ServerAction action)
 	{
