@@ -5,50 +5,17 @@ using System.Runtime.CompilerServices;
 using UnityEngine;
 using com.fenbenix.td.core;
 using Xunit;
+using static PlayerProcess;
 
 // Plays Level01 from the player's start with the scripted input of player/scripts, on a fresh save folder.
 public class BattleTests
 {
-	static string Play(string script, string saveFolder, int frames)
-	{
-		var info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Player.dll") + "\" " + frames)
-		{
-			RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false,
-		};
-		info.Environment["UNITY_PERSISTENT_DATA_PATH"] = saveFolder;
-		using (Process player = Process.Start(info))
-		{
-			foreach (string line in File.ReadAllLines(script))
-				player.StandardInput.WriteLine(line);
-			player.StandardInput.Close();
-			string output = player.StandardOutput.ReadToEnd();
-			Assert.True(player.WaitForExit(120000));
-			return output;
-		}
-	}
-
-	static string Script(string name, [CallerFilePath] string here = "")
-	{
-		return Path.Combine(Path.GetDirectoryName(here), "..", "player", "scripts", name);
-	}
-
-	static void AssertInOrder(string log, params string[] steps)
-	{
-		int at = 0;
-		foreach (string step in steps)
-		{
-			int found = log.IndexOf(step, at, StringComparison.Ordinal);
-			Assert.True(found >= 0, "missing step after position " + at + ": " + step);
-			at = found + step.Length;
-		}
-	}
-
 	static string PlayFresh(string script, int frames)
 	{
 		string save = Path.Combine(Path.GetTempPath(), "battle-" + Guid.NewGuid().ToString("N"));
 		try
 		{
-			return Play(Script(script), save, frames);
+			return Run(save, Script(script), frames);
 		}
 		finally
 		{

@@ -1,0 +1,45 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Runtime.CompilerServices;
+using Xunit;
+
+// The built player run as its own process, as `dotnet run --project player` runs it: a save folder of its own,
+// an input script from player/scripts fed to standard input, the log read back.
+static class PlayerProcess
+{
+	public static string Run(string saveFolder, string script = null, int frames = 400)
+	{
+		var info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Player.dll") + "\" " + frames)
+		{
+			RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false,
+		};
+		info.Environment["UNITY_PERSISTENT_DATA_PATH"] = saveFolder;
+		using (Process player = Process.Start(info))
+		{
+			if (script != null)
+				foreach (string line in File.ReadAllLines(script))
+					player.StandardInput.WriteLine(line);
+			player.StandardInput.Close();
+			string output = player.StandardOutput.ReadToEnd();
+			Assert.True(player.WaitForExit(120000));
+			return output;
+		}
+	}
+
+	public static string Script(string name, [CallerFilePath] string here = "")
+	{
+		return Path.Combine(Path.GetDirectoryName(here), "..", "player", "scripts", name);
+	}
+
+	public static void AssertInOrder(string log, params string[] steps)
+	{
+		int at = 0;
+		foreach (string step in steps)
+		{
+			int found = log.IndexOf(step, at, StringComparison.Ordinal);
+			Assert.True(found >= 0, "missing step after position " + at + ": " + step);
+			at = found + step.Length;
+		}
+	}
+}
