@@ -1,8 +1,7 @@
 using System;
-using System.Diagnostics;
 using System.IO;
-using System.Runtime.CompilerServices;
 using Xunit;
+using static PlayerProcess;
 
 // A save that has won Level01 with player/scripts/level01-win.txt, made once; each test copies it and drives the menu
 // screens from the player's start with clicks, then starts the player again to see the result kept.
@@ -12,7 +11,7 @@ public class MenuSave : IDisposable
 
 	public MenuSave()
 	{
-		string log = MenuTests.Play(File.ReadAllLines(MenuTests.Script("level01-win.txt")), folder, 3000);
+		string log = PlayerProcess.Run(folder, PlayerProcess.Script("level01-win.txt"), 3000);
 		Assert.Contains("Type=SessionOver LevelKey=Level01, Mode=Normal, Result=Win] com.fenbenix.td.transaction.SessionActionResult", log);
 	}
 
@@ -32,29 +31,6 @@ public class MenuTests : IClassFixture<MenuSave>
 	public MenuTests(MenuSave won)
 	{
 		this.won = won;
-	}
-
-	internal static string Play(string[] lines, string saveFolder, int frames)
-	{
-		var info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Player.dll") + "\" " + frames)
-		{
-			RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false,
-		};
-		info.Environment["UNITY_PERSISTENT_DATA_PATH"] = saveFolder;
-		using (Process player = Process.Start(info))
-		{
-			foreach (string line in lines)
-				player.StandardInput.WriteLine(line);
-			player.StandardInput.Close();
-			string output = player.StandardOutput.ReadToEnd();
-			Assert.True(player.WaitForExit(120000));
-			return output;
-		}
-	}
-
-	internal static string Script(string name, [CallerFilePath] string here = "")
-	{
-		return Path.Combine(Path.GetDirectoryName(here), "..", "player", "scripts", name);
 	}
 
 	// The silver and gold the won save starts the menu with (the win's reward varies with the lives kept).
@@ -89,13 +65,7 @@ public class MenuTests : IClassFixture<MenuSave>
 
 	static void AssertInOrder(string log, params string[] steps)
 	{
-		int at = 0;
-		foreach (string step in steps)
-		{
-			int found = log.IndexOf(step, at, StringComparison.Ordinal);
-			Assert.True(found >= 0, "missing step after position " + at + ": " + step);
-			at = found + step.Length;
-		}
+		PlayerProcess.AssertInOrder(log, steps);
 		Assert.DoesNotContain("\nException: ", log);
 	}
 
@@ -204,6 +174,43 @@ public class MenuTests : IClassFixture<MenuSave>
 			"label Message: Talents unlock", "[TalentAction: Type=BuyTalent, Param=1, Unlocked=False]", "[TalentAction: Type=BuyTalent, Param=1, Unlocked=True]",
 			"label Buy: Bought", "label silverLabel: " + (Start(log[0], "silverLabel") - 200), "label goldLabel: " + (Start(log[0], "goldLabel") - 5));
 		AssertInOrder(log[1], "[player] scene MenuScene", "label silverLabel: " + (Start(log[0], "silverLabel") - 200), "label goldLabel: " + (Start(log[0], "goldLabel") - 5));
+	}
+
+	[Fact]
+	public void TheForgeEvolvesTwoArrowTowersForSilverAtTheAnimationsEndAndTheEvolvedCardShowsItsX2Stats()
+	{
+		const string Evol = Secondary + "ForgePanel/Tabs/Evolution/";
+		string[] info = { "click " + LevelSelect + "colletionButton", "frames 30", "click infoButton#0", "frames 30", "screen" };
+		string[] log = Menu(new[] { "click " + LevelSelect + "shopButton", "frames 30",
+			"click " + Secondary + "ShopPanel/Tabs/Boosters/boosters/Grid/boosters_1", "frames 10", "click ButtonRight", "frames 30",
+			"click Root/GUICamera/InfoCardMain/collectButton", "frames 30", "click " + Secondary + "ShopPanel/CloseButton", "frames 20",
+			"click " + LevelSelect + "fuseButton", "frames 30", "click " + Secondary + "ForgePanel/Tabs/EvolutionTab", "frames 10",
+			"click " + Evol + "changeButton1", "frames 10", "click ForgeCard_0", "frames 5", "click " + Secondary + "ForgePanel/CardSelector/okButton", "frames 10",
+			"click " + Evol + "changeButton2", "frames 10", "click ForgeCard_0", "frames 5", "click " + Secondary + "ForgePanel/CardSelector/okButton", "frames 10",
+			"click " + Evol + "splitButton", "frames 10", "screen", "click ButtonRight", "frames 300", "click Root/GUICamera/InfoCardMain/collectButton", "frames 30",
+			"click " + Secondary + "ForgePanel/CloseButton", "frames 20", info[0], info[1], info[2], info[3], info[4],
+			"click Root/GUICamera/InfoCardMain/checkboxX2", "frames 10" },
+			new[] { "click " + Secondary + "LevelUpPanel/continueButton", "frames 20", info[0], info[1], info[2], info[3], info[4] });
+		int silver = Start(log[0], "silverLabel") - 100;
+		AssertInOrder(log[0], "label silverLabel: " + silver, "label Caption: Evol split title", "[EvolutionAction: FirstId=",
+			"panel Root/GUICamera/InfoCardMain", "label param3ValueLabel: 150", "label titleLabel: Arrow tower", "label label: 15",
+			"clicked Root/GUICamera/InfoCardMain/checkboxX2", "panel Root/GUICamera/InfoCardMain", "label param3ValueLabel: 10", "label silverLabel: " + (silver - 200));
+		AssertInOrder(log[1], "[player] scene MenuScene", "label silverLabel: " + (silver - 200), "label limitLabel: " + Start(log[0], "limitLabel") + "/",
+			"panel Root/GUICamera/InfoCardMain", "label titleLabel: Arrow tower", "label label: 15");
+	}
+
+	[Fact]
+	public void TheScoreButtonOpensTheBoardsWithThePlayersOwnRowAndItsScoreAndTheTabsSwitch()
+	{
+		string[] open = { "click " + LevelSelect + "MenuButton", "frames 20", "click ScoreButton", "frames 30", "screen" };
+		string[] log = Menu(new[] { open[0], open[1], open[2], open[3], open[4], "click WorldTab", "frames 20" },
+			new[] { "click " + Secondary + "LevelUpPanel/continueButton", "frames 20", open[0], open[1], open[2], open[3] });
+		string score = log[0].Substring(log[0].IndexOf("label FriendsScoreLabel: ", StringComparison.Ordinal) + 25).Split('\n')[0];
+		AssertInOrder(log[0], "clicked 01_MainMenu_animation/Credits/CreditsController/PlayMenuPanel/ScoreButton",
+			"panel 01_MainMenu_animation/Credits/CreditsController/ScorePanel", "label PlaceLabel: 1", "label NameLabel: Player", "label ScoreLabel: " + score,
+			"label FriendsPlaceLabel: Your place [feff83]1", "label WorldScoreLabel: " + score, "clicked 01_MainMenu_animation/Credits/CreditsController/ScorePanel/WorldTab");
+		Assert.True(int.Parse(score) > 0);
+		AssertInOrder(log[1], "panel 01_MainMenu_animation/Credits/CreditsController/ScorePanel", "label ScoreLabel: " + score);
 	}
 
 	[Fact]

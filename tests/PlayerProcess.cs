@@ -10,6 +10,11 @@ static class PlayerProcess
 {
 	public static string Run(string saveFolder, string script = null, int frames = 400)
 	{
+		return Play(script == null ? new string[0] : File.ReadAllLines(script), saveFolder, frames);
+	}
+
+	public static string Play(string[] lines, string saveFolder, int frames)
+	{
 		var info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Player.dll") + "\" " + frames)
 		{
 			RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false,
@@ -17,9 +22,8 @@ static class PlayerProcess
 		info.Environment["UNITY_PERSISTENT_DATA_PATH"] = saveFolder;
 		using (Process player = Process.Start(info))
 		{
-			if (script != null)
-				foreach (string line in File.ReadAllLines(script))
-					player.StandardInput.WriteLine(line);
+			foreach (string line in lines)
+				player.StandardInput.WriteLine(line);
 			player.StandardInput.Close();
 			string output = player.StandardOutput.ReadToEnd();
 			Assert.True(player.WaitForExit(120000));

@@ -16,6 +16,8 @@ public static class MenuCards
 		InfoCardController info = Wire(go.AddComponent<InfoCardController>());
 		info.hideOnStart = true;
 		info.collectTween = info.disappearTween = null;
+		foreach (UIImageCheckbox box in new[] { info.checkboxX1, info.checkboxX2, info.checkboxX4 })
+			box.radioButtonRoot = go.transform;
 		return info;
 	}
 

@@ -28,7 +28,7 @@ public static class MenuScene
 
 		MenuCards.mediumCard = MenuCards.deckSlot = null;
 		MenuScreens.Reset();
-		main.panels = new[] { PlayMenu(), LevelSelect(), MenuScreens.Achieves(main), Credits() };
+		main.panels = new[] { PlayMenu(), LevelSelect(), MenuScreens.Achieves(main), Credits(), MenuScreens.Scores(main) };
 		secondary.panels = new[] { LevelInfo(), MenuScreens.LevelUp(secondary), MenuScreens.Collection(secondary, infoCard), MenuScreens.Shop(secondary, infoCard),
 			MenuScreens.Forge(secondary, infoCard), MenuScreens.Talents(secondary) };
 		main.panels[1].GetComponent<LevelSelectPanelController>().levelUpPanelController = secondary.panels[1].GetComponent<LevelUpPanelController>();

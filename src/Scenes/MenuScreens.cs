@@ -204,6 +204,9 @@ public static class MenuScreens
 			EvolvAnimController anim = p.AddComponent<EvolvAnimController>();
 			anim.infoCardSlot1 = Wire(Add<InfoCardController>("infoCardSlot1", p));
 			anim.infoCardSlot2 = Wire(Add<InfoCardController>("infoCardSlot2", p));
+			AnimationClip clip = new AnimationClip { name = "Evolution" };
+			clip.AddEvent(new AnimationEvent { functionName = "OnEndAnimation" });
+			p.AddComponent<Animation>().clip = clip;
 		});
 		Wire(forge.evolController);
 
@@ -263,6 +266,59 @@ public static class MenuScreens
 			Label(name, deckGo).font = font;
 		Wire(deck);
 		deck.plusButton.name = "PlusButton";
+		return panel;
+	}
+
+	static ListSlide2 Slide2(string name, GameObject parent, UIGrid grid)
+	{
+		ListSlide2 slide = Add<ListSlide2>(name, parent);
+		slide.target = grid.transform;
+		grid.maxPerLine = 1;
+		slide.dotScroll = Add<DotScrollList>("Dots", slide.gameObject);
+		slide.dotScroll.prefab = dot != null ? dot : dot = Prefab("Dot", p => p.AddComponent<UICheckbox>());
+		return slide;
+	}
+
+	// The scores screen: friends and world boards and the maps tab, each tab button sending its name to ScoreMenuController.
+	public static UIPanelController Scores(UIPanelManager manager)
+	{
+		UIPanelController panel = MenuScene.Panel("ScorePanel", manager);
+		GameObject go = panel.gameObject;
+		ScoreController score = go.AddComponent<ScoreController>();
+		ScoreMenuController tabs = go.AddComponent<ScoreMenuController>();
+		score.uiPanelController = panel;
+		score.FriendsRowPrefab = Prefab("ScoreRow", p =>
+		{
+			foreach (string label in new[] { "PlaceLabel", "NameLabel", "ScoreLabel" })
+				Label(label, p);
+			Sprite<UISprite>("CrownSprite", p);
+			foreach (string bg in new[] { "Bg1", "Bg2", "Bg3" })
+				Sprite<UISlicedSprite>(bg, p);
+			Wire(p.AddComponent<ScoreFriendsRowController>()).shareSocialButtonController = Wire(Add<ShareSocialController>("ShareButton", p));
+		});
+		foreach (string tab in new[] { "FriendsTab", "WorldTab", "MapsTab" })
+		{
+			UIImageCheckbox box = Widget<UIImageCheckbox>(tab, go, 0);
+			box.radioButtonRoot = go.transform;
+			UIButtonMessage message = box.gameObject.AddComponent<UIButtonMessage>();
+			message.target = go;
+			message.functionName = "OnClickTabHandler";
+		}
+		score.friendsTab = go.transform.Find("FriendsTab").GetComponent<UIImageCheckbox>();
+		score.worldTab = go.transform.Find("WorldTab").GetComponent<UIImageCheckbox>();
+		score.mapsTab = go.transform.Find("MapsTab").GetComponent<UIImageCheckbox>();
+		Wire(score);
+		score.listSlideFriends = Slide2("FriendsSlide", go, score.FriendsGridPanel);
+		score.listSlideWorld = Slide2("WorldSlide", go, score.WorldGridPanel);
+		UIPanelController maps = Add<UIPanelController>("Maps", go);
+		maps.gameObject.AddComponent<UIPanel>();
+		score.mapScoreController = maps.gameObject.AddComponent<MapScoreController>();
+		score.mapScoreController.scoreController = score;
+		score.mapScoreController.MapScorePrefab = score.FriendsRowPrefab;
+		Wire(score.mapScoreController);
+		score.mapScoreController.listSlideMaps = Slide2("MapsSlide", maps.gameObject, score.mapScoreController.NormalGridPanel);
+		Wire(tabs);
+		PanelButton("BackButton", go, manager, "PlayMenuPanel");
 		return panel;
 	}
 

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: legacy Animation, AnimationState and AnimationClip; clock-driven state, nothing is animated.
+// Stand-in for the Unity engine: legacy Animation, AnimationState, AnimationClip and AnimationEvent; clock-driven state, nothing is animated.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -8,16 +8,25 @@ namespace UnityEngine
 	public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }
 	public enum AnimationCullingType { AlwaysAnimate, BasedOnRenderers, BasedOnClipBounds, BasedOnUserBounds }
 
+	public class AnimationEvent
+	{
+		public string functionName;
+		public float time;
+	}
+
 	public class AnimationClip : Object
 	{
+		internal readonly List<AnimationEvent> events = new List<AnimationEvent>();
 		public WrapMode wrapMode;
 		public float length { get; internal set; }
+		public void AddEvent(AnimationEvent evt) { events.Add(evt); }
 	}
 
 	public class AnimationState
 	{
 		float startTime;
 		float timeAtStart;
+		internal float fired;
 
 		public AnimationClip clip { get; internal set; }
 		public string name { get; set; }
@@ -48,6 +57,7 @@ namespace UnityEngine
 		{
 			enabled = true;
 			time = speed < 0f ? length : 0f;
+			fired = -1f;
 		}
 		internal void Stop()
 		{
@@ -61,8 +71,44 @@ namespace UnityEngine
 		readonly List<AnimationClip> clips = new List<AnimationClip>();
 		readonly List<string> names = new List<string>();
 		[NonSerialized] readonly List<AnimationState> states = new List<AnimationState>();
+		static readonly List<Animation> live = new List<Animation>();
+		bool wasActive;
 
 		public AnimationClip clip;
+		public bool playAutomatically = true;
+
+		public Animation() { live.Add(this); }
+
+		// Run by the player loop after Update: the default clip starts when the object comes active, and the clip events a
+		// playing non-looping state has passed are sent to the object, its state stopping at the clip's end.
+		internal static void Tick()
+		{
+			live.RemoveAll(a => a.destroyed);
+			foreach (Animation a in live.ToArray())
+			{
+				bool active = a.go != null && a.isEnabled && a.go.activeInHierarchy;
+				if (active && !a.wasActive && a.playAutomatically && a.clip != null && a[a.clip.name] == null)
+					a.AddClip(a.clip, a.clip.name);
+				if (active && !a.wasActive && a.playAutomatically)
+					a.Play();
+				a.wasActive = active;
+				if (!active)
+					continue;
+				foreach (AnimationState s in a.States().ToArray())
+				{
+					WrapMode m = s.wrapMode != WrapMode.Default ? s.wrapMode : s.clip != null ? s.clip.wrapMode : WrapMode.Default;
+					if (!s.enabled || s.clip == null || m == WrapMode.Loop || m == WrapMode.PingPong)
+						continue;
+					float t = Mathf.Min(s.time, s.length);
+					foreach (AnimationEvent e in s.clip.events.ToArray())
+						if (e.time > s.fired && e.time <= t && !a.destroyed)
+							a.go.SendMessage(e.functionName, SendMessageOptions.DontRequireReceiver);
+					s.fired = t;
+					if (t >= s.length && m != WrapMode.ClampForever)
+						s.Stop();
+				}
+			}
+		}
 		public WrapMode wrapMode;
 		public AnimationCullingType cullingType;
 

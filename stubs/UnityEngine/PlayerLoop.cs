@@ -275,6 +275,7 @@ namespace UnityEngine
 			RunPhase("Update");
 			RunInvokes();
 			RunCoroutines();
+			Animation.Tick();
 			RunStarts();
 			RunPhase("LateUpdate");
 			RunEndOfFrame();
