@@ -87,6 +87,13 @@ public class BattleTests
 	}
 
 	[Fact]
+	public void AnEnchantCardTappedOntoATowerIsAppliedForItsPrice()
+	{
+		AssertInOrder(Battle(Won), "MapManager: cast AOE_magic on Tile(0)_7", "clicked HUDRoot/GUICamera/HUD/PANEL_InPlay/DeckPanel/MagicDeck/Cards/DeckCard(Clone)",
+			"touched _Map/Tile(0)_2", "MapManager: enchanted Shoot_tower on Tile(0)_2 with Damage_enchant for 20");
+	}
+
+	[Fact]
 	public void TheNextWaveIsCalledEarlyAndPauseResumeAndSpeedRun()
 	{
 		AssertInOrder(Battle(Won), "GameManager: Play", "clicked HUDRoot/GUICamera/HUD/PANEL_InPlay/WavesPanel/CallWaveButton", "GameManager: Pause",
