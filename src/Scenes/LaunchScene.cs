@@ -57,6 +57,7 @@ public static class LaunchScene
 		boxes.messageBoxTemplate = MessageBox(boxes.gameObject);
 		boxes.tradeDialogTemplate = TradeDialog(boxes.gameObject);
 		boxes.settingsTemplate = SettingsDialog(boxes.gameObject, boxes.messageBoxTemplate.GetComponent<MessageBoxController>().messageLabel.font);
+		ServerParts.Dialogs(boxes, boxes.messageBoxTemplate.GetComponent<MessageBoxController>().messageLabel.font);
 		Keep<BillingController>("BillingController");
 		Keep<ErrorManager>("ErrorManager");
 	}

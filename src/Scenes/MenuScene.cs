@@ -33,6 +33,7 @@ public static class MenuScene
 			MenuScreens.Forge(secondary, infoCard), MenuScreens.Talents(secondary) };
 		main.panels[1].GetComponent<LevelSelectPanelController>().levelUpPanelController = secondary.panels[1].GetComponent<LevelUpPanelController>();
 		TopPanel(cam);
+		ServerParts.StatusButton(cam);
 		BackButtons(cam);
 		HintManager hints = Add<HintManager>("HintManager", cam);
 		hints.lockArray = new LockVisibleArray[0];

@@ -1,0 +1,311 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using com.fenbenix.td.core;
+using com.fenbenix.td.model;
+using UnityEngine;
+using Xunit;
+
+// The game against the server stand-in: the whole start run in-process as the player runs it, with the preferences'
+// server addresses pointed at stand-ins on free ports, on saves the built player made offline.
+public class ServerTests : IDisposable
+{
+	// Saves the built player made offline: one that has won Level01 (in the menu), one that has lost it (still a new player).
+	static readonly Lazy<string[]> saves = new Lazy<string[]>(() =>
+	{
+		string won = Path.Combine(Path.GetTempPath(), "server-won-" + Guid.NewGuid().ToString("N"));
+		PlayerProcess.Run(won, PlayerProcess.Script("level01-win.txt"), 3000);
+		string lost = Path.Combine(Path.GetTempPath(), "server-lost-" + Guid.NewGuid().ToString("N"));
+		PlayerProcess.Run(lost, PlayerProcess.Script("level01-lose.txt"), 3000);
+		AppDomain.CurrentDomain.ProcessExit += (s, e) => { Directory.Delete(won, true); Directory.Delete(lost, true); };
+		return new[] { won, lost };
+	});
+
+	// The addresses the preferences name, put back after each test.
+	static readonly string[] addresses = { GlobalPreferences.Instance.GetValue("serverUrl", "").ToString(), GlobalPreferences.Instance.GetValue("altServerUrl", "").ToString() };
+	readonly System.Collections.Generic.List<string> copies = new System.Collections.Generic.List<string>();
+
+	static StringWriter log;
+	readonly TextWriter stderr = Console.Error;
+
+	public ServerTests()
+	{
+		Console.SetError(log = new StringWriter());
+	}
+
+	public void Dispose()
+	{
+		Quit();
+		Console.SetError(stderr);
+		Prefs(addresses[0], addresses[1]);
+		foreach (string copy in copies)
+			Directory.Delete(copy, true);
+	}
+
+	string Copy(string save)
+	{
+		string copy = Path.Combine(Path.GetTempPath(), "server-save-" + Guid.NewGuid().ToString("N"));
+		copies.Add(copy);
+		Directory.CreateDirectory(copy);
+		foreach (string file in Directory.GetFiles(save))
+			File.Copy(file, Path.Combine(copy, Path.GetFileName(file)));
+		return copy;
+	}
+
+	static string FreeUrl()
+	{
+		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+		return "http://127.0.0.1:" + port + "/";
+	}
+
+	static void Prefs(string serverUrl, string altServerUrl)
+	{
+		GlobalPreferences.Instance.MergeWith(new PreferencesSL { preferences = new[]
+		{
+			new PreferenceSL { name = "serverUrl", data = serverUrl }, new PreferenceSL { name = "altServerUrl", data = altServerUrl },
+		} });
+	}
+
+	// The start as the player runs it (a new process each time: the sync flags start cleared), up to the menu.
+	static void Start(string save, string serverUrl, string altServerUrl = null)
+	{
+		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", save);
+		EngineHost.Reset();
+		Prefs(serverUrl, altServerUrl ?? serverUrl);
+		SyncManager.StartIsLogin = SyncManager.ExternalResourcesLoaded = false;
+		SyncManager.ServerStatus = null;
+		typeof(AssetBundleManager).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+		SceneTable.RegisterAll();
+		EngineHost.LoadFirstScene();
+		Until(() => StartEnded || GameObject.Find("ChoiceProgressDialog(Clone)") != null || GameObject.Find("ChoiceProfileDialog(Clone)") != null, 400);
+		Frames(5);
+	}
+
+	static bool StartEnded
+	{
+		get { return Application.loadedLevelName == "MenuScene" || Application.loadedLevelName == "Level01"; }
+	}
+
+	// The player quits: the save is written.
+	static void Quit()
+	{
+		EngineHost.Quit();
+	}
+
+	static void Until(Func<bool> done, int frames)
+	{
+		for (int i = 0; i < frames && !done(); i++)
+			EngineHost.Step();
+		string text = log.ToString();
+		Assert.True(done(), text.Substring(Math.Max(0, text.Length - 3000)));
+	}
+
+	static void Frames(int n)
+	{
+		EngineHost.RunFrames(n);
+	}
+
+	static void Click(string name)
+	{
+		Assert.True(UICamera.Click(GameObject.Find(name)), name);
+		Frames(3);
+	}
+
+	static Profile Player
+	{
+		get { return ProfileManager.Instance.Profile; }
+	}
+
+	[Fact]
+	public void TheLoginAtStartFetchesTheShopAndSyncsAndThePeriodicPingFollows()
+	{
+		using (GameServer server = new GameServer(FreeUrl()))
+		{
+			server.Start();
+			Start(Copy(saves.Value[0]), server.Url);
+			Assert.Equal(1, server.Received("OfflineLogin"));
+			Assert.Equal(1, server.Received("GetStaticResource"));
+			Assert.True(SyncManager.ExternalResourcesLoaded);
+			Assert.Equal(Player.Exp.ToString(), server.Held("Exp"));
+			Assert.Equal(server.Held("SyncHash"), Player.SyncHash);
+			Assert.Equal(0, server.Received("OfflinePing"));
+
+			Frames(1900);
+			Assert.Equal(1, server.Received("OfflinePing"));
+			Assert.True(string.IsNullOrEmpty(SyncManager.ServerStatus));
+		}
+	}
+
+	[Fact]
+	public void AnUnreachableServerShowsOfflineModeWhilePlayGoesOnAndTheNextLoginSyncs()
+	{
+		using (GameServer server = new GameServer(FreeUrl()))
+		{
+			Start(Copy(saves.Value[0]), server.Url);
+			Frames(1900);
+			ServerStatusController status = UnityEngine.Object.FindObjectOfType<ServerStatusController>();
+			Assert.True(status.IsActive);
+			Assert.Equal("no_sync_info", status.buttonIcon.spriteName);
+			Click("ServerStatus/button");
+			Assert.Equal(Localization.instance.Get("#CHECK_CONNECTION1_SA"), GameObject.Find("MessageBox(Clone)").GetComponent<MessageBoxController>().messageLabel.text);
+			Click("MessageBox(Clone)/Buttons/ButtonCenter");
+
+			// Play goes on through MockServer: the collection panel's entry is saved offline.
+			Click("Root/GUICamera/MenuInitPanel/SecondaryMenu/LevelUpPanel/continueButton");
+			Click("01_MainMenu_animation/Credits/CreditsController/LevelSelectPanel/colletionButton");
+			Frames(5);
+			Assert.Contains("Type=PanelEnter, Param=CollectionPanel] com.fenbenix.td.transaction.ReturnActionResult", log.ToString());
+
+			server.Start();
+			Frames(1900);
+			Assert.Equal(1, server.Received("OfflineLogin"));
+			Assert.Equal(Player.Exp.ToString(), server.Held("Exp"));
+			Frames(60);
+			Assert.False(status.IsActive);
+		}
+	}
+
+	[Fact]
+	public void AServerEventTurnsOnItsBuff()
+	{
+		using (GameServer server = new GameServer(FreeUrl()))
+		{
+			server.Start();
+			Start(Copy(saves.Value[0]), server.Url);
+			server.AddEvent("paidLevel1", "Gold", 5, DateTime.UtcNow.AddDays(1));
+			Assert.False(Player.Buffs.ContainsKey("paidLevel1Android"));
+			Frames(1900);
+			Assert.True(SyncManager.Instance.IsServerEventActive("paidLevel1"));
+			Assert.Equal(5, Player.Buffs["paidLevel1Android"].Price);
+		}
+	}
+
+	[Fact]
+	public void APurchaseFinishedOnTheServerIsGrantedOnce()
+	{
+		using (GameServer server = new GameServer(FreeUrl()))
+		{
+			server.Start();
+			Start(Copy(saves.Value[0]), server.Url);
+			Frames(1900);
+			Assert.DoesNotContain(Player.BufferCollection.Values, c => c.Key == Cards.Gold1);
+
+			server.FinishPurchase("gold1", "payment-1");
+			Frames(1800);
+			Assert.Single(Player.BufferCollection.Values, c => c.Key == Cards.Gold1);
+			Assert.Equal(1, server.Received("PurchaseProcessed"));
+			Frames(1800);
+			Assert.Single(Player.BufferCollection.Values, c => c.Key == Cards.Gold1);
+		}
+	}
+
+	// Two devices: the one that lost Level01 synced first; the one that won it, never synced, is offered both profiles.
+	GameServer TwoProfiles(out string lostSave)
+	{
+		GameServer server = new GameServer(FreeUrl());
+		server.Start();
+		lostSave = Copy(saves.Value[1]);
+		Start(lostSave, server.Url);
+		Assert.Equal("Level01", Application.loadedLevelName);
+		Assert.Equal(server.Held("SyncHash"), Player.SyncHash);
+		Quit();
+		Start(Copy(saves.Value[0]), server.Url);
+		Assert.NotNull(GameObject.Find("ChoiceProfileDialog(Clone)/List/Grid/Profile_1"));
+		return server;
+	}
+
+	[Fact]
+	public void AnotherProfileOnTheServerIsOfferedAndTheCurrentOneKept()
+	{
+		using (GameServer server = TwoProfiles(out string lostSave))
+		{
+			int exp = Player.Exp;
+			Assert.Equal(exp.ToString(), server.Held("Exp"));
+			Click("ChoiceProfileDialog(Clone)/acceptButton");
+			Click("MessageBox(Clone)/Buttons/ButtonRight");
+			Until(() => Application.loadedLevelName == "MenuScene", 400);
+			Assert.Equal(1, server.Received("SetProfile"));
+			Assert.Equal(exp, Player.Exp);
+			Assert.Equal(server.Held("SyncHash"), Player.SyncHash);
+		}
+	}
+
+	[Fact]
+	public void AnotherProfileOnTheServerIsOfferedAndChosen()
+	{
+		using (GameServer server = TwoProfiles(out string lostSave))
+		{
+			Click("ChoiceProfileDialog(Clone)/List/Grid/Profile_1");
+			Click("ChoiceProfileDialog(Clone)/acceptButton");
+			Click("MessageBox(Clone)/Buttons/ButtonRight");
+			Until(() => Application.loadedLevelName == "Level01", 400);
+			Assert.Equal(server.Held("SyncHash"), Player.SyncHash);
+			Assert.Equal(0, Player.GetLevelStatistic("Level01", GameModes.Normal).Wins);
+		}
+	}
+
+	// The device that lost Level01 comes back after the other one synced its win: the server's progress is ahead.
+	GameServer ServerAhead()
+	{
+		GameServer server = TwoProfiles(out string lostSave);
+		Click("ChoiceProfileDialog(Clone)/acceptButton");
+		Click("MessageBox(Clone)/Buttons/ButtonRight");
+		Until(() => Application.loadedLevelName == "MenuScene", 400);
+		Quit();
+		Start(lostSave, server.Url);
+		Assert.NotNull(GameObject.Find("ChoiceProgressDialog(Clone)"));
+		return server;
+	}
+
+	[Fact]
+	public void ServerProgressAheadIsOfferedAndTakenFromTheServer()
+	{
+		using (GameServer server = ServerAhead())
+		{
+			string serverExp = server.Held("Exp");
+			Assert.NotEqual(serverExp, Player.Exp.ToString());
+			Click("ChoiceProgressDialog(Clone)/ButtonRight");
+			Click("MessageBox(Clone)/Buttons/ButtonRight");
+			Until(() => Application.loadedLevelName == "MenuScene", 400);
+			Assert.Equal(serverExp, Player.Exp.ToString());
+			Assert.Equal(server.Held("SyncHash"), Player.SyncHash);
+		}
+	}
+
+	[Fact]
+	public void ServerProgressAheadIsOfferedAndTheLocalProfileKept()
+	{
+		using (GameServer server = ServerAhead())
+		{
+			int exp = Player.Exp;
+			Click("ChoiceProgressDialog(Clone)/ButtonLeft");
+			Click("MessageBox(Clone)/Buttons/ButtonRight");
+			Until(() => Application.loadedLevelName == "Level01", 400);
+			Assert.Equal(exp.ToString(), server.Held("Exp"));
+			Assert.Equal(server.Held("SyncHash"), Player.SyncHash);
+		}
+	}
+
+	[Fact]
+	public void AnOldServerProtocolSwitchesToTheAltServer()
+	{
+		using (GameServer old = new GameServer(FreeUrl(), "013"))
+		using (GameServer alt = new GameServer(FreeUrl()))
+		{
+			old.Start();
+			alt.Start();
+			Start(Copy(saves.Value[0]), old.Url, alt.Url);
+			Assert.Equal("AltOffline", TransactionManager.Instance.settingsName);
+			Assert.Equal(1, old.Received("OfflineLogin"));
+			Assert.Equal(1, alt.Received("OfflineLogin"));
+			Assert.Equal(1, alt.Received("GetStaticResource"));
+			Assert.Equal(Player.Exp.ToString(), alt.Held("Exp"));
+		}
+	}
+}
