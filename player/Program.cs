@@ -5,6 +5,7 @@ using UnityEngine;
 // The start: does the engine player's part. Registers the scenes, loads scene 0, runs frames and feeds the
 // commands read from standard input, one a line:
 //   click <name or path>[#n, the n-th of that name]   tap <x> <y>   touch <world object name>   key <KeyCode>   frames <n>   screen   quit
+//   joystick <name> (a pad plugged in; none unplugs)   axis <axis name> <value> (held until set again)   pause (the app sent to the background and back)
 // At the end of input it runs on until the game quits or the frame limit (first argument, default 3000) is reached.
 public static class Program
 {
@@ -87,6 +88,18 @@ public static class Program
 				EngineHost.SetKey(key, true);
 				Step();
 				EngineHost.SetKey(key, false);
+				break;
+			case "joystick":
+				EngineHost.SetJoysticks(arg.Length > 0 ? new[] { arg } : new string[0]);
+				break;
+			case "axis":
+				int space = arg.LastIndexOf(' ');
+				EngineHost.SetAxis(arg.Substring(0, space), float.Parse(arg.Substring(space + 1)));
+				break;
+			case "pause":
+				EngineHost.Pause(true);
+				Step();
+				EngineHost.Pause(false);
 				break;
 			default:
 				Console.WriteLine("[player] unknown command: " + line);

@@ -20,7 +20,7 @@ public static class InitScene
 		Keep<SyncManager>("SyncManager");
 		Obj("TutorialPrefab", Keep<TutorialManager>("TutorialManager").gameObject).AddComponent<BoxCollider>();
 		Keep<PadControllerManager>("PadControllerManager");
-		Keep<SocialPlatformsController>("SocialPlatformsController");
+		PlatformParts.Init();
 		Keep<MonetizationManager>("MonetizationManager");
 		Keep<FacebookManager>("FacebookManager");
 

@@ -58,6 +58,7 @@ public static class LaunchScene
 		boxes.tradeDialogTemplate = TradeDialog(boxes.gameObject);
 		boxes.settingsTemplate = SettingsDialog(boxes.gameObject, boxes.messageBoxTemplate.GetComponent<MessageBoxController>().messageLabel.font);
 		Keep<BillingController>("BillingController");
+		PlatformParts.Launch(boxes);
 		Keep<ErrorManager>("ErrorManager");
 	}
 

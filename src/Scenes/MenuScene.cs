@@ -34,6 +34,7 @@ public static class MenuScene
 		main.panels[1].GetComponent<LevelSelectPanelController>().levelUpPanelController = secondary.panels[1].GetComponent<LevelUpPanelController>();
 		TopPanel(cam);
 		BackButtons(cam);
+		MenuSocial.Build(main, secondary, menu);
 		HintManager hints = Add<HintManager>("HintManager", cam);
 		hints.lockArray = new LockVisibleArray[0];
 		Wire(hints);

@@ -22,27 +22,30 @@ namespace UnityEngine
 		public static void StopActivityIndicator() { indicatorShown = false; }
 	}
 
-	// There is no Java VM here: each call is logged and answers the default.
+	// There is no Java VM here: each call answers the default and is logged the first time it is made (polls repeat them every frame).
 	public class AndroidJavaObject
 	{
+		static readonly System.Collections.Generic.HashSet<string> logged = new System.Collections.Generic.HashSet<string>();
 		readonly string className;
+
+		static void Log(string call) { if (logged.Add(call)) Debug.Log(call); }
 
 		public AndroidJavaObject(string className, params object[] args)
 		{
 			this.className = className;
-			Debug.Log("AndroidJavaObject: new " + className);
+			Log("AndroidJavaObject: new " + className);
 		}
 
-		public void Call(string methodName, params object[] args) { Debug.Log("AndroidJavaObject: " + className + "." + methodName); }
-		public void CallStatic(string methodName, params object[] args) { Debug.Log("AndroidJavaObject: " + className + "." + methodName); }
+		public void Call(string methodName, params object[] args) { Log("AndroidJavaObject: " + className + "." + methodName); }
+		public void CallStatic(string methodName, params object[] args) { Log("AndroidJavaObject: " + className + "." + methodName + (args.Length > 0 ? "(" + string.Join(", ", args) + ")" : "")); }
 		public T CallStatic<T>(string methodName, params object[] args)
 		{
-			Debug.Log("AndroidJavaObject: " + className + "." + methodName);
+			Log("AndroidJavaObject: " + className + "." + methodName);
 			return default(T);
 		}
 		public T GetStatic<T>(string fieldName)
 		{
-			Debug.Log("AndroidJavaObject: " + className + "." + fieldName);
+			Log("AndroidJavaObject: " + className + "." + fieldName);
 			return default(T);
 		}
 	}

@@ -24,6 +24,7 @@ namespace UnityEngine
 		public static void SetMouseButton(int button, bool down) { Input.SetKey(KeyCode.Mouse0 + button, down); }
 		public static void SetKey(KeyCode key, bool down) { Input.SetKey(key, down); }
 		public static void SetAxis(string axisName, float value) { Input.SetAxis(axisName, value); }
+		public static void SetJoysticks(params string[] names) { Input.joysticks = names ?? new string[0]; }
 		public static void SetTouches(params Touch[] touches) { Input.touchList = touches ?? new Touch[0]; }
 		public static NetworkReachability InternetReachability { get { return Application.internetReachability; } set { Application.reachability = value; } }
 	}

@@ -19,6 +19,7 @@ namespace UnityEngine
 		static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
 		internal static Touch[] touchList = new Touch[0];
 		internal static Vector3 mouse;
+		internal static string[] joysticks = new string[0];
 
 		public static Vector3 mousePosition { get { return mouse; } }
 		public static bool GetKey(KeyCode key) { return held.Contains(key); }
@@ -33,12 +34,12 @@ namespace UnityEngine
 		public static int touchCount { get { return touchList.Length; } }
 		public static Touch[] touches { get { return (Touch[])touchList.Clone(); } }
 		public static Touch GetTouch(int index) { return touchList[index]; }
-		public static string[] GetJoystickNames() { return new string[0]; }
+		public static string[] GetJoystickNames() { return (string[])joysticks.Clone(); }
 
 		internal static void SetKey(KeyCode key, bool down) { if (down) held.Add(key); else held.Remove(key); }
 		internal static void SetAxis(string name, float value) { axes[name] = value; }
 		internal static void EndFrame() { prev.Clear(); prev.UnionWith(held); }
-		internal static void Reset() { held.Clear(); prev.Clear(); axes.Clear(); touchList = new Touch[0]; mouse = Vector3.zero; }
+		internal static void Reset() { held.Clear(); prev.Clear(); axes.Clear(); touchList = new Touch[0]; mouse = Vector3.zero; joysticks = new string[0]; }
 	}
 
 	public enum KeyCode
