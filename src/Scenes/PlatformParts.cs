@@ -11,6 +11,14 @@ public static class PlatformParts
 	{
 		Keep<SocialPlatformsController>("SocialPlatformsController");
 		boxes.padHelper = PadHelper(boxes.gameObject);
+		// The wait box the store shows while a purchase is out.
+		if (boxes.waitTemplate == null)
+		{
+			boxes.waitTemplate = Obj("Wait", boxes.gameObject);
+			boxes.waitTemplate.AddComponent<UIPanel>();
+			Sprite<UISprite>("WaitSprite", boxes.waitTemplate, "wait");
+			boxes.waitTemplate.SetActive(false);
+		}
 	}
 
 	internal static void Init()

@@ -1,0 +1,126 @@
+using System;
+using System.IO;
+using System.Linq;
+using com.fenbenix.td.model;
+using UnityEngine;
+using Xunit;
+using static PlayerProcess;
+
+// A new player wins Level01 (the profile's score and achievement go to Google Play), then the menu's platform parts are
+// driven twice by player/scripts/platform-menu.txt: sign-ins, pad navigation, back, sending the app to the background.
+public class PlatformRuns : IDisposable
+{
+	public readonly string folder = Path.Combine(Path.GetTempPath(), "platform-" + Guid.NewGuid().ToString("N"));
+	public readonly string win, first, second;
+
+	public PlatformRuns()
+	{
+		win = Run(folder, Script("level01-win.txt"), 3000);
+		first = Run(folder, Script("platform-menu.txt"), 400);
+		second = Run(folder, Script("platform-menu.txt"), 400);
+	}
+
+	public void Dispose()
+	{
+		if (Directory.Exists(folder))
+			Directory.Delete(folder, true);
+	}
+}
+
+public class PlatformTests : IClassFixture<PlatformRuns>
+{
+	readonly PlatformRuns runs;
+
+	public PlatformTests(PlatformRuns runs)
+	{
+		this.runs = runs;
+	}
+
+	[Fact]
+	public void GooglePlayPushesAreDeclinedWhileSignedOut()
+	{
+		Assert.Contains("SPGooglePlay: reportAchievementFailed error: Not signed in to Google Play Games", runs.win);
+		Assert.Contains("SPGooglePlay: reportScoreFailed error: Not signed in to Google Play Games", runs.win);
+	}
+
+	[Fact]
+	public void GoogleSignInFromTheMenuIsDeclinedAndRemembered()
+	{
+		AssertInOrder(runs.first, "SPGooglePlay->LogIn: WasLoginCall=False, LoginCanceled=False", "clicked 01_MainMenu_animation/Credits/CreditsController/PlayMenuPanel/googlePlusButton",
+			"SPGooglePlay->FailedToLogin: WasLoginCall=True, LoginCanceled=True");
+		int click = runs.second.IndexOf("SPGooglePlay->LogIn: WasLoginCall=False, LoginCanceled=True", StringComparison.Ordinal);
+		Assert.True(click >= 0);
+		Assert.DoesNotContain("SPGooglePlay->FailedToLogin", runs.second.Substring(click));
+	}
+
+	[Fact]
+	public void FacebookLoginFromTheMenuIsDeclinedAndTheButtonStillOffersIt()
+	{
+		AssertInOrder(runs.first, "FBLogin Start", "PlayMenuPanel/fbButton", "FBLogin2 Error: Login declined", "label facebookLabel: Fb login");
+	}
+
+	[Fact]
+	public void PadMovesThroughTheMainMenuAndPressesTheHighlightedButton()
+	{
+		AssertInOrder(runs.first, "PlayMenuPanel/fbButton", "panel 01_MainMenu_animation/Credits/CreditsController/AchievesPanel");
+	}
+
+	[Fact]
+	public void BackButtonReturnsToTheMainMenu()
+	{
+		AssertInOrder(runs.first, "clicked Root/GUICamera/BackButtons/_backButton", "panel 01_MainMenu_animation/Credits/CreditsController/PlayMenuPanel");
+	}
+
+	[Fact]
+	public void GoingToTheBackgroundSchedulesTheReminder()
+	{
+		AssertInOrder(runs.win, "IosNotificationManager: False", "Remote notificaiton initialization postponed...");
+		Assert.Contains("AndroidUtils.showNotification(Reminder notification action, Reminder notification body", runs.first);
+		Assert.Contains("Everyplay->OnReadyForRecording: False", runs.first);
+	}
+}
+
+// Billing and rewarded video through BillingController and MonetizationManager as the start builds them.
+public class PlatformShopTests
+{
+	[Fact]
+	public void RealMoneyPurchaseEndsUnpaidUntilApprovedThenValidatesAndGrantsTheCard()
+	{
+		Profile profile = GameBoot.NewPlayer("billing");
+		BillingController billing = BillingController.Instance;
+		BillingController.CardEventArgs bought = null;
+		billing.OnBuyEvent += (s, e) => bought = e;
+		billing.RequestProducts();
+		EngineHost.RunFrames(5);
+		string product = ResourceManager.Instance.ShopCards.PurchasedShopCards.First(c => c.key.ToString() == "Gold1").productID;
+
+		billing.PurchaseProductWithID(product);
+		EngineHost.RunFrames(5);
+		Assert.NotNull(bought);
+		Assert.Null(bought.Card);
+		Assert.True(profile.CheckFlag(FlagProperties.NeedPurcheseRestore));
+		Assert.Empty(profile.BufferCollection);
+
+		bought = null;
+		GoogleIAB.ApprovePurchase(product);
+		billing.PurchaseProductWithID(product);
+		for (int i = 0; i < 50 && bought == null; i++)
+			EngineHost.Step();
+		Assert.NotNull(bought.Card);
+		Assert.Contains(profile.BufferCollection.Values, card => card.Key.ToString() == "Gold1" && card.Source == "PremiumShop");
+		Assert.False(profile.CheckFlag(FlagProperties.NeedPurcheseRestore));
+	}
+
+	[Fact]
+	public void RewardedVideoIsRefusedWhenNoneIsAvailable()
+	{
+		GameBoot.NewPlayer("video");
+		MonetizationManager monetization = new GameObject("MonetizationManager").AddComponent<MonetizationManager>();
+		EngineHost.RunFrames(3);
+		bool? shown = null;
+		monetization.SupersonicManager.ShowRewardedVideo("DefaultRewardedVideo", false, null, result => shown = result);
+		Assert.False(shown);
+		Assert.False(monetization.SupersonicManager.RewardedVideoAvailability);
+		Assert.Equal(60, monetization.SupersonicManager.RewardedVideoCount);
+	}
+}
