@@ -59,6 +59,7 @@ public static class LaunchScene
 		boxes.settingsTemplate = SettingsDialog(boxes.gameObject, boxes.messageBoxTemplate.GetComponent<MessageBoxController>().messageLabel.font);
 		ServerParts.Dialogs(boxes, boxes.messageBoxTemplate.GetComponent<MessageBoxController>().messageLabel.font);
 		Keep<BillingController>("BillingController");
+		PlatformParts.Launch(boxes);
 		Keep<ErrorManager>("ErrorManager");
 	}
 

@@ -35,6 +35,7 @@ public static class MenuScene
 		TopPanel(cam);
 		ServerParts.StatusButton(cam);
 		BackButtons(cam);
+		MenuSocial.Build(main, secondary, menu);
 		HintManager hints = Add<HintManager>("HintManager", cam);
 		hints.lockArray = new LockVisibleArray[0];
 		Wire(hints);
