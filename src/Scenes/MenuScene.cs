@@ -32,6 +32,7 @@ public static class MenuScene
 		secondary.panels = new[] { LevelInfo(), MenuScreens.LevelUp(secondary), MenuScreens.Collection(secondary, infoCard), MenuScreens.Shop(secondary, infoCard),
 			MenuScreens.Forge(secondary, infoCard), MenuScreens.Talents(secondary) };
 		main.panels[1].GetComponent<LevelSelectPanelController>().levelUpPanelController = secondary.panels[1].GetComponent<LevelUpPanelController>();
+		MenuModes.Build(main, secondary, infoCard);
 		TopPanel(cam);
 		BackButtons(cam);
 		HintManager hints = Add<HintManager>("HintManager", cam);

@@ -1,0 +1,82 @@
+using System.Linq;
+using UnityEngine;
+using static SceneTable;
+using static MenuWidgets;
+
+// The other game modes' views: the loot mini-game (menu and HUD), and the map's mode button.
+public static class MenuModes
+{
+	public static void Build(UIPanelManager main, UIPanelManager secondary, InfoCardController info)
+	{
+		LevelSelectPanelController select = main.panels[1].GetComponent<LevelSelectPanelController>();
+		GameObject pad = select.gameMode.gameObject;
+		select.gameMode = select.transform.GetComponentsInChildren<UIButtonMessage>(true).First(m => m.functionName == "ModeSwitch").transform;
+		Object.DestroyImmediate(pad);
+		UIPanelController loot = MenuScene.Panel("LootMiniGame", secondary);
+		LootGame(loot, info);
+		secondary.panels = secondary.panels.Append(loot).ToArray();
+		// The map's entry chain hands a level's reward cards left in the buffer to the reward panel.
+		if (secondary.GetPanelIndexByName("PANEL_Reward") < 0)
+		{
+			UIPanelController reward = MenuScene.Panel("PANEL_Reward", secondary);
+			SessionRewardPanelController rewards = reward.gameObject.AddComponent<SessionRewardPanelController>();
+			rewards.panel = reward;
+			rewards.infoCard = PrefabsHUD.Fill(Add<InfoCardController>("InfoCard", reward.gameObject));
+			rewards.infoCard.hideOnStart = false;
+			secondary.panels = secondary.panels.Append(reward).ToArray();
+		}
+		// The map's entry chain opens the offer a Level01 win makes before it shows new points (left to the menu if it has one).
+		if (secondary.GetPanelIndexByName("ContextOfferPanel") < 0)
+		{
+			UIPanelController offer = MenuScene.Panel("ContextOfferPanel", secondary);
+			ContextOfferPanelController controller = offer.gameObject.AddComponent<ContextOfferPanelController>();
+			controller.mediumCardPrefab = MenuCards.MediumCard();
+			controller.fxUsingCardPrefab = Prefab("OfferFx", p => p.AddComponent<TweenPosition>().enabled = false);
+			controller.infoCardController = info;
+			Wire(controller);
+			secondary.panels = secondary.panels.Append(offer).ToArray();
+		}
+	}
+
+	// The loot mini-game on a panel: its cards folder, card, patch and placeholder templates, and the reward rows it fills.
+	public static LootMiniGameManager LootGame(UIPanelController panel, InfoCardController info)
+	{
+		GameObject go = panel.gameObject;
+		panel.deactivateOnDismiss = true;
+		LootMiniGameManager loot = go.AddComponent<LootMiniGameManager>();
+		loot.pan = panel;
+		loot.infoCardController = info;
+		go.AddComponent<UITweenContainer>().vector3Tweens = new[] { new UITweenContainer.TargetTweenVector3() };
+		loot.SmallInfoCardItemPrefab = MenuCards.MediumCard();
+		loot.SecretCardPatchPrefab = Prefab("LootPatch", p =>
+		{
+			p.AddComponent<BoxCollider>();
+			SecretCardPatchPrefabController patch = Wire(p.AddComponent<SecretCardPatchPrefabController>());
+			patch.block.gameObject.AddComponent<UIPanelAlpha>();
+		});
+		loot.FxUsingCard = Prefab("LootFx", p => p.AddComponent<TweenPosition>().enabled = false);
+		loot.CardsFolderPrefab = Prefab("LootCards", p =>
+		{
+			GameObject folder = Obj("Panel", p);
+			folder.AddComponent<UIPanel>();
+			UIGrid grid = Add<UIGrid>("Grid", folder);
+			grid.cellWidth = 160f;
+			grid.gameObject.AddComponent<UITweenContainer>().vector3Tweens = Enumerable.Range(0, 12).Select(i => new UITweenContainer.TargetTweenVector3()).ToArray();
+		});
+		loot.PlaceHolderPrefab = Prefab("LootPlace", p => Add<UISlicedSprite>("Frame", p));
+		Wire(loot);
+		Label("Label", loot._button.gameObject);
+		foreach (Transform row in new[] { loot.levelRewardPanel, loot.bonusRewardPanel, loot.levelResultPanel, loot.playerSilverRewardPanel })
+		{
+			foreach (string name in new[] { "silver_Label", "exp_Label" })
+				Label(name, row.gameObject).gameObject.AddComponent<LabelGainingValue>();
+			Add<UISprite>("exp", row.gameObject);
+			Add<UISlicedSprite>("bg", row.gameObject);
+		}
+		loot.bgFonSprite.AddComponent<UIPanel>();
+		BuyMoreBoostersController more = Add<BuyMoreBoostersController>("BuyMore", go);
+		Wire(more);
+		typeof(LootMiniGameManager).GetField("_byMoreController", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(loot, more);
+		return loot;
+	}
+}
