@@ -12,6 +12,9 @@ public static class MenuModes
 		GameObject pad = select.gameMode.gameObject;
 		select.gameMode = select.transform.GetComponentsInChildren<UIButtonMessage>(true).First(m => m.functionName == "ModeSwitch").transform;
 		Object.DestroyImmediate(pad);
+		// A satellite hangs from the level point whose place holds its slot.
+		foreach (LevelSelectMap.RandomLevelPos slot in select.map.randomLevelPositions)
+			slot.transform.parent = select.map.transform.Find(slot.key.Substring(0, slot.key.LastIndexOf('_')) + "Place");
 		UIPanelController loot = MenuScene.Panel("LootMiniGame", secondary);
 		LootGame(loot, info);
 		secondary.panels = secondary.panels.Append(loot).ToArray();

@@ -1,0 +1,45 @@
+using System;
+using System.IO;
+using Xunit;
+using static PlayerProcess;
+
+// The other game modes played from the menu to their reward by the player's start, each on a copy of a save that has won Level01.
+public class ModesTests : IClassFixture<MenuSave>
+{
+	readonly MenuSave won;
+
+	public ModesTests(MenuSave won)
+	{
+		this.won = won;
+	}
+
+	string Play(string script)
+	{
+		string save = Path.Combine(Path.GetTempPath(), "modes-" + Guid.NewGuid().ToString("N"));
+		foreach (string file in Directory.GetFiles(won.folder))
+		{
+			Directory.CreateDirectory(save);
+			File.Copy(file, Path.Combine(save, Path.GetFileName(file)));
+		}
+		try
+		{
+			return Run(save, Script(script), 6000);
+		}
+		finally
+		{
+			Directory.Delete(save, true);
+		}
+	}
+
+	[Fact]
+	public void RandomLevelFromItsSatelliteWinsItsLootCardAndReward()
+	{
+		string log = Play("mode-random.txt");
+		AssertInOrder(log, "clicked 01_MainMenu_animation/Credits/CreditsController/LevelSelectPanel/MapPanel/Map/Level02Place/", "/normalRandom",
+			"panel Root/GUICamera/MenuInitPanel/SecondaryMenu/LevelInfoPanel", "[player] scene Level01",
+			"Type=SessionGrindOver LevelKey=Level02, Mode=RandomEasy, Result=Win] com.fenbenix.td.transaction.SessionActionResult",
+			"panel HUDRoot/GUICamera/HUD/PANEL_Loot", "clicked HUDRoot/GUICamera/HUD/PANEL_Loot/_button",
+			"Type=LootTakeCard", "Type=LootTakeCard, Param=", "ReturnActionResult", "Type=LootComplete] com.fenbenix.td.transaction.ReturnActionResult",
+			"panel HUDRoot/GUICamera/HUD/PANEL_Reward", "[player] scene MenuScene");
+	}
+}
