@@ -296,25 +296,33 @@ public static class MenuScreens
 				Sprite<UISlicedSprite>(bg, p);
 			Wire(p.AddComponent<ScoreFriendsRowController>()).shareSocialButtonController = Wire(Add<ShareSocialController>("ShareButton", p));
 		});
-		foreach (string tab in new[] { "FriendsTab", "WorldTab", "MapsTab" })
+		UIPanelController friends = Tab("Friends"), world = Tab("World"), maps = Tab("Maps");
+		UITabControl tabControl = Tabs(go, friends, world, maps);
+		foreach (UIPanelController tab in new[] { friends, world, maps })
+			tab.GetComponent<UIPanel>().clipRange = new Vector4(0f, 0f, 800f, 400f);
+		foreach (UITabControl.TabLink link in tabControl.tabs)
 		{
-			UIImageCheckbox box = Widget<UIImageCheckbox>(tab, go, 0);
-			box.radioButtonRoot = go.transform;
-			UIButtonMessage message = box.gameObject.AddComponent<UIButtonMessage>();
+			UIButtonMessage message = link.checkbox.gameObject.AddComponent<UIButtonMessage>();
 			message.target = go;
 			message.functionName = "OnClickTabHandler";
 		}
-		score.friendsTab = go.transform.Find("FriendsTab").GetComponent<UIImageCheckbox>();
-		score.worldTab = go.transform.Find("WorldTab").GetComponent<UIImageCheckbox>();
-		score.mapsTab = go.transform.Find("MapsTab").GetComponent<UIImageCheckbox>();
+		score.friendsTab = tabControl.tabs[0].checkbox;
+		score.worldTab = tabControl.tabs[1].checkbox;
+		score.mapsTab = tabControl.tabs[2].checkbox;
 		Wire(score);
-		score.listSlideFriends = Slide2("FriendsSlide", go, score.FriendsGridPanel);
-		score.listSlideWorld = Slide2("WorldSlide", go, score.WorldGridPanel);
-		UIPanelController maps = Add<UIPanelController>("Maps", go);
-		maps.gameObject.AddComponent<UIPanel>();
+		score.FriendsGridPanel.transform.parent = friends.transform;
+		score.WorldGridPanel.transform.parent = world.transform;
+		score.listSlideFriends = Slide2("FriendsSlide", friends.gameObject, score.FriendsGridPanel);
+		score.listSlideWorld = Slide2("WorldSlide", world.gameObject, score.WorldGridPanel);
 		score.mapScoreController = maps.gameObject.AddComponent<MapScoreController>();
 		score.mapScoreController.scoreController = score;
-		score.mapScoreController.MapScorePrefab = score.FriendsRowPrefab;
+		score.mapScoreController.MapScorePrefab = Prefab("MapScoreRow", p =>
+		{
+			p.AddComponent<UIPanel>();
+			foreach (string label in new[] { "PlaceLabel", "NameLabel", "ScoreLabel" })
+				Label(label, p);
+			Sprite<UISprite>("CrownSprite", p);
+		});
 		Wire(score.mapScoreController);
 		score.mapScoreController.listSlideMaps = Slide2("MapsSlide", maps.gameObject, score.mapScoreController.NormalGridPanel);
 		Wire(tabs);
