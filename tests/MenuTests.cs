@@ -69,13 +69,37 @@ public class MenuTests : IClassFixture<MenuSave>
 		Assert.DoesNotContain("\nException: ", log);
 	}
 
-	// Runs the clicks after the menu has come up and the entry pop-up (survival opened) is closed, then a second start.
+	// Runs the clicks after the menu has come up and the entry pop-ups (survival opened, the context offer) are closed, then a second start.
 	string[] Menu(params string[] clicks)
 	{
 		return Menu(clicks, new string[0]);
 	}
 
-	string[] Menu(string[] clicks, string[] after)
+	// A profile the game's rules reach only after long progress: the won save is loaded in process, changed and saved
+	// back before the player starts on it.
+	string[] Menu(Action<com.fenbenix.td.model.Profile> change, string[] clicks, string[] after)
+	{
+		return Menu(clicks, after, change);
+	}
+
+	static void SetProfile(string save, Action<com.fenbenix.td.model.Profile> change)
+	{
+		try
+		{
+			GameBoot.Load("menu", save);
+			ProfileManager.Instance.SetupEmptyProfile();
+			GameBoot.Ok(ProfileManager.Instance.LoadProfile());
+			change(ProfileManager.Instance.Profile);
+			com.fenbenix.td.logic.ProfileStorage.Instance.SaveCurrentProfile(com.fenbenix.td.logic.ProfileParts.All);
+			UnityEngine.PlayerPrefs.Save();
+		}
+		finally
+		{
+			UnityEngine.EngineHost.Reset();
+		}
+	}
+
+	string[] Menu(string[] clicks, string[] after, Action<com.fenbenix.td.model.Profile> change = null)
 	{
 		string save = Path.Combine(Path.GetTempPath(), "menu-" + Guid.NewGuid().ToString("N"));
 		try
@@ -83,7 +107,9 @@ public class MenuTests : IClassFixture<MenuSave>
 			Directory.CreateDirectory(save);
 			foreach (string file in Directory.GetFiles(won.folder))
 				File.Copy(file, Path.Combine(save, Path.GetFileName(file)));
-			string[] head = { "frames 200", "screen", "click " + Secondary + "LevelUpPanel/continueButton", "frames 20" };
+			if (change != null)
+				SetProfile(save, change);
+			string[] head = { "frames 200", "screen", "click " + Secondary + "LevelUpPanel/continueButton", "frames 20", "click " + Secondary + "ContextOfferPanel/CloseButton", "frames 20" };
 			string[] lines = new string[head.Length + clicks.Length + 2];
 			head.CopyTo(lines, 0);
 			clicks.CopyTo(lines, head.Length);
@@ -226,5 +252,101 @@ public class MenuTests : IClassFixture<MenuSave>
 			"sprite mainSprite: shoot_tower", "clicked Root/GUICamera/MenuInitPanel/SecondaryMenu/LevelInfoPanel/LevelInfo/play");
 		AssertInOrder(log[0].Substring(load).Replace("\nException: ", "\nlevel exception: "), "[player] scene ClearScene", "[player] scene HUDScene",
 			"GameManager: Ready (gold 100, lives 20)", "[player] scene Level01");
+	}
+
+	[Fact]
+	public void TheEncyclopediaButtonOpensTheEnemiesTheCardsAndTheStoryWithTheTappedEntrysCard()
+	{
+		const string Encyclopedia = "01_MainMenu_animation/Credits/CreditsController/EncyclopediaPanel";
+		string[] log = Menu("click " + LevelSelect + "MenuButton", "frames 20", "click encyclopediaButton", "frames 30", "screen",
+			"click CardTab", "frames 20", "click 4/Shoot_tower", "frames 10", "screen", "click StoryTab", "frames 20");
+		AssertInOrder(log[0], "clicked 01_MainMenu_animation/Credits/CreditsController/PlayMenuPanel/encyclopediaButton", "panel " + Encyclopedia,
+			"label titleLabel: Runner", "panel " + Encyclopedia + "/Tabs/Enemy", "clicked " + Encyclopedia + "/Tabs/Card/cardGridPanel/cardGrid/4/Shoot_tower",
+			"panel " + Encyclopedia, "label param1ValueLabel: 1.5", "label titleLabel: Arrow tower", "panel " + Encyclopedia + "/Tabs/Card",
+			"clicked " + Encyclopedia + "/Tabs/StoryTab", "panel " + Encyclopedia, "label titleLabel: Captain", "panel " + Encyclopedia + "/Tabs/Story");
+	}
+
+	[Fact]
+	public void ExitAsksFirstCancelKeepsTheMenuAndTheQuitButtonsExitQuits()
+	{
+		string[] log = Menu("click " + LevelSelect + "MenuButton", "frames 20", "click ExitButton", "frames 10", "screen", "click ButtonLeft", "frames 10",
+			"click QuitButton", "frames 10", "screen", "click ButtonRight", "frames 60");
+		AssertInOrder(log[0], "clicked 01_MainMenu_animation/Credits/CreditsController/PlayMenuPanel/ExitButton", "panel MessageBox", "label Caption: Exit title",
+			"label Label: Cancel", "label Label: Exit", "clicked MessageBoxManager/MessageBox(Clone)/Buttons/ButtonLeft", "clicked Root/GUICamera/BackButtons/QuitButton",
+			"label Caption: Exit title", "clicked MessageBoxManager/MessageBox(Clone)/Buttons/ButtonRight", "Application.Quit");
+		Assert.Equal(1, log[0].Split("Application.Quit").Length - 1);
+	}
+
+	// The shop opens at story index 5 (Level06 here) and x4 needs an evolution level of 3: the profile is set so.
+	[Fact]
+	public void OnceTheShopIsOpenTheCardInfoSellsASpareCardForSilverAndShowsTheX4Stats()
+	{
+		string[] info = { "click " + LevelSelect + "colletionButton", "frames 30", "click infoButton#0", "frames 30" };
+		string[] log = Menu(p =>
+		{
+			p.ProgressLevel = "Level06Normal";
+			p.CurrentCollection["1"].EvolLevel = 3;
+			com.fenbenix.td.model.Card spare = com.fenbenix.td.logic.ProfileHelper.CreateCard(com.fenbenix.td.core.Cards.Shoot_tower);
+			p.CurrentCollection.Add(spare.Id, spare);
+		}, new[] { info[0], info[1], info[2], info[3], "screen", "click Root/GUICamera/InfoCardMain/checkboxX4", "frames 10", "screen", "click Root/GUICamera/InfoCardMain/closeButton", "frames 10",
+			"click infoButton#1", "frames 30", "screen", "click Root/GUICamera/InfoCardMain/shopButton", "frames 10", "screen", "click ButtonRight", "frames 30" },
+			new[] { "click " + Secondary + "LevelUpPanel/continueButton", "frames 20", info[0], info[1] });
+		AssertInOrder(log[0], "panel Root/GUICamera/InfoCardMain", "label param2ValueLabel: 80", "clicked Root/GUICamera/InfoCardMain/checkboxX4",
+			"panel Root/GUICamera/InfoCardMain", "label param2ValueLabel: 100", "label titleLabel: Arrow tower", "clicked Root/GUICamera/InfoCardMain/shopButton",
+			"label Caption: Sell", "label Label: 70", "Type=SellCard", "label silverLabel: " + (Start(log[0], "silverLabel") + 70));
+		AssertInOrder(log[1], "[player] scene MenuScene", "label silverLabel: " + (Start(log[0], "silverLabel") + 70));
+		Assert.Equal(2, log[1].Split("label titleLabel: Arrow tower").Length);
+	}
+
+	// The rarity upgrade opens with the level rarityUpgradeOpen names; it takes a tower at evolution level 3 and six rarity cards.
+	[Fact]
+	public void TheForgeUpgradesATowersRarityWithSixRarityCardsForSilver()
+	{
+		const string Rarity = Secondary + "ForgePanel/Tabs/RarityUpgrade/";
+		string[] log = Menu(p =>
+		{
+			p.ProgressLevel = "Level06Normal";
+			p.Silver = 5000;
+			p.CurrentCollection["2"].EvolLevel = 3;
+			for (int i = 0; i < 6; i++)
+			{
+				com.fenbenix.td.model.Card card = com.fenbenix.td.logic.ProfileHelper.CreateCard(com.fenbenix.td.core.Cards.Rarity_to_Unique);
+				p.CurrentCollection.Add(card.Id, card);
+			}
+		}, new[] { "click " + LevelSelect + "fuseButton", "frames 30", "click " + Secondary + "ForgePanel/Tabs/RarityUpgradeTab", "frames 10",
+			"click " + Rarity + "changeButton1", "frames 10", "click ForgeCard_0", "frames 5", "click " + Secondary + "ForgePanel/CardSelector/okButton", "frames 10",
+			"screen", "click " + Rarity + "splitButton", "frames 10", "screen", "click ButtonRight", "frames 300", "screen", "click Root/GUICamera/InfoCardMain/collectButton", "frames 30" },
+			new[] { "click " + Secondary + "LevelUpPanel/continueButton", "frames 20", "click " + LevelSelect + "colletionButton", "frames 30" });
+		AssertInOrder(log[0], "panel " + Secondary + "ForgePanel/Tabs/RarityUpgrade", "label titleLabel: Rarity stone", "label titleLabel: Cannon", "Rarity: [b33c15]Unique",
+			"label moneyLabel: 500", "label Caption: Rarity upgrade split title", "[CardUpgradeAction: TargetId=2, SourceIdsCount=6]",
+			"panel Root/GUICamera/InfoCardMain", "label titleLabel: Great cannon", "label silverLabel: 4500", "Type=TakeCard");
+		AssertInOrder(log[1], "[player] scene MenuScene", "panel " + Secondary + "CollectionPanel", "label titleLabel: Great cannon", "label silverLabel: 4500");
+		Assert.DoesNotContain("label titleLabel: Cannon\n", log[1]);
+		Assert.DoesNotContain("Rarity stone", log[1]);
+	}
+
+	// A level-up (set on the profile as the session's reward would) and the rate flag (set after wins from player level 3)
+	// open the level map's entry pop-ups one after the other, with the context offer the win left; each closes for good.
+	// The win's reward cards are taken as collected (the reward panel is not part of these screens).
+	[Fact]
+	public void TheEntryPopUpsShowTheLevelUpTheModeUnlockedTheUnpaidContextOfferAndTheRatePanelAndEachIsDoneOnce()
+	{
+		string[] log = Menu(p =>
+		{
+			p.Level = 2;
+			p.SetFlag(com.fenbenix.td.model.FlagProperties.LevelUp, true);
+			p.SetFlag(com.fenbenix.td.model.FlagProperties.Rate, true);
+			p.BufferCollection.Clear();
+		}, new[] { "screen", "click " + Secondary + "LevelUpPanel/continueButton", "frames 20", "screen", "click " + Secondary + "ContextOfferPanel/buyButton", "frames 10",
+			"screen", "click ButtonCenter", "frames 10", "click " + Secondary + "ContextOfferPanel/CloseButton", "frames 20", "screen", "click " + Secondary + "RatePanel/laterBtn", "frames 20" },
+			new string[0]);
+		AssertInOrder(log[0], "panel " + Secondary + "LevelUpPanel", "label mainTitleLabel: New level", "label levelLabel: 2", "label messageLabel: New talents",
+			"Type=PanelEnter, Param=LevelUpPanel", "panel " + Secondary + "LevelUpPanel", "label mainTitleLabel: Survival mode opened", "Type=PanelEnter, Param=SurvivalOpenedPanel",
+			"panel " + Secondary + "ContextOfferPanel", "label label: $1.99", "label title: Special offer", "clicked " + Secondary + "ContextOfferPanel/buyButton",
+			"label Caption: Connection error", "label Message: Appstore no purchase available", "Type=PanelEnter, Param=ContextOfferPanel",
+			"panel " + Secondary + "RatePanel", "clicked " + Secondary + "RatePanel/laterBtn", "Type=PanelEnter, Param=RatePanel");
+		string again = log[1].Substring(log[1].IndexOf("[player] scene MenuScene", StringComparison.Ordinal));
+		foreach (string popUp in new[] { "LevelUpPanel", "ContextOfferPanel", "RatePanel" })
+			Assert.DoesNotContain("panel " + Secondary + popUp, again);
 	}
 }

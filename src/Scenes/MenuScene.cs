@@ -28,9 +28,10 @@ public static class MenuScene
 
 		MenuCards.mediumCard = MenuCards.deckSlot = null;
 		MenuScreens.Reset();
-		main.panels = new[] { PlayMenu(), LevelSelect(), MenuScreens.Achieves(main), Credits(), MenuScreens.Scores(main) };
+		main.panels = new[] { PlayMenu(), LevelSelect(), MenuScreens.Achieves(main), Credits(), MenuScreens.Scores(main), MenuScreens.Encyclopedia(main) };
 		secondary.panels = new[] { LevelInfo(), MenuScreens.LevelUp(secondary), MenuScreens.Collection(secondary, infoCard), MenuScreens.Shop(secondary, infoCard),
-			MenuScreens.Forge(secondary, infoCard), MenuScreens.Talents(secondary) };
+			MenuScreens.Forge(secondary, infoCard), MenuScreens.Talents(secondary), MenuScreens.Rate(secondary),
+			MenuScreens.ContextOffer(secondary, infoCard) };
 		main.panels[1].GetComponent<LevelSelectPanelController>().levelUpPanelController = secondary.panels[1].GetComponent<LevelUpPanelController>();
 		TopPanel(cam);
 		BackButtons(cam);
@@ -67,6 +68,7 @@ public static class MenuScene
 		MessageButton("ExitButton", go, go, "ExitClickHandler");
 		PanelButton("AchievesButton", go, main, "AchievesPanel", "PlayMenuPanel");
 		play.scoreButtonChangePanel = PanelButton("ScoreButton", go, main, "ScorePanel", "PlayMenuPanel");
+		PanelButton("encyclopediaButton", go, main, "EncyclopediaPanel", "PlayMenuPanel");
 		return panel;
 	}
 

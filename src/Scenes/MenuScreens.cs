@@ -216,8 +216,17 @@ public static class MenuScreens
 		forge.rarityUpgradeController.mediumCardPrefab = card;
 		forge.rarityUpgradeController.infoCardPrefab = infoPrefab;
 		forge.rarityUpgradeController.statsInfoBarPrefab = bar;
-		forge.rarityUpgradeController.slotPosList = Slots(rarity.gameObject, 2);
-		forge.rarityUpgradeController.animPrefab = Prefab("RarityAnim", p => Wire(p.AddComponent<RarityUpgradeAnimationController>()));
+		forge.rarityUpgradeController.slotPosList = Slots(rarity.gameObject, 6);
+		forge.rarityUpgradeController.animPrefab = Prefab("RarityAnim", p =>
+		{
+			RarityUpgradeAnimationController anim = p.AddComponent<RarityUpgradeAnimationController>();
+			anim.infoCardPrefab = infoPrefab;
+			anim.mediumCardPrefab = card;
+			anim.mediumCardPositions = Slots(p, 6);
+			foreach (Transform slot in anim.mediumCardPositions)
+				Add<ParticleSystem>("Fx", slot.gameObject);
+			Wire(anim);
+		});
 		Wire(forge.rarityUpgradeController);
 		return panel;
 	}
@@ -355,6 +364,83 @@ public static class MenuScreens
 		achieves.listSlideLevels = Add<ListSlide2>("listSlideLevels", go);
 		achieves.listSlideLevels.target = achieves.levelsGridPanel.transform;
 		Wire(Add<SliderPercentageController>("Progress", go));
+		return panel;
+	}
+
+	// The rate-the-app panel the level map's entry chain opens when the profile's Rate flag is set.
+	public static UIPanelController Rate(UIPanelManager manager)
+	{
+		UIPanelController panel = MenuScene.Panel("RatePanel", manager);
+		RatePanelController rate = panel.gameObject.AddComponent<RatePanelController>();
+		rate._panel = panel;
+		Wire(rate);
+		return panel;
+	}
+
+	// The encyclopedia: enemies, cards and story (heroes and comics) tabs, each item sending its tap to the controller.
+	public static UIPanelController Encyclopedia(UIPanelManager manager)
+	{
+		UIPanelController panel = MenuScene.Panel("EncyclopediaPanel", manager);
+		GameObject go = panel.gameObject;
+		PanelEncyclopediaController encyclopedia = go.AddComponent<PanelEncyclopediaController>();
+		UIPanelController enemy = Tab("Enemy"), card = Tab("Card"), story = Tab("Story");
+		encyclopedia.tabControl = Tabs(go, enemy, card, story);
+		encyclopedia.enemyGrid = Grid("enemyGrid", enemy.gameObject, out encyclopedia.enemyPanelResetter);
+		encyclopedia.cardGrid = Grid("cardGrid", card.gameObject, out encyclopedia.cardPanelResetter);
+		encyclopedia.storyGrid = Grid("storyGrid", story.gameObject, out encyclopedia.storyPanelResetter);
+		Add<UIGrid>("Heroes", encyclopedia.storyGrid.gameObject);
+		Add<UIGrid>("Comics", encyclopedia.storyGrid.gameObject);
+		encyclopedia.infoCardPos = Obj("infoCardPos", go).transform;
+		encyclopedia.infoCardPrefab = Prefab("EncyclopediaInfoCard", p => { Obj("Card", p); Wire(p.AddComponent<InfoCardController>()).hideOnStart = false; });
+		encyclopedia.ItemEncyclopedia = Item("ItemEncyclopedia", "TapElement", "IconTextField");
+		encyclopedia.ItemEncyclopediaHero = Item("ItemEncyclopediaHero", "TapElementStoryHero", "HeroIcon");
+		encyclopedia.ItemEncyclopediaComics = Item("ItemEncyclopediaComics", "TapElementStoryComics", "Icon", "Label");
+		encyclopedia.comicsCard = Wire(Add<ComicsCardController>("comicsCard", go));
+		MessageButton("StartComics", encyclopedia.comicsCard.gameObject, go, "StartComics");
+		PanelButton("BackButton", go, manager, "PlayMenuPanel");
+		return panel;
+	}
+
+	static UIGrid Grid(string name, GameObject parent, out DragPanelReset resetter)
+	{
+		UIDraggablePanel drag = Widget<UIDraggablePanel>(name + "Panel", parent, 0);
+		resetter = drag.gameObject.AddComponent<DragPanelReset>();
+		return Add<UIGrid>(name, drag.gameObject);
+	}
+
+	static GameObject Item(string name, string tap, params string[] parts)
+	{
+		return Prefab(name, p =>
+		{
+			p.AddComponent<BoxCollider>();
+			p.AddComponent<UIDragPanelContents>();
+			ItemEncyclopediaData data = p.AddComponent<ItemEncyclopediaData>();
+			data.check = p.AddComponent<UICheckbox>();
+			data.check.checkSprite = Add<UISprite>("Check", p);
+			data.bm = p.AddComponent<UIButtonMessage>();
+			data.bm.functionName = tap;
+			data.iconLock = Add<UISprite>("Lock", p);
+			foreach (string part in parts)
+			{
+				if (part == "Label")
+					Label(part, p);
+				else if (part == "IconTextField")
+					data.iconCharacter = Add<UISprite>("IconCharacter", Wire(Add<IconTextFieldController>(part, p)).gameObject);
+				else
+					data.iconCharacter = Add<UISprite>(part, p);
+			}
+		});
+	}
+
+	// The context offer the entry chain opens for the profile's current offer: its bundle's cards, buy (billing) or collect.
+	public static UIPanelController ContextOffer(UIPanelManager manager, InfoCardController info)
+	{
+		UIPanelController panel = MenuScene.Panel("ContextOfferPanel", manager);
+		ContextOfferPanelController offer = panel.gameObject.AddComponent<ContextOfferPanelController>();
+		offer.mediumCardPrefab = MenuCards.MediumCard();
+		offer.infoCardController = info;
+		offer.fxUsingCardPrefab = Prefab("FxUsingCard", p => p.AddComponent<TweenPosition>().enabled = false);
+		Wire(offer);
 		return panel;
 	}
 }

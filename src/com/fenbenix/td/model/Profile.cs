@@ -1351,7 +1351,7 @@ namespace com.fenbenix.td.model
         }
         public bool RarityUpgradeOpened()
         {
-			return false;
+			return openAllPanels || CompareLevels(ProgressLevel, GlobalPreferences.ForceInstance.GetValue("rarityUpgradeOpen", "Boss04Normal").ToString()) >= 0;
         }
 
         public bool CanCollectFacebookOffer() 
