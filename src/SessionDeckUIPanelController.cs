@@ -425,19 +425,17 @@ public class SessionDeckUIPanelController : Mediator
     {
         if (gameState == GameStates.Initialized)
         {
-            GameEntity entity = null;
             if (null != _deckCards)
             {
                 foreach (var cardItemButton in _deckCards)
                 {
+                    GameEntity entity = null;
                     if (cardItemButton.currentState != StateEnum.Locked && cardItemButton.currentState != StateEnum.Blank)
                     {
                         if (cardItemButton.cardCategory == CardCategories.Tower)
                         {
                             // A pooled entity is taken out only to read its gold cost and
-                            // cooldown, and is given back below. entity is not cleared between
-                            // cards, so a card that is neither tower nor magic reads the previous
-                            // card's entity again.
+                            // cooldown, and is given back below.
                             entity = (GameEntity)MapManager.Instance.TowerPool.GetFreeObject(tower => tower.towerType == cardItemButton.cardItem.Key, cardItemButton.cardItem.Key);
                         }
                         else if (cardItemButton.cardCategory == CardCategories.Magic)

@@ -268,4 +268,18 @@ public class BattleRulesTests
 			EngineHost.Step();
 		Assert.Equal(10, speed());
 	}
+
+	// From the player's start: the deck reads each card's price and cooldown from its own pooled entity, so an enchant
+	// card played after the spell card is not left with the spell's cooldown (an enchant has no in-game price, CardParams).
+	[Fact]
+	public void AnEnchantCardKeepsNoCooldownOfTheSpellCardBeforeIt()
+	{
+		string[] win = File.ReadAllLines(PlayerProcess.Script("level01-win.txt"));
+		string save = Path.Combine(Path.GetTempPath(), "battlerules-" + Guid.NewGuid().ToString("N"));
+		string log = PlayerProcess.Play(win.Take(Array.IndexOf(win, "frames 1500")).Concat(new[] { "frames 5", "screen" }).ToArray(), save, 3000);
+		Directory.Delete(save, true);
+		int at = log.IndexOf("MapManager: enchanted Shoot_tower", StringComparison.Ordinal);
+		Assert.True(at > 0);
+		Assert.Equal("  label Label: ", log.Substring(log.IndexOf("sprite CardSprite: damage_enchant", at, StringComparison.Ordinal)).Split('\n')[1]);
+	}
 }
