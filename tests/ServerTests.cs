@@ -39,6 +39,7 @@ public class ServerTests : IDisposable
 	public void Dispose()
 	{
 		Quit();
+		NewProcess();
 		Console.SetError(stderr);
 		Prefs(addresses[0], addresses[1]);
 		foreach (string copy in copies)
@@ -78,13 +79,19 @@ public class ServerTests : IDisposable
 		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", save);
 		EngineHost.Reset();
 		Prefs(serverUrl, altServerUrl ?? serverUrl);
-		SyncManager.StartIsLogin = SyncManager.ExternalResourcesLoaded = false;
-		SyncManager.ServerStatus = null;
-		typeof(AssetBundleManager).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+		NewProcess();
 		SceneTable.RegisterAll();
 		EngineHost.LoadFirstScene();
 		Until(() => StartEnded || GameObject.Find("ChoiceProgressDialog(Clone)") != null || GameObject.Find("ChoiceProfileDialog(Clone)") != null, 400);
 		Frames(5);
+	}
+
+	// What a new process starts with: the sync flags cleared and the bundle manager (once a process) not made yet.
+	static void NewProcess()
+	{
+		SyncManager.StartIsLogin = SyncManager.ExternalResourcesLoaded = false;
+		SyncManager.ServerStatus = null;
+		typeof(AssetBundleManager).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 	}
 
 	static bool StartEnded
