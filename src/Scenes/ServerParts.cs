@@ -37,7 +37,7 @@ public static class ServerParts
 		GameObject wait = Obj("WaitDialog", boxes.gameObject);
 		wait.AddComponent<UIPanel>();
 		Sprite<UISprite>("Tint", wait).gameObject.AddComponent<BoxCollider>();
-		Sprite<UISprite>("Spinner", wait, "loading");
+		Sprite<UISprite>("Spinner", wait);
 		wait.SetActive(false);
 		boxes.waitTemplate = wait;
 	}

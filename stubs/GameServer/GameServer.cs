@@ -160,12 +160,12 @@ public class GameServer : IDisposable
 				return Result(type, new JProperty("diff", diff));
 			case "SetProfile":
 				if (param == null || !profiles.ContainsKey(param))
-					return Result(type, new JProperty("error", new JObject { ["id"] = 4, ["msg"] = "#PROFILE_NOT_FOUND" }));
+					return Result(type, new JProperty("error", new JObject { ["id"] = 6, ["msg"] = "Unknown profile" }));
 				current = param;
 				return Result(type);
 			case "OfflineGetProfile":
 				if (held == null)
-					return Result(type, new JProperty("error", new JObject { ["id"] = 4, ["msg"] = "#PROFILE_NOT_FOUND" }));
+					return Result(type, new JProperty("error", new JObject { ["id"] = 6, ["msg"] = "Unknown profile" }));
 				return Result(type, new JProperty("diff", held));
 			case "PurchaseProcessed":
 				purchases.RemoveAll(p => (string)p["paymentId"] == param);
