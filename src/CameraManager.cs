@@ -249,12 +249,10 @@ public class CameraManager : GameEntity, ITouchable
 
     void Handle_resolutionManagerChangedResolution(object sender, EventArgs e)
 	{
-		// Both resolution fields are ints, so this is integer division and the ratio is truncated
-		// before it becomes a float: 1920/1080 gives 1, 1024/768 gives 1, 1080/1920 gives 0. A
-		// ratio of 0 makes the pan and twist divisions by _screenRatio produce infinity.
+		// Width over height as a float: 1920/1080 gives 1.78, 1080/1920 gives 0.56.
 		_screenRatio = (ScreenResolutionManager.Instance.CurrentResolution.width != 0 && ScreenResolutionManager.Instance.CurrentResolution.height != 0) ?
-			ScreenResolutionManager.Instance.CurrentResolution.width / ScreenResolutionManager.Instance.CurrentResolution.height:
-			Screen.width / Screen.height;
+			(float)ScreenResolutionManager.Instance.CurrentResolution.width / ScreenResolutionManager.Instance.CurrentResolution.height:
+			(float)Screen.width / Screen.height;
 
 		if (Application.platform == RuntimePlatform.OSXWebPlayer)
 			Logger.LogInfo("New aspect ratio " + _screenRatio);
@@ -1617,7 +1615,6 @@ public class CameraManager : GameEntity, ITouchable
 			var segment = c1.normalized.z;
 			if (segment == -1)
 			{
-				// The angle is divided by _screenRatio, so a ratio of 0 gives an infinite turn.
 				OnTwist(-1f * pm*(_rotateSensitive / _screenRatio), segment);
 			}
 			else

@@ -203,7 +203,7 @@ public class BattleTests
 	// (progress level 4) and a tower has as many upgrades as its card's evolution level opens, so the test opens every
 	// panel on the profile as the game's console does and evolves the arrow tower card, then builds, taps, upgrades and enchants.
 	[Fact]
-	public void InProcessThePathRefusesATowerPauseAndSpeedWorkAndATappedTowerIsUpgradedAndEnchanted()
+	public void InProcessThePathRefusesATowerPauseAndSpeedWorkATappedTowerIsUpgradedAndEnchantedAndATwistTurnsTheCamera()
 	{
 		InLevel01(() =>
 		{
@@ -243,6 +243,31 @@ public class BattleTests
 			Assert.Equal(Cards.Damage_enchant, tower.appliedEnchant.enchantType);
 			Assert.Equal(GamePlayStates.ApplyEnchant, GameManager.Instance.currentPlayState);
 			Assert.Equal(35f, GameManager.Instance.Gold);
+
+			// Once the level's camera hint lets the camera go, the screen turns to portrait (ScreenResolutionManager reports it):
+			// a two-finger twist orbits the camera at its height, by the gesture's angle over the width/height ratio (below one).
+			for (int i = 0; i < 3000 && CameraManager.Instance.Focused; i++)
+				EngineHost.Step();
+			Screen.SetResolution(720, 1280, true);
+			try
+			{
+				EngineHost.Step();
+				Vector2 a = new Vector2(300, 600), b = new Vector2(420, 600), turn = new Vector2(0.91f, -10.42f);
+				UICamera.Tap(a);
+				EngineHost.SetTouches(new Touch { fingerId = 0, position = a, phase = TouchPhase.Began }, new Touch { fingerId = 1, position = b, phase = TouchPhase.Began });
+				EngineHost.Step();
+				Vector3 before = Camera.main.transform.position;
+				EngineHost.SetTouches(new Touch { fingerId = 0, position = a + turn, deltaPosition = turn, phase = TouchPhase.Moved },
+					new Touch { fingerId = 1, position = b - turn, deltaPosition = -turn, phase = TouchPhase.Moved });
+				EngineHost.Step();
+				EngineHost.SetTouches();
+				Assert.Equal(before.y, Camera.main.transform.position.y, 1);
+				Assert.NotEqual(before.x, Camera.main.transform.position.x);
+			}
+			finally
+			{
+				Screen.SetResolution(1280, 720, true);
+			}
 		});
 	}
 
