@@ -329,7 +329,7 @@ public class MenuTests : IClassFixture<MenuSave>
 	// open the level map's entry pop-ups one after the other, with the context offer the win left; each closes for good.
 	// The win's reward cards are taken as collected (the reward panel is not part of these screens).
 	[Fact]
-	public void TheEntryPopUpsShowTheLevelUpTheModeUnlockedTheUnpaidContextOfferAndTheRatePanelAndEachIsDoneOnce()
+	public void TheEntryPopUpsShowTheLevelUpTheModeUnlockedTheUnpaidContextOfferAndTheRatePanelOnceAndTheOfferButtonReopensTheOffer()
 	{
 		string[] log = Menu(p =>
 		{
@@ -338,13 +338,14 @@ public class MenuTests : IClassFixture<MenuSave>
 			p.SetFlag(com.fenbenix.td.model.FlagProperties.Rate, true);
 			p.BufferCollection.Clear();
 		}, new[] { "screen", "click " + Secondary + "LevelUpPanel/continueButton", "frames 20", "screen", "click " + Secondary + "ContextOfferPanel/buyButton", "frames 10",
-			"screen", "click ButtonCenter", "frames 10", "click " + Secondary + "ContextOfferPanel/CloseButton", "frames 20", "screen", "click " + Secondary + "RatePanel/laterBtn", "frames 20" },
-			new string[0]);
+			"screen", "click ButtonCenter", "frames 10", "click " + Secondary + "ContextOfferPanel/CloseButton", "frames 20", "screen", "click " + Secondary + "RatePanel/laterBtn", "frames 20",
+			"screen", "click " + LevelSelect + "FirstBuy/button", "frames 20" }, new string[0]);
 		AssertInOrder(log[0], "panel " + Secondary + "LevelUpPanel", "label mainTitleLabel: New level", "label levelLabel: 2", "label messageLabel: New talents",
 			"Type=PanelEnter, Param=LevelUpPanel", "panel " + Secondary + "LevelUpPanel", "label mainTitleLabel: Survival mode opened", "Type=PanelEnter, Param=SurvivalOpenedPanel",
 			"panel " + Secondary + "ContextOfferPanel", "label label: $1.99", "label title: Special offer", "clicked " + Secondary + "ContextOfferPanel/buyButton",
 			"label Caption: Connection error", "label Message: Appstore no purchase available", "Type=PanelEnter, Param=ContextOfferPanel",
-			"panel " + Secondary + "RatePanel", "clicked " + Secondary + "RatePanel/laterBtn", "Type=PanelEnter, Param=RatePanel");
+			"panel " + Secondary + "RatePanel", "clicked " + Secondary + "RatePanel/laterBtn", "Type=PanelEnter, Param=RatePanel",
+			"clicked " + LevelSelect + "FirstBuy/button", "panel " + Secondary + "ContextOfferPanel", "label title: Special offer");
 		string again = log[1].Substring(log[1].IndexOf("[player] scene MenuScene", StringComparison.Ordinal));
 		foreach (string popUp in new[] { "LevelUpPanel", "ContextOfferPanel", "RatePanel" })
 			Assert.DoesNotContain("panel " + Secondary + popUp, again);
