@@ -350,4 +350,14 @@ public class MenuTests : IClassFixture<MenuSave>
 		foreach (string popUp in new[] { "LevelUpPanel", "ContextOfferPanel", "RatePanel" })
 			Assert.DoesNotContain("panel " + Secondary + popUp, again);
 	}
+
+	// Offline the friends board holds only the player: the strip's deck shows the player's own card first, and stays
+	// closed, as the strip opens only with friends to page through.
+	[Fact]
+	public void ThePlayMenusFriendsStripShowsThePlayersOwnCardAtItsPlace()
+	{
+		string[] log = Menu("click " + LevelSelect + "MenuButton", "frames 30");
+		AssertInOrder(log[0], "clicked " + LevelSelect + "MenuButton", "panel 01_MainMenu_animation/Credits/CreditsController/PlayMenuPanel/FriendsPanel",
+			"label Label: Player", "label label: 1");
+	}
 }

@@ -70,6 +70,7 @@ public static class MenuScene
 		PanelButton("AchievesButton", go, main, "AchievesPanel", "PlayMenuPanel");
 		play.scoreButtonChangePanel = PanelButton("ScoreButton", go, main, "ScorePanel", "PlayMenuPanel");
 		PanelButton("encyclopediaButton", go, main, "EncyclopediaPanel", "PlayMenuPanel");
+		MenuScreens.Friends(go);
 		return panel;
 	}
 

@@ -443,4 +443,41 @@ public static class MenuScreens
 		Wire(offer);
 		return panel;
 	}
+
+	// The friends strip on the play menu: the deck of friend cards (the player's own among them), its arrows and tweens,
+	// which FriendsPanelController finds by name.
+	public static void Friends(GameObject playMenu)
+	{
+		GameObject go = Obj("FriendsPanel", playMenu);
+		go.AddComponent<UIPanel>();
+		UITweenContainer opened = go.AddComponent<UITweenContainer>();
+		opened.vector3Tweens = Enumerable.Range(0, 9).Select(i => new UITweenContainer.TargetTweenVector3()).ToArray();
+		opened.alfaTweens = Enumerable.Range(0, 3).Select(i => new UITweenContainer.TargetTweenColorAlfa()).ToArray();
+		UICheckbox upDown = Add<UICheckbox>("UpDownButton", go);
+		upDown.gameObject.AddComponent<BoxCollider>();
+		Add<UISprite>("upArrowCheckbox", upDown.gameObject);
+		Add<UISprite>("downArrowCheckbox", upDown.gameObject);
+		Label("labelInTitle", go);
+		Widget<UIButtonController>("SlideRight", go, 0);
+		Widget<UIButtonController>("SlideLeft", go, 0);
+		UITweenContainer mini = Add<UITweenContainer>("MiniTweenCont", go);
+		mini.vector3Tweens = new[] { new UITweenContainer.TargetTweenVector3 { target = go } };
+		FriendsPanelController friends = go.AddComponent<FriendsPanelController>();
+		friends.friendsPanelPrefab = Prefab("FriendsDeck", p =>
+		{
+			FriendsDeckPanelController deck = Add<FriendsDeckPanelController>("FriendsDeckPanel", p);
+			Add<UIGrid>("Grid", deck.gameObject).cellWidth = 76f;
+			deck._deckCards = new System.Collections.Generic.List<FriendsDeckCard>();
+			deck.deckCardPrefab = Prefab("FriendCard", c =>
+			{
+				c.AddComponent<BoxCollider>();
+				c.AddComponent<UICheckbox>();
+				Label("Label", c);
+				Wire(Add<IconTextFieldController>("Prize", c));
+				Add<UITexture>("Avatar", c);
+				Wire(c.AddComponent<FriendsDeckCard>());
+			});
+			Wire(deck);
+		});
+	}
 }
