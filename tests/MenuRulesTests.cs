@@ -188,9 +188,12 @@ public class MenuRulesTests
 	}
 
 	[Fact]
-	public void RarityUpgradeKeepsTheLevelsUnderTheNextRarityKeyAndRefusesTheTopRarity()
+	public void RarityUpgradeOpensAtItsLevelKeepsTheLevelsUnderTheNextRarityKeyAndRefusesTheTopRarity()
 	{
 		Profile profile = Boot();
+		Assert.False(profile.RarityUpgradeOpened());
+		profile.ProgressLevel = "Level02Normal";
+		Assert.True(profile.RarityUpgradeOpened());
 		Card target = Add(profile, Cards.AOE_tower, 3, 2.5f);
 		Card upgrade = Add(profile, Cards.Rarity_to_Unique, 0, 1f);
 		Assert.True(upgrade.Params.CanUpgradeTarget(target));

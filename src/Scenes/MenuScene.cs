@@ -33,7 +33,7 @@ public static class MenuScene
 			MenuScreens.Forge(secondary, infoCard), MenuScreens.Talents(secondary), MenuScreens.Rate(secondary),
 			MenuScreens.ContextOffer(secondary, infoCard) };
 		main.panels[1].GetComponent<LevelSelectPanelController>().levelUpPanelController = secondary.panels[1].GetComponent<LevelUpPanelController>();
-		Wire(Add<FirstBuyController>("FirstBuy", main.panels[1].gameObject)).contextPanel = secondary.panels[7];
+		Wire(Add<FirstBuyController>("FirstBuy", main.panels[1].gameObject)).contextPanel = secondary.panels.First(p => p.name == "ContextOfferPanel");
 		TopPanel(cam);
 		BackButtons(cam);
 		HintManager hints = Add<HintManager>("HintManager", cam);
