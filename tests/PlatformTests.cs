@@ -7,17 +7,19 @@ using Xunit;
 using static PlayerProcess;
 
 // A new player wins Level01 (the profile's score and achievement go to Google Play), then the menu's platform parts are
-// driven twice by player/scripts/platform-menu.txt: sign-ins, pad navigation, back, sending the app to the background.
+// driven twice by player/scripts/platform-menu.txt (sign-ins, pad navigation, back, sending the app to the background) and
+// the shop's video item is tried (player/scripts/platform-shop.txt).
 public class PlatformRuns : IDisposable
 {
 	public readonly string folder = Path.Combine(Path.GetTempPath(), "platform-" + Guid.NewGuid().ToString("N"));
-	public readonly string win, first, second;
+	public readonly string win, first, second, shop;
 
 	public PlatformRuns()
 	{
 		win = Run(folder, Script("level01-win.txt"), 3000);
 		first = Run(folder, Script("platform-menu.txt"), 400);
 		second = Run(folder, Script("platform-menu.txt"), 400);
+		shop = Run(folder, Script("platform-shop.txt"), 400);
 	}
 
 	public void Dispose()
@@ -72,6 +74,14 @@ public class PlatformTests : IClassFixture<PlatformRuns>
 	}
 
 	[Fact]
+	public void ShopVideoItemSaysNoVideoIsAvailable()
+	{
+		AssertInOrder(runs.shop, "panel Root/GUICamera/MenuInitPanel/SecondaryMenu/ShopPanel/Tabs/Money/money", "label titleLabel: 50 silver", "sprite videoSprite");
+		AssertInOrder(runs.shop, "[SUPERSONIC] Rewarded video isn't available!", "clicked Root/GUICamera/MenuInitPanel/SecondaryMenu/ShopPanel/Tabs/Money/money/Grid/money_1",
+			"label Message: Failed to video reward");
+	}
+
+	[Fact]
 	public void GoingToTheBackgroundSchedulesTheReminder()
 	{
 		AssertInOrder(runs.win, "IosNotificationManager: False", "Remote notificaiton initialization postponed...");
@@ -112,15 +122,27 @@ public class PlatformShopTests
 	}
 
 	[Fact]
-	public void RewardedVideoIsRefusedWhenNoneIsAvailable()
+	public void RewardedVideoIsRefusedWhenNoneIsAvailableAndWatchedOnesCountTowardTheDailyCap()
 	{
 		GameBoot.NewPlayer("video");
+		// A fresh SDK, as a new process has it: the managers of earlier tests stay subscribed to its static events.
+		SupersonicEvents.onRewardedVideoAdRewardedEvent = null;
 		MonetizationManager monetization = new GameObject("MonetizationManager").AddComponent<MonetizationManager>();
 		EngineHost.RunFrames(3);
+		PWD.SupersonicManager videos = monetization.SupersonicManager;
 		bool? shown = null;
-		monetization.SupersonicManager.ShowRewardedVideo("DefaultRewardedVideo", false, null, result => shown = result);
+		videos.ShowRewardedVideo("DefaultRewardedVideo", false, null, result => shown = result);
 		Assert.False(shown);
-		Assert.False(monetization.SupersonicManager.RewardedVideoAvailability);
-		Assert.Equal(60, monetization.SupersonicManager.RewardedVideoCount);
+		Assert.False(videos.RewardedVideoAvailability);
+		Assert.Equal(60, videos.RewardedVideoCount);
+
+		// The SDK's answer for a watched video, as a test's own call: the stand-in never has one.
+		for (int i = 0; i < 59; i++)
+			SupersonicEvents.onRewardedVideoAdRewardedEvent(new SupersonicPlacement("DefaultRewardedVideo", 1));
+		Assert.Equal(1, videos.RewardedVideoCount);
+		Assert.False(videos.IsLimitReached);
+		SupersonicEvents.onRewardedVideoAdRewardedEvent(new SupersonicPlacement("DefaultRewardedVideo", 1));
+		Assert.True(videos.IsLimitReached);
+		Assert.Equal(0, videos.RewardedVideoCount);
 	}
 }

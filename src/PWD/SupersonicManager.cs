@@ -14,6 +14,8 @@ namespace PWD
     /// </summary>
     private const int MAX_VIDEO_PER_DAY = 60;
     private const int VIDEO_TIME_OUT_SECONDS = 30;
+    private const string WATCHED_VIDEO_COUNT_KEY = "WatchedRewardedVideos";
+    private const string WATCHED_VIDEO_DAY_KEY = "WatchedRewardedVideosDay";
 
     public const string DEFAULT_REWARDED_VIDEO = "DefaultRewardedVideo";
 
@@ -403,15 +405,24 @@ namespace PWD
 
     private void VideoEnded()
     {
+      UpdateCount();
+      PlayerPrefs.SetInt(WATCHED_VIDEO_COUNT_KEY, GetWatchedVideoCount() + 1);
     }
 
+    // The count is per day: the first look on a new day starts it again.
     private void UpdateCount()
     {
+      string today = DateTime.Now.ToString("yyyy-MM-dd");
+      if (PlayerPrefs.GetString(WATCHED_VIDEO_DAY_KEY, string.Empty) != today)
+      {
+        PlayerPrefs.SetString(WATCHED_VIDEO_DAY_KEY, today);
+        PlayerPrefs.SetInt(WATCHED_VIDEO_COUNT_KEY, 0);
+      }
     }
 
     private int GetWatchedVideoCount()
     {
-      return 0;
+      return PlayerPrefs.GetInt(WATCHED_VIDEO_COUNT_KEY, 0);
     }
 
     public void OnAppPaused(bool pause)
