@@ -62,6 +62,14 @@ public class PlatformTests : IClassFixture<PlatformRuns>
 	}
 
 	[Fact]
+	public void SharingIsRefusedWithoutALogin()
+	{
+		AssertInOrder(runs.first, "LevelUpPanel/shareButton", "FBLogin2 Error: Login declined");
+		Assert.DoesNotContain("Type=FacebookShare", runs.first);
+		Assert.DoesNotContain("Type=FacebookConnect", runs.first);
+	}
+
+	[Fact]
 	public void PadMovesThroughTheMainMenuAndPressesTheHighlightedButton()
 	{
 		AssertInOrder(runs.first, "PlayMenuPanel/fbButton", "panel 01_MainMenu_animation/Credits/CreditsController/AchievesPanel");
@@ -119,6 +127,22 @@ public class PlatformShopTests
 		Assert.NotNull(bought.Card);
 		Assert.Contains(profile.BufferCollection.Values, card => card.Key.ToString() == "Gold1" && card.Source == "PremiumShop");
 		Assert.False(profile.CheckFlag(FlagProperties.NeedPurcheseRestore));
+	}
+
+	[Fact]
+	public void InviteAsksForTheDeclinedLoginAndSendsNoInvite()
+	{
+		GameBoot.NewPlayer("invite");
+		FacebookManager facebook = new GameObject("FacebookManager").AddComponent<FacebookManager>();
+		EngineHost.RunFrames(3);
+		var sent = new System.Collections.Generic.List<com.fenbenix.td.transaction.ServerActionTypes>();
+		ProfileManager.Instance.TransactionCreated += t => sent.Add(t.Action.Type);
+		PlayerPrefs.SetInt("FBLogout", 1);
+		facebook.FriendsRequest.Request();
+		EngineHost.RunFrames(5);
+		Assert.Equal(0, PlayerPrefs.GetInt("FBLogout", 1));
+		Assert.False(facebook.IsFBLoggedIn);
+		Assert.DoesNotContain(com.fenbenix.td.transaction.ServerActionTypes.InviteFriends, sent);
 	}
 
 	[Fact]
