@@ -50,9 +50,12 @@ public class PlatformTests : IClassFixture<PlatformRuns>
 	{
 		AssertInOrder(runs.first, "SPGooglePlay->LogIn: WasLoginCall=False, LoginCanceled=False", "clicked 01_MainMenu_animation/Credits/CreditsController/PlayMenuPanel/googlePlusButton",
 			"SPGooglePlay->FailedToLogin: WasLoginCall=True, LoginCanceled=True");
-		int click = runs.second.IndexOf("SPGooglePlay->LogIn: WasLoginCall=False, LoginCanceled=True", StringComparison.Ordinal);
-		Assert.True(click >= 0);
-		Assert.DoesNotContain("SPGooglePlay->FailedToLogin", runs.second.Substring(click));
+		AssertInOrder(runs.first, "clicked MessageBoxManager/Settings(Clone)/_googleSignOutButton", "SPGooglePlay->FailedToLogin: WasLoginCall=True, LoginCanceled=True", "label label: Login Label");
+		// After a restart the remembered decline skips the first sign-in; the options dialog's button asks again.
+		string menuClick = "clicked 01_MainMenu_animation/Credits/CreditsController/PlayMenuPanel/googlePlusButton", optionsClick = "clicked MessageBoxManager/Settings(Clone)/_googleSignOutButton";
+		AssertInOrder(runs.second, "SPGooglePlay->LogIn: WasLoginCall=False, LoginCanceled=True", menuClick, optionsClick, "SPGooglePlay->FailedToLogin");
+		int from = runs.second.IndexOf(menuClick, StringComparison.Ordinal), to = runs.second.IndexOf(optionsClick, StringComparison.Ordinal);
+		Assert.DoesNotContain("SPGooglePlay->FailedToLogin", runs.second.Substring(from, to - from));
 	}
 
 	[Fact]
@@ -76,9 +79,10 @@ public class PlatformTests : IClassFixture<PlatformRuns>
 	}
 
 	[Fact]
-	public void BackButtonReturnsToTheMainMenu()
+	public void PadBackButtonReturnsToTheMainMenu()
 	{
-		AssertInOrder(runs.first, "clicked Root/GUICamera/BackButtons/_backButton", "panel 01_MainMenu_animation/Credits/CreditsController/PlayMenuPanel");
+		AssertInOrder(runs.first, "panel 01_MainMenu_animation/Credits/CreditsController/AchievesPanel",
+			"panel 01_MainMenu_animation/Credits/CreditsController/PlayMenuPanel");
 	}
 
 	[Fact]

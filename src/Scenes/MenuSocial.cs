@@ -16,6 +16,8 @@ public static class MenuSocial
 		PadMenu(play);
 		com.fenbenix.td.gui.BackButtonsController back = menu.transform.parent.GetComponentInChildren<com.fenbenix.td.gui.BackButtonsController>();
 		Press(back._backButton.gameObject, main.gameObject, "Back").ForceCheck = true;
+		// In front of the cameras, so a pad press finds the button at its own screen point.
+		back._backButton.transform.localPosition = new Vector3(0f, 0f, 500f);
 		// Back waits on the current panel's tweens, so each main panel carries its (empty) tween container.
 		foreach (UIPanelController panel in main.panels.Where(p => p.tweenContainer == null))
 			panel.tweenContainer = panel.gameObject.AddComponent<UITweenContainer>();
