@@ -61,7 +61,7 @@ public class PlatformTests : IClassFixture<PlatformRuns>
 	[Fact]
 	public void FacebookLoginFromTheMenuIsDeclinedAndTheButtonStillOffersIt()
 	{
-		AssertInOrder(runs.first, "FBLogin Start", "PlayMenuPanel/fbButton", "FBLogin2 Error: Login declined", "label facebookLabel: Fb login");
+		AssertInOrder(runs.first, "FBLogin Start", "PlayMenuPanel/fbButton", "FBLogin2 Error: Login declined", "label facebookLabel: Fb login", "label _label: BUTTON LOGIN");
 	}
 
 	[Fact]
@@ -75,7 +75,8 @@ public class PlatformTests : IClassFixture<PlatformRuns>
 	[Fact]
 	public void PadMovesThroughTheMainMenuAndPressesTheHighlightedButton()
 	{
-		AssertInOrder(runs.first, "PlayMenuPanel/fbButton", "panel 01_MainMenu_animation/Credits/CreditsController/AchievesPanel");
+		AssertInOrder(runs.first, "PlayMenuPanel/fbButton", "panel MessageBoxManager/GamePadHelper", "label Label: Pad back to menu",
+			"panel 01_MainMenu_animation/Credits/CreditsController/AchievesPanel");
 	}
 
 	[Fact]
@@ -121,6 +122,12 @@ public class PlatformShopTests
 		Assert.NotNull(bought);
 		Assert.Null(bought.Card);
 		Assert.True(profile.CheckFlag(FlagProperties.NeedPurcheseRestore));
+		Assert.Empty(profile.BufferCollection);
+		// The level select's restore, as the flag asks for: the store owns nothing.
+		bought = null;
+		billing.TryRestorePurchases();
+		EngineHost.RunFrames(5);
+		Assert.Null(bought.Card);
 		Assert.Empty(profile.BufferCollection);
 
 		bought = null;

@@ -12,6 +12,7 @@ public static class MenuSocial
 		GameObject play = main.panels[0].gameObject;
 		PlayMenuController controller = play.GetComponent<PlayMenuController>();
 		Press(controller.googlePlusButton.gameObject, play, "GooglePlusClick");
+		Wire(controller.googlePlusButton.gameObject.AddComponent<GooglePlusButtonController>());
 		Press(controller.fbButton.gameObject, play, "FacebookClick");
 		PadMenu(play);
 		com.fenbenix.td.gui.BackButtonsController back = menu.transform.parent.GetComponentInChildren<com.fenbenix.td.gui.BackButtonsController>();
