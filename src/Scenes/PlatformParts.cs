@@ -42,7 +42,7 @@ public static class PlatformParts
 				continue;
 			GamePadTableItem item = Add<GamePadTableItem>(f.Name, helper._table.gameObject);
 			item.label = Label("Label", item.gameObject);
-			item.label.font = boxesFont(parent);
+			item.label.font = BoxesFont(parent);
 			item.icon = Sprite<UISprite>("Icon", item.gameObject, f.Name);
 			f.SetValue(helper, item);
 		}
@@ -51,7 +51,7 @@ public static class PlatformParts
 		return helper;
 	}
 
-	static UIFont boxesFont(GameObject parent)
+	static UIFont BoxesFont(GameObject parent)
 	{
 		return parent.GetComponentInChildren<MessageBoxController>(true).messageLabel.font;
 	}
