@@ -33,11 +33,11 @@ public class MenuTests : IClassFixture<MenuSave>
 		this.won = won;
 	}
 
-	// The silver and gold the won save starts the menu with (the win's reward varies with the lives kept).
+	// The silver and gold the won save has once the win's reward cards are collected (it varies with the lives kept).
 	static int Start(string log, string label)
 	{
 		string key = "label " + label + ": ";
-		int at = log.IndexOf(key, log.IndexOf("[player] scene MenuScene", StringComparison.Ordinal), StringComparison.Ordinal) + key.Length;
+		int at = log.IndexOf(key, log.IndexOf("ContextOfferPanel/CloseButton", StringComparison.Ordinal), StringComparison.Ordinal) + key.Length;
 		return int.Parse(log.Substring(at, log.IndexOfAny(new[] { '\n', '/' }, at) - at).Trim());
 	}
 
@@ -69,7 +69,8 @@ public class MenuTests : IClassFixture<MenuSave>
 		Assert.DoesNotContain("\nException: ", log);
 	}
 
-	// Runs the clicks after the menu has come up and the entry pop-up (survival opened) is closed, then a second start.
+	// Runs the clicks after the menu has come up and its entry chain is through (survival opened, the win's reward cards, the
+	// offer), then a second start.
 	string[] Menu(params string[] clicks)
 	{
 		return Menu(clicks, new string[0]);
@@ -83,7 +84,8 @@ public class MenuTests : IClassFixture<MenuSave>
 			Directory.CreateDirectory(save);
 			foreach (string file in Directory.GetFiles(won.folder))
 				File.Copy(file, Path.Combine(save, Path.GetFileName(file)));
-			string[] head = { "frames 200", "screen", "click " + Secondary + "LevelUpPanel/continueButton", "frames 20" };
+			string[] head = { "frames 200", "screen", "click " + Secondary + "LevelUpPanel/continueButton", "frames 20", "click collectButton", "frames 30",
+				"click collectButton", "frames 30", "click ButtonCenter", "click " + Secondary + "ContextOfferPanel/CloseButton", "frames 150", "screen" };
 			string[] lines = new string[head.Length + clicks.Length + 2];
 			head.CopyTo(lines, 0);
 			clicks.CopyTo(lines, head.Length);
@@ -138,7 +140,7 @@ public class MenuTests : IClassFixture<MenuSave>
 	public void AShopCardIsBoughtWithSilverThroughTheTradeDialogAndARealMoneyItemIsRefusedUnpaid()
 	{
 		string[] log = Menu("click " + LevelSelect + "shopButton", "frames 30", "screen",
-			"click " + Secondary + "ShopPanel/Tabs/Boosters/boosters/Grid/boosters_1", "frames 10", "screen", "click ButtonRight", "frames 30",
+			"click " + Secondary + "ShopPanel/Tabs/BoostersTab", "frames 10", "click " + Secondary + "ShopPanel/Tabs/Boosters/boosters/Grid/boosters_1", "frames 10", "screen", "click ButtonRight", "frames 30",
 			"click Root/GUICamera/InfoCardMain/collectButton", "frames 30", "click " + Secondary + "ShopPanel/Tabs/MoneyTab", "frames 10",
 			"click " + Secondary + "ShopPanel/Tabs/Money/money/Grid/money_0", "frames 10");
 		AssertInOrder(log[0], "Type=PanelEnter, Param=ShopPanel", "label titleLabel: Arrow tower", "label priceLabel: 100",
@@ -152,7 +154,7 @@ public class MenuTests : IClassFixture<MenuSave>
 	public void TheForgeFusesTwoArrowTowersForSilverAndTheFusedCardIsKept()
 	{
 		string[] log = Menu("click " + LevelSelect + "shopButton", "frames 30",
-			"click " + Secondary + "ShopPanel/Tabs/Boosters/boosters/Grid/boosters_1", "frames 10", "click ButtonRight", "frames 30",
+			"click " + Secondary + "ShopPanel/Tabs/BoostersTab", "frames 10", "click " + Secondary + "ShopPanel/Tabs/Boosters/boosters/Grid/boosters_1", "frames 10", "click ButtonRight", "frames 30",
 			"click Root/GUICamera/InfoCardMain/collectButton", "frames 30", "click " + Secondary + "ShopPanel/CloseButton", "frames 20",
 			"click " + LevelSelect + "fuseButton", "frames 30", "click changeButton1", "frames 10", "click ForgeCard_0", "frames 5",
 			"click " + Secondary + "ForgePanel/CardSelector/okButton", "frames 10", "click changeButton2", "frames 10", "click ForgeCard_0", "frames 5",
@@ -182,7 +184,7 @@ public class MenuTests : IClassFixture<MenuSave>
 		const string Evol = Secondary + "ForgePanel/Tabs/Evolution/";
 		string[] info = { "click " + LevelSelect + "colletionButton", "frames 30", "click infoButton#0", "frames 30", "screen" };
 		string[] log = Menu(new[] { "click " + LevelSelect + "shopButton", "frames 30",
-			"click " + Secondary + "ShopPanel/Tabs/Boosters/boosters/Grid/boosters_1", "frames 10", "click ButtonRight", "frames 30",
+			"click " + Secondary + "ShopPanel/Tabs/BoostersTab", "frames 10", "click " + Secondary + "ShopPanel/Tabs/Boosters/boosters/Grid/boosters_1", "frames 10", "click ButtonRight", "frames 30",
 			"click Root/GUICamera/InfoCardMain/collectButton", "frames 30", "click " + Secondary + "ShopPanel/CloseButton", "frames 20",
 			"click " + LevelSelect + "fuseButton", "frames 30", "click " + Secondary + "ForgePanel/Tabs/EvolutionTab", "frames 10",
 			"click " + Evol + "changeButton1", "frames 10", "click ForgeCard_0", "frames 5", "click " + Secondary + "ForgePanel/CardSelector/okButton", "frames 10",
