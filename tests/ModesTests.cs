@@ -42,4 +42,15 @@ public class ModesTests : IClassFixture<MenuSave>
 			"Type=LootTakeCard", "Type=LootTakeCard, Param=", "ReturnActionResult", "Type=LootComplete] com.fenbenix.td.transaction.ReturnActionResult",
 			"panel HUDRoot/GUICamera/HUD/PANEL_Reward", "[player] scene MenuScene");
 	}
+
+	[Fact]
+	public void WinningTheLastStoryLevelOpensHardModeAndTheHeroicLevel01IsWonFromTheModeButton()
+	{
+		string log = Play("mode-hard.txt");
+		AssertInOrder(log, "Type=SessionOver LevelKey=Level02, Mode=Normal, Result=Win] com.fenbenix.td.transaction.SessionActionResult",
+			"[player] scene MenuScene", "label mainTitleLabel: Hard mode opened", "clicked 01_MainMenu_animation/Credits/CreditsController/LevelSelectPanel/gameMode",
+			"Map/Level01Place/Level01", "label title: Green valley", "[player] scene Level01",
+			"Type=SessionOver LevelKey=Level01, Mode=Hard, Result=Win] com.fenbenix.td.transaction.SessionActionResult",
+			"clicked HUDRoot/GUICamera/HUD/PANEL_EndGame/NextButton", "clicked HUDRoot/GUICamera/HUD/PANEL_Reward/InfoCard/collectButton", "[player] scene MenuScene");
+	}
 }
