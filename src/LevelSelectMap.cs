@@ -152,7 +152,7 @@ public class LevelSelectMap : MonoBehaviour
         }
 
         GameModes gmLocal = normal ? GameModes.Normal : GameModes.Hard;
-        GameModes gmSurvival = normal ? GameModes.RandomEasy : GameModes.RandomHard;
+        GameModes gmSurvival = normal ? GameModes.Survival : GameModes.HardSurvival;
 
         foreach (LevelPointControl point in _levelPointsDict.Values)
         {

@@ -84,8 +84,8 @@ public class MenuTests : IClassFixture<MenuSave>
 			Directory.CreateDirectory(save);
 			foreach (string file in Directory.GetFiles(won.folder))
 				File.Copy(file, Path.Combine(save, Path.GetFileName(file)));
-			string[] head = { "frames 200", "screen", "click " + Secondary + "LevelUpPanel/continueButton", "frames 20", "click collectButton", "frames 30",
-				"click collectButton", "frames 30", "click ButtonCenter", "click " + Secondary + "ContextOfferPanel/CloseButton", "frames 150", "screen" };
+			string[] head = { "frames 200", "screen", "click " + Secondary + "LevelUpPanel/continueButton", "frames 20", "click " + Secondary + "PANEL_Reward/InfoCard/collectButton", "frames 30",
+				"click " + Secondary + "PANEL_Reward/InfoCard/collectButton", "frames 30", "click " + Secondary + "PANEL_Reward/InfoCard/collectButton", "frames 30", "click ButtonCenter", "click " + Secondary + "ContextOfferPanel/CloseButton", "frames 150", "screen" };
 			string[] lines = new string[head.Length + clicks.Length + 2];
 			head.CopyTo(lines, 0);
 			clicks.CopyTo(lines, head.Length);

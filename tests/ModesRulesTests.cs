@@ -45,13 +45,13 @@ public class ModesRulesTests
 	public void SurvivalStagesLootTheirOwnDropAndALossPaysOnlyOnceTheFirstStageIsHeld()
 	{
 		Profile profile = NewPlayer();
-		LevelStatistic ls = profile.GetLevelStatistic("Level01", GameModes.Survival);
+		LevelStatistic ls = profile.GetLevelStatistic("Survival01", GameModes.Survival);
 		var stages = new SurvivalStageCompletedActionProcessor();
 		// Stage 1's drop is group 2 (Medium); stage 0's would be group 1 (Light).
-		Assert.Null(Run(stages, Stage(ServerActionTypes.SurvivalStageCompleted, "Level01", GameModes.Survival, 1)).Error);
+		Assert.Null(Run(stages, Stage(ServerActionTypes.SurvivalStageCompleted, "Survival01", GameModes.Survival, 1)).Error);
 		Assert.Equal(new object[] { LootTypes.LootGame, LootKinds.Medium }, new object[] { profile.Loot.Type, profile.Loot.Kind });
 		Loot loot = profile.Loot;
-		Assert.Equal(666, Run(stages, Stage(ServerActionTypes.SurvivalStageCompleted, "Level01", GameModes.Survival, 2)).Error.Id);
+		Assert.Equal(666, Run(stages, Stage(ServerActionTypes.SurvivalStageCompleted, "Survival01", GameModes.Survival, 2)).Error.Id);
 		Assert.Same(loot, profile.Loot);
 
 		// Stage 0 holds 2 waves: a loss after 1 wave pays nothing, after 2 it pays 10 + 5 a wave; a win adds the life bonuses.

@@ -53,4 +53,18 @@ public class ModesTests : IClassFixture<MenuSave>
 			"Type=SessionOver LevelKey=Level01, Mode=Hard, Result=Win] com.fenbenix.td.transaction.SessionActionResult",
 			"clicked HUDRoot/GUICamera/HUD/PANEL_EndGame/NextButton", "clicked HUDRoot/GUICamera/HUD/PANEL_Reward/InfoCard/collectButton", "[player] scene MenuScene");
 	}
+
+	[Fact]
+	public void SurvivalLevelPaysALootGameAtEachStageAndItsRewardAtTheEnd()
+	{
+		string log = Play("mode-survival.txt");
+		AssertInOrder(log, "clicked 01_MainMenu_animation/Credits/CreditsController/LevelSelectPanel/MapPanel/Map/Survival01Place/Survival01",
+			"panel Root/GUICamera/MenuInitPanel/SecondaryMenu/LevelInfoPanel", "[player] scene Level01",
+			"Type=SurvivalStageCompleted LevelKey=Survival01, Mode=Survival, StageIndex=0] com.fenbenix.td.transaction.ReturnActionResult",
+			"panel HUDRoot/GUICamera/HUD/PANEL_Loot", "Type=LootTakeCard", "Type=LootComplete", "GameManager: NewStage",
+			"Type=SurvivalStageCompleted LevelKey=Survival01, Mode=Survival, StageIndex=1] com.fenbenix.td.transaction.ReturnActionResult",
+			"Type=LootTakeCard", "Type=SurvivalSessionOver LevelKey=Survival01, Mode=Survival, Result=Win] com.fenbenix.td.transaction.SessionActionResult",
+			"label titleLabel: Victory!", "panel HUDRoot/GUICamera/HUD/PANEL_Reward", "[player] scene MenuScene");
+		Assert.DoesNotContain("\nException: ", log);
+	}
 }

@@ -53,7 +53,7 @@ public static class HUDScene
 		Message("ContinueButton", defeat.gameObject, defeat.gameObject, "OnContinueClick");
 		Fill(defeats);
 		panels.panels = new[] { start, play, end, Panel("PANEL_Empty", hud), reward, Panel("PANEL_Loot", hud), defeat };
-		MenuModes.LootGame(panels.panels[5], rewards.infoCard).rewardPanel = rewards;
+		MenuModes.HUD(panels, rewards);
 
 		SessionTowerMenuUIPanelController menu = Add<SessionTowerMenuUIPanelController>("TowerUpgradePanel", hud);
 		GameObject m = menu.gameObject;

@@ -12,6 +12,15 @@ public static class MenuModes
 		GameObject pad = select.gameMode.gameObject;
 		select.gameMode = select.transform.GetComponentsInChildren<UIButtonMessage>(true).First(m => m.functionName == "ModeSwitch").transform;
 		Object.DestroyImmediate(pad);
+		// Survival01's point: a survival place reads the survival statistics of its key.
+		LevelPointPlace level01 = select.map.GetComponentInChildren<LevelPointPlace>();
+		LevelPointPlace survival = Add<LevelPointPlace>("Survival01Place", select.map.gameObject);
+		survival.levelKey = "Survival01";
+		survival.survival = true;
+		survival.levelPointPrefab = level01.levelPointPrefab;
+		survival.dotPrefab = level01.dotPrefab;
+		survival.map = select.map;
+		survival.useNewLevelAnim = false;
 		// A satellite hangs from the level point whose place holds its slot.
 		foreach (LevelSelectMap.RandomLevelPos slot in select.map.randomLevelPositions)
 			slot.transform.parent = select.map.transform.Find(slot.key.Substring(0, slot.key.LastIndexOf('_')) + "Place");
@@ -39,6 +48,12 @@ public static class MenuModes
 			Wire(controller);
 			secondary.panels = secondary.panels.Append(offer).ToArray();
 		}
+	}
+
+	// The HUD's loot panel: random levels and survival stages end there.
+	public static void HUD(UIPanelManager panels, SessionRewardPanelController rewards)
+	{
+		LootGame(panels.panels[5], rewards.infoCard).rewardPanel = rewards;
 	}
 
 	// The loot mini-game on a panel: its cards folder, card, patch and placeholder templates, and the reward rows it fills.
