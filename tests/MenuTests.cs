@@ -126,7 +126,8 @@ public class MenuTests : IClassFixture<MenuSave>
 	public void ACollectionCardTappedThenADeckSlotTappedSwapsTheDeckAndTheDeckIsKept()
 	{
 		string[] open = { "click " + LevelSelect + "colletionButton", "frames 30" };
-		string[] log = Menu(new[] { open[0], open[1], "screen", "click " + Secondary + "CollectionPanel/Tabs/Tower/listTower/Grid/Tower_1", "frames 5",
+		string[] log = Menu(new[] { open[0], open[1], "screen", "click " + Secondary + "CollectionPanel/towerFilter/Grid/3", "frames 10",
+			"click " + Secondary + "CollectionPanel/Tabs/Tower/listTower/Grid/Tower_1", "frames 5",
 			"click " + Secondary + "CollectionPanel/DeckView/towerDeckPanel/DeckTower_0", "frames 10" },
 			new[] { "click " + Secondary + "LevelUpPanel/continueButton", "frames 20", open[0], open[1] });
 		AssertInOrder(log[0], "Type=PanelEnter, Param=CollectionPanel", "panel Root/GUICamera/MenuInitPanel/SecondaryMenu/CollectionPanel",

@@ -12,15 +12,20 @@ public static class MenuModes
 		GameObject pad = select.gameMode.gameObject;
 		select.gameMode = select.transform.GetComponentsInChildren<UIButtonMessage>(true).First(m => m.functionName == "ModeSwitch").transform;
 		Object.DestroyImmediate(pad);
-		// Survival01's point: a survival place reads the survival statistics of its key.
+		// The survival, event and arena points: a survival place reads the survival statistics of its key, an event place
+		// (named by its event) the event or, for an arena key, the arena ones.
 		LevelPointPlace level01 = select.map.GetComponentInChildren<LevelPointPlace>();
-		LevelPointPlace survival = Add<LevelPointPlace>("Survival01Place", select.map.gameObject);
-		survival.levelKey = "Survival01";
-		survival.survival = true;
-		survival.levelPointPrefab = level01.levelPointPrefab;
-		survival.dotPrefab = level01.dotPrefab;
-		survival.map = select.map;
-		survival.useNewLevelAnim = false;
+		foreach (string[] point in new[] { new[] { "Survival01", null }, new[] { "Event01", "paidLevel1" }, new[] { "Arena01", "arenaLevel1" } })
+		{
+			LevelPointPlace place = Add<LevelPointPlace>(point[0] + "Place", select.map.gameObject);
+			place.levelKey = point[0];
+			place.survival = point[1] == null;
+			place.eventName = point[1];
+			place.levelPointPrefab = level01.levelPointPrefab;
+			place.dotPrefab = level01.dotPrefab;
+			place.map = select.map;
+			place.useNewLevelAnim = false;
+		}
 		// A satellite hangs from the level point whose place holds its slot.
 		foreach (LevelSelectMap.RandomLevelPos slot in select.map.randomLevelPositions)
 			slot.transform.parent = select.map.transform.Find(slot.key.Substring(0, slot.key.LastIndexOf('_')) + "Place");
