@@ -29,6 +29,9 @@ public static class MenuModes
 		// A satellite hangs from the level point whose place holds its slot.
 		foreach (LevelSelectMap.RandomLevelPos slot in select.map.randomLevelPositions)
 			slot.transform.parent = select.map.transform.Find(slot.key.Substring(0, slot.key.LastIndexOf('_')) + "Place");
+		// A patch's hover reset fades its block's panel.
+		ArenaMiniGameManager arena = secondary.panels[0].GetComponent<LevelInfoPanelController>().levelInfo.arenaMiniGame;
+		arena.SecretCardPatchPrefab.GetComponent<SecretCardPatchPrefabController>().block.gameObject.AddComponent<UIPanelAlpha>();
 		UIPanelController loot = MenuScene.Panel("LootMiniGame", secondary);
 		LootGame(loot, info);
 		secondary.panels = secondary.panels.Append(loot).ToArray();
@@ -59,6 +62,12 @@ public static class MenuModes
 	public static void HUD(UIPanelManager panels, SessionRewardPanelController rewards)
 	{
 		LootGame(panels.panels[5], rewards.infoCard).rewardPanel = rewards;
+		// Event and arena levels count their stages' waves in the play panel.
+		SessionEventLevelController stages = Add<SessionEventLevelController>("EventLevelPanel", panels.panels[1].gameObject);
+		stages.panel = stages.gameObject.AddComponent<UIPanel>();
+		stages.collectedLabel = Label("collectedLabel", stages.gameObject);
+		stages.wavesLabel = Label("wavesLabel", stages.gameObject);
+		stages.fxNewReward = Add<ParticleSystem>("fxNewReward", stages.gameObject);
 	}
 
 	// The loot mini-game on a panel: its cards folder, card, patch and placeholder templates, and the reward rows it fills.
