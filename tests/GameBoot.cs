@@ -8,9 +8,9 @@ using Xunit;
 // MockServer as LaunchManager does it. LaunchManager itself is left out, so the startup chain goes no further.
 static class GameBoot
 {
-	public static ResourceManager Load(string tag)
+	public static ResourceManager Load(string tag, string folder = null)
 	{
-		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "td-" + tag + "-" + Guid.NewGuid()));
+		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", folder ?? Path.Combine(Path.GetTempPath(), "td-" + tag + "-" + Guid.NewGuid()));
 		EngineHost.Reset();
 		EngineHost.RegisterScene("LaunchScene", () => { LaunchScene.Build(); UnityEngine.Object.DestroyImmediate(GameObject.Find("LaunchManager")); });
 		EngineHost.LoadFirstScene();

@@ -142,13 +142,14 @@ public class ModesRulesTests
 		Assert.Equal(666, Run(arena, new ArenaAction(ServerActionTypes.OpenArenaStack, "x", "Arena01")).Error.Id);
 		Assert.Equal(0b01111, profile.ArenaMGOpenStackMask("Arena01"));
 
-		Cards[] deal = { Cards.Shoot_tower, Cards.AOE_tower, Cards.AOE_magic, Cards.Shoot_tower, Cards.AOE_tower };
+		Cards[] deal = Enumerable.Repeat(Cards.Shoot_tower, 5).ToArray();
 		for (int i = 0; i < deal.Length; i++)
 			Assert.Null(Run(arena, new ArenaAction(ServerActionTypes.DropArenaCard, i.ToString(), deal[i], 1, 1, "Arena01")).Error);
 		Assert.Equal(Enumerable.Range(0, 5).Select(i => "Arena01" + Constants.ARENA_MG_DROP_POSTFIX + i),
 			profile.GetArenaCollectionCards("Arena01" + Constants.ARENA_MG_DROP_POSTFIX).Select(c => c.Source));
 		ArenaCardSL[] cards = ResourceManager.Instance.ArenaCards.items;
-		Assert.Equal(new[] { false, false, true }, cards.Select(c => profile.CardDropExists(c, "Arena01")));
+		// The arrow tower has dropped as often as arena_cards.xml allows (5); the others may still drop.
+		Assert.Equal(cards.Select(c => c.key != Cards.Shoot_tower), cards.Select(c => profile.CardDropExists(c, "Arena01")));
 
 		Assert.Null(Run(arena, new ArenaAction(ServerActionTypes.TakeArenaCard, Cards.AOE_tower, 1, 2, "Arena01")).Error);
 		Card taken = Assert.Single(profile.Arena.CardCollection.Values);

@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using com.fenbenix.td.core;
+using com.fenbenix.td.transaction;
+using UnityEngine;
 using Xunit;
 using static PlayerProcess;
 
@@ -13,7 +16,7 @@ public class ModesTests : IClassFixture<MenuSave>
 		this.won = won;
 	}
 
-	string Play(string script)
+	string Play(string script, bool events = false)
 	{
 		string save = Path.Combine(Path.GetTempPath(), "modes-" + Guid.NewGuid().ToString("N"));
 		foreach (string file in Directory.GetFiles(won.folder))
@@ -23,12 +26,30 @@ public class ModesTests : IClassFixture<MenuSave>
 		}
 		try
 		{
+			if (events)
+				EventsOn(save);
 			return Run(save, Script(script), 6000);
 		}
 		finally
 		{
 			Directory.Delete(save, true);
 		}
+	}
+
+	// Event and arena levels open only while the server runs their event: its ping hands the events to SyncManager, which
+	// turns them into buffs (UpdateBuffs). Offline no ping answers, so the test puts the buffs on the save the same way.
+	static void EventsOn(string save)
+	{
+		GameBoot.Load("events", save);
+		ProfileManager.Instance.SetupEmptyProfile();
+		GameBoot.Ok(ProfileManager.Instance.LoadProfile());
+		Assert.Equal(2, ProfileManager.Instance.Profile.GetLevelStatistic("Level01", GameModes.Normal).Status);
+		long end = (long)(DateTime.UtcNow.AddHours(2) - new DateTime(1970, 1, 1)).TotalMilliseconds;
+		GameBoot.Ok(ProfileManager.Instance.UpdateBuffs(new[] {
+			new ServerEventStatus { name = "paidLevel1", enabled = true, endTime = end, currency = Currency.Silver, price = 300, item = Cards.Paid01_permit },
+			new ServerEventStatus { name = "arenaLevel1", enabled = true, endTime = end, currency = Currency.Silver, price = -1, item = Cards.Arena01_permit } }));
+		PlayerPrefs.Save();
+		EngineHost.Reset();
 	}
 
 	[Fact]
@@ -65,6 +86,34 @@ public class ModesTests : IClassFixture<MenuSave>
 			"Type=SurvivalStageCompleted LevelKey=Survival01, Mode=Survival, StageIndex=1] com.fenbenix.td.transaction.ReturnActionResult",
 			"Type=LootTakeCard", "Type=SurvivalSessionOver LevelKey=Survival01, Mode=Survival, Result=Win] com.fenbenix.td.transaction.SessionActionResult",
 			"label titleLabel: Victory!", "panel HUDRoot/GUICamera/HUD/PANEL_Reward", "[player] scene MenuScene");
+		Assert.DoesNotContain("\nException: ", log);
+	}
+
+	[Fact]
+	public void EventLevelIsPaidInSilverThroughItsPermitAndPaysItsStageAndReward()
+	{
+		string log = Play("mode-event.txt", true);
+		AssertInOrder(log, "clicked 01_MainMenu_animation/Credits/CreditsController/LevelSelectPanel/MapPanel/Map/Event01Place/Event01",
+			"label title: Festival", "label priceLabel: 300", "panel MessageBoxManager/TradeDialog(Clone)",
+			"Type=PayLevel, Param=Event01Event] com.fenbenix.td.transaction.ReturnActionResult", "Type=TakeCard", "[player] scene Level01",
+			"Type=EventStageCompleted LevelKey=Event01, Mode=Event, StageIndex=0] com.fenbenix.td.transaction.ReturnActionResult",
+			"Type=EventSessionOver LevelKey=Event01, Mode=Event, Result=Win] com.fenbenix.td.transaction.SessionActionResult",
+			"label titleLabel: Victory!", "panel HUDRoot/GUICamera/HUD/PANEL_Reward", "[player] scene MenuScene");
+		Assert.Contains("label collectedLabel: 1", log);
+		Assert.DoesNotContain("\nException: ", log);
+	}
+
+	[Fact]
+	public void ArenaDeckIsDraftedFromTheStacksOneBoughtInSilverThenTheArenaLevelIsWonWithIt()
+	{
+		string log = Play("mode-arena.txt", true);
+		AssertInOrder(log, "Map/Arena01Place/Arena01", "label title: Arena", "Type=PayLevel, Param=Arena01Arena] com.fenbenix.td.transaction.ReturnActionResult",
+			"Type=DropArenaCard, Param=0", "label Message: Open the arena for 100 silver?", "Type=OpenArenaStack, Param=3",
+			"Type=TakeArenaCard", "Type=TakeArenaCard", "Type=TakeArenaCard", "Type=TakeArenaCard", "Type=TakeArenaCard", "Type=TakeArenaCard",
+			"clicked Root/GUICamera/MenuInitPanel/SecondaryMenu/LevelInfoPanel/LevelInfo/play", "[player] scene Level01",
+			"Type=EventStageCompleted LevelKey=Arena01, Mode=Arena, StageIndex=0]",
+			"Type=EventSessionOver LevelKey=Arena01, Mode=Arena, Result=Win] com.fenbenix.td.transaction.SessionActionResult",
+			"panel HUDRoot/GUICamera/HUD/PANEL_Reward", "[player] scene MenuScene");
 		Assert.DoesNotContain("\nException: ", log);
 	}
 }

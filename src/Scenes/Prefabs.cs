@@ -55,14 +55,18 @@ public static class Prefabs
 
 		Tower("shoot_tower");
 		Tower("aoe_tower");
+		Tower("stun_tower");
 		BuildPlaceholderMediator none = Entity<BuildPlaceholderMediator>("none");
 		Obj("grid_enabled", none.gameObject);
 		Obj("grid_disabled", none.gameObject);
 		Asset("Entities/Towers/none", none.gameObject);
 
-		BaseMagicEntity magic = Entity<BaseMagicEntity>("aoe_magic");
-		Obj("Shooter", magic.gameObject).AddComponent<BaseMagicBulletShooter>();
-		Asset("Entities/Magics/aoe_magic", magic.gameObject);
+		foreach (string name in new[] { "aoe_magic", "frost_magic" })
+		{
+			BaseMagicEntity magic = Entity<BaseMagicEntity>(name);
+			Obj("Shooter", magic.gameObject).AddComponent<BaseMagicBulletShooter>();
+			Asset("Entities/Magics/" + name, magic.gameObject);
+		}
 
 		GameObject enchant = Obj("damage_enchant");
 		Sprite<UISprite>("EnchantIconSprite", enchant);
