@@ -12,9 +12,26 @@ public static class MenuModes
 		GameObject pad = select.gameMode.gameObject;
 		select.gameMode = select.transform.GetComponentsInChildren<UIButtonMessage>(true).First(m => m.functionName == "ModeSwitch").transform;
 		Object.DestroyImmediate(pad);
+		// The survival, event and arena points: a survival place reads the survival statistics of its key, an event place
+		// (named by its event) the event or, for an arena key, the arena ones.
+		LevelPointPlace level01 = select.map.GetComponentInChildren<LevelPointPlace>();
+		foreach (string[] point in new[] { new[] { "Survival01", null }, new[] { "Event01", "paidLevel1" }, new[] { "Arena01", "arenaLevel1" } })
+		{
+			LevelPointPlace place = Add<LevelPointPlace>(point[0] + "Place", select.map.gameObject);
+			place.levelKey = point[0];
+			place.survival = point[1] == null;
+			place.eventName = point[1];
+			place.levelPointPrefab = level01.levelPointPrefab;
+			place.dotPrefab = level01.dotPrefab;
+			place.map = select.map;
+			place.useNewLevelAnim = false;
+		}
 		// A satellite hangs from the level point whose place holds its slot.
 		foreach (LevelSelectMap.RandomLevelPos slot in select.map.randomLevelPositions)
 			slot.transform.parent = select.map.transform.Find(slot.key.Substring(0, slot.key.LastIndexOf('_')) + "Place");
+		// A patch's hover reset fades its block's panel.
+		ArenaMiniGameManager arena = secondary.panels[0].GetComponent<LevelInfoPanelController>().levelInfo.arenaMiniGame;
+		arena.SecretCardPatchPrefab.GetComponent<SecretCardPatchPrefabController>().block.gameObject.AddComponent<UIPanelAlpha>();
 		UIPanelController loot = MenuScene.Panel("LootMiniGame", secondary);
 		LootGame(loot, info);
 		secondary.panels = secondary.panels.Append(loot).ToArray();
@@ -39,6 +56,18 @@ public static class MenuModes
 			Wire(controller);
 			secondary.panels = secondary.panels.Append(offer).ToArray();
 		}
+	}
+
+	// The HUD's loot panel: random levels and survival stages end there.
+	public static void HUD(UIPanelManager panels, SessionRewardPanelController rewards)
+	{
+		LootGame(panels.panels[5], rewards.infoCard).rewardPanel = rewards;
+		// Event and arena levels count their stages' waves in the play panel.
+		SessionEventLevelController stages = Add<SessionEventLevelController>("EventLevelPanel", panels.panels[1].gameObject);
+		stages.panel = stages.gameObject.AddComponent<UIPanel>();
+		stages.collectedLabel = Label("collectedLabel", stages.gameObject);
+		stages.wavesLabel = Label("wavesLabel", stages.gameObject);
+		stages.fxNewReward = Add<ParticleSystem>("fxNewReward", stages.gameObject);
 	}
 
 	// The loot mini-game on a panel: its cards folder, card, patch and placeholder templates, and the reward rows it fills.
