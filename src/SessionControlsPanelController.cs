@@ -286,8 +286,8 @@ public class SessionControlsPanelController : Mediator {
         }
         this.lic = this.infoGO.GetComponent<SessionLevelInfoController>();
         lic.CheckAchievesStatus();
-        // Subscribed on every opening, so the handler gains one more subscription each time the
-        // window is shown.
+        // Removing before adding keeps exactly one subscription however often the window opens.
+        lic.hideEvent -= this.lic_hideEvent;
         lic.hideEvent += this.lic_hideEvent;
     }
 

@@ -282,4 +282,19 @@ public class BattleRulesTests
 		Assert.True(at > 0);
 		Assert.Equal("  label Label: ", log.Substring(log.IndexOf("sprite CardSprite: damage_enchant", at, StringComparison.Ordinal)).Split('\n')[1]);
 	}
+
+	// From the player's start with a gamepad plugged in: the level info window opened a second time is closed by one
+	// Continue, which resumes the game once.
+	[Fact]
+	public void WithAPadTheLevelInfoWindowOpenedTwiceResumesOnce()
+	{
+		string info = "click HUDRoot/GUICamera/HUD/PANEL_InPlay/ControlsPanel/InfoButton", cont = "click HUDRoot/GUICamera/SessionLevelInfo(Clone)/ContinueButton";
+		string save = Path.Combine(Path.GetTempPath(), "battlerules-" + Guid.NewGuid().ToString("N"));
+		string log = PlayerProcess.Play(new[] { "joystick Gamepad", "frames 250", "click StartButton", "frames 55",
+			"click PauseButton", info, cont, "frames 20", "click PauseButton", info, cont, "frames 20", "quit" }, save, 400);
+		Directory.Delete(save, true);
+		string second = log.Substring(log.LastIndexOf("clicked HUDRoot/GUICamera/HUD/PANEL_InPlay/ControlsPanel/InfoButton", StringComparison.Ordinal));
+		Assert.Contains("clicked HUDRoot/GUICamera/SessionLevelInfo(Clone)/ContinueButton", second);
+		Assert.Single(second.Split('\n'), line => line.StartsWith("GameManager: Resume", StringComparison.Ordinal));
+	}
 }
