@@ -131,13 +131,13 @@ public class BillingController : BaseMediator
       {
         continue;
       }
-      if (purchase.status == "completed")
+      if (string.Compare(purchase.status, "completed", StringComparison.InvariantCultureIgnoreCase) == 0)
       {
         Card card = ProfileHelper.CreateCard(setting.key);
         GiveCard(setting, ref card, "PremiumShop", true);
         ProfileManager.Instance.PurchaseProcessed(purchase.paymentId);
       }
-      else if(purchase.status == "failed")
+      else if(string.Compare(purchase.status, "failed", StringComparison.InvariantCultureIgnoreCase) == 0)
       {
         if (ContextOffersHelper.IsContextOffer(setting.key))
         {

@@ -212,6 +212,21 @@ public class ServerTests : IDisposable
 		}
 	}
 
+	// The ping's filter takes a finished purchase's status in any case; the grant reads it the same way.
+	[Fact]
+	public void APurchaseTheServerReportsAsCompletedInCapitalsIsGranted()
+	{
+		using (GameServer server = new GameServer(FreeUrl()))
+		{
+			server.Start();
+			Start(Copy(saves.Value[0]), server.Url);
+			server.FinishPurchase("gold1", "payment-1", "Completed");
+			Frames(1900);
+			Assert.Single(Player.BufferCollection.Values, c => c.Key == Cards.Gold1);
+			Assert.Equal(1, server.Received("PurchaseProcessed"));
+		}
+	}
+
 	// Two devices: the one that lost Level01 synced first; the one that won it, never synced, is offered both profiles.
 	GameServer TwoProfiles(out string lostSave)
 	{

@@ -72,10 +72,10 @@ public class GameServer : IDisposable
 	}
 
 	// A purchase finished on the server that the ping reports until the game says it processed it (a test's own call).
-	public void FinishPurchase(string productId, string paymentId)
+	public void FinishPurchase(string productId, string paymentId, string status = "completed")
 	{
 		lock (gate)
-			purchases.Add(new JObject { ["productId"] = productId, ["paymentId"] = paymentId, ["status"] = "completed" });
+			purchases.Add(new JObject { ["productId"] = productId, ["paymentId"] = paymentId, ["status"] = status });
 	}
 
 	public int Received(string action)
