@@ -155,7 +155,7 @@ public class IosNotificationManager : BaseMediator
 		// later.
 		DateTime date = DateTime.Now.AddMinutes(_intervals[index]);
 
-        AndroidUtils.ShowNotification(Localization.instance.Get("#REMINDER_NOTIFICATION_ACTION"), Localization.instance.Get("#REMINDER_NOTIFICATION_BODY"), Localization.instance.Get("#REMINDER_NOTIFICATION_ACTION"), (long)(_intervals[index] * 3600));
+        AndroidUtils.ShowNotification(Localization.instance.Get("#REMINDER_NOTIFICATION_ACTION"), Localization.instance.Get("#REMINDER_NOTIFICATION_BODY"), Localization.instance.Get("#REMINDER_NOTIFICATION_ACTION"), (long)(_intervals[index] * 60000));
 
 		if (DebugNotifications)
 			Debug.Log ("New notification set to " + date.ToString());

@@ -101,6 +101,14 @@ public class PlatformTests : IClassFixture<PlatformRuns>
 		Assert.Contains("AndroidUtils.showNotification(Reminder notification action, Reminder notification body", runs.first);
 		Assert.Contains("Everyplay->OnReadyForRecording: False", runs.first);
 	}
+
+	// The first reminder is dated 1440 minutes ahead; the Java side is given the same delay in milliseconds (as the
+	// console's sample notification passes 5000).
+	[Fact]
+	public void TheFirstReminderIsScheduledADayAhead()
+	{
+		Assert.Contains("AndroidUtils.showNotification(Reminder notification action, Reminder notification body, Reminder notification action, 86400000)", runs.first);
+	}
 }
 
 // Billing and rewarded video through BillingController and MonetizationManager as the start builds them.
