@@ -116,4 +116,16 @@ public class ModesTests : IClassFixture<MenuSave>
 			"panel HUDRoot/GUICamera/HUD/PANEL_Reward", "[player] scene MenuScene");
 		Assert.DoesNotContain("\nException: ", log);
 	}
+
+	[Fact]
+	public void ABoughtBoosterOpensTheLootGameACardIsOpenedOneMoreBoosterIsBoughtAndTheRestIsTakenAtOnce()
+	{
+		string log = Play("mode-loot.txt");
+		AssertInOrder(log, "label titleLabel: Booster", "Type=BuyCard, Param=Booster_1] com.fenbenix.td.transaction.ReturnActionResult",
+			"panel Root/GUICamera/MenuInitPanel/SecondaryMenu/LootMiniGame", "label label: Take all", "Type=LootOpenCard",
+			"clicked Root/GUICamera/MenuInitPanel/SecondaryMenu/LootMiniGame/_byMoreButton", "panel MessageBoxManager/TradeDialog(Clone)",
+			"Type=LootTakeAll", "Type=BuyCard, Param=Booster_1", "panel Root/GUICamera/MenuInitPanel/SecondaryMenu/PANEL_Reward", "Type=TakeCard",
+			"panel Root/GUICamera/MenuInitPanel/SecondaryMenu/LootMiniGame", "Type=LootTakeAll] com.fenbenix.td.transaction.ReturnActionResult");
+		Assert.DoesNotContain("\nException: ", log);
+	}
 }

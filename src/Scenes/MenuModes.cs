@@ -32,9 +32,6 @@ public static class MenuModes
 		// A patch's hover reset fades its block's panel.
 		ArenaMiniGameManager arena = secondary.panels[0].GetComponent<LevelInfoPanelController>().levelInfo.arenaMiniGame;
 		arena.SecretCardPatchPrefab.GetComponent<SecretCardPatchPrefabController>().block.gameObject.AddComponent<UIPanelAlpha>();
-		UIPanelController loot = MenuScene.Panel("LootMiniGame", secondary);
-		LootGame(loot, info);
-		secondary.panels = secondary.panels.Append(loot).ToArray();
 		// The map's entry chain hands a level's reward cards left in the buffer to the reward panel.
 		if (secondary.GetPanelIndexByName("PANEL_Reward") < 0)
 		{
@@ -45,6 +42,10 @@ public static class MenuModes
 			rewards.infoCard.hideOnStart = false;
 			secondary.panels = secondary.panels.Append(reward).ToArray();
 		}
+		// The loot a bought booster or chest opens; its won cards go on to the reward panel.
+		UIPanelController loot = MenuScene.Panel("LootMiniGame", secondary);
+		LootGame(loot, info).rewardPanel = secondary.panels[secondary.GetPanelIndexByName("PANEL_Reward")].GetComponent<SessionRewardPanelController>();
+		secondary.panels = secondary.panels.Append(loot).ToArray();
 		// The map's entry chain opens the offer a Level01 win makes before it shows new points (left to the menu if it has one).
 		if (secondary.GetPanelIndexByName("ContextOfferPanel") < 0)
 		{
@@ -78,7 +79,11 @@ public static class MenuModes
 		LootMiniGameManager loot = go.AddComponent<LootMiniGameManager>();
 		loot.pan = panel;
 		loot.infoCardController = info;
-		go.AddComponent<UITweenContainer>().vector3Tweens = new[] { new UITweenContainer.TargetTweenVector3() };
+		// The panel slides in and out, so it is still up when an answer comes back as it leaves.
+		GameObject slide = Obj("Slide", go);
+		slide.AddComponent<TweenPosition>().enabled = false;
+		panel.tweenContainer = go.AddComponent<UITweenContainer>();
+		panel.tweenContainer.vector3Tweens = new[] { new UITweenContainer.TargetTweenVector3 { target = slide, duration = 0.3f } };
 		loot.SmallInfoCardItemPrefab = MenuCards.MediumCard();
 		loot.SecretCardPatchPrefab = Prefab("LootPatch", p =>
 		{
@@ -106,9 +111,10 @@ public static class MenuModes
 			Add<UISlicedSprite>("bg", row.gameObject);
 		}
 		loot.bgFonSprite.AddComponent<UIPanel>();
-		BuyMoreBoostersController more = Add<BuyMoreBoostersController>("BuyMore", go);
-		Wire(more);
-		typeof(LootMiniGameManager).GetField("_byMoreController", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(loot, more);
+		// One more booster: the offer shows and hides with its own button.
+		System.Reflection.BindingFlags own = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+		GameObject button = ((Component)typeof(LootMiniGameManager).GetField("_byMoreButton", own).GetValue(loot)).gameObject;
+		typeof(LootMiniGameManager).GetField("_byMoreController", own).SetValue(loot, Wire(button.AddComponent<BuyMoreBoostersController>()));
 		return loot;
 	}
 }
