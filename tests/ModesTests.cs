@@ -104,11 +104,12 @@ public class ModesTests : IClassFixture<MenuSave>
 	}
 
 	[Fact]
-	public void ArenaDeckIsDraftedFromTheStacksOneBoughtInSilverThenTheArenaLevelIsWonWithIt()
+	public void ArenaDeckIsDraftedFromTheStacksOneBoughtForTheFirstPriceThenTheArenaLevelIsWonWithIt()
 	{
+		// A closed stack costs arena_cards.xml's first price (100) until one is left locked, then its second (2).
 		string log = Play("mode-arena.txt", true);
 		AssertInOrder(log, "Map/Arena01Place/Arena01", "label title: Arena", "Type=PayLevel, Param=Arena01Arena] com.fenbenix.td.transaction.ReturnActionResult",
-			"Type=DropArenaCard, Param=0", "label Message: Open the arena for 100 silver?", "Type=OpenArenaStack, Param=3",
+			"Type=DropArenaCard, Param=0", "label Message: Open the arena for 100 silver?", "Type=OpenArenaStack, Param=3", "label price: 2",
 			"Type=TakeArenaCard", "Type=TakeArenaCard", "Type=TakeArenaCard", "Type=TakeArenaCard", "Type=TakeArenaCard", "Type=TakeArenaCard",
 			"clicked Root/GUICamera/MenuInitPanel/SecondaryMenu/LevelInfoPanel/LevelInfo/play", "[player] scene Level01",
 			"Type=EventStageCompleted LevelKey=Arena01, Mode=Arena, StageIndex=0]",
