@@ -242,10 +242,8 @@ public class ModesRulesTests
 		Assert.Equal(500, Run(new LootTakeCardActionProcessor(), new ParamAction(ServerActionTypes.LootTakeCard, "1")).Error.Id);
 		Assert.Equal(500, Run(new LootTakeAllActionProcessor(), new ServerAction(ServerActionTypes.LootTakeAll)).Error.Id);
 
-		// A booster on sale (shop.xml sells none in the general shop) opens its loot when bought.
-		Card booster = Card.Create(Cards.Booster_1);
-		booster.Id = booster.Key.ToString();
-		profile.GeneralShop.Add(booster.Id, booster);
+		// The general shop's booster opens its loot when bought.
+		Card booster = profile.GeneralShop[Cards.Booster_1.ToString()];
 		profile.Gold = 20;
 		Assert.Null(Run(new BuyCardActionProcessor(), new ParamAction(ServerActionTypes.BuyCard, booster.Id)).Error);
 		Loot loot = profile.Loot;

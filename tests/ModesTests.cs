@@ -93,7 +93,7 @@ public class ModesTests : IClassFixture<MenuSave>
 	public void EventLevelIsPaidInSilverThroughItsPermitAndPaysItsStageAndReward()
 	{
 		string log = Play("mode-event.txt", true);
-		AssertInOrder(log, "clicked 01_MainMenu_animation/Credits/CreditsController/LevelSelectPanel/MapPanel/Map/Event01Place/Event01",
+		AssertInOrder(log, "sprite background: icon_paid", "label timer: 01:5", "clicked 01_MainMenu_animation/Credits/CreditsController/LevelSelectPanel/EventButton",
 			"label title: Festival", "label priceLabel: 300", "panel MessageBoxManager/TradeDialog(Clone)",
 			"Type=PayLevel, Param=Event01Event] com.fenbenix.td.transaction.ReturnActionResult", "Type=TakeCard", "[player] scene Level01",
 			"Type=EventStageCompleted LevelKey=Event01, Mode=Event, StageIndex=0] com.fenbenix.td.transaction.ReturnActionResult",

@@ -26,6 +26,15 @@ public static class MenuModes
 			place.map = select.map;
 			place.useNewLevelAnim = false;
 		}
+		// The event button: shown with its countdown while a paid or arena event runs, it opens that event's level.
+		EventButtonController events = Add<EventButtonController>("EventButton", select.gameObject);
+		events.gameObject.AddComponent<BoxCollider>();
+		events.timer = Label("timer", events.gameObject);
+		events.background = Sprite<UISprite>("background", events.gameObject);
+		events.icon = Sprite<UISprite>("icon", events.gameObject);
+		events.glow = Sprite<UISprite>("glow", events.gameObject);
+		events.fxGold = Add<ParticleSystem>("fxGold", events.gameObject);
+		typeof(LevelSelectPanelController).GetField("_eventButton", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(select, events);
 		// A satellite hangs from the level point whose place holds its slot.
 		foreach (LevelSelectMap.RandomLevelPos slot in select.map.randomLevelPositions)
 			slot.transform.parent = select.map.transform.Find(slot.key.Substring(0, slot.key.LastIndexOf('_')) + "Place");
