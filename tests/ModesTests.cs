@@ -93,7 +93,7 @@ public class ModesTests : IClassFixture<MenuSave>
 	public void EventLevelIsPaidInSilverThroughItsPermitAndPaysItsStageAndReward()
 	{
 		string log = Play("mode-event.txt", true);
-		AssertInOrder(log, "clicked 01_MainMenu_animation/Credits/CreditsController/LevelSelectPanel/MapPanel/Map/Event01Place/Event01",
+		AssertInOrder(log, "sprite background: icon_paid", "label timer: 01:5", "clicked 01_MainMenu_animation/Credits/CreditsController/LevelSelectPanel/EventButton",
 			"label title: Festival", "label priceLabel: 300", "panel MessageBoxManager/TradeDialog(Clone)",
 			"Type=PayLevel, Param=Event01Event] com.fenbenix.td.transaction.ReturnActionResult", "Type=TakeCard", "[player] scene Level01",
 			"Type=EventStageCompleted LevelKey=Event01, Mode=Event, StageIndex=0] com.fenbenix.td.transaction.ReturnActionResult",
@@ -104,16 +104,29 @@ public class ModesTests : IClassFixture<MenuSave>
 	}
 
 	[Fact]
-	public void ArenaDeckIsDraftedFromTheStacksOneBoughtInSilverThenTheArenaLevelIsWonWithIt()
+	public void ArenaDeckIsDraftedFromTheStacksOneBoughtForTheFirstPriceThenTheArenaLevelIsWonWithIt()
 	{
+		// A closed stack costs arena_cards.xml's first price (100) until one is left locked, then its second (2).
 		string log = Play("mode-arena.txt", true);
 		AssertInOrder(log, "Map/Arena01Place/Arena01", "label title: Arena", "Type=PayLevel, Param=Arena01Arena] com.fenbenix.td.transaction.ReturnActionResult",
-			"Type=DropArenaCard, Param=0", "label Message: Open the arena for 100 silver?", "Type=OpenArenaStack, Param=3",
+			"Type=DropArenaCard, Param=0", "label Message: Open the arena for 100 silver?", "Type=OpenArenaStack, Param=3", "label price: 2",
 			"Type=TakeArenaCard", "Type=TakeArenaCard", "Type=TakeArenaCard", "Type=TakeArenaCard", "Type=TakeArenaCard", "Type=TakeArenaCard",
 			"clicked Root/GUICamera/MenuInitPanel/SecondaryMenu/LevelInfoPanel/LevelInfo/play", "[player] scene Level01",
 			"Type=EventStageCompleted LevelKey=Arena01, Mode=Arena, StageIndex=0]",
 			"Type=EventSessionOver LevelKey=Arena01, Mode=Arena, Result=Win] com.fenbenix.td.transaction.SessionActionResult",
 			"panel HUDRoot/GUICamera/HUD/PANEL_Reward", "[player] scene MenuScene");
+		Assert.DoesNotContain("\nException: ", log);
+	}
+
+	[Fact]
+	public void ABoughtBoosterOpensTheLootGameACardIsOpenedOneMoreBoosterIsBoughtAndTheRestIsTakenAtOnce()
+	{
+		string log = Play("mode-loot.txt");
+		AssertInOrder(log, "label titleLabel: Booster", "Type=BuyCard, Param=Booster_1] com.fenbenix.td.transaction.ReturnActionResult",
+			"panel Root/GUICamera/MenuInitPanel/SecondaryMenu/LootMiniGame", "label label: Take all", "Type=LootOpenCard",
+			"clicked Root/GUICamera/MenuInitPanel/SecondaryMenu/LootMiniGame/_byMoreButton", "panel MessageBoxManager/TradeDialog(Clone)",
+			"Type=LootTakeAll", "Type=BuyCard, Param=Booster_1", "panel Root/GUICamera/MenuInitPanel/SecondaryMenu/PANEL_Reward", "Type=TakeCard",
+			"panel Root/GUICamera/MenuInitPanel/SecondaryMenu/LootMiniGame", "Type=LootTakeAll] com.fenbenix.td.transaction.ReturnActionResult");
 		Assert.DoesNotContain("\nException: ", log);
 	}
 }
