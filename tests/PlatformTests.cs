@@ -111,43 +111,9 @@ public class PlatformTests : IClassFixture<PlatformRuns>
 	}
 }
 
-// Billing and rewarded video through BillingController and MonetizationManager as the start builds them.
+// The Facebook invite and rewarded video through FacebookManager and MonetizationManager as the start builds them.
 public class PlatformShopTests
 {
-	[Fact]
-	public void RealMoneyPurchaseEndsUnpaidUntilApprovedThenValidatesAndGrantsTheCard()
-	{
-		Profile profile = GameBoot.NewPlayer("billing");
-		BillingController billing = BillingController.Instance;
-		BillingController.CardEventArgs bought = null;
-		billing.OnBuyEvent += (s, e) => bought = e;
-		billing.RequestProducts();
-		EngineHost.RunFrames(5);
-		string product = ResourceManager.Instance.ShopCards.PurchasedShopCards.First(c => c.key.ToString() == "Gold1").productID;
-
-		billing.PurchaseProductWithID(product);
-		EngineHost.RunFrames(5);
-		Assert.NotNull(bought);
-		Assert.Null(bought.Card);
-		Assert.True(profile.CheckFlag(FlagProperties.NeedPurcheseRestore));
-		Assert.Empty(profile.BufferCollection);
-		// The level select's restore, as the flag asks for: the store owns nothing.
-		bought = null;
-		billing.TryRestorePurchases();
-		EngineHost.RunFrames(5);
-		Assert.Null(bought.Card);
-		Assert.Empty(profile.BufferCollection);
-
-		bought = null;
-		GoogleIAB.ApprovePurchase(product);
-		billing.PurchaseProductWithID(product);
-		for (int i = 0; i < 50 && bought == null; i++)
-			EngineHost.Step();
-		Assert.NotNull(bought.Card);
-		Assert.Contains(profile.BufferCollection.Values, card => card.Key.ToString() == "Gold1" && card.Source == "PremiumShop");
-		Assert.False(profile.CheckFlag(FlagProperties.NeedPurcheseRestore));
-	}
-
 	[Fact]
 	public void InviteAsksForTheDeclinedLoginAndSendsNoInvite()
 	{

@@ -330,4 +330,60 @@ public class ServerTests : IDisposable
 			Assert.Equal(Player.Exp.ToString(), alt.Held("Exp"));
 		}
 	}
+
+	// Billing from the start, logged in: products are requested from Google Play at the login, the shop's real-money item is
+	// left unpaid and the restore finds nothing; only once the test approves it is it validated and granted.
+	[Fact]
+	public void TheShopsRealMoneyItemEndsUnpaidAndIsGrantedThroughValidationOnceApproved()
+	{
+		// A fresh SDK, as a new process has it: the billing of earlier starts stays subscribed to its static events.
+		foreach (FieldInfo field in typeof(GoogleIABManager).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
+			field.SetValue(null, null);
+		System.Collections.Generic.List<int> queries = new System.Collections.Generic.List<int>();
+		GoogleIABManager.queryInventorySucceededEvent += (owned, skus) => queries.Add(owned.Count);
+		using (GameServer server = new GameServer(FreeUrl()))
+		{
+			server.Start();
+			Start(Copy(saves.Value[0]), server.Url);
+			Assert.True(SyncManager.Instance.IsLogin);
+			Assert.Equal(new[] { 0 }, queries);
+
+			// The level's rewards are taken (as mode-loot.txt does), then the shop opens.
+			Frames(150);
+			Click("Root/GUICamera/MenuInitPanel/SecondaryMenu/LevelUpPanel/continueButton");
+			Frames(60);
+			for (int i = 0; i < 3; i++, Frames(30))
+				Click("Root/GUICamera/MenuInitPanel/SecondaryMenu/PANEL_Reward/InfoCard/collectButton");
+			Click("ButtonCenter");
+			Click("Root/GUICamera/MenuInitPanel/SecondaryMenu/ContextOfferPanel/CloseButton");
+			Frames(150);
+			Click("01_MainMenu_animation/Credits/CreditsController/LevelSelectPanel/shopButton");
+			Frames(30);
+			Click("Root/GUICamera/MenuInitPanel/SecondaryMenu/ShopPanel/Tabs/MoneyTab");
+			string gold = "Root/GUICamera/MenuInitPanel/SecondaryMenu/ShopPanel/Tabs/Money/money/Grid/money_0";
+			Assert.Equal(Cards.Gold1, GameObject.Find(gold).GetComponent<MediumCardController>().Card.Key);
+			Click(gold);
+			Assert.Contains("Purchase of gold1 failed: not paid", log.ToString());
+			Assert.False(MessageBoxManager.Instance.WaitShowing);
+			Assert.True(Player.CheckFlag(FlagProperties.NeedPurcheseRestore));
+			Assert.Equal(new[] { 0, 0 }, queries);
+			// The level select restores, as the flag asks: the store owns nothing.
+			Click("Root/GUICamera/MenuInitPanel/SecondaryMenu/ShopPanel/CloseButton");
+			Frames(20);
+			Assert.Equal(new[] { 0, 0, 0 }, queries);
+			Assert.DoesNotContain(Player.BufferCollection.Values, c => c.Key == Cards.Gold1);
+
+			GoogleIAB.ApprovePurchase("gold1");
+			Click("01_MainMenu_animation/Credits/CreditsController/LevelSelectPanel/shopButton");
+			Frames(30);
+			Click("Root/GUICamera/MenuInitPanel/SecondaryMenu/ShopPanel/Tabs/MoneyTab");
+			Click(gold);
+			Frames(10);
+			Assert.Contains("[ValidatePurchase: productID=gold1", log.ToString());
+			Assert.Single(Player.BufferCollection.Values, c => c.Key == Cards.Gold1 && c.Source == "PremiumShop");
+			Assert.False(Player.CheckFlag(FlagProperties.NeedPurcheseRestore));
+			Assert.True(GameObject.Find("Root/GUICamera/InfoCardMain").activeInHierarchy);
+			Assert.Equal(new[] { 0, 0, 0 }, queries);
+		}
+	}
 }
