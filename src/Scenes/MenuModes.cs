@@ -55,17 +55,6 @@ public static class MenuModes
 		UIPanelController loot = MenuScene.Panel("LootMiniGame", secondary);
 		LootGame(loot, info).rewardPanel = secondary.panels[secondary.GetPanelIndexByName("PANEL_Reward")].GetComponent<SessionRewardPanelController>();
 		secondary.panels = secondary.panels.Append(loot).ToArray();
-		// The map's entry chain opens the offer a Level01 win makes before it shows new points (left to the menu if it has one).
-		if (secondary.GetPanelIndexByName("ContextOfferPanel") < 0)
-		{
-			UIPanelController offer = MenuScene.Panel("ContextOfferPanel", secondary);
-			ContextOfferPanelController controller = offer.gameObject.AddComponent<ContextOfferPanelController>();
-			controller.mediumCardPrefab = MenuCards.MediumCard();
-			controller.fxUsingCardPrefab = Prefab("OfferFx", p => p.AddComponent<TweenPosition>().enabled = false);
-			controller.infoCardController = info;
-			Wire(controller);
-			secondary.panels = secondary.panels.Append(offer).ToArray();
-		}
 	}
 
 	// The HUD's loot panel: random levels and survival stages end there.
