@@ -63,6 +63,20 @@ public class MenuTests : IClassFixture<MenuSave>
 		return deck;
 	}
 
+	// How many cards of a title the collection's tower list shows in the screen that starts at a point of the log.
+	static int Listed(string log, int at, string title)
+	{
+		int count = 0;
+		foreach (string line in log.Substring(at).Split('\n')[1..])
+		{
+			if (line.StartsWith("panel"))
+				break;
+			if (line == "  label titleLabel: " + title)
+				count++;
+		}
+		return count;
+	}
+
 	static void AssertInOrder(string log, params string[] steps)
 	{
 		PlayerProcess.AssertInOrder(log, steps);
@@ -298,7 +312,9 @@ public class MenuTests : IClassFixture<MenuSave>
 			"panel Root/GUICamera/InfoCardMain", "label param2ValueLabel: 100", "label titleLabel: Arrow tower", "clicked Root/GUICamera/InfoCardMain/shopButton",
 			"label Caption: Sell", "label Label: 70", "Type=SellCard", "label silverLabel: " + (Start(log[0], "silverLabel") + 70));
 		AssertInOrder(log[1], "[player] scene MenuScene", "label silverLabel: " + (Start(log[0], "silverLabel") + 70));
-		Assert.Equal(2, log[1].Split("label titleLabel: Arrow tower").Length);
+		// One arrow tower fewer than the list showed before the sale (the win's reward cards may hold one more).
+		string list = "panel " + Secondary + "CollectionPanel/Tabs/Tower/listTower\n";
+		Assert.Equal(Listed(log[0], log[0].IndexOf(list, StringComparison.Ordinal), "Arrow tower") - 1, Listed(log[1], log[1].LastIndexOf(list, StringComparison.Ordinal), "Arrow tower"));
 	}
 
 	// The rarity upgrade opens with the level rarityUpgradeOpen names; it takes a tower at evolution level 3 and six rarity cards.
@@ -316,15 +332,18 @@ public class MenuTests : IClassFixture<MenuSave>
 				com.fenbenix.td.model.Card card = com.fenbenix.td.logic.ProfileHelper.CreateCard(com.fenbenix.td.core.Cards.Rarity_to_Unique);
 				p.CurrentCollection.Add(card.Id, card);
 			}
-		}, new[] { "click " + LevelSelect + "fuseButton", "frames 30", "click " + Secondary + "ForgePanel/Tabs/RarityUpgradeTab", "frames 10",
+		}, new[] { "click " + LevelSelect + "colletionButton", "frames 30", "screen", "click " + Secondary + "CollectionPanel/CloseButton", "frames 20",
+			"click " + LevelSelect + "fuseButton", "frames 30", "click " + Secondary + "ForgePanel/Tabs/RarityUpgradeTab", "frames 10",
 			"click " + Rarity + "changeButton1", "frames 10", "click ForgeCard_0", "frames 5", "click " + Secondary + "ForgePanel/CardSelector/okButton", "frames 10",
 			"screen", "click " + Rarity + "splitButton", "frames 10", "screen", "click ButtonRight", "frames 300", "screen", "click Root/GUICamera/InfoCardMain/collectButton", "frames 30" },
 			new[] { "click " + Secondary + "LevelUpPanel/continueButton", "frames 20", "click " + LevelSelect + "colletionButton", "frames 30" });
 		AssertInOrder(log[0], "panel " + Secondary + "ForgePanel/Tabs/RarityUpgrade", "label titleLabel: Rarity stone", "label titleLabel: Cannon", "Rarity: [b33c15]Unique",
 			"label moneyLabel: 500", "label Caption: Rarity upgrade split title", "[CardUpgradeAction: TargetId=2, SourceIdsCount=6]",
-			"panel Root/GUICamera/InfoCardMain", "label titleLabel: Great cannon", "label silverLabel: 4500", "Type=TakeCard");
-		AssertInOrder(log[1], "[player] scene MenuScene", "panel " + Secondary + "CollectionPanel", "label titleLabel: Great cannon", "label silverLabel: 4500");
-		Assert.DoesNotContain("label titleLabel: Cannon\n", log[1]);
+			"panel Root/GUICamera/InfoCardMain", "label titleLabel: Great cannon", "label silverLabel: " + (Start(log[0], "silverLabel") - 500), "Type=TakeCard");
+		AssertInOrder(log[1], "[player] scene MenuScene", "panel " + Secondary + "CollectionPanel", "label titleLabel: Great cannon", "label silverLabel: " + (Start(log[0], "silverLabel") - 500));
+		// The cannon is gone from the list (the win's reward cards may have left others).
+		string list = "panel " + Secondary + "CollectionPanel/Tabs/Tower/listTower\n";
+		Assert.Equal(Listed(log[0], log[0].IndexOf(list, StringComparison.Ordinal), "Cannon") - 1, Listed(log[1], log[1].LastIndexOf(list, StringComparison.Ordinal), "Cannon"));
 		Assert.DoesNotContain("Rarity stone", log[1]);
 	}
 

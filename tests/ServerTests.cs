@@ -165,6 +165,13 @@ public class ServerTests : IDisposable
 
 			// Play goes on through MockServer: the collection panel's entry is saved offline.
 			Click("Root/GUICamera/MenuInitPanel/SecondaryMenu/LevelUpPanel/continueButton");
+			Frames(20);
+			// The map's entry chain: the win's reward cards (one to three), their message, the offer.
+			for (int i = 0; i < 3 && UICamera.Click(GameObject.Find("Root/GUICamera/MenuInitPanel/SecondaryMenu/PANEL_Reward/InfoCard/collectButton")); i++)
+				Frames(30);
+			Click("MessageBox(Clone)/Buttons/ButtonCenter");
+			Click("Root/GUICamera/MenuInitPanel/SecondaryMenu/ContextOfferPanel/CloseButton");
+			Frames(150);
 			Click("01_MainMenu_animation/Credits/CreditsController/LevelSelectPanel/colletionButton");
 			Frames(5);
 			Assert.Contains("Type=PanelEnter, Param=CollectionPanel] com.fenbenix.td.transaction.ReturnActionResult", log.ToString());
