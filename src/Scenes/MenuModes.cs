@@ -42,18 +42,15 @@ public static class MenuModes
 		ArenaMiniGameManager arena = secondary.panels[0].GetComponent<LevelInfoPanelController>().levelInfo.arenaMiniGame;
 		arena.SecretCardPatchPrefab.GetComponent<SecretCardPatchPrefabController>().block.gameObject.AddComponent<UIPanelAlpha>();
 		// The map's entry chain hands a level's reward cards left in the buffer to the reward panel.
-		if (secondary.GetPanelIndexByName("PANEL_Reward") < 0)
-		{
-			UIPanelController reward = MenuScene.Panel("PANEL_Reward", secondary);
-			SessionRewardPanelController rewards = reward.gameObject.AddComponent<SessionRewardPanelController>();
-			rewards.panel = reward;
-			rewards.infoCard = PrefabsHUD.Fill(Add<InfoCardController>("InfoCard", reward.gameObject));
-			rewards.infoCard.hideOnStart = false;
-			secondary.panels = secondary.panels.Append(reward).ToArray();
-		}
+		UIPanelController reward = MenuScene.Panel("PANEL_Reward", secondary);
+		SessionRewardPanelController rewards = reward.gameObject.AddComponent<SessionRewardPanelController>();
+		rewards.panel = reward;
+		rewards.infoCard = PrefabsHUD.Fill(Add<InfoCardController>("InfoCard", reward.gameObject));
+		rewards.infoCard.hideOnStart = false;
+		secondary.panels = secondary.panels.Append(reward).ToArray();
 		// The loot a bought booster or chest opens; its won cards go on to the reward panel.
 		UIPanelController loot = MenuScene.Panel("LootMiniGame", secondary);
-		LootGame(loot, info).rewardPanel = secondary.panels[secondary.GetPanelIndexByName("PANEL_Reward")].GetComponent<SessionRewardPanelController>();
+		LootGame(loot, info).rewardPanel = rewards;
 		secondary.panels = secondary.panels.Append(loot).ToArray();
 	}
 
