@@ -124,6 +124,18 @@ public class ServerTests : IDisposable
 		Frames(3);
 	}
 
+	// The map's entry chain after the Level01 win: the level-up, the win's reward cards (one to three), their message, the offer.
+	static void PassEntryChain()
+	{
+		Click("Root/GUICamera/MenuInitPanel/SecondaryMenu/LevelUpPanel/continueButton");
+		Frames(20);
+		for (int i = 0; i < 3 && UICamera.Click(GameObject.Find("Root/GUICamera/MenuInitPanel/SecondaryMenu/PANEL_Reward/InfoCard/collectButton")); i++)
+			Frames(30);
+		Click("MessageBox(Clone)/Buttons/ButtonCenter");
+		Click("Root/GUICamera/MenuInitPanel/SecondaryMenu/ContextOfferPanel/CloseButton");
+		Frames(150);
+	}
+
 	static Profile Player
 	{
 		get { return ProfileManager.Instance.Profile; }
@@ -164,14 +176,7 @@ public class ServerTests : IDisposable
 			Click("MessageBox(Clone)/Buttons/ButtonCenter");
 
 			// Play goes on through MockServer: the collection panel's entry is saved offline.
-			Click("Root/GUICamera/MenuInitPanel/SecondaryMenu/LevelUpPanel/continueButton");
-			Frames(20);
-			// The map's entry chain: the win's reward cards (one to three), their message, the offer.
-			for (int i = 0; i < 3 && UICamera.Click(GameObject.Find("Root/GUICamera/MenuInitPanel/SecondaryMenu/PANEL_Reward/InfoCard/collectButton")); i++)
-				Frames(30);
-			Click("MessageBox(Clone)/Buttons/ButtonCenter");
-			Click("Root/GUICamera/MenuInitPanel/SecondaryMenu/ContextOfferPanel/CloseButton");
-			Frames(150);
+			PassEntryChain();
 			Click("01_MainMenu_animation/Credits/CreditsController/LevelSelectPanel/colletionButton");
 			Frames(5);
 			Assert.Contains("Type=PanelEnter, Param=CollectionPanel] com.fenbenix.td.transaction.ReturnActionResult", log.ToString());
@@ -357,13 +362,7 @@ public class ServerTests : IDisposable
 
 			// The level's rewards are taken (as mode-loot.txt does), then the shop opens.
 			Frames(150);
-			Click("Root/GUICamera/MenuInitPanel/SecondaryMenu/LevelUpPanel/continueButton");
-			Frames(60);
-			for (int i = 0; i < 3; i++, Frames(30))
-				Click("Root/GUICamera/MenuInitPanel/SecondaryMenu/PANEL_Reward/InfoCard/collectButton");
-			Click("ButtonCenter");
-			Click("Root/GUICamera/MenuInitPanel/SecondaryMenu/ContextOfferPanel/CloseButton");
-			Frames(150);
+			PassEntryChain();
 			Click("01_MainMenu_animation/Credits/CreditsController/LevelSelectPanel/shopButton");
 			Frames(30);
 			Click("Root/GUICamera/MenuInitPanel/SecondaryMenu/ShopPanel/Tabs/MoneyTab");
