@@ -64,7 +64,7 @@ public class ComicsListController : MonoBehaviour
 						Application.loadedLevelName.Replace("_H640", string.Empty) + "/" + cur.voiceName, true, 0);
 				}
 
-				cur.frameTweenContainer.Play();
+				cur.frameTweenContainer.Play(false);
 				// EndAnimation counts finished frames and unsubscribes itself.
 				cur.frameTweenContainer.AllTweensFinished += new System.EventHandler(EndAnimation);
 				cur.ready = true;

@@ -414,9 +414,8 @@ public class PanelEncyclopediaController : MonoBehaviour
 		var grid2 = storyGrid.transform.GetChild(1);
 		var count = grid2.childCount;
 		var flag2 = false;
-		// Index 0 of the comics grid is skipped here and handled below: it is shown only while at
-		// least one later comic is unlocked, so with no unlocked comics the whole comics row is
-		// hidden.
+		// Index 0 of the comics grid is the row's header, handled below: it is shown only while at
+		// least one comic is unlocked, so with no unlocked comics the whole comics row is hidden.
 		for (int i = 1; i < count; i++)
 		{
 			var hit = grid2.GetChild(i);

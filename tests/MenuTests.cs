@@ -363,4 +363,19 @@ public class MenuTests : IClassFixture<MenuSave>
 		AssertInOrder(log[0], "clicked " + LevelSelect + "MenuButton", "panel 01_MainMenu_animation/Credits/CreditsController/PlayMenuPanel/FriendsPanel",
 			"label Label: Player", "label label: 1");
 	}
+
+	// The won save unlocks the story tab's comic: its card starts it, the pages play through in turn, and only once the
+	// last one is over does the skip button (which skips a page still playing) go back to the menu's story tab.
+	[Fact]
+	public void TheStoryTabsComicStartsFromItsCardPlaysThroughItsPagesAndThenGoesBackToTheStoryTab()
+	{
+		const string Encyclopedia = "01_MainMenu_animation/Credits/CreditsController/EncyclopediaPanel";
+		const string Book = "Comics01/CamContainer/Camera/ComicsBook";
+		string[] log = Menu("click " + LevelSelect + "MenuButton", "frames 20", "click encyclopediaButton", "frames 30", "click StoryTab", "frames 20",
+			"click Comics01", "frames 20", "screen", "click StartComics", "frames 400", "screen", "click ButtonStopAnim", "frames 200");
+		AssertInOrder(log[0], "clicked " + Encyclopedia + "/Tabs/Story/storyGridPanel/storyGrid/Comics/Comics01", "sprite comicsIcon: Encyclop_comiks_s_01",
+			"label storyLabel: How it began.", "clicked " + Encyclopedia + "/comicsCard/StartComics", "Comics Comics01 textures loaded", "[player] scene Comics01",
+			"panel " + Book, "sprite Picture: comics01_2_2", "label Label: Btn continue", "clicked " + Book + "/ButtonStopAnim",
+			"Comics textures unloaded", "[player] scene MenuScene", "panel " + Encyclopedia + "/Tabs/Story", "sprite Icon: Comics01", "label Label: The raid");
+	}
 }

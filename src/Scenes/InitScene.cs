@@ -17,6 +17,7 @@ public static class InitScene
 		AtlasSwitcher atlases = Add<AtlasSwitcher>("AtlasSwitcher", levelManager.gameObject);
 		atlases.atlasReferences = new UIAtlas[0];
 		atlases.fontsReferences = new UIFont[0];
+		ComicsScene.Atlases(atlases);
 		Keep<SyncManager>("SyncManager");
 		Obj("TutorialPrefab", Keep<TutorialManager>("TutorialManager").gameObject).AddComponent<BoxCollider>();
 		Keep<PadControllerManager>("PadControllerManager");

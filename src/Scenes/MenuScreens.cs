@@ -378,6 +378,7 @@ public static class MenuScreens
 	}
 
 	// The encyclopedia: enemies, cards and story (heroes and comics) tabs, each item sending its tap to the controller.
+	// The comics row's first child is its header, which the controller shows while a comic is unlocked.
 	public static UIPanelController Encyclopedia(UIPanelManager manager)
 	{
 		UIPanelController panel = MenuScene.Panel("EncyclopediaPanel", manager);
@@ -389,7 +390,7 @@ public static class MenuScreens
 		encyclopedia.cardGrid = Grid("cardGrid", card.gameObject, out encyclopedia.cardPanelResetter);
 		encyclopedia.storyGrid = Grid("storyGrid", story.gameObject, out encyclopedia.storyPanelResetter);
 		Add<UIGrid>("Heroes", encyclopedia.storyGrid.gameObject);
-		Add<UIGrid>("Comics", encyclopedia.storyGrid.gameObject);
+		Add<UISprite>("ComicsHeader", Add<UIGrid>("Comics", encyclopedia.storyGrid.gameObject).gameObject);
 		encyclopedia.infoCardPos = Obj("infoCardPos", go).transform;
 		encyclopedia.infoCardPrefab = Prefab("EncyclopediaInfoCard", p => { Obj("Card", p); Wire(p.AddComponent<InfoCardController>()).hideOnStart = false; });
 		encyclopedia.ItemEncyclopedia = Item("ItemEncyclopedia", "TapElement", "IconTextField");

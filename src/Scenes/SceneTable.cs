@@ -15,6 +15,7 @@ public static class SceneTable
 		new KeyValuePair<string, Action>("MenuScene", MenuScene.Build),
 		new KeyValuePair<string, Action>("HUDScene", HUDScene.Build),
 		new KeyValuePair<string, Action>("Level01", LevelScene.Build),
+		new KeyValuePair<string, Action>("Comics01", ComicsScene.Build),
 	};
 
 	public static void RegisterAll()
