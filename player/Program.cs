@@ -109,7 +109,7 @@ public static class Program
 		return true;
 	}
 
-	// The active panels, each with the labels' text and the sprites' names of the widgets it draws.
+	// The active panels, each with the labels' text and the sprites' names of the widgets it draws (a fully transparent one marked clear).
 	static void PrintScreen()
 	{
 		foreach (UIPanel panel in UnityEngine.Object.FindObjectsOfType<UIPanel>())
@@ -122,7 +122,7 @@ public static class Program
 				if (w is UILabel label)
 					Console.WriteLine("  label " + w.name + ": " + label.text);
 				else if (w is UISprite sprite)
-					Console.WriteLine("  sprite " + w.name + ": " + sprite.spriteName);
+					Console.WriteLine("  sprite " + w.name + ": " + sprite.spriteName + (w.alpha == 0f ? " (clear)" : ""));
 			}
 		}
 	}

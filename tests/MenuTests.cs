@@ -394,7 +394,7 @@ public class MenuTests : IClassFixture<MenuSave>
 			"click Comics01", "frames 20", "screen", "click StartComics", "frames 400", "screen", "click ButtonStopAnim", "frames 200");
 		AssertInOrder(log[0], "clicked " + Encyclopedia + "/Tabs/Story/storyGridPanel/storyGrid/Comics/Comics01", "sprite comicsIcon: Encyclop_comiks_s_01",
 			"label storyLabel: How it began.", "clicked " + Encyclopedia + "/comicsCard/StartComics", "Comics Comics01 textures loaded", "[player] scene Comics01",
-			"panel " + Book, "sprite Picture: comics01_2_2", "label Label: Btn continue", "clicked " + Book + "/ButtonStopAnim",
+			"panel " + Book, "sprite Picture: comics01_2_2\n", "label Label: Btn continue", "clicked " + Book + "/ButtonStopAnim",
 			"Comics textures unloaded", "[player] scene MenuScene", "panel " + Encyclopedia + "/Tabs/Story", "sprite Icon: Comics01", "label Label: The raid");
 	}
 }
