@@ -392,4 +392,48 @@ public class ServerTests : IDisposable
 			Assert.Equal(new[] { 0, 0, 0 }, queries);
 		}
 	}
+
+	// The daily loot the server gives at the sync, on the day it counts: once Level05 is won, the map's entry chain opens the
+	// daily bonus there, today's card opens and is taken, and the save keeps it taken.
+	[Fact]
+	public void TheDailyLootTheServerGivesIsTakenInTheDailyBonusOnItsDay()
+	{
+		using (GameServer server = new GameServer(FreeUrl()))
+		{
+			server.Start();
+			server.GiveDaily(2, "Silver1");
+			string save = Copy(saves.Value[0]);
+			Start(save, server.Url);
+			Assert.Equal(2, Player.DailyProgress);
+			Assert.Equal(Cards.Silver1, Player.Daily.Cards.Values.Single().Key);
+			Player.GetStoryLevel("Level05Normal").Wins = 1;
+			int silver = Player.Silver;
+
+			Click("Root/GUICamera/MenuInitPanel/SecondaryMenu/LevelUpPanel/continueButton");
+			Frames(20);
+			for (int i = 0; i < 3 && UICamera.Click(GameObject.Find("Root/GUICamera/MenuInitPanel/SecondaryMenu/PANEL_Reward/InfoCard/collectButton")); i++)
+				Frames(30);
+			Click("MessageBox(Clone)/Buttons/ButtonCenter");
+			Frames(60);
+			GameObject daily = GameObject.Find("Root/GUICamera/MenuInitPanel/SecondaryMenu/DailyBonusGame");
+			MediumCardController[] days = daily.GetComponentsInChildren<MediumCardController>();
+			Assert.Equal(5, days.Length);
+			Assert.Equal(Cards.Silver1, days[2].Card.Key);
+			Assert.Equal(new[] { true, true, false, false, false }, days.Select(d => d.transform.parent.GetComponent<UICheckbox>().checkSprite.enabled));
+			Assert.Null(Player.Daily);
+			Assert.True(GameObject.Find("Root/GUICamera/InfoCardMain").activeInHierarchy);
+			Click("Root/GUICamera/InfoCardMain/collectButton");
+			Frames(30);
+			Assert.True(days[2].transform.parent.GetComponent<UICheckbox>().checkSprite.enabled);
+			Click("Root/GUICamera/MenuInitPanel/SecondaryMenu/DailyBonusGame/_button");
+			Frames(30);
+			Assert.False(daily.activeInHierarchy);
+			Assert.True(Player.Silver > silver);
+
+			Quit();
+			Start(save, server.Url);
+			Assert.Null(Player.Daily);
+			Assert.True(Player.Silver > silver);
+		}
+	}
 }

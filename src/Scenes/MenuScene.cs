@@ -34,6 +34,7 @@ public static class MenuScene
 			MenuScreens.ContextOffer(secondary, infoCard) };
 		main.panels[1].GetComponent<LevelSelectPanelController>().levelUpPanelController = secondary.panels[1].GetComponent<LevelUpPanelController>();
 		MenuModes.Build(main, secondary, infoCard);
+		MenuDaily.Build(secondary, infoCard);
 		Wire(Add<FirstBuyController>("FirstBuy", main.panels[1].gameObject)).contextPanel = secondary.panels.First(p => p.name == "ContextOfferPanel");
 		TopPanel(cam);
 		ServerParts.StatusButton(cam);

@@ -21,6 +21,7 @@ public class GameServer : IDisposable
 	readonly Dictionary<string, int> received = new Dictionary<string, int>();
 	readonly Dictionary<string, string> loginTypes = new Dictionary<string, string>();
 	string current, loginType;
+	JObject[] daily;
 	Thread thread;
 
 	public string Url { get; private set; }
@@ -76,6 +77,15 @@ public class GameServer : IDisposable
 	{
 		lock (gate)
 			purchases.Add(new JObject { ["productId"] = productId, ["paymentId"] = paymentId, ["status"] = status });
+	}
+
+	// A daily loot of these cards on this day of the bonus, which the next sync's answer gives the player (a test's own call).
+	public void GiveDaily(int day, params string[] cards)
+	{
+		lock (gate)
+			daily = new[] { new JObject { ["name"] = "Daily", ["children"] = new JArray(Node("Type", "LootGame"), new JObject { ["name"] = "Cards", ["action"] = "Set",
+				["children"] = new JArray(cards.Select(c => new JObject { ["name"] = "Card", ["children"] = new JArray(Node("Id", Guid.NewGuid().ToString("N")), Node("Key", c)) })) }) },
+				Node("DailyProgress", day.ToString()) };
 	}
 
 	public int Received(string action)
@@ -157,6 +167,13 @@ public class GameServer : IDisposable
 				loginTypes[id] = loginType;
 				current = id;
 				JObject diff = new JObject { ["name"] = "Profile", ["children"] = new JArray(Node("Id", id), Node("SyncHash", Field(profile, "SyncHash"))) };
+				foreach (JObject node in daily ?? new JObject[0])
+				{
+					Child(profile, (string)node["name"])?.Remove();
+					((JArray)profile["children"]).Add(node);
+					((JArray)diff["children"]).Add(node.DeepClone());
+				}
+				daily = null;
 				return Result(type, new JProperty("diff", diff));
 			case "SetProfile":
 				if (param == null || !profiles.ContainsKey(param))
