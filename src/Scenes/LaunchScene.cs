@@ -56,10 +56,11 @@ public static class LaunchScene
 		boxes.gameObject.AddComponent<UIRoot>();
 		boxes.messageBoxTemplate = MessageBox(boxes.gameObject);
 		boxes.tradeDialogTemplate = TradeDialog(boxes.gameObject);
-		boxes.settingsTemplate = SettingsDialog(boxes.gameObject, boxes.messageBoxTemplate.GetComponent<MessageBoxController>().messageLabel.font);
-		ServerParts.Dialogs(boxes, boxes.messageBoxTemplate.GetComponent<MessageBoxController>().messageLabel.font);
+		UIFont font = boxes.messageBoxTemplate.GetComponent<MessageBoxController>().messageLabel.font;
+		boxes.settingsTemplate = SettingsDialog(boxes.gameObject, font);
+		ServerParts.Dialogs(boxes, font);
 		Keep<BillingController>("BillingController");
-		PlatformParts.Launch(boxes);
+		PlatformParts.Launch(boxes, font);
 		Keep<ErrorManager>("ErrorManager");
 	}
 

@@ -34,7 +34,7 @@ public static class MenuModes
 		events.icon = Sprite<UISprite>("icon", events.gameObject);
 		events.glow = Sprite<UISprite>("glow", events.gameObject);
 		events.fxGold = Add<ParticleSystem>("fxGold", events.gameObject);
-		typeof(LevelSelectPanelController).GetField("_eventButton", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(select, events);
+		Private(select, "_eventButton", events);
 		// A satellite hangs from the level point whose place holds its slot.
 		foreach (LevelSelectMap.RandomLevelPos slot in select.map.randomLevelPositions)
 			slot.transform.parent = select.map.transform.Find(slot.key.Substring(0, slot.key.LastIndexOf('_')) + "Place");
@@ -107,9 +107,8 @@ public static class MenuModes
 		}
 		loot.bgFonSprite.AddComponent<UIPanel>();
 		// One more booster: the offer shows and hides with its own button.
-		System.Reflection.BindingFlags own = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
-		GameObject button = ((Component)typeof(LootMiniGameManager).GetField("_byMoreButton", own).GetValue(loot)).gameObject;
-		typeof(LootMiniGameManager).GetField("_byMoreController", own).SetValue(loot, Wire(button.AddComponent<BuyMoreBoostersController>()));
+		GameObject button = ((Component)typeof(LootMiniGameManager).GetField("_byMoreButton", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(loot)).gameObject;
+		Private(loot, "_byMoreController", Wire(button.AddComponent<BuyMoreBoostersController>()));
 		return loot;
 	}
 }

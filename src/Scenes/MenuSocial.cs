@@ -80,8 +80,8 @@ public static class MenuSocial
 	{
 		UIPanelController panel = MenuScene.Panel("PushNotificationPanel", secondary);
 		PushNotificationPanelController push = panel.gameObject.AddComponent<PushNotificationPanelController>();
-		typeof(PushNotificationPanelController).GetField("_panel", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(push, panel);
-		typeof(PushNotificationPanelController).GetField("_menuPanel", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(push, menu);
+		Private(push, "_panel", panel);
+		Private(push, "_menuPanel", menu);
 		Wire(push);
 		return panel;
 	}

@@ -69,8 +69,14 @@ public static class MenuWidgets
 	// A repositioner with nothing to move.
 	public static com.fenbenix.td.gui.UIRepositioner NoPositions(com.fenbenix.td.gui.UIRepositioner repositioner)
 	{
-		typeof(com.fenbenix.td.gui.UIRepositioner).GetField("_Positions", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(repositioner, new com.fenbenix.td.gui.UIRepositioner.PositionInfo[0]);
+		Private(repositioner, "_Positions", new com.fenbenix.td.gui.UIRepositioner.PositionInfo[0]);
 		return repositioner;
+	}
+
+	// An inspector field the component keeps private (serialized), as the scene sets it.
+	public static void Private(Component c, string field, object value)
+	{
+		c.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(c, value);
 	}
 
 	public static T Widget<T>(string name, GameObject parent, int depth = 2) where T : Component

@@ -7,18 +7,10 @@ using static SceneTable;
 // it), the gamepad hint bar of the message boxes, the reminders and the video recorder.
 public static class PlatformParts
 {
-	internal static void Launch(MessageBoxManager boxes)
+	internal static void Launch(MessageBoxManager boxes, UIFont font)
 	{
 		Keep<SocialPlatformsController>("SocialPlatformsController");
-		boxes.padHelper = PadHelper(boxes.gameObject);
-		// The wait box the store shows while a purchase is out.
-		if (boxes.waitTemplate == null)
-		{
-			boxes.waitTemplate = Obj("Wait", boxes.gameObject);
-			boxes.waitTemplate.AddComponent<UIPanel>();
-			Sprite<UISprite>("WaitSprite", boxes.waitTemplate, "wait");
-			boxes.waitTemplate.SetActive(false);
-		}
+		boxes.padHelper = PadHelper(boxes.gameObject, font);
 	}
 
 	internal static void Init()
@@ -28,7 +20,7 @@ public static class PlatformParts
 	}
 
 	// One hint row per pad button, in a table the helper sorts by the shown hints.
-	static GamePadHelpController PadHelper(GameObject parent)
+	static GamePadHelpController PadHelper(GameObject parent, UIFont font)
 	{
 		GameObject go = Obj("GamePadHelper", parent);
 		go.AddComponent<UIPanel>();
@@ -42,17 +34,12 @@ public static class PlatformParts
 				continue;
 			GamePadTableItem item = Add<GamePadTableItem>(f.Name, helper._table.gameObject);
 			item.label = Label("Label", item.gameObject);
-			item.label.font = BoxesFont(parent);
+			item.label.font = font;
 			item.icon = Sprite<UISprite>("Icon", item.gameObject, f.Name);
 			f.SetValue(helper, item);
 		}
 		helper._table.gameObject.SetActive(false);
 		helper._background.SetActive(false);
 		return helper;
-	}
-
-	static UIFont BoxesFont(GameObject parent)
-	{
-		return parent.GetComponentInChildren<MessageBoxController>(true).messageLabel.font;
 	}
 }
