@@ -33,6 +33,24 @@ static class GameBoot
 		return ProfileManager.Instance.Profile;
 	}
 
+	// A save folder's profile loaded in-process, changed and saved back, for a player run that starts from it.
+	public static void EditSave(string saveFolder, Action<com.fenbenix.td.model.Profile> change)
+	{
+		try
+		{
+			Load("edit", saveFolder);
+			ProfileManager.Instance.SetupEmptyProfile();
+			Ok(ProfileManager.Instance.LoadProfile());
+			change(ProfileManager.Instance.Profile);
+			com.fenbenix.td.logic.ProfileStorage.Instance.SaveCurrentProfile(com.fenbenix.td.logic.ProfileParts.All);
+			PlayerPrefs.Save();
+		}
+		finally
+		{
+			EngineHost.Reset();
+		}
+	}
+
 	public static ITransaction Run(ITransaction t)
 	{
 		for (int i = 0; i < 100 && !t.IsDone; i++)

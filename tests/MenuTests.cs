@@ -97,23 +97,6 @@ public class MenuTests : IClassFixture<MenuSave>
 		return Menu(clicks, after, change);
 	}
 
-	static void SetProfile(string save, Action<com.fenbenix.td.model.Profile> change)
-	{
-		try
-		{
-			GameBoot.Load("menu", save);
-			ProfileManager.Instance.SetupEmptyProfile();
-			GameBoot.Ok(ProfileManager.Instance.LoadProfile());
-			change(ProfileManager.Instance.Profile);
-			com.fenbenix.td.logic.ProfileStorage.Instance.SaveCurrentProfile(com.fenbenix.td.logic.ProfileParts.All);
-			UnityEngine.PlayerPrefs.Save();
-		}
-		finally
-		{
-			UnityEngine.EngineHost.Reset();
-		}
-	}
-
 	string[] Menu(string[] clicks, string[] after, Action<com.fenbenix.td.model.Profile> change = null)
 	{
 		string save = Path.Combine(Path.GetTempPath(), "menu-" + Guid.NewGuid().ToString("N"));
@@ -123,7 +106,7 @@ public class MenuTests : IClassFixture<MenuSave>
 			foreach (string file in Directory.GetFiles(won.folder))
 				File.Copy(file, Path.Combine(save, Path.GetFileName(file)));
 			if (change != null)
-				SetProfile(save, change);
+				GameBoot.EditSave(save, change);
 			string[] head = { "frames 200", "screen", "click " + Secondary + "LevelUpPanel/continueButton", "frames 20", "click " + Secondary + "PANEL_Reward/InfoCard/collectButton", "frames 30",
 				"click " + Secondary + "PANEL_Reward/InfoCard/collectButton", "frames 30", "click " + Secondary + "PANEL_Reward/InfoCard/collectButton", "frames 30", "click ButtonCenter", "click " + Secondary + "ContextOfferPanel/CloseButton", "frames 150", "screen" };
 			string[] lines = new string[head.Length + clicks.Length + 2];

@@ -40,16 +40,14 @@ public class ModesTests : IClassFixture<MenuSave>
 	// turns them into buffs (UpdateBuffs). Offline no ping answers, so the test puts the buffs on the save the same way.
 	static void EventsOn(string save)
 	{
-		GameBoot.Load("events", save);
-		ProfileManager.Instance.SetupEmptyProfile();
-		GameBoot.Ok(ProfileManager.Instance.LoadProfile());
-		Assert.Equal(2, ProfileManager.Instance.Profile.GetLevelStatistic("Level01", GameModes.Normal).Status);
-		long end = (long)(DateTime.UtcNow.AddHours(2) - new DateTime(1970, 1, 1)).TotalMilliseconds;
-		GameBoot.Ok(ProfileManager.Instance.UpdateBuffs(new[] {
-			new ServerEventStatus { name = "paidLevel1", enabled = true, endTime = end, currency = Currency.Silver, price = 300, item = Cards.Paid01_permit },
-			new ServerEventStatus { name = "arenaLevel1", enabled = true, endTime = end, currency = Currency.Silver, price = -1, item = Cards.Arena01_permit } }));
-		PlayerPrefs.Save();
-		EngineHost.Reset();
+		GameBoot.EditSave(save, profile =>
+		{
+			Assert.Equal(2, profile.GetLevelStatistic("Level01", GameModes.Normal).Status);
+			long end = (long)(DateTime.UtcNow.AddHours(2) - new DateTime(1970, 1, 1)).TotalMilliseconds;
+			GameBoot.Ok(ProfileManager.Instance.UpdateBuffs(new[] {
+				new ServerEventStatus { name = "paidLevel1", enabled = true, endTime = end, currency = Currency.Silver, price = 300, item = Cards.Paid01_permit },
+				new ServerEventStatus { name = "arenaLevel1", enabled = true, endTime = end, currency = Currency.Silver, price = -1, item = Cards.Arena01_permit } }));
+		});
 	}
 
 	[Fact]
