@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -190,18 +191,32 @@ public class ServerTests : IDisposable
 		}
 	}
 
+	// The stand-in run as its own process, as `dotnet run --project stubs/GameServer` starts it, reports the events of the
+	// events.txt beside it: the ping turns on their buffs.
 	[Fact]
-	public void AServerEventTurnsOnItsBuff()
+	public void TheStandInStartedOnItsOwnReportsTheEventsOfItsFileAndThePingTurnsOnTheirBuffs()
 	{
-		using (GameServer server = new GameServer(FreeUrl()))
+		string url = FreeUrl();
+		ProcessStartInfo info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "GameServer.dll") + "\" " + url)
 		{
-			server.Start();
-			Start(Copy(saves.Value[0]), server.Url);
-			server.AddEvent("paidLevel1", "Gold", 5, DateTime.UtcNow.AddDays(1));
-			Assert.False(Player.Buffs.ContainsKey("paidLevel1Android"));
-			Frames(1900);
-			Assert.True(SyncManager.Instance.IsServerEventActive("paidLevel1"));
-			Assert.Equal(5, Player.Buffs["paidLevel1Android"].Price);
+			RedirectStandardOutput = true, UseShellExecute = false,
+		};
+		using (Process server = Process.Start(info))
+		{
+			try
+			{
+				Assert.Equal("[server] listening on " + url, server.StandardOutput.ReadLine());
+				Start(Copy(saves.Value[0]), url);
+				Assert.False(Player.Buffs.ContainsKey("paidLevel1Android"));
+				Frames(1900);
+				Assert.True(SyncManager.Instance.IsServerEventActive("paidLevel1"));
+				Assert.True(SyncManager.Instance.IsServerEventActive("arenaLevel1"));
+				Assert.Equal(300, Player.Buffs["paidLevel1Android"].Price);
+			}
+			finally
+			{
+				server.Kill();
+			}
 		}
 	}
 
@@ -393,16 +408,25 @@ public class ServerTests : IDisposable
 		}
 	}
 
-	// The daily loot the server gives at the sync, on the day it counts: once Level05 is won, the map's entry chain opens the
-	// daily bonus there, today's card opens and is taken, and the save keeps it taken.
+	// The daily loot the server gives at a day's first sync, on the day it counts (the third in a row): once Level05 is won,
+	// the map's entry chain opens the daily bonus there, today's card opens and is taken, and the save keeps it taken
+	// (a second sync that day gives none); a day missed starts the days again.
 	[Fact]
 	public void TheDailyLootTheServerGivesIsTakenInTheDailyBonusOnItsDay()
 	{
 		using (GameServer server = new GameServer(FreeUrl()))
 		{
 			server.Start();
-			server.GiveDaily(2, "Silver1");
 			string save = Copy(saves.Value[0]);
+			DateTime first = new DateTime(2030, 1, 1);
+			for (int day = 0; day < 2; day++)
+			{
+				server.Today = first.AddDays(day);
+				Start(save, server.Url);
+				Assert.Equal(day, Player.DailyProgress);
+				Quit();
+			}
+			server.Today = first.AddDays(2);
 			Start(save, server.Url);
 			Assert.Equal(2, Player.DailyProgress);
 			Assert.Equal(Cards.Silver1, Player.Daily.Cards.Values.Single().Key);
@@ -434,6 +458,12 @@ public class ServerTests : IDisposable
 			Start(save, server.Url);
 			Assert.Null(Player.Daily);
 			Assert.True(Player.Silver > silver);
+
+			Quit();
+			server.Today = first.AddDays(4);
+			Start(save, server.Url);
+			Assert.Equal(0, Player.DailyProgress);
+			Assert.NotNull(Player.Daily);
 		}
 	}
 }

@@ -20,8 +20,10 @@ public class GameServer : IDisposable
 	readonly List<JObject> events = new List<JObject>(), purchases = new List<JObject>();
 	readonly Dictionary<string, int> received = new Dictionary<string, int>();
 	readonly Dictionary<string, string> loginTypes = new Dictionary<string, string>();
+	// The day each profile last had its daily loot.
+	readonly Dictionary<string, DateTime> dailyDays = new Dictionary<string, DateTime>();
 	string current, loginType;
-	JObject[] daily;
+	DateTime? today;
 	Thread thread;
 
 	public string Url { get; private set; }
@@ -34,11 +36,13 @@ public class GameServer : IDisposable
 		listener.Prefixes.Add(Url);
 	}
 
+	// Arguments: the address (else the preferences' serverUrl), the protocol, the events file (else events.txt beside it).
 	public static int Main(string[] args)
 	{
 		string url = args.Length > 0 ? args[0] : PreferencesUrl("serverUrl");
 		using (GameServer server = new GameServer(url, args.Length > 1 ? args[1] : "014"))
 		{
+			server.AddEvents(args.Length > 2 ? args[2] : Path.Combine(AppContext.BaseDirectory, "events.txt"));
 			server.Start();
 			Console.WriteLine("[server] listening on " + server.Url);
 			Thread.Sleep(Timeout.Infinite);
@@ -79,13 +83,21 @@ public class GameServer : IDisposable
 			purchases.Add(new JObject { ["productId"] = productId, ["paymentId"] = paymentId, ["status"] = status });
 	}
 
-	// A daily loot of these cards on this day of the bonus, which the next sync's answer gives the player (a test's own call).
-	public void GiveDaily(int day, params string[] cards)
+	// The events of a file, one a line: name, currency, price, hours from now to its end, item ('#' starts a comment).
+	public void AddEvents(string file)
 	{
-		lock (gate)
-			daily = new[] { new JObject { ["name"] = "Daily", ["children"] = new JArray(Node("Type", "LootGame"), new JObject { ["name"] = "Cards", ["action"] = "Set",
-				["children"] = new JArray(cards.Select(c => new JObject { ["name"] = "Card", ["children"] = new JArray(Node("Id", Guid.NewGuid().ToString("N")), Node("Key", c)) })) }) },
-				Node("DailyProgress", day.ToString()) };
+		foreach (string line in File.ReadAllLines(file).Where(l => l.Trim().Length > 0 && !l.StartsWith("#")))
+		{
+			string[] parts = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+			AddEvent(parts[0], parts[1], int.Parse(parts[2]), DateTime.UtcNow.AddHours(double.Parse(parts[3], System.Globalization.CultureInfo.InvariantCulture)), parts[4]);
+		}
+	}
+
+	// The server's clock: today's date, unless a test's own call sets the day.
+	public DateTime Today
+	{
+		get { return today ?? DateTime.Today; }
+		set { today = value.Date; }
 	}
 
 	public int Received(string action)
@@ -167,13 +179,12 @@ public class GameServer : IDisposable
 				loginTypes[id] = loginType;
 				current = id;
 				JObject diff = new JObject { ["name"] = "Profile", ["children"] = new JArray(Node("Id", id), Node("SyncHash", Field(profile, "SyncHash"))) };
-				foreach (JObject node in daily ?? new JObject[0])
+				foreach (JObject node in Daily(id, profile))
 				{
 					Child(profile, (string)node["name"])?.Remove();
 					((JArray)profile["children"]).Add(node);
 					((JArray)diff["children"]).Add(node.DeepClone());
 				}
-				daily = null;
 				return Result(type, new JProperty("diff", diff));
 			case "SetProfile":
 				if (param == null || !profiles.ContainsKey(param))
@@ -203,6 +214,19 @@ public class GameServer : IDisposable
 			default:
 				return null;
 		}
+	}
+
+	// A profile's first sync of a day gives it a daily loot (one Silver1 card) and the day of the bonus: the next of the
+	// DailyBonusManager's five days (after the fifth, the first) the day after the last, else the first.
+	JObject[] Daily(string id, JObject profile)
+	{
+		if (dailyDays.TryGetValue(id, out DateTime last) && last == Today)
+			return new JObject[0];
+		int day = last == Today.AddDays(-1) ? (int.Parse(Field(profile, "DailyProgress") ?? "0") + 1) % 5 : 0;
+		dailyDays[id] = Today;
+		return new[] { new JObject { ["name"] = "Daily", ["children"] = new JArray(Node("Type", "LootGame"), new JObject { ["name"] = "Cards", ["action"] = "Set",
+			["children"] = new JArray(new JObject { ["name"] = "Card", ["children"] = new JArray(Node("Id", Guid.NewGuid().ToString("N")), Node("Key", "Silver1")) }) }) },
+			Node("DailyProgress", day.ToString()) };
 	}
 
 	static string Result(string type, params JProperty[] parts)
