@@ -220,6 +220,13 @@ public class UISlider : MonoBehaviour
 	{
 		mStarted = true;
 		if (foreground != null && fullSize == Vector2.zero) fullSize = foreground.localScale;
+		// A press or drag on the thumb moves the slider as one on the bar does.
+		if (thumb != null && thumb.GetComponent<Collider>() != null)
+		{
+			UIEventListener listener = UIEventListener.Get(thumb.gameObject);
+			listener.onPress += (go, pressed) => OnPress(pressed);
+			listener.onDrag += (go, delta) => OnDrag(delta);
+		}
 		Set(rawValue, true);
 	}
 
