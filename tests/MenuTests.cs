@@ -84,7 +84,7 @@ public class MenuTests : IClassFixture<MenuSave>
 	}
 
 	// Runs the clicks after the menu has come up and its entry chain is through (survival opened, the win's reward cards, the
-	// offer), then a second start.
+	// offer), then a second start; the logs of both come back, then the preferences saved after the second.
 	string[] Menu(params string[] clicks)
 	{
 		return Menu(clicks, new string[0]);
@@ -121,7 +121,7 @@ public class MenuTests : IClassFixture<MenuSave>
 			again[again.Length - 2] = "screen";
 			again[again.Length - 1] = "quit";
 			string second = Play(again, save, 400);
-			return new[] { first, second };
+			return new[] { first, second, File.ReadAllText(Path.Combine(save, "PlayerPrefs.txt")) };
 		}
 		finally
 		{
@@ -143,6 +143,36 @@ public class MenuTests : IClassFixture<MenuSave>
 			"panel 01_MainMenu_animation/Credits/CreditsController/CreditsPanel", "label Title: Development", "label CreditName(Clone): The team",
 			"panel 01_MainMenu_animation/Credits/CreditsController/AchievesPanel", "label title: First blood", "label title: Builder", "label _loadText: 1/3");
 		Assert.DoesNotContain("LevelUpPanel", log[1].Substring(log[1].IndexOf("[player] scene MenuScene", StringComparison.Ordinal)));
+	}
+
+	// The options dialog by touch, then with a pad: a press on the music slider's thumb and one on the sound slider's bar set
+	// them from the points pressed, the language flags stay hidden; the pad moves up from Continue to the voice slider and
+	// turns it down, B closes the dialog and Y opens the credits. The volumes are kept after the restart.
+	[Fact]
+	public void TheOptionsSlidersMoveByTouchAndPadAndKeepTheirVolumesAndThePadsBAndYWork()
+	{
+		// The sliders stand 480 units before the camera, 1.3 pixels a unit: 760,490 is on the music thumb (at the bar's right
+		// end) 8 units left of its centre, 575,425 a quarter along the sound bar. The map's reveal holds the UI camera first.
+		string[] log = Menu("frames 100", "click " + LevelSelect + "MenuButton", "frames 20", "click OptionsButton", "frames 10",
+			"tap 760 490", "tap 575 425", "click flag1", "click ContinueButton", "frames 5", "joystick Gamepad", "click OptionsButton", "frames 10",
+			"axis Joystick 6th 1", "frames 2", "axis Joystick 6th 0", "frames 2", "axis Joystick 6th 1", "frames 2", "axis Joystick 6th 0",
+			"axis Joystick 5th -1", "frames 5", "axis Joystick 5th 0", "key JoystickButton1", "frames 10", "screen",
+			"click OptionsButton", "frames 10", "key JoystickButton3", "frames 30");
+		string[] opened = log[0].Split("[player] clicked 01_MainMenu_animation/Credits/CreditsController/PlayMenuPanel/OptionsButton");
+		Assert.Equal(4, opened.Length);
+		AssertInOrder(opened[1], "tapped MessageBoxManager/Settings(Clone)/sliderMusic/Thumb", "tapped MessageBoxManager/Settings(Clone)/sliderVolume",
+			"nothing to click: flag1", "clicked MessageBoxManager/Settings(Clone)/ContinueButton");
+		Assert.DoesNotContain("Settings(Clone)", opened[2]);
+		Assert.Contains("panel 01_MainMenu_animation/Credits/CreditsController/CreditsPanel", opened[3]);
+		Assert.InRange(Preference(log[2], "musicVolume"), 0.95f, 0.97f);
+		Assert.InRange(Preference(log[2], "soundVolume"), 0.24f, 0.26f);
+		Assert.InRange(Preference(log[2], "voiceVolume"), 0.1f, 0.9f);
+	}
+
+	static float Preference(string prefs, string key)
+	{
+		int at = prefs.IndexOf(key + "\tf", StringComparison.Ordinal) + key.Length + 2;
+		return float.Parse(prefs.Substring(at, prefs.IndexOf('\n', at) - at), System.Globalization.CultureInfo.InvariantCulture);
 	}
 
 	[Fact]

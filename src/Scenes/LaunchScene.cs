@@ -74,7 +74,7 @@ public static class LaunchScene
 		GameObject tint = MenuWidgets.MessageButton("Tint", go, go, "ButtonClickHandler");
 		tint.AddComponent<UISprite>();
 		tint.AddComponent<InputController>();
-		foreach (string name in new[] { "MusicIco", "VolumeIco", "VoiceIco", "RestoreButton", "flag1", "flag2", "flag3", "flag4", "flag5" })
+		foreach (string name in new[] { "MusicIco", "VolumeIco", "VoiceIco", "RestoreButton" })
 			MenuWidgets.MessageButton(name, go, go, "ButtonClickHandler");
 		settings.creditsButton = MenuWidgets.MessageButton("CreditsButton", go, go, "ButtonClickHandler").transform;
 		settings.resetButton = MenuWidgets.MessageButton("ResetButton", go, go, "ButtonClickHandler").transform;
@@ -86,12 +86,29 @@ public static class LaunchScene
 		settings.mailButton = MenuWidgets.MessageButton("MailButton", go, go, "ButtonClickHandler").transform;
 		MenuWidgets.font = font;
 		MenuWidgets.Wire(settings);
+		// The language flags sit on the panel the dialog hides in both layouts.
+		foreach (string name in new[] { "flag1", "flag2", "flag3", "flag4", "flag5" })
+			MenuWidgets.MessageButton(name, settings.LanguagePanel, go, "ButtonClickHandler");
+		// The controls stand in front of the cameras, each at a point of its own, so a press or the pad's ray at one reaches it:
+		// the sliders in rows, each bar 200 wide with its collider, the thumb before it; the buttons below them (the menu
+		// layout moves Continue to x -35).
+		float row = 100f;
 		foreach (UISlider slider in new[] { settings.sliderMusic, settings.sliderVolume, settings.sliderVoice })
 		{
+			slider.transform.localPosition = new Vector3(-100f, row, 500f);
+			row -= 50f;
+			slider.foreground.localScale = new Vector3(200f, 20f, 1f);
+			BoxCollider bar = slider.gameObject.AddComponent<BoxCollider>();
+			bar.center = new Vector3(100f, 0f, 0f);
+			bar.size = new Vector3(200f, 20f, 1f);
 			slider.thumb = MenuWidgets.Widget<UISprite>("Thumb", slider.gameObject).transform;
-			slider.thumb.gameObject.AddComponent<BoxCollider>();
+			slider.thumb.localPosition = new Vector3(0f, 0f, -1f);
+			slider.thumb.gameObject.AddComponent<BoxCollider>().size = new Vector3(20f, 20f, 1f);
 			slider.eventReceiver = go;
 		}
+		foreach ((string name, float x, float y) in new[] { ("ResetButton", -120f, -60f), ("CreditsButton", 120f, -60f), ("ExitButton", -120f, -110f),
+			("ContinueButton", 0f, -110f), ("RestartButton", 120f, -110f), ("_googleSignOutButton", 0f, -160f) })
+			go.transform.Find(name).localPosition = new Vector3(x, y, 500f);
 		settings.sliderMusic.functionName = "OnMusicSliderChange";
 		settings.sliderVolume.functionName = "OnVolumeSliderChange";
 		settings.sliderVoice.functionName = "OnVoiceSliderChange";
