@@ -160,6 +160,22 @@ public class MenuTests : IClassFixture<MenuSave>
 		Assert.Equal(Deck(log[0]), Deck(log[1]));
 	}
 
+	// The magic tab swaps the magic deck's cards as the tower tab does the towers', the enchant tab lists its cards, and the
+	// locked third tower slot takes no tap, even with a card selected.
+	[Fact]
+	public void TheMagicTabSwapsTheMagicDeckTheEnchantTabListsItsCardsAndTheLockedTowerSlotTakesNoTap()
+	{
+		const string Collection = Secondary + "CollectionPanel/";
+		string[] log = Menu("click " + LevelSelect + "colletionButton", "frames 30", "click " + Collection + "Tabs/MagicTab", "frames 30",
+			"click " + Collection + "Tabs/Magic/listMagic/Grid/Magic_0", "frames 5", "click " + Collection + "DeckView/magicDeckPanel/DeckMagic_1", "frames 10",
+			"click " + Collection + "Tabs/EnchantTab", "frames 30", "screen", "click " + Collection + "Tabs/TowerTab", "frames 30",
+			"click " + Collection + "Tabs/Tower/listTower/Grid/Tower_1", "frames 5", "click " + Collection + "DeckView/towerDeckPanel/DeckTower_2", "frames 10");
+		AssertInOrder(log[0], "clicked " + Collection + "Tabs/MagicTab", "[DeckAction: SlotChangesCount=2]", "clicked " + Collection + "Tabs/EnchantTab",
+			"panel " + Collection + "Tabs/Enchant/listEnchant", "label titleLabel: Sharp rune", "clicked " + Collection + "Tabs/Tower/listTower/Grid/Tower_1",
+			"nothing to click: " + Collection + "DeckView/towerDeckPanel/DeckTower_2");
+		Assert.StartsWith("sprite mainSprite: shoot_tower;sprite mainSprite: aoe_tower;sprite mainSprite: damage_enchant;sprite mainSprite: aoe_magic;", Deck(log[0]));
+	}
+
 	[Fact]
 	public void AShopCardIsBoughtWithSilverThroughTheTradeDialogAndARealMoneyItemIsRefusedUnpaid()
 	{

@@ -35,8 +35,10 @@ public static class MenuCards
 	{
 		return deckSlot != null ? deckSlot : deckSlot = Prefab("DeckSlot", go =>
 		{
-			go.AddComponent<BoxCollider>();
-			Wire(go.AddComponent<ViewDeckItem>());
+			// The slot's own collider takes its taps, so a locked slot (collider off) refuses them.
+			ViewDeckItem slot = go.AddComponent<ViewDeckItem>();
+			slot.bCollider = go.AddComponent<BoxCollider>();
+			Wire(slot);
 		});
 	}
 

@@ -126,6 +126,9 @@ public static class MenuScreens
 		GameObject card = MenuCards.MediumCard();
 		UIPanelController tower = Tab("Tower"), enchant = Tab("Enchant"), magic = Tab("Magic");
 		collection.tabControl = Tabs(go, tower, enchant, magic);
+		// The tabs stay active: the controller reads the new tab's list as the tab changes, before the tab is activated.
+		foreach (UIPanelController tab in new[] { tower, enchant, magic })
+			tab.deactivateOnDismiss = false;
 		collection.listTower = Slide(List("listTower", tower.gameObject, card));
 		collection.listEnchant = Slide(List("listEnchant", enchant.gameObject, card));
 		collection.listMagic = Slide(List("listMagic", magic.gameObject, card));
