@@ -258,14 +258,18 @@ public class MenuTests : IClassFixture<MenuSave>
 	}
 
 	[Fact]
-	public void ALevelPointOpensTheLevelInfoWithTheDeckAndPlayStartsTheLevel()
+	public void ALevelPointOpensTheLevelInfoWithTheDeckCloseClosesItAndPlayStartsTheLevel()
 	{
-		string[] log = Menu("click Level01", "frames 30", "screen", "click " + Secondary + "LevelInfoPanel/LevelInfo/play", "frames 150");
+		string[] log = Menu("click Level01", "frames 30", "screen", "click " + Secondary + "LevelInfoPanel/CloseButton", "frames 30", "screen",
+			"click Level01", "frames 30", "click " + Secondary + "LevelInfoPanel/LevelInfo/play", "frames 150");
 		int load = log[0].LastIndexOf("Clearing scene...", StringComparison.Ordinal);
 		Assert.True(load > 0);
 		AssertInOrder(log[0].Substring(0, load), "clicked 01_MainMenu_animation/Credits/CreditsController/LevelSelectPanel/MapPanel/Map/Level01Place/Level01",
 			"panel Root/GUICamera/MenuInitPanel/SecondaryMenu/LevelInfoPanel", "label title: Green valley", "label description: Stop the first raid.",
-			"sprite mainSprite: shoot_tower", "clicked Root/GUICamera/MenuInitPanel/SecondaryMenu/LevelInfoPanel/LevelInfo/play");
+			"sprite mainSprite: shoot_tower", "clicked " + Secondary + "LevelInfoPanel/CloseButton", "panel " + LevelSelect + "MapPanel",
+			"clicked " + LevelSelect + "MapPanel/Map/Level01Place/Level01", "clicked Root/GUICamera/MenuInitPanel/SecondaryMenu/LevelInfoPanel/LevelInfo/play");
+		string closed = log[0].Substring(log[0].IndexOf("clicked " + Secondary + "LevelInfoPanel/CloseButton", StringComparison.Ordinal));
+		Assert.DoesNotContain("panel " + Secondary + "LevelInfoPanel", closed.Substring(0, closed.IndexOf("clicked " + LevelSelect, StringComparison.Ordinal)));
 		AssertInOrder(log[0].Substring(load).Replace("\nException: ", "\nlevel exception: "), "[player] scene ClearScene", "[player] scene HUDScene",
 			"GameManager: Ready (gold 100, lives 20)", "[player] scene Level01");
 	}

@@ -239,6 +239,28 @@ public class ServerTests : IDisposable
 		}
 	}
 
+	// With the server answering, the level info's leaderboard button closes the level info and opens the scores on that
+	// level's board, in the maps tab.
+	[Fact]
+	public void TheLevelInfosLeaderboardButtonOpensTheScoresOnThatLevelsBoard()
+	{
+		using (GameServer server = new GameServer(FreeUrl()))
+		{
+			server.Start();
+			Start(Copy(saves.Value[0]), server.Url);
+			Frames(150);
+			PassEntryChain();
+			Click("Level01");
+			Frames(30);
+			Click("Root/GUICamera/MenuInitPanel/SecondaryMenu/LevelInfoPanel/LevelInfo/leaderboardButton");
+			Frames(60);
+			Assert.Null(GameObject.Find("Root/GUICamera/MenuInitPanel/SecondaryMenu/LevelInfoPanel"));
+			ScoreController scores = GameObject.Find("01_MainMenu_animation/Credits/CreditsController/ScorePanel").GetComponent<ScoreController>();
+			Assert.True(scores.mapsTab.isChecked);
+			Assert.Equal(Localization.instance.Get("#LEVEL01_NORMAL_NAME"), scores.mapScoreController.LevelLabel.text);
+		}
+	}
+
 	// Two devices: the one that lost Level01 synced first; the one that won it, never synced, is offered both profiles.
 	GameServer TwoProfiles(out string lostSave)
 	{

@@ -33,6 +33,7 @@ public static class MenuScene
 			MenuScreens.Forge(secondary, infoCard), MenuScreens.Talents(secondary), MenuScreens.Rate(secondary),
 			MenuScreens.ContextOffer(secondary, infoCard) };
 		main.panels[1].GetComponent<LevelSelectPanelController>().levelUpPanelController = secondary.panels[1].GetComponent<LevelUpPanelController>();
+		main.panels[4].GetComponent<ScoreController>().levelInfoController = secondary.panels[0].GetComponent<LevelInfoPanelController>().levelInfo;
 		MenuModes.Build(main, secondary, infoCard);
 		MenuDaily.Build(secondary, infoCard);
 		Wire(Add<FirstBuyController>("FirstBuy", main.panels[1].gameObject)).contextPanel = secondary.panels.First(p => p.name == "ContextOfferPanel");
@@ -61,6 +62,16 @@ public static class MenuScene
 		panel.deactivateOnDismiss = true;
 		MessageButton("CloseButton", panel.gameObject, panel.gameObject, "Close");
 		return panel;
+	}
+
+	// A panel that slides in and out: its tween container finishes frames after it starts, where an empty one finishes at once,
+	// inside the manager's switch (before the manager is done with the panel and before the panel's children have started).
+	internal static void Slide(UIPanelController panel)
+	{
+		GameObject slide = Obj("Slide", panel.gameObject);
+		slide.AddComponent<TweenPosition>().enabled = false;
+		panel.tweenContainer = panel.gameObject.AddComponent<UITweenContainer>();
+		panel.tweenContainer.vector3Tweens = new[] { new UITweenContainer.TargetTweenVector3 { target = slide, duration = 0.3f } };
 	}
 
 	static UIPanelController PlayMenu()
@@ -157,7 +168,7 @@ public static class MenuScene
 		GameObject go = panel.gameObject;
 		LevelInfoPanelController info = go.AddComponent<LevelInfoPanelController>();
 		info.panel = panel;
-		panel.tweenContainer = go.AddComponent<UITweenContainer>();
+		Slide(panel);
 		info.parentPanel = main.panels[1];
 		info.map = main.panels[1].GetComponent<LevelSelectPanelController>().map;
 		info.infoCardController = infoCard;

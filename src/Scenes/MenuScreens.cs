@@ -295,6 +295,7 @@ public static class MenuScreens
 	public static UIPanelController Scores(UIPanelManager manager)
 	{
 		UIPanelController panel = MenuScene.Panel("ScorePanel", manager);
+		MenuScene.Slide(panel);
 		GameObject go = panel.gameObject;
 		ScoreController score = go.AddComponent<ScoreController>();
 		ScoreMenuController tabs = go.AddComponent<ScoreMenuController>();
