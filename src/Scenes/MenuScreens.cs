@@ -322,6 +322,8 @@ public static class MenuScreens
 		score.friendsTab = tabControl.tabs[0].checkbox;
 		score.worldTab = tabControl.tabs[1].checkbox;
 		score.mapsTab = tabControl.tabs[2].checkbox;
+		score.prevMap = MessageButton("prevMap", go, maps.gameObject, "ShowPrevPage");
+		score.nextMap = MessageButton("nextMap", go, maps.gameObject, "ShowNextPage");
 		Wire(score);
 		score.FriendsGridPanel.transform.parent = friends.transform;
 		score.WorldGridPanel.transform.parent = world.transform;
@@ -329,6 +331,7 @@ public static class MenuScreens
 		score.listSlideWorld = Slide2("WorldSlide", world.gameObject, score.WorldGridPanel);
 		score.mapScoreController = maps.gameObject.AddComponent<MapScoreController>();
 		score.mapScoreController.scoreController = score;
+		score.mapScoreController.modeButton = MessageButton("modeButton", maps.gameObject, maps.gameObject, "ModeSwitch");
 		score.mapScoreController.MapScorePrefab = Prefab("MapScoreRow", p =>
 		{
 			p.AddComponent<UIPanel>();
