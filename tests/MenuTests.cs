@@ -379,6 +379,19 @@ public class MenuTests : IClassFixture<MenuSave>
 			Assert.DoesNotContain("panel " + Secondary + popUp, again);
 	}
 
+	// Once the shop is open (story index 5, Level06 here) the victory panel offers x2 for a video: the stand-in has none, so
+	// it says so. Share asks Facebook for a login first, which the stand-in declines.
+	[Fact]
+	public void TheVictoryPanelsShareAsksFacebookToLogInAndItsX2FindsNoVideo()
+	{
+		string[] log = Menu(p => p.ProgressLevel = "Level06Normal", new[] { "click Level01", "frames 30", "click " + Secondary + "LevelInfoPanel/LevelInfo/play", "frames 250",
+			"click StartButton", "frames 55", "click DeckCard(Clone)#2", "touch Tile(0)_2", "touch Tile(0)_2", "click DeckCard(Clone)#3", "touch Tile(0)_12",
+			"click DeckCard(Clone)#0", "touch Tile(0)_7", "click DeckCard(Clone)#1", "touch Tile(0)_2", "frames 1500", "screen",
+			"click shareButton", "frames 10", "click x2Button", "frames 10" }, new string[0]);
+		AssertInOrder(log[0], "panel HUDRoot/GUICamera/HUD/PANEL_EndGame", "FBLogin Start", "clicked HUDRoot/GUICamera/HUD/PANEL_EndGame/shareButton",
+			"FBLogin2 Error: Login declined", "clicked HUDRoot/GUICamera/HUD/PANEL_EndGame/x2Button", "label Caption: Connection error");
+	}
+
 	// Offline the friends board holds only the player: the strip's deck shows the player's own card first, and stays
 	// closed, as the strip opens only with friends to page through.
 	[Fact]

@@ -41,6 +41,8 @@ public static class HUDScene
 		end.rewardPanel = rewards;
 		end.replayButton = Message("ReplayButton", end.gameObject, end.gameObject, "OnReplayButton").gameObject;
 		Message("NextButton", end.gameObject, end.gameObject, "OnNextButton");
+		end.x2Button = Message("x2Button", end.gameObject, end.gameObject, "OnX2Button").gameObject;
+		end.shareButton = Fill(Message("shareButton", end.gameObject, end.gameObject, "OnShareButton").gameObject.AddComponent<ShareButtonController>());
 		end.star1FX = Add<UIFXComponent>("star1FX", end.gameObject);
 		end.star2FX = Add<UIFXComponent>("star2FX", end.gameObject);
 		end.star3FX = Add<UIFXComponent>("star3FX", end.gameObject);
