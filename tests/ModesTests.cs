@@ -58,7 +58,8 @@ public class ModesTests : IClassFixture<MenuSave>
 			"panel Root/GUICamera/MenuInitPanel/SecondaryMenu/LevelInfoPanel", "[player] scene Level01",
 			"Type=SessionGrindOver LevelKey=Level02, Mode=RandomEasy, Result=Win] com.fenbenix.td.transaction.SessionActionResult",
 			"panel HUDRoot/GUICamera/HUD/PANEL_Loot", "clicked HUDRoot/GUICamera/HUD/PANEL_Loot/_button",
-			"Type=LootTakeCard", "Type=LootTakeCard, Param=", "ReturnActionResult", "Type=LootComplete] com.fenbenix.td.transaction.ReturnActionResult",
+			"Type=LootTakeCard", "Type=LootTakeCard, Param=", "ReturnActionResult", "panel HUDRoot/GUICamera/HUD/PANEL_Loot\n", "label titleLabel: ",
+			"clicked HUDRoot/GUICamera/HUD/PANEL_Loot/_button", "Type=LootComplete] com.fenbenix.td.transaction.ReturnActionResult",
 			"panel HUDRoot/GUICamera/HUD/PANEL_Reward", "[player] scene MenuScene");
 	}
 

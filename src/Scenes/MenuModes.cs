@@ -57,7 +57,8 @@ public static class MenuModes
 	// The HUD's loot panel: random levels and survival stages end there.
 	public static void HUD(UIPanelManager panels, SessionRewardPanelController rewards)
 	{
-		LootGame(panels.panels[5], rewards.infoCard).rewardPanel = rewards;
+		// The opened card shows on the loot panel's own card view (the reward panel's is inactive while the loot is up).
+		LootGame(panels.panels[5], PrefabsHUD.Fill(Add<InfoCardController>("InfoCard", panels.panels[5].gameObject))).rewardPanel = rewards;
 		// Event and arena levels count their stages' waves in the play panel.
 		SessionEventLevelController stages = Add<SessionEventLevelController>("EventLevelPanel", panels.panels[1].gameObject);
 		stages.panel = stages.gameObject.AddComponent<UIPanel>();
