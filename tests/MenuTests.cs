@@ -357,7 +357,7 @@ public class MenuTests : IClassFixture<MenuSave>
 	// open the level map's entry pop-ups one after the other, with the context offer the win left; each closes for good.
 	// The win's reward cards are taken as collected (the reward panel is not part of these screens).
 	[Fact]
-	public void TheEntryPopUpsShowTheLevelUpTheModeUnlockedTheUnpaidContextOfferAndTheRatePanelOnceAndTheOfferButtonReopensTheOffer()
+	public void TheEntryPopUpsShowTheLevelUpTheModeUnlockedTheUnpaidContextOfferAndTheRatePanelWithItsButtonsTextsOnceAndTheOfferButtonReopensTheOffer()
 	{
 		string[] log = Menu(p =>
 		{
@@ -372,7 +372,7 @@ public class MenuTests : IClassFixture<MenuSave>
 			"Type=PanelEnter, Param=LevelUpPanel", "panel " + Secondary + "LevelUpPanel", "label mainTitleLabel: Survival mode opened", "Type=PanelEnter, Param=SurvivalOpenedPanel",
 			"panel " + Secondary + "ContextOfferPanel", "label label: $1.99", "label title: Special offer", "clicked " + Secondary + "ContextOfferPanel/buyButton",
 			"label Caption: Connection error", "label Message: Appstore no purchase available", "Type=PanelEnter, Param=ContextOfferPanel",
-			"panel " + Secondary + "RatePanel", "clicked " + Secondary + "RatePanel/laterBtn", "Type=PanelEnter, Param=RatePanel",
+			"panel " + Secondary + "RatePanel", "label label: Rate button1", "label label: Rate button2", "label label: Rate button3", "clicked " + Secondary + "RatePanel/laterBtn", "Type=PanelEnter, Param=RatePanel",
 			"clicked " + LevelSelect + "FirstBuy/button", "panel " + Secondary + "ContextOfferPanel", "label title: Special offer");
 		string again = log[1].Substring(log[1].IndexOf("[player] scene MenuScene", StringComparison.Ordinal));
 		foreach (string popUp in new[] { "LevelUpPanel", "ContextOfferPanel", "RatePanel" })

@@ -66,4 +66,39 @@ public class MessageBoxManagerTests
 		Assert.Equal("content", results[0].Content);
 		Assert.True(box == null);
 	}
+
+	// Texts and ids that come from the data and the scenes: the reward message of a card bought in the general shop, the
+	// caption and message of the server's profile choice (LaunchScene's template), and the Google Play leaderboard a
+	// Level02 score goes to.
+	[Fact]
+	public void TheGeneralShopsRewardMessageTheProfileChoicesCaptionAndTheLevel02LeaderboardAreFound()
+	{
+		GameBoot.Load("texts");
+		// The language LocalizationExt (StartScene's) loads.
+		Localization.instance.Load((TextAsset)Resources.Load("TextResources/Locale/English"));
+		string message = MessageBoxManager.GetMsgAndCaptionBySource("GeneralShop").Value;
+		Assert.Equal("Loot minigame msg generalshop", Localization.instance.Get(message));
+
+		MessageBoxManager.Instance.ShowChoiceProfileDialog(new com.fenbenix.td.transaction.ProfileDescription[0], null);
+		EngineHost.RunFrames(1);
+		ChoiceProfileDialogController choice = GameObject.Find("ChoiceProfileDialog(Clone)").GetComponent<ChoiceProfileDialogController>();
+		Assert.Equal("Choice profile title", choice.captionLabel.text);
+		Assert.Equal("Choice profile message", choice.messageLabel.text);
+
+		string board = null;
+		Action<string, string> submitted = (id, error) => board = id;
+		GPGManager.submitScoreFailedEvent += submitted;
+		try
+		{
+			SPGooglePlay googlePlay = new SPGooglePlay();
+			googlePlay.Init(new GameObject("SocialPlatforms"));
+			googlePlay.ReportScore(100, "level02N");
+			EngineHost.RunFrames(1);
+		}
+		finally
+		{
+			GPGManager.submitScoreFailedEvent -= submitted;
+		}
+		Assert.Equal("LB_LEVEL02_NORMAL", board);
+	}
 }

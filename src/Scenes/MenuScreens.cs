@@ -381,6 +381,9 @@ public static class MenuScreens
 		RatePanelController rate = panel.gameObject.AddComponent<RatePanelController>();
 		rate._panel = panel;
 		Wire(rate);
+		rate.rateBtn.label.gameObject.AddComponent<UILocalize>().key = "#RATE_BUTTON1";
+		rate.dontRemindBtn.label.gameObject.AddComponent<UILocalize>().key = "#RATE_BUTTON2";
+		rate.laterBtn.label.gameObject.AddComponent<UILocalize>().key = "#RATE_BUTTON3";
 		return panel;
 	}
 

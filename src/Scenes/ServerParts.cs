@@ -31,6 +31,8 @@ public static class ServerParts
 		ChoiceProfileDialogController profiles = choice.AddComponent<ChoiceProfileDialogController>();
 		profiles.list = list;
 		Buttons(Wire(profiles));
+		profiles.captionLabel.gameObject.AddComponent<UILocalize>().key = "#CHOICE_PROFILE_TITLE";
+		profiles.messageLabel.gameObject.AddComponent<UILocalize>().key = "#CHOICE_PROFILE_MESSAGE";
 		choice.SetActive(false);
 		boxes.choiceProfileDialogTemplate = choice;
 
