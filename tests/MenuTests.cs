@@ -190,6 +190,22 @@ public class MenuTests : IClassFixture<MenuSave>
 		Assert.Equal(Deck(log[0]), Deck(log[1]));
 	}
 
+	// The magic tab swaps the magic deck's cards as the tower tab does the towers', the enchant tab lists its cards, and the
+	// locked third tower slot takes no tap, even with a card selected.
+	[Fact]
+	public void TheMagicTabSwapsTheMagicDeckTheEnchantTabListsItsCardsAndTheLockedTowerSlotTakesNoTap()
+	{
+		const string Collection = Secondary + "CollectionPanel/";
+		string[] log = Menu("click " + LevelSelect + "colletionButton", "frames 30", "click " + Collection + "Tabs/MagicTab", "frames 30",
+			"click " + Collection + "Tabs/Magic/listMagic/Grid/Magic_0", "frames 5", "click " + Collection + "DeckView/magicDeckPanel/DeckMagic_1", "frames 10",
+			"click " + Collection + "Tabs/EnchantTab", "frames 30", "screen", "click " + Collection + "Tabs/TowerTab", "frames 30",
+			"click " + Collection + "Tabs/Tower/listTower/Grid/Tower_1", "frames 5", "click " + Collection + "DeckView/towerDeckPanel/DeckTower_2", "frames 10");
+		AssertInOrder(log[0], "clicked " + Collection + "Tabs/MagicTab", "[DeckAction: SlotChangesCount=2]", "clicked " + Collection + "Tabs/EnchantTab",
+			"panel " + Collection + "Tabs/Enchant/listEnchant", "label titleLabel: Sharp rune", "clicked " + Collection + "Tabs/Tower/listTower/Grid/Tower_1",
+			"nothing to click: " + Collection + "DeckView/towerDeckPanel/DeckTower_2");
+		Assert.StartsWith("sprite mainSprite: shoot_tower;sprite mainSprite: aoe_tower;sprite mainSprite: damage_enchant;sprite mainSprite: aoe_magic;", Deck(log[0]));
+	}
+
 	[Fact]
 	public void AShopCardIsBoughtWithSilverThroughTheTradeDialogAndARealMoneyItemIsRefusedUnpaid()
 	{
@@ -256,30 +272,37 @@ public class MenuTests : IClassFixture<MenuSave>
 	}
 
 	[Fact]
-	public void TheScoreButtonOpensTheBoardsWithThePlayersOwnRowAndItsScoreAndTheMapsTabShowsTheLevelsBoard()
+	public void TheScoreButtonOpensTheBoardsWithThePlayersOwnRowAndItsScoreAndTheMapsTabShowsTheLevelsBoardPagedByItsArrowsAndModeButton()
 	{
 		string[] open = { "click " + LevelSelect + "MenuButton", "frames 20", "click ScoreButton", "frames 30", "screen" };
-		string[] log = Menu(new[] { open[0], open[1], open[2], open[3], open[4], "click WorldTab", "frames 20", "click MapsTab", "frames 30" },
+		string[] log = Menu(new[] { open[0], open[1], open[2], open[3], open[4], "click WorldTab", "frames 20", "click MapsTab", "frames 30", "screen",
+			"click nextMap", "frames 10", "click nextMap", "frames 10", "screen", "click prevMap", "frames 10", "click prevMap", "frames 10", "click modeButton", "frames 10" },
 			new[] { "click " + Secondary + "LevelUpPanel/continueButton", "frames 20", open[0], open[1], open[2], open[3] });
 		string score = log[0].Substring(log[0].IndexOf("label FriendsScoreLabel: ", StringComparison.Ordinal) + 25).Split('\n')[0];
 		AssertInOrder(log[0], "clicked 01_MainMenu_animation/Credits/CreditsController/PlayMenuPanel/ScoreButton",
 			"panel 01_MainMenu_animation/Credits/CreditsController/ScorePanel", "label FriendsPlaceLabel: Your place [feff83]1", "label WorldScoreLabel: " + score,
 			"panel 01_MainMenu_animation/Credits/CreditsController/ScorePanel/Tabs/Friends", "label PlaceLabel: 1", "label NameLabel: Player", "label ScoreLabel: " + score, "clicked 01_MainMenu_animation/Credits/CreditsController/ScorePanel/Tabs/WorldTab",
 			"panel 01_MainMenu_animation/Credits/CreditsController/ScorePanel/Tabs/Maps", "label LevelLabel: Green valley", "label levelScore: " + score,
-			"MapScoreRow(Clone)", "label NameLabel: Player", "label ScoreLabel: " + score);
+			"MapScoreRow(Clone)", "label NameLabel: Player", "label ScoreLabel: " + score, "clicked 01_MainMenu_animation/Credits/CreditsController/ScorePanel/nextMap",
+			"label LevelLabel: Old bridge", "clicked 01_MainMenu_animation/Credits/CreditsController/ScorePanel/prevMap",
+			"clicked 01_MainMenu_animation/Credits/CreditsController/ScorePanel/Tabs/Maps/modeButton", "label LevelLabel: Green valley Heroic s", "label modeButtonLabel: Normal");
 		Assert.True(int.Parse(score) > 0);
 		AssertInOrder(log[1], "panel 01_MainMenu_animation/Credits/CreditsController/ScorePanel", "label ScoreLabel: " + score);
 	}
 
 	[Fact]
-	public void ALevelPointOpensTheLevelInfoWithTheDeckAndPlayStartsTheLevel()
+	public void ALevelPointOpensTheLevelInfoWithTheDeckCloseClosesItAndPlayStartsTheLevel()
 	{
-		string[] log = Menu("click Level01", "frames 30", "screen", "click " + Secondary + "LevelInfoPanel/LevelInfo/play", "frames 150");
+		string[] log = Menu("click Level01", "frames 30", "screen", "click " + Secondary + "LevelInfoPanel/CloseButton", "frames 30", "screen",
+			"click Level01", "frames 30", "click " + Secondary + "LevelInfoPanel/LevelInfo/play", "frames 150");
 		int load = log[0].LastIndexOf("Clearing scene...", StringComparison.Ordinal);
 		Assert.True(load > 0);
 		AssertInOrder(log[0].Substring(0, load), "clicked 01_MainMenu_animation/Credits/CreditsController/LevelSelectPanel/MapPanel/Map/Level01Place/Level01",
 			"panel Root/GUICamera/MenuInitPanel/SecondaryMenu/LevelInfoPanel", "label title: Green valley", "label description: Stop the first raid.",
-			"sprite mainSprite: shoot_tower", "clicked Root/GUICamera/MenuInitPanel/SecondaryMenu/LevelInfoPanel/LevelInfo/play");
+			"sprite mainSprite: shoot_tower", "clicked " + Secondary + "LevelInfoPanel/CloseButton", "panel " + LevelSelect + "MapPanel",
+			"clicked " + LevelSelect + "MapPanel/Map/Level01Place/Level01", "clicked Root/GUICamera/MenuInitPanel/SecondaryMenu/LevelInfoPanel/LevelInfo/play");
+		string closed = log[0].Substring(log[0].IndexOf("clicked " + Secondary + "LevelInfoPanel/CloseButton", StringComparison.Ordinal));
+		Assert.DoesNotContain("panel " + Secondary + "LevelInfoPanel", closed.Substring(0, closed.IndexOf("clicked " + LevelSelect, StringComparison.Ordinal)));
 		AssertInOrder(log[0].Substring(load).Replace("\nException: ", "\nlevel exception: "), "[player] scene ClearScene", "[player] scene HUDScene",
 			"GameManager: Ready (gold 100, lives 20)", "[player] scene Level01");
 	}
@@ -364,7 +387,7 @@ public class MenuTests : IClassFixture<MenuSave>
 	// open the level map's entry pop-ups one after the other, with the context offer the win left; each closes for good.
 	// The win's reward cards are taken as collected (the reward panel is not part of these screens).
 	[Fact]
-	public void TheEntryPopUpsShowTheLevelUpTheModeUnlockedTheUnpaidContextOfferAndTheRatePanelOnceAndTheOfferButtonReopensTheOffer()
+	public void TheEntryPopUpsShowTheLevelUpTheModeUnlockedTheUnpaidContextOfferAndTheRatePanelWithItsButtonsTextsOnceAndTheOfferButtonReopensTheOffer()
 	{
 		string[] log = Menu(p =>
 		{
@@ -379,11 +402,24 @@ public class MenuTests : IClassFixture<MenuSave>
 			"Type=PanelEnter, Param=LevelUpPanel", "panel " + Secondary + "LevelUpPanel", "label mainTitleLabel: Survival mode opened", "Type=PanelEnter, Param=SurvivalOpenedPanel",
 			"panel " + Secondary + "ContextOfferPanel", "label label: $1.99", "label title: Special offer", "clicked " + Secondary + "ContextOfferPanel/buyButton",
 			"label Caption: Connection error", "label Message: Appstore no purchase available", "Type=PanelEnter, Param=ContextOfferPanel",
-			"panel " + Secondary + "RatePanel", "clicked " + Secondary + "RatePanel/laterBtn", "Type=PanelEnter, Param=RatePanel",
+			"panel " + Secondary + "RatePanel", "label label: Rate button1", "label label: Rate button2", "label label: Rate button3", "clicked " + Secondary + "RatePanel/laterBtn", "Type=PanelEnter, Param=RatePanel",
 			"clicked " + LevelSelect + "FirstBuy/button", "panel " + Secondary + "ContextOfferPanel", "label title: Special offer");
 		string again = log[1].Substring(log[1].IndexOf("[player] scene MenuScene", StringComparison.Ordinal));
 		foreach (string popUp in new[] { "LevelUpPanel", "ContextOfferPanel", "RatePanel" })
 			Assert.DoesNotContain("panel " + Secondary + popUp, again);
+	}
+
+	// Once the shop is open (story index 5, Level06 here) the victory panel offers x2 for a video: the stand-in has none, so
+	// it says so. Share asks Facebook for a login first, which the stand-in declines.
+	[Fact]
+	public void TheVictoryPanelsShareAsksFacebookToLogInAndItsX2FindsNoVideo()
+	{
+		string[] log = Menu(p => p.ProgressLevel = "Level06Normal", new[] { "click Level01", "frames 30", "click " + Secondary + "LevelInfoPanel/LevelInfo/play", "frames 250",
+			"click StartButton", "frames 55", "click DeckCard(Clone)#2", "touch Tile(0)_2", "touch Tile(0)_2", "click DeckCard(Clone)#3", "touch Tile(0)_12",
+			"click DeckCard(Clone)#0", "touch Tile(0)_7", "click DeckCard(Clone)#1", "touch Tile(0)_2", "frames 1500", "screen",
+			"click shareButton", "frames 10", "click x2Button", "frames 10" }, new string[0]);
+		AssertInOrder(log[0], "panel HUDRoot/GUICamera/HUD/PANEL_EndGame", "FBLogin Start", "clicked HUDRoot/GUICamera/HUD/PANEL_EndGame/shareButton",
+			"FBLogin2 Error: Login declined", "clicked HUDRoot/GUICamera/HUD/PANEL_EndGame/x2Button", "label Caption: Connection error");
 	}
 
 	// Offline the friends board holds only the player: the strip's deck shows the player's own card first, and stays

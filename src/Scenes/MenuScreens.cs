@@ -126,6 +126,9 @@ public static class MenuScreens
 		GameObject card = MenuCards.MediumCard();
 		UIPanelController tower = Tab("Tower"), enchant = Tab("Enchant"), magic = Tab("Magic");
 		collection.tabControl = Tabs(go, tower, enchant, magic);
+		// The tabs stay active: the controller reads the new tab's list as the tab changes, before the tab is activated.
+		foreach (UIPanelController tab in new[] { tower, enchant, magic })
+			tab.deactivateOnDismiss = false;
 		collection.listTower = Slide(List("listTower", tower.gameObject, card));
 		collection.listEnchant = Slide(List("listEnchant", enchant.gameObject, card));
 		collection.listMagic = Slide(List("listMagic", magic.gameObject, card));
@@ -292,6 +295,7 @@ public static class MenuScreens
 	public static UIPanelController Scores(UIPanelManager manager)
 	{
 		UIPanelController panel = MenuScene.Panel("ScorePanel", manager);
+		MenuScene.Slide(panel);
 		GameObject go = panel.gameObject;
 		ScoreController score = go.AddComponent<ScoreController>();
 		ScoreMenuController tabs = go.AddComponent<ScoreMenuController>();
@@ -318,6 +322,8 @@ public static class MenuScreens
 		score.friendsTab = tabControl.tabs[0].checkbox;
 		score.worldTab = tabControl.tabs[1].checkbox;
 		score.mapsTab = tabControl.tabs[2].checkbox;
+		score.prevMap = MessageButton("prevMap", go, maps.gameObject, "ShowPrevPage");
+		score.nextMap = MessageButton("nextMap", go, maps.gameObject, "ShowNextPage");
 		Wire(score);
 		score.FriendsGridPanel.transform.parent = friends.transform;
 		score.WorldGridPanel.transform.parent = world.transform;
@@ -325,6 +331,7 @@ public static class MenuScreens
 		score.listSlideWorld = Slide2("WorldSlide", world.gameObject, score.WorldGridPanel);
 		score.mapScoreController = maps.gameObject.AddComponent<MapScoreController>();
 		score.mapScoreController.scoreController = score;
+		score.mapScoreController.modeButton = MessageButton("modeButton", maps.gameObject, maps.gameObject, "ModeSwitch");
 		score.mapScoreController.MapScorePrefab = Prefab("MapScoreRow", p =>
 		{
 			p.AddComponent<UIPanel>();
@@ -374,6 +381,9 @@ public static class MenuScreens
 		RatePanelController rate = panel.gameObject.AddComponent<RatePanelController>();
 		rate._panel = panel;
 		Wire(rate);
+		rate.rateBtn.label.gameObject.AddComponent<UILocalize>().key = "#RATE_BUTTON1";
+		rate.dontRemindBtn.label.gameObject.AddComponent<UILocalize>().key = "#RATE_BUTTON2";
+		rate.laterBtn.label.gameObject.AddComponent<UILocalize>().key = "#RATE_BUTTON3";
 		return panel;
 	}
 
