@@ -427,7 +427,8 @@ public class MapManager : BaseMediator
 	}
 
 	/// <summary>
-	/// An enchant card on a placed tower: the enchant takes the tower if it is able to, and its price is paid.
+	/// An enchant card on a placed tower: the enchant takes the tower's shooter, which holds the damage, if it is able to,
+	/// and its price is paid.
 	/// </summary>
 	public BaseEnchantEntity ApplyEnchant(BaseTowerEntity tower, Card card)
 	{
@@ -437,7 +438,7 @@ public class MapManager : BaseMediator
 		if (null == enchant)
 			return null;
 		int price = GetPrice(enchant, card.Key, false);
-		if (!CanPay(price) || !enchant.ApplyEnchant(tower))
+		if (!CanPay(price) || !enchant.ApplyEnchant(tower.shooter))
 		{
 			_enchantPool.ReleaseObject(enchant);
 			return null;

@@ -75,8 +75,12 @@ public static class Prefabs
 
 		foreach (string creep in new[] { "n_small_creep", "n_base_creep", "n_fly_creep" })
 			Creep(creep);
-		foreach (string bullet in new[] { "bullet_arrow", "bullet_cannon", "bullet_fireball" })
+		foreach (string bullet in new[] { "bullet_arrow", "bullet_cannon" })
 			Asset("Entities/Bullets/" + bullet, Entity<OneHitBulletEntity>(bullet).gameObject);
+		// A spell's bullet flies to its tile (BaseMagicBulletShooter.TranslateBullet) in 1 / speed seconds.
+		OneHitBulletEntity fireball = Entity<OneHitBulletEntity>("bullet_fireball");
+		fireball.defaultBulletSpeed = 2f;
+		Asset("Entities/Bullets/bullet_fireball", fireball.gameObject);
 
 		Asset("Entities/Others/primeEntity", Entity<PrimeEntity>("primeEntity").gameObject);
 		Asset("Entities/Others/upgradeEntity", Entity<BaseUpgradeEntity>("upgradeEntity").gameObject);
