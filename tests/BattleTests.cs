@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using com.fenbenix.td.core;
 using Xunit;
@@ -10,10 +11,15 @@ public class BattleTests
 {
 	static string PlayFresh(string script, int frames)
 	{
+		return PlayFresh(File.ReadAllLines(Script(script)), frames);
+	}
+
+	static string PlayFresh(string[] lines, int frames)
+	{
 		string save = Path.Combine(Path.GetTempPath(), "battle-" + Guid.NewGuid().ToString("N"));
 		try
 		{
-			return Run(save, Script(script), frames);
+			return Play(lines, save, frames);
 		}
 		finally
 		{
@@ -157,6 +163,18 @@ public class BattleTests
 			"panel HUDRoot/GUICamera/HUD/PANEL_Start", "GameManager: Start (gold 100, lives 20)", "GameManager: Lose");
 	}
 
+	// Replay on the victory panel of a first win shows the win's reward cards first; once they are taken the level is
+	// reset and its start panel starts it again.
+	[Fact]
+	public void ReplayAfterAFirstWinTakesTheRewardCardsAndStartsTheLevelAgain()
+	{
+		string[] win = File.ReadAllLines(Script("level01-win.txt"));
+		string log = PlayFresh(win.Take(win.Length - 1).Concat(new[] { "click ReplayButton", "frames 30", "click collectButton", "frames 30",
+			"click collectButton", "frames 30", "click collectButton", "frames 30", "click StartButton", "frames 30", "quit" }).ToArray(), 3500);
+		AssertInOrder(log, "GameManager: Win", "clicked HUDRoot/GUICamera/HUD/PANEL_EndGame/ReplayButton", "clicked HUDRoot/GUICamera/HUD/PANEL_Reward/InfoCard/collectButton",
+			"GameManager: Ready (gold 100, lives 20)", "GameManager: Start (gold 100, lives 20)", "clicked HUDRoot/GUICamera/HUD/PANEL_Start/StartButton");
+	}
+
 	[Fact]
 	public void ContinueAfterADefeatAndNextAfterAWinGoBackToTheMenu()
 	{
@@ -201,9 +219,10 @@ public class BattleTests
 	// One boot per test process (the game's singletons outlive EngineHost.Reset). A tower card on the path is refused;
 	// pause stops the clock and the speed button doubles it; the upgrade button shows only once the forge is open
 	// (progress level 4) and a tower has as many upgrades as its card's evolution level opens, so the test opens every
-	// panel on the profile as the game's console does and evolves the arrow tower card, then builds, taps, upgrades and enchants.
+	// panel on the profile as the game's console does and evolves the arrow tower card, then builds, taps, upgrades,
+	// enchants and sells, and casts the spell.
 	[Fact]
-	public void InProcessThePathRefusesATowerPauseAndSpeedWorkATappedTowerIsUpgradedAndEnchantedAndATwistTurnsTheCamera()
+	public void InProcessThePathRefusesATowerPauseAndSpeedWorkATappedTowerIsUpgradedEnchantedAndSoldATwistTurnsTheCameraAndASpellHurts()
 	{
 		InLevel01(() =>
 		{
@@ -237,12 +256,20 @@ public class BattleTests
 			Assert.Equal(level + 1, tower.UpgradeLevel);
 			Assert.Equal(55f, GameManager.Instance.Gold);
 
-			// An enchant card as its deck card selects it (the starting deck holds none), then a tap on the tower.
+			// An enchant card as its deck card selects it (the starting deck holds none), then a tap on the tower: the tower's
+			// shooter takes it, and the menu and the next hit show the shooter's damage (the upgrade's 5) raised by 20%.
 			GameManager.Instance.SetPlayState(GamePlayStates.ApplyingEnchant, new EntitySelectedEventArgs(new com.fenbenix.td.model.Card { Key = Cards.Damage_enchant }), true);
 			Touch("Tile(0)_2");
-			Assert.Equal(Cards.Damage_enchant, tower.appliedEnchant.enchantType);
+			Assert.Equal(Cards.Damage_enchant, tower.shooter.appliedEnchant.enchantType);
 			Assert.Equal(GamePlayStates.ApplyEnchant, GameManager.Instance.currentPlayState);
 			Assert.Equal(35f, GameManager.Instance.Gold);
+			Touch("Tile(0)_2");
+			Assert.Equal("60", GameObject.Find("TowerUpgradePanel/InfoPanel/param1/Label").GetComponent<UILabel>().text);
+			BaseEnemyEntity[] creeps = UnityEngine.Object.FindObjectsOfType<BaseEnemyEntity>();
+			float[] health = creeps.Select(Health).ToArray();
+			for (int i = 0; i < 300 && creeps.Select(Health).SequenceEqual(health); i++)
+				EngineHost.Step();
+			Assert.Contains(6f, creeps.Select((c, i) => health[i] - Health(c)));
 
 			// Once the level's camera hint lets the camera go, the screen turns to portrait (ScreenResolutionManager reports it):
 			// a two-finger twist orbits the camera at its height, by the gesture's angle over the width/height ratio (below one).
@@ -268,7 +295,30 @@ public class BattleTests
 			{
 				Screen.SetResolution(1280, 720, true);
 			}
+
+			// Selling gives back the price the menu shows.
+			Touch("Tile(0)_2");
+			int sale = int.Parse(GameObject.Find("SellLabel").GetComponent<UILabel>().text);
+			float gold = GameManager.Instance.Gold;
+			Click("HUDRoot/GUICamera/HUD/TowerUpgradePanel/SellButton");
+			Assert.Equal(new[] { 30f, gold + 30 }, new[] { sale, GameManager.Instance.Gold });
+
+			// The spell card on the tile nearest a creep: its fireball lands there and its splash takes half the spell's 40
+			// from a creep around it.
+			creeps = UnityEngine.Object.FindObjectsOfType<BaseEnemyEntity>();
+			health = creeps.Select(Health).ToArray();
+			BaseEnemyEntity creep = creeps.First(c => c.isActive && c.isAlive);
+			FieldTileEntity tile = UnityEngine.Object.FindObjectsOfType<FieldTileEntity>().OrderBy(t => (t.transform.position - creep.transform.position).sqrMagnitude).First();
+			Click("HUDRoot/GUICamera/HUD/PANEL_InPlay/DeckPanel/MagicDeck/Cards/DeckCard(Clone)");
+			Touch(tile.name);
+			EngineHost.RunFrames(30);
+			Assert.Contains(20f, creeps.Select((c, i) => health[i] - Health(c)));
 		});
+	}
+
+	static float Health(GameEntity unit)
+	{
+		return unit.modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.Health).modValue;
 	}
 
 	// A finger on a world object, as the player's touch command gives it.
