@@ -34,6 +34,11 @@ public static class HUDScene
 		end.gameObject.AddComponent<UIPanel>();
 		end.deactivateOnDismiss = true;
 		UIPanelController reward = Panel("PANEL_Reward", hud);
+		// The panel slides out, so its continue action runs once the manager's change is over.
+		GameObject slide = Obj("Slide", reward.gameObject);
+		slide.AddComponent<TweenPosition>().enabled = false;
+		reward.tweenContainer = reward.gameObject.AddComponent<UITweenContainer>();
+		reward.tweenContainer.vector3Tweens = new[] { new UITweenContainer.TargetTweenVector3 { target = slide, duration = 0.3f } };
 		SessionRewardPanelController rewards = reward.gameObject.AddComponent<SessionRewardPanelController>();
 		rewards.panel = reward;
 		rewards.infoCard = Fill(Add<InfoCardController>("InfoCard", reward.gameObject));
