@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using com.fenbenix.td.core;
 using com.fenbenix.td.transaction;
 using UnityEngine;
@@ -18,6 +20,11 @@ public class ModesTests : IClassFixture<MenuSave>
 
 	string Play(string script, bool events = false)
 	{
+		return Play(File.ReadAllLines(Script(script)), events);
+	}
+
+	string Play(string[] lines, bool events = false)
+	{
 		string save = Path.Combine(Path.GetTempPath(), "modes-" + Guid.NewGuid().ToString("N"));
 		foreach (string file in Directory.GetFiles(won.folder))
 		{
@@ -28,7 +35,7 @@ public class ModesTests : IClassFixture<MenuSave>
 		{
 			if (events)
 				EventsOn(save);
-			return Run(save, Script(script), 6000);
+			return PlayerProcess.Play(lines, save, 6000);
 		}
 		finally
 		{
@@ -60,6 +67,16 @@ public class ModesTests : IClassFixture<MenuSave>
 			"panel HUDRoot/GUICamera/HUD/PANEL_Loot", "clicked HUDRoot/GUICamera/HUD/PANEL_Loot/_button",
 			"Type=LootTakeCard", "Type=LootTakeCard, Param=", "ReturnActionResult", "Type=LootComplete] com.fenbenix.td.transaction.ReturnActionResult",
 			"panel HUDRoot/GUICamera/HUD/PANEL_Reward", "[player] scene MenuScene");
+	}
+
+	// Left undefended, the random level's creeps walk to its end, and each that reaches it costs lives.
+	[Fact]
+	public void RandomLevelLeftUndefendedLosesLivesToTheCreepsThatReachItsEnd()
+	{
+		string[] script = File.ReadAllLines(Script("mode-random.txt"));
+		string log = Play(script.Take(Array.IndexOf(script, "click StartButton") + 1).Concat(new[] { "frames 1500", "quit" }).ToArray());
+		Func<string, int> lives = state => int.Parse(Regex.Match(log, "GameManager: " + state + @" \(gold \d+, lives (\d+)\)").Groups[1].Value);
+		Assert.InRange(lives("GameOver"), 0, lives("Start") - 1);
 	}
 
 	[Fact]
