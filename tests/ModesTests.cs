@@ -121,7 +121,8 @@ public class ModesTests : IClassFixture<MenuSave>
 	[Fact]
 	public void ArenaDeckIsDraftedFromTheStacksOneBoughtForTheFirstPriceThenTheArenaLevelIsWonWithIt()
 	{
-		// A closed stack costs arena_cards.xml's first price (100) until one is left locked, then its second (2).
+		// A closed stack costs arena_cards.xml's first price (100) until one is left locked, then its second (2). Every card after
+		// the bought one is taken from stack 2, which keeps an old card when a deal has fewer cards of its category than stacks.
 		string log = Play("mode-arena.txt", true);
 		AssertInOrder(log, "Map/Arena01Place/Arena01", "label title: Arena", "Type=PayLevel, Param=Arena01Arena] com.fenbenix.td.transaction.ReturnActionResult",
 			"Type=DropArenaCard, Param=0", "label Message: Open the arena for 100 silver?", "Type=OpenArenaStack, Param=3", "label price: 2",

@@ -56,12 +56,15 @@ public static class Prefabs
 		Tower("shoot_tower");
 		Tower("aoe_tower");
 		Tower("stun_tower");
+		Tower("poison_tower");
+		Tower("fire_tower");
+		Tower("frost_tower");
 		BuildPlaceholderMediator none = Entity<BuildPlaceholderMediator>("none");
 		Obj("grid_enabled", none.gameObject);
 		Obj("grid_disabled", none.gameObject);
 		Asset("Entities/Towers/none", none.gameObject);
 
-		foreach (string name in new[] { "aoe_magic", "frost_magic" })
+		foreach (string name in new[] { "aoe_magic", "frost_magic", "fire_rain_magic", "small_aoe_magic", "thunderball_magic", "magma_magic" })
 		{
 			BaseMagicEntity magic = Entity<BaseMagicEntity>(name);
 			Obj("Shooter", magic.gameObject).AddComponent<BaseMagicBulletShooter>();
