@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using com.fenbenix.td.core;
 using com.fenbenix.td.transaction;
 using UnityEngine;
@@ -18,6 +20,11 @@ public class ModesTests : IClassFixture<MenuSave>
 
 	string Play(string script, bool events = false)
 	{
+		return Play(File.ReadAllLines(Script(script)), events);
+	}
+
+	string Play(string[] lines, bool events = false)
+	{
 		string save = Path.Combine(Path.GetTempPath(), "modes-" + Guid.NewGuid().ToString("N"));
 		foreach (string file in Directory.GetFiles(won.folder))
 		{
@@ -28,7 +35,7 @@ public class ModesTests : IClassFixture<MenuSave>
 		{
 			if (events)
 				EventsOn(save);
-			return Run(save, Script(script), 6000);
+			return PlayerProcess.Play(lines, save, 6000);
 		}
 		finally
 		{
@@ -61,6 +68,16 @@ public class ModesTests : IClassFixture<MenuSave>
 			"Type=LootTakeCard", "Type=LootTakeCard, Param=", "ReturnActionResult", "panel HUDRoot/GUICamera/HUD/PANEL_Loot\n", "label titleLabel: ",
 			"clicked HUDRoot/GUICamera/HUD/PANEL_Loot/_button", "Type=LootComplete] com.fenbenix.td.transaction.ReturnActionResult",
 			"panel HUDRoot/GUICamera/HUD/PANEL_Reward", "[player] scene MenuScene");
+	}
+
+	// Left undefended, the random level's creeps walk to its end, and each that reaches it costs lives.
+	[Fact]
+	public void RandomLevelLeftUndefendedLosesLivesToTheCreepsThatReachItsEnd()
+	{
+		string[] script = File.ReadAllLines(Script("mode-random.txt"));
+		string log = Play(script.Take(Array.IndexOf(script, "click StartButton") + 1).Concat(new[] { "frames 1500", "quit" }).ToArray());
+		Func<string, int> lives = state => int.Parse(Regex.Match(log, "GameManager: " + state + @" \(gold \d+, lives (\d+)\)").Groups[1].Value);
+		Assert.InRange(lives("GameOver"), 0, lives("Start") - 1);
 	}
 
 	[Fact]
@@ -105,7 +122,8 @@ public class ModesTests : IClassFixture<MenuSave>
 	[Fact]
 	public void ArenaDeckIsDraftedFromTheStacksOneBoughtForTheFirstPriceThenTheArenaLevelIsWonWithIt()
 	{
-		// A closed stack costs arena_cards.xml's first price (100) until one is left locked, then its second (2).
+		// A closed stack costs arena_cards.xml's first price (100) until one is left locked, then its second (2). Every card after
+		// the bought one is taken from stack 2, which keeps an old card when a deal has fewer cards of its category than stacks.
 		string log = Play("mode-arena.txt", true);
 		AssertInOrder(log, "Map/Arena01Place/Arena01", "label title: Arena", "Type=PayLevel, Param=Arena01Arena] com.fenbenix.td.transaction.ReturnActionResult",
 			"Type=DropArenaCard, Param=0", "label Message: Open the arena for 100 silver?", "Type=OpenArenaStack, Param=3", "label price: 2",

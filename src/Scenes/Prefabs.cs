@@ -56,12 +56,15 @@ public static class Prefabs
 		Tower("shoot_tower");
 		Tower("aoe_tower");
 		Tower("stun_tower");
+		Tower("poison_tower");
+		Tower("fire_tower");
+		Tower("frost_tower");
 		BuildPlaceholderMediator none = Entity<BuildPlaceholderMediator>("none");
 		Obj("grid_enabled", none.gameObject);
 		Obj("grid_disabled", none.gameObject);
 		Asset("Entities/Towers/none", none.gameObject);
 
-		foreach (string name in new[] { "aoe_magic", "frost_magic" })
+		foreach (string name in new[] { "aoe_magic", "frost_magic", "fire_rain_magic", "small_aoe_magic", "thunderball_magic", "magma_magic" })
 		{
 			BaseMagicEntity magic = Entity<BaseMagicEntity>(name);
 			Obj("Shooter", magic.gameObject).AddComponent<BaseMagicBulletShooter>();
@@ -75,8 +78,12 @@ public static class Prefabs
 
 		foreach (string creep in new[] { "n_small_creep", "n_base_creep", "n_fly_creep" })
 			Creep(creep);
-		foreach (string bullet in new[] { "bullet_arrow", "bullet_cannon", "bullet_fireball" })
+		foreach (string bullet in new[] { "bullet_arrow", "bullet_cannon" })
 			Asset("Entities/Bullets/" + bullet, Entity<OneHitBulletEntity>(bullet).gameObject);
+		// A spell's bullet flies to its tile (BaseMagicBulletShooter.TranslateBullet) in 1 / speed seconds.
+		OneHitBulletEntity fireball = Entity<OneHitBulletEntity>("bullet_fireball");
+		fireball.defaultBulletSpeed = 2f;
+		Asset("Entities/Bullets/bullet_fireball", fireball.gameObject);
 
 		Asset("Entities/Others/primeEntity", Entity<PrimeEntity>("primeEntity").gameObject);
 		Asset("Entities/Others/upgradeEntity", Entity<BaseUpgradeEntity>("upgradeEntity").gameObject);
