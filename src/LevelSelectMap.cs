@@ -607,6 +607,13 @@ public class LevelSelectMap : MonoBehaviour
                 // Waiting showTime matches the pan duration, so each pan ends before the next
                 // point is revealed.
                 yield return new WaitForSeconds(showTime);
+
+                // The point's own reveal takes it off animObjects: a just-won point (Opened, now
+                // Done) redraws itself won, a new one (now Opened) draws its path.
+                if (point.LevelStat.Status == LevelStatisticStates.Done)
+                    StartCoroutine(point.ShowUpdateLevel(showTime));
+                else
+                    point.StartShow(showTime);
             }
         }
         finally

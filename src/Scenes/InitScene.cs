@@ -26,11 +26,13 @@ public static class InitScene
 		Keep<FacebookManager>("FacebookManager");
 
 		AchieveHintsManager hints = Keep<AchieveHintsManager>("AchieveHintsManager");
+		// The earned achievement pops up on the manager's own panel.
+		hints.gameObject.AddComponent<UIPanel>();
 		hints._animation = hints.gameObject.AddComponent<UITweenContainer>();
 		hints._animation.vector3Tweens = new[] { new UITweenContainer.TargetTweenVector3(), new UITweenContainer.TargetTweenVector3() };
 		hints._animation.alfaTweens = new[] { new UITweenContainer.TargetTweenColorAlfa(), new UITweenContainer.TargetTweenColorAlfa() };
 		GameObject item = Obj("AchieveItem");
-		hints.achieveController = item.AddComponent<AchieveItemController>();
+		hints.achieveController = MenuWidgets.Wire(item.AddComponent<AchieveItemController>());
 		EngineHost.RegisterResource("Prefabs/AchieveItem", item);
 	}
 }
