@@ -19,7 +19,7 @@ public static class InitScene
 		atlases.fontsReferences = new UIFont[0];
 		ComicsScene.Atlases(atlases);
 		Keep<SyncManager>("SyncManager");
-		Obj("TutorialPrefab", Keep<TutorialManager>("TutorialManager").gameObject).AddComponent<BoxCollider>();
+		TutorialOverlay(Obj("TutorialPrefab", Keep<TutorialManager>("TutorialManager").gameObject));
 		Keep<PadControllerManager>("PadControllerManager");
 		PlatformParts.Init();
 		Keep<MonetizationManager>("MonetizationManager");
@@ -34,5 +34,40 @@ public static class InitScene
 		GameObject item = Obj("AchieveItem");
 		hints.achieveController = MenuWidgets.Wire(item.AddComponent<AchieveItemController>());
 		EngineHost.RegisterResource("Prefabs/AchieveItem", item);
+	}
+
+	// TutorialPrefab, the tutorial's overlay: its blocking collider, and what TutorialPanelController finds by name: the two tint
+	// sprites (drawn through their meshes), the screen anchors, the hint dialog with its button, the skip button, the arrow and
+	// the click-here label. The buttons send their messages to the controller.
+	static void TutorialOverlay(GameObject prefab)
+	{
+		prefab.AddComponent<BoxCollider>();
+		prefab.AddComponent<UIPanel>();
+		TutorialPanelController overlay = prefab.AddComponent<TutorialPanelController>();
+		overlay.tintMaterial = new Material(Shader.Find("Unlit/Transparent Colored"));
+		// The sliced tint reads its frame's rects and texture from the atlas: a blank one holds that sprite.
+		UIAtlas atlas = Add<UIAtlas>("TutorialAtlas", prefab);
+		atlas.spriteMaterial = new Material(Shader.Find("Unlit/Transparent Colored")) { mainTexture = new Texture2D(1, 1) };
+		atlas.spriteList.Add(new UIAtlas.Sprite { name = "tutorial_frame" });
+		foreach (UISprite tint in new[] { Sprite<UISprite>("TutorialMid", prefab), Sprite<UISlicedSprite>("TutorialMidRect", prefab, "tutorial_frame") })
+		{
+			tint.atlas = atlas;
+			tint.enabled = false;
+		}
+		Label("TutorialTopAnchor", prefab).enabled = false;
+		Label("TutorialRightAnchor", prefab).enabled = false;
+		GameObject hint = Obj("TutorialHint", prefab);
+		Sprite<UISlicedSprite>("TutorialHintBG", hint);
+		Label("TutorialHintLabel", hint).font = MenuWidgets.font;
+		Sprite<UISprite>("TutorialHintIcon", hint);
+		Sprite<UISprite>("TutorialImage", hint);
+		GameObject hintButton = MenuWidgets.MessageButton("TutorialHintButton", hint, prefab, "OnHintButton");
+		Label("Label", hintButton, "#OK").font = MenuWidgets.font;
+		Sprite<UISlicedSprite>("Background", hintButton);
+		GameObject skip = MenuWidgets.MessageButton("TutorialSkipButton", prefab, prefab, "OnSkip");
+		Label("Label", skip).font = MenuWidgets.font;
+		Sprite<UISlicedSprite>("Background", skip);
+		Add<UIPanel>("ArrowPanel", prefab);
+		Label("TutorialClickHere", prefab).font = MenuWidgets.font;
 	}
 }
