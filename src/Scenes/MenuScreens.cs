@@ -248,6 +248,11 @@ public static class MenuScreens
 		GameObject go = panel.gameObject;
 		GameObject menuGo = Obj("TalentsMenu", go);
 		TalentMenuController menu = menuGo.AddComponent<TalentMenuController>();
+		// The panel slides in, so the talents' grid (TalentsMenu's Start) is built when it has opened: its activation shows them and
+		// the tutorial finds the first one.
+		menuGo.AddComponent<TweenPosition>().enabled = false;
+		panel.tweenContainer = go.AddComponent<UITweenContainer>();
+		panel.tweenContainer.vector3Tweens = new[] { new UITweenContainer.TargetTweenVector3 { target = menuGo, duration = 0.3f } };
 		menu.talentGridStripPrefab = Prefab("TalentStrip", p => Label("Level", p).font = font);
 		menu.talentGridStripPapa = Obj("Strips", menuGo).transform;
 		menu.talentGridStripPapa.gameObject.AddComponent<UIGrid>();
