@@ -114,6 +114,7 @@ public class BattleTests
 	{
 		AssertInOrder(Battle(Won), "GameManager: Pause", "clicked HUDRoot/GUICamera/HUD/PANEL_InPlay/ControlsPanel/InfoButton",
 			"clicked HUDRoot/GUICamera/SessionLevelInfo(Clone)/HelpButton", "panel HUDRoot/GUICamera/SessionHintsPanel(Clone)",
+			"label Hint: Tower cards: tap one, then a free tile beside the road.", "label Hint: Magic cards: tap one, then a tile on the road or a tower.",
 			"GameManager: Resume", "GameManager: Play", "clicked HUDRoot/GUICamera/HUD/PANEL_InPlay/DeckPanel/MagicDeck");
 	}
 

@@ -133,8 +133,10 @@ public static class PrefabsHUD
 	{
 		GameObject go = Obj("SessionHintsPanel");
 		go.AddComponent<UIPanel>();
-		SessionHintPanelController hints = go.AddComponent<SessionHintPanelController>();
-		Fill(hints);
+		SessionHintPanelController hints = Fill(go.AddComponent<SessionHintPanelController>());
+		// The hints the controller spreads apart with the deck: the tower cards' on the left, the magic cards' on the right.
+		Label("Hint", hints.leftContainer).gameObject.AddComponent<UILocalize>().key = "#SESSION_HINT_TOWERS";
+		Label("Hint", hints.rightContainer).gameObject.AddComponent<UILocalize>().key = "#SESSION_HINT_MAGIC";
 		EngineHost.RegisterResource("Prefabs/GUI/SessionHintsPanel", go);
 		return go;
 	}
