@@ -101,12 +101,16 @@ public class BattleTests
 			"clicked HUDRoot/GUICamera/HUD/PANEL_InPlay/ControlsPanel/PauseButton", "clicked HUDRoot/GUICamera/HUD/PANEL_InPlay/ControlsPanel/SpeedButton");
 	}
 
+	// Level01's achievements (levels.xml) are listed with their saved progress; opened again after two towers are built, the
+	// forecast counts them.
 	[Fact]
 	public void TheLevelInfoWindowShowsTheWaveEnemiesAndForecastsTheAchievements()
 	{
 		AssertInOrder(Battle(Won), "GameManager: Pause", "clicked HUDRoot/GUICamera/HUD/PANEL_InPlay/ControlsPanel/InfoButton", "Type=ForecastAchieve LevelKey=Level01",
-			"panel HUDRoot/GUICamera/SessionLevelInfo(Clone)", "label CaptionLabel: Green valley", "sprite Sprite: n_small_creep", "sprite Sprite: n_base_creep",
-			"clicked HUDRoot/GUICamera/SessionLevelInfo(Clone)/ContinueButton");
+			"panel HUDRoot/GUICamera/SessionLevelInfo(Clone)", "label CaptionLabel: Green valley", "sprite sprite: ach_firstwin", "label title: First blood",
+			"sprite sprite: ach_builder", "label title: Builder [999999](0/10)", "sprite Sprite: n_small_creep", "sprite Sprite: n_base_creep",
+			"clicked HUDRoot/GUICamera/SessionLevelInfo(Clone)/ContinueButton", "MapManager: built AOE_tower on Tile(0)_12",
+			"clicked HUDRoot/GUICamera/HUD/PANEL_InPlay/ControlsPanel/InfoButton", "panel HUDRoot/GUICamera/SessionLevelInfo(Clone)", "label title: Builder [999999](2/10)");
 	}
 
 	[Fact]

@@ -171,6 +171,8 @@ public static class MenuScene
 		info.levelInfo.arenaMiniGame.SecretCardPatchPrefab = Prefab("SecretCardPatch", p => Wire(p.AddComponent<SecretCardPatchPrefabController>()));
 		info.levelInfo.arenaMiniGame.infoCardController = infoCard;
 		Wire(info.levelInfo);
+		// The first achievement's button moves aside for a second one (Move, MoveBack).
+		info.levelInfo.achieve1.gameObject.AddComponent<PositionMover>();
 		info.deckPanel = MenuCards.DeckView(go);
 		return panel;
 	}

@@ -148,7 +148,8 @@ public static class PrefabsHUD
 		SessionLevelInfoController info = go.AddComponent<SessionLevelInfoController>();
 		info.WaveIconPrefab = waveIcon;
 		info.AchieveItemPrefab = Obj("AchieveItem", go);
-		info.AchieveItemPrefab.AddComponent<AchieveItemController>();
+		AchieveItemController achieve = Fill(info.AchieveItemPrefab.AddComponent<AchieveItemController>());
+		achieve.shareButton = Message("shareButton", info.AchieveItemPrefab, info.AchieveItemPrefab, "OnShareButton");
 		Message("ContinueButton", go, go, "ContinueClickHandler");
 		info.helpButton = Message("HelpButton", go, go, "HelpScreenClickHandler").transform;
 		Fill(info);
