@@ -157,7 +157,11 @@ public static class MenuScene
 		GameObject go = panel.gameObject;
 		LevelInfoPanelController info = go.AddComponent<LevelInfoPanelController>();
 		info.panel = panel;
+		// The panel slides in and out: an empty container finished within the switch away from it, which then stopped on the
+		// panel it had already let go (closing the level info threw).
+		go.AddComponent<TweenPosition>().enabled = false;
 		panel.tweenContainer = go.AddComponent<UITweenContainer>();
+		panel.tweenContainer.vector3Tweens = new[] { new UITweenContainer.TargetTweenVector3 { target = go, duration = 0.3f } };
 		info.parentPanel = main.panels[1];
 		info.map = main.panels[1].GetComponent<LevelSelectPanelController>().map;
 		info.infoCardController = infoCard;
