@@ -108,7 +108,8 @@ public class MenuTests : IClassFixture<MenuSave>
 			if (change != null)
 				GameBoot.EditSave(save, change);
 			string[] head = { "frames 200", "screen", "click " + Secondary + "LevelUpPanel/continueButton", "frames 20", "click " + Secondary + "PANEL_Reward/InfoCard/collectButton", "frames 30",
-				"click " + Secondary + "PANEL_Reward/InfoCard/collectButton", "frames 30", "click " + Secondary + "PANEL_Reward/InfoCard/collectButton", "frames 30", "click ButtonCenter", "click " + Secondary + "ContextOfferPanel/CloseButton", "frames 150", "screen" };
+				"click " + Secondary + "PANEL_Reward/InfoCard/collectButton", "frames 30", "click " + Secondary + "PANEL_Reward/InfoCard/collectButton", "frames 30", "click ButtonCenter", "click " + Secondary + "ContextOfferPanel/CloseButton", "frames 250",
+				"click Level02", "frames 30", "click " + Secondary + "LevelInfoPanel/CloseButton", "frames 20", "screen" };
 			string[] lines = new string[head.Length + clicks.Length + 2];
 			head.CopyTo(lines, 0);
 			clicks.CopyTo(lines, head.Length);

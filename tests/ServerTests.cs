@@ -124,7 +124,8 @@ public class ServerTests : IDisposable
 		Frames(3);
 	}
 
-	// The map's entry chain after the Level01 win: the level-up, the win's reward cards (one to three), their message, the offer.
+	// The map's entry chain after the Level01 win: the level-up, the win's reward cards (one to three), their message, the offer;
+	// then the map's reveal and the tutorial's step on the new Level02 (its level info opened and closed).
 	static void PassEntryChain()
 	{
 		Click("Root/GUICamera/MenuInitPanel/SecondaryMenu/LevelUpPanel/continueButton");
@@ -133,7 +134,11 @@ public class ServerTests : IDisposable
 			Frames(30);
 		Click("MessageBox(Clone)/Buttons/ButtonCenter");
 		Click("Root/GUICamera/MenuInitPanel/SecondaryMenu/ContextOfferPanel/CloseButton");
-		Frames(150);
+		Frames(250);
+		Click("Level02");
+		Frames(30);
+		Click("Root/GUICamera/MenuInitPanel/SecondaryMenu/LevelInfoPanel/CloseButton");
+		Frames(20);
 	}
 
 	static Profile Player
