@@ -108,7 +108,8 @@ public class MenuTests : IClassFixture<MenuSave>
 			if (change != null)
 				GameBoot.EditSave(save, change);
 			string[] head = { "frames 200", "screen", "click " + Secondary + "LevelUpPanel/continueButton", "frames 20", "click " + Secondary + "PANEL_Reward/InfoCard/collectButton", "frames 30",
-				"click " + Secondary + "PANEL_Reward/InfoCard/collectButton", "frames 30", "click " + Secondary + "PANEL_Reward/InfoCard/collectButton", "frames 30", "click ButtonCenter", "click " + Secondary + "ContextOfferPanel/CloseButton", "frames 150", "screen" };
+				"click " + Secondary + "PANEL_Reward/InfoCard/collectButton", "frames 30", "click " + Secondary + "PANEL_Reward/InfoCard/collectButton", "frames 30", "click ButtonCenter", "click " + Secondary + "ContextOfferPanel/CloseButton", "frames 250",
+				"click Level02", "frames 30", "click " + Secondary + "LevelInfoPanel/CloseButton", "frames 20", "screen" };
 			string[] lines = new string[head.Length + clicks.Length + 2];
 			head.CopyTo(lines, 0);
 			clicks.CopyTo(lines, head.Length);
@@ -417,7 +418,7 @@ public class MenuTests : IClassFixture<MenuSave>
 		string[] log = Menu(p => p.ProgressLevel = "Level06Normal", new[] { "click Level01", "frames 30", "click " + Secondary + "LevelInfoPanel/LevelInfo/play", "frames 250",
 			"click StartButton", "frames 55", "click DeckCard(Clone)#2", "touch Tile(0)_2", "touch Tile(0)_2", "click DeckCard(Clone)#3", "touch Tile(0)_12",
 			"click DeckCard(Clone)#0", "touch Tile(0)_7", "click DeckCard(Clone)#1", "touch Tile(0)_2", "frames 1500", "screen",
-			"click shareButton", "frames 10", "click x2Button", "frames 10" }, new string[0]);
+			"click HUDRoot/GUICamera/HUD/PANEL_EndGame/shareButton", "frames 10", "click x2Button", "frames 10" }, new string[0]);
 		AssertInOrder(log[0], "panel HUDRoot/GUICamera/HUD/PANEL_EndGame", "FBLogin Start", "clicked HUDRoot/GUICamera/HUD/PANEL_EndGame/shareButton",
 			"FBLogin2 Error: Login declined", "clicked HUDRoot/GUICamera/HUD/PANEL_EndGame/x2Button", "label Caption: Connection error");
 	}

@@ -76,10 +76,7 @@ public static class MenuModes
 		loot.pan = panel;
 		loot.infoCardController = info;
 		// The panel slides in and out, so it is still up when an answer comes back as it leaves.
-		GameObject slide = Obj("Slide", go);
-		slide.AddComponent<TweenPosition>().enabled = false;
-		panel.tweenContainer = go.AddComponent<UITweenContainer>();
-		panel.tweenContainer.vector3Tweens = new[] { new UITweenContainer.TargetTweenVector3 { target = slide, duration = 0.3f } };
+		Slide(panel);
 		loot.SmallInfoCardItemPrefab = MenuCards.MediumCard();
 		loot.SecretCardPatchPrefab = Prefab("LootPatch", p =>
 		{

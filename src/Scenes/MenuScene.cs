@@ -64,16 +64,6 @@ public static class MenuScene
 		return panel;
 	}
 
-	// A panel that slides in and out: its tween container finishes frames after it starts, where an empty one finishes at once,
-	// inside the manager's switch (before the manager is done with the panel and before the panel's children have started).
-	internal static void Slide(UIPanelController panel)
-	{
-		GameObject slide = Obj("Slide", panel.gameObject);
-		slide.AddComponent<TweenPosition>().enabled = false;
-		panel.tweenContainer = panel.gameObject.AddComponent<UITweenContainer>();
-		panel.tweenContainer.vector3Tweens = new[] { new UITweenContainer.TargetTweenVector3 { target = slide, duration = 0.3f } };
-	}
-
 	static UIPanelController PlayMenu()
 	{
 		UIPanelController panel = Panel("PlayMenuPanel", main);
@@ -182,6 +172,8 @@ public static class MenuScene
 		info.levelInfo.arenaMiniGame.SecretCardPatchPrefab = Prefab("SecretCardPatch", p => Wire(p.AddComponent<SecretCardPatchPrefabController>()));
 		info.levelInfo.arenaMiniGame.infoCardController = infoCard;
 		Wire(info.levelInfo);
+		// The first achievement's button moves aside for a second one (Move, MoveBack).
+		info.levelInfo.achieve1.gameObject.AddComponent<PositionMover>();
 		info.deckPanel = MenuCards.DeckView(go);
 		return panel;
 	}

@@ -251,6 +251,9 @@ public static class MenuScreens
 		GameObject go = panel.gameObject;
 		GameObject menuGo = Obj("TalentsMenu", go);
 		TalentMenuController menu = menuGo.AddComponent<TalentMenuController>();
+		// The panel slides in, so the talents' grid (TalentsMenu's Start) is built when it has opened: its activation shows them and
+		// the tutorial finds the first one.
+		SceneTable.Slide(panel);
 		menu.talentGridStripPrefab = Prefab("TalentStrip", p => Label("Level", p).font = font);
 		menu.talentGridStripPapa = Obj("Strips", menuGo).transform;
 		menu.talentGridStripPapa.gameObject.AddComponent<UIGrid>();
@@ -295,7 +298,7 @@ public static class MenuScreens
 	public static UIPanelController Scores(UIPanelManager manager)
 	{
 		UIPanelController panel = MenuScene.Panel("ScorePanel", manager);
-		MenuScene.Slide(panel);
+		SceneTable.Slide(panel);
 		GameObject go = panel.gameObject;
 		ScoreController score = go.AddComponent<ScoreController>();
 		ScoreMenuController tabs = go.AddComponent<ScoreMenuController>();

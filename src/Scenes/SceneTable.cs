@@ -37,6 +37,16 @@ public static class SceneTable
 		return Obj(name, parent).AddComponent<T>();
 	}
 
+	// A panel that slides in and out: its tween container finishes frames after it starts, where an empty one finishes at once,
+	// inside the manager's switch (before the manager is done with the panel and before the panel's children have started).
+	internal static void Slide(UIPanelController panel)
+	{
+		GameObject slide = Obj("Slide", panel.gameObject);
+		slide.AddComponent<TweenPosition>().enabled = false;
+		panel.tweenContainer = panel.gameObject.AddComponent<UITweenContainer>();
+		panel.tweenContainer.vector3Tweens = new[] { new UITweenContainer.TargetTweenVector3 { target = slide, duration = 0.3f } };
+	}
+
 	// A manager that must outlive the single-mode scene loads after its own.
 	internal static T Keep<T>(string name) where T : BaseMediator
 	{
