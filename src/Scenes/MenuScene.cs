@@ -60,7 +60,9 @@ public static class MenuScene
 		UIPanelController panel = Add<UIPanelController>(name, manager.gameObject);
 		panel.gameObject.AddComponent<UIPanel>();
 		panel.deactivateOnDismiss = true;
-		MessageButton("CloseButton", panel.gameObject, panel.gameObject, "Close");
+		// A secondary panel closes over the main one; a main panel is left by Back or another main panel.
+		if (manager == secondary)
+			MessageButton("CloseButton", panel.gameObject, panel.gameObject, "Close");
 		return panel;
 	}
 
