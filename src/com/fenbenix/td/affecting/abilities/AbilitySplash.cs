@@ -134,9 +134,9 @@ namespace com.fenbenix.td.affecting.abilities
                         healthField.isApplyToDefault = false;
                         healthField.valueType.type = ModifierValueTypes.isRealValue;
                         healthField.modType = ModifierFieldTypes.Health;
-                        // Percent of the primary hit's default value, negative for damage: a base
-                        // of -100 at -30 percent gives -30.
-                        healthField.modValue = -(modifier.fields[ModifierFieldTypes.Health].defaultValue * settings.healthPercent) * 0.01f;
+                        // Percent of the primary hit's default value. A base of -100 at 30 percent
+                        // gives -30.
+                        healthField.modValue = (modifier.fields[ModifierFieldTypes.Health].defaultValue * settings.healthPercent) * 0.01f;
                         healthField.defaultValue = healthField.modValue;
                         healthField.applyType = ModifierApplyTypes.Additive;
 
