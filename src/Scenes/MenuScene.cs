@@ -128,7 +128,7 @@ public static class MenuScene
 			Wire(point);
 		});
 		GameObject dot = Prefab("WayDot", go => go.AddComponent<UISprite>());
-		foreach (string key in new[] { "Level01", "Level02" })
+		foreach (string key in new[] { "Level01", "Level02", "Level03", "Level04", "Level05", "Level06" })
 		{
 			LevelPointPlace place = Add<LevelPointPlace>(key + "Place", map.gameObject);
 			place.levelKey = key;
