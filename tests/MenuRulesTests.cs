@@ -198,6 +198,10 @@ public class MenuRulesTests
 		Card upgrade = Add(profile, Cards.Rarity_to_Unique, 0, 1f);
 		Assert.True(upgrade.Params.CanUpgradeTarget(target));
 		Assert.False(upgrade.Params.CanUpgradeTarget(profile.CurrentCollection["2"]));
+		// The forge's offer for the target's rarity is the stone, at its shop price.
+		Card offer = ProfileHelper.GetBuyOfferCard("RarityUpgrade" + target.Params.Rarity, profile);
+		Assert.Equal(Cards.Rarity_to_Unique, offer.Key);
+		Assert.Equal(500, offer.Params.PriceInShop);
 
 		Card result = profile.BufferCollection[Ok(Manager.RarityUpgradeCard(target, new[] { upgrade }))];
 		Assert.Equal(Cards.AOE_tower2, result.Key);

@@ -63,20 +63,6 @@ public class MenuTests : IClassFixture<MenuSave>
 		return deck;
 	}
 
-	// How many cards of a title the collection's tower list shows in the screen that starts at a point of the log.
-	static int Listed(string log, int at, string title)
-	{
-		int count = 0;
-		foreach (string line in log.Substring(at).Split('\n')[1..])
-		{
-			if (line.StartsWith("panel"))
-				break;
-			if (line == "  label titleLabel: " + title)
-				count++;
-		}
-		return count;
-	}
-
 	static void AssertInOrder(string log, params string[] steps)
 	{
 		PlayerProcess.AssertInOrder(log, steps);
@@ -331,57 +317,14 @@ public class MenuTests : IClassFixture<MenuSave>
 		Assert.Equal(1, log[0].Split("Application.Quit").Length - 1);
 	}
 
-	// The shop opens at story index 5 (Level06 here) and x4 needs an evolution level of 3: the profile is set so.
+	// A tower card at evolution level 3 (set on the profile) shows its stats at x4 in its card info.
 	[Fact]
-	public void OnceTheShopIsOpenTheCardInfoSellsASpareCardForSilverAndShowsTheX4Stats()
+	public void TheCardInfoOfATowerAtEvolutionLevel3ShowsItsX4Stats()
 	{
-		string[] info = { "click " + LevelSelect + "colletionButton", "frames 30", "click infoButton#0", "frames 30" };
-		string[] log = Menu(p =>
-		{
-			p.ProgressLevel = "Level06Normal";
-			p.CurrentCollection["1"].EvolLevel = 3;
-			com.fenbenix.td.model.Card spare = com.fenbenix.td.logic.ProfileHelper.CreateCard(com.fenbenix.td.core.Cards.Shoot_tower);
-			p.CurrentCollection.Add(spare.Id, spare);
-		}, new[] { info[0], info[1], info[2], info[3], "screen", "click Root/GUICamera/InfoCardMain/checkboxX4", "frames 10", "screen", "click Root/GUICamera/InfoCardMain/closeButton", "frames 10",
-			"click infoButton#1", "frames 30", "screen", "click Root/GUICamera/InfoCardMain/shopButton", "frames 10", "screen", "click ButtonRight", "frames 30" },
-			new[] { "click " + Secondary + "LevelUpPanel/continueButton", "frames 20", info[0], info[1] });
+		string[] log = Menu(p => p.CurrentCollection["1"].EvolLevel = 3, new[] { "click " + LevelSelect + "colletionButton", "frames 30", "click infoButton#0", "frames 30",
+			"screen", "click Root/GUICamera/InfoCardMain/checkboxX4", "frames 10" }, new string[0]);
 		AssertInOrder(log[0], "panel Root/GUICamera/InfoCardMain", "label param2ValueLabel: 80", "clicked Root/GUICamera/InfoCardMain/checkboxX4",
-			"panel Root/GUICamera/InfoCardMain", "label param2ValueLabel: 100", "label titleLabel: Arrow tower", "clicked Root/GUICamera/InfoCardMain/shopButton",
-			"label Caption: Sell", "label Label: 70", "Type=SellCard", "label silverLabel: " + (Start(log[0], "silverLabel") + 70));
-		AssertInOrder(log[1], "[player] scene MenuScene", "label silverLabel: " + (Start(log[0], "silverLabel") + 70));
-		// One arrow tower fewer than the list showed before the sale (the win's reward cards may hold one more).
-		string list = "panel " + Secondary + "CollectionPanel/Tabs/Tower/listTower\n";
-		Assert.Equal(Listed(log[0], log[0].IndexOf(list, StringComparison.Ordinal), "Arrow tower") - 1, Listed(log[1], log[1].LastIndexOf(list, StringComparison.Ordinal), "Arrow tower"));
-	}
-
-	// The rarity upgrade opens with the level rarityUpgradeOpen names; it takes a tower at evolution level 3 and six rarity cards.
-	[Fact]
-	public void TheForgeUpgradesATowersRarityWithSixRarityCardsForSilver()
-	{
-		const string Rarity = Secondary + "ForgePanel/Tabs/RarityUpgrade/";
-		string[] log = Menu(p =>
-		{
-			p.ProgressLevel = "Level06Normal";
-			p.Silver = 5000;
-			p.CurrentCollection["2"].EvolLevel = 3;
-			for (int i = 0; i < 6; i++)
-			{
-				com.fenbenix.td.model.Card card = com.fenbenix.td.logic.ProfileHelper.CreateCard(com.fenbenix.td.core.Cards.Rarity_to_Unique);
-				p.CurrentCollection.Add(card.Id, card);
-			}
-		}, new[] { "click " + LevelSelect + "colletionButton", "frames 30", "screen", "click " + Secondary + "CollectionPanel/CloseButton", "frames 20",
-			"click " + LevelSelect + "fuseButton", "frames 30", "click " + Secondary + "ForgePanel/Tabs/RarityUpgradeTab", "frames 10",
-			"click " + Rarity + "changeButton1", "frames 10", "click ForgeCard_0", "frames 5", "click " + Secondary + "ForgePanel/CardSelector/okButton", "frames 10",
-			"screen", "click " + Rarity + "splitButton", "frames 10", "screen", "click ButtonRight", "frames 300", "screen", "click Root/GUICamera/InfoCardMain/collectButton", "frames 30" },
-			new[] { "click " + Secondary + "LevelUpPanel/continueButton", "frames 20", "click " + LevelSelect + "colletionButton", "frames 30" });
-		AssertInOrder(log[0], "panel " + Secondary + "ForgePanel/Tabs/RarityUpgrade", "label titleLabel: Rarity stone", "label titleLabel: Cannon", "Rarity: [b33c15]Unique",
-			"label moneyLabel: 500", "label Caption: Rarity upgrade split title", "[CardUpgradeAction: TargetId=2, SourceIdsCount=6]",
-			"panel Root/GUICamera/InfoCardMain", "label titleLabel: Great cannon", "label silverLabel: " + (Start(log[0], "silverLabel") - 500), "Type=TakeCard");
-		AssertInOrder(log[1], "[player] scene MenuScene", "panel " + Secondary + "CollectionPanel", "label titleLabel: Great cannon", "label silverLabel: " + (Start(log[0], "silverLabel") - 500));
-		// The cannon is gone from the list (the win's reward cards may have left others).
-		string list = "panel " + Secondary + "CollectionPanel/Tabs/Tower/listTower\n";
-		Assert.Equal(Listed(log[0], log[0].IndexOf(list, StringComparison.Ordinal), "Cannon") - 1, Listed(log[1], log[1].LastIndexOf(list, StringComparison.Ordinal), "Cannon"));
-		Assert.DoesNotContain("Rarity stone", log[1]);
+			"panel Root/GUICamera/InfoCardMain", "label param2ValueLabel: 100");
 	}
 
 	// A level-up (set on the profile as the session's reward would) and the rate flag (set after wins from player level 3)

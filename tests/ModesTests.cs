@@ -8,7 +8,8 @@ using UnityEngine;
 using Xunit;
 using static PlayerProcess;
 
-// The other game modes played from the menu to their reward by the player's start, each on a copy of a save that has won Level01.
+// The other game modes played from the menu to their reward by the player's start, each on a copy of a save that has won Level01
+// (hard mode on one that has won the story up to Level05).
 public class ModesTests : IClassFixture<MenuSave>
 {
 	readonly MenuSave won;
@@ -18,15 +19,16 @@ public class ModesTests : IClassFixture<MenuSave>
 		this.won = won;
 	}
 
-	string Play(string script, bool events = false)
+	string Play(string script, bool events = false, string from = null)
 	{
-		return Play(File.ReadAllLines(Script(script)), events);
+		return Play(File.ReadAllLines(Script(script)), events, from);
 	}
 
-	string Play(string[] lines, bool events = false)
+	// On a copy of the won save, or of another save.
+	string Play(string[] lines, bool events = false, string from = null)
 	{
 		string save = Path.Combine(Path.GetTempPath(), "modes-" + Guid.NewGuid().ToString("N"));
-		foreach (string file in Directory.GetFiles(won.folder))
+		foreach (string file in Directory.GetFiles(from ?? won.folder))
 		{
 			Directory.CreateDirectory(save);
 			File.Copy(file, Path.Combine(save, Path.GetFileName(file)));
@@ -80,11 +82,12 @@ public class ModesTests : IClassFixture<MenuSave>
 		Assert.InRange(lives("GameOver"), 0, lives("Start") - 1);
 	}
 
+	// On the save player/scripts/story.txt leaves (Level05 won).
 	[Fact]
 	public void WinningTheLastStoryLevelOpensHardModeAndTheHeroicLevel01IsWonFromTheModeButton()
 	{
-		string log = Play("mode-hard.txt");
-		AssertInOrder(log, "Type=SessionOver LevelKey=Level02, Mode=Normal, Result=Win] com.fenbenix.td.transaction.SessionActionResult",
+		string log = Play("mode-hard.txt", from: StartTests.Story.Value[2]);
+		AssertInOrder(log, "Type=SessionOver LevelKey=Level06, Mode=Normal, Result=Win] com.fenbenix.td.transaction.SessionActionResult",
 			"[player] scene MenuScene", "label mainTitleLabel: Hard mode opened", "clicked 01_MainMenu_animation/Credits/CreditsController/LevelSelectPanel/gameMode",
 			"Map/Level01Place/Level01", "label title: Green valley", "[player] scene Level01",
 			"Type=SessionOver LevelKey=Level01, Mode=Hard, Result=Win] com.fenbenix.td.transaction.SessionActionResult",

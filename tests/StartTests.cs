@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using Xunit;
 using static PlayerProcess;
@@ -28,6 +29,45 @@ public class StartTests
 		}
 	});
 
+	// player/scripts/story.txt on a new save (Level01 to Level05 won from the map's points, with the jobs they open), then
+	// player/scripts/daily.txt on a copy of that save beside the server stand-in started on its own (on the preferences' address,
+	// as README's Commands start it). The logs of both come back, then the save, kept for the scripts that go on from it.
+	internal static readonly Lazy<string[]> Story = new Lazy<string[]>(() =>
+	{
+		string save = Path.Combine(Path.GetTempPath(), "story-" + Guid.NewGuid().ToString("N"));
+		AppDomain.CurrentDomain.ProcessExit += (s, e) => Directory.Delete(save, true);
+		string story = Run(save, Script("story.txt"), 16000);
+		string copy = save + "-daily";
+		Directory.CreateDirectory(copy);
+		foreach (string file in Directory.GetFiles(save))
+			File.Copy(file, Path.Combine(copy, Path.GetFileName(file)));
+		ProcessStartInfo info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "GameServer.dll") + "\"")
+		{
+			RedirectStandardOutput = true, UseShellExecute = false,
+		};
+		using (Process server = Process.Start(info))
+		{
+			try
+			{
+				Assert.StartsWith("[server] listening on ", server.StandardOutput.ReadLine());
+				return new[] { story, Run(copy, Script("daily.txt"), 1000), save };
+			}
+			finally
+			{
+				server.Kill();
+				Directory.Delete(copy, true);
+			}
+		}
+	});
+
+	// The silver the top bar shows first after a step of the log.
+	static int Silver(string log, string step)
+	{
+		const string key = "label silverLabel: ";
+		int at = log.IndexOf(key, log.IndexOf(step, StringComparison.Ordinal), StringComparison.Ordinal) + key.Length;
+		return int.Parse(log.Substring(at, log.IndexOf('\n', at) - at));
+	}
+
 	// The map's part of a log: from the first map screen (in the menu after the win) to the next click.
 	static string Map(string log, int from = 0)
 	{
@@ -46,11 +86,11 @@ public class StartTests
 			"Type=PanelEnter, Param=LevelSelectPanel] com.fenbenix.td.transaction.ReturnActionResult", "panel AchieveHintsManager", "label title: First blood");
 		Assert.Contains("sprite background: icon_sword", Map(first, menu));
 		Assert.Contains("sprite background: icon_crystal", Map(first, menu));
-		// After the Level02 win and a restart both levels are drawn won, and nothing is revealed again.
+		// After the Level02 win and a restart both levels are drawn won, and only the Level03 it opened is drawn open.
 		string second = Tutorial.Value[1];
 		AssertInOrder(second, "[player] scene MenuScene", "Type=PanelEnter, Param=LevelSelectPanel");
 		Assert.Equal(2, Map(second).Split("sprite background: icon_sword").Length - 1);
-		Assert.DoesNotContain("icon_crystal", Map(second));
+		Assert.Equal(1, Map(second).Split("sprite background: icon_crystal").Length - 1);
 	}
 
 	// The tutorial's hint is drawn: step1 on the map once the new Level02 is revealed, step2 in Talents.
@@ -72,6 +112,61 @@ public class StartTests
 			"clicked HUDRoot/GUICamera/HUD/PANEL_Reward/InfoCard/collectButton", "[player] scene MenuScene", "Type=PanelEnter, Param=LevelUpPanel");
 		Assert.DoesNotContain("label TutorialHintLabel", log.Substring(log.IndexOf("Type=BuyTalent", StringComparison.Ordinal)));
 		Assert.DoesNotContain("for tutorial step!", log);
+	}
+
+	// Each win opens the next story level on the map, and the story goes on from its point to Level05. Until Level02 is won the
+	// forge's rarity upgrade names the level that opens it.
+	[Fact]
+	public void TheStoryIsPlayedFromEachNewPointOnTheMapToLevel05AndTheRarityUpgradeNamesTheLevelThatOpensIt()
+	{
+		string log = Story.Value[0];
+		AssertInOrder(log, "label lockLabel: Win Old bridge to open the rarity upgrade.", "Type=SessionOver LevelKey=Level02, Mode=Normal, Result=Win]");
+		for (int level = 3; level <= 5; level++)
+			AssertInOrder(log, "Type=SessionOver LevelKey=Level0" + (level - 1) + ", Mode=Normal, Result=Win] com.fenbenix.td.transaction.SessionActionResult",
+				"clicked 01_MainMenu_animation/Credits/CreditsController/LevelSelectPanel/MapPanel/Map/Level0" + level + "Place/Level0" + level, "[player] scene Level01",
+				"Type=SessionOver LevelKey=Level0" + level + ", Mode=Normal, Result=Win] com.fenbenix.td.transaction.SessionActionResult");
+	}
+
+	// Once Level04 is won the forge is open: in Level05 a tapped tower (the cannon, evolved in the forge) is upgraded in battle.
+	// Once Level05 is won the shop is open: a spare arrow tower is sold from its card info. The six rarity stones Level03 gave
+	// raise the cannon's rarity for 500 silver, and the first-buy offer the new profile was given stands in the shop.
+	[Fact]
+	public void TheForgeOpensTheTowerUpgradeInBattleAndTheShopTheSaleFromTheCardInfoTheStonesUpgradeTheRarityAndTheFirstBuyOfferIsInTheShop()
+	{
+		string log = Story.Value[0];
+		AssertInOrder(log, "Type=SessionOver LevelKey=Level04, Mode=Normal, Result=Win]", "MapManager: built AOE_tower on Tile(0)_12",
+			"panel HUDRoot/GUICamera/HUD/TowerUpgradePanel", "label UpgradeLabel: 25", "clicked HUDRoot/GUICamera/HUD/TowerUpgradePanel/UpgradeButton",
+			"label SellLabel: 50", "label UpgradeLabel: 50", "Type=SessionOver LevelKey=Level05, Mode=Normal, Result=Win]");
+
+		const string Secondary = "Root/GUICamera/MenuInitPanel/SecondaryMenu/";
+		string menu = log.Substring(log.IndexOf("Type=SessionOver LevelKey=Level05", StringComparison.Ordinal));
+		int at = menu.IndexOf("panel " + Secondary + "ShopPanel/Tabs/Special/special\n", StringComparison.Ordinal);
+		Assert.Contains("label titleLabel: Starter pack", menu.Substring(at, menu.IndexOf("\npanel ", at, StringComparison.Ordinal) - at));
+		AssertInOrder(menu.Substring(at), "clicked " + Secondary + "ShopPanel/Tabs/Special/special/Grid/special_0", "label Caption: Connection error",
+			"label Message: Appstore no purchase available");
+		AssertInOrder(menu, "label titleLabel: Arrow tower", "label label: Sell", "clicked Root/GUICamera/InfoCardMain/shopButton", "label Caption: Sell", "label Label: 70",
+			"Type=SellCard", "label silverLabel: " + (Silver(menu, "clicked Root/GUICamera/InfoCardMain/shopButton") + 70));
+		AssertInOrder(menu, "panel " + Secondary + "ForgePanel/Tabs/RarityUpgrade", "label titleLabel: Rarity stone", "label titleLabel: Cannon", "Rarity: [b33c15]Unique",
+			"label moneyLabel: 500", "SourceIdsCount=6]", "label titleLabel: Great cannon",
+			"label silverLabel: " + (Silver(menu, "clicked " + Secondary + "ForgePanel/CardSelector/okButton") - 500));
+		// The save keeps them: the next start (daily.txt) syncs the profile with the Great cannon, no stone and the silver left.
+		string sync = Story.Value[1].Substring(Story.Value[1].IndexOf("[ParamAction: Type=Sync, Param=", StringComparison.Ordinal));
+		sync = sync.Substring(0, sync.IndexOf('\n'));
+		Assert.Contains("{\"name\":\"Silver\",\"data\":\"" + Silver(menu, "label titleLabel: Great cannon") + "\"}", sync);
+		Assert.Contains("{\"name\":\"Key\",\"data\":\"AOE_tower2\"}", sync);
+		Assert.DoesNotContain("{\"name\":\"Key\",\"data\":\"Rarity_to_Unique\"}", sync);
+	}
+
+	// After the Level05 win the map's entry chain opens the daily bonus on the daily loot the server stand-in gives at the day's
+	// first sync: today's card is taken and its silver counted.
+	[Fact]
+	public void AfterTheLevel05WinTheDailyBonusOpensOnTheDailyLootOfTheServersFirstSyncOfTheDay()
+	{
+		string log = Story.Value[1];
+		AssertInOrder(log, "Type=Sync, Param=", "\"name\":\"Daily\"", "\"data\":\"Silver1\"", "[player] scene MenuScene", "Type=DailyTakeCard", "Type=DailyComplete",
+			"panel Root/GUICamera/MenuInitPanel/SecondaryMenu/DailyBonusGame", "label _titleLabel: Daily bonus", "clicked Root/GUICamera/InfoCardMain/collectButton",
+			"label silverLabel: " + (Silver(log, "label _titleLabel: Daily bonus") + 100), "clicked Root/GUICamera/MenuInitPanel/SecondaryMenu/DailyBonusGame/_button");
+		Assert.DoesNotContain("panel Root/GUICamera/MenuInitPanel/SecondaryMenu/DailyBonusGame", log.Substring(log.LastIndexOf("DailyBonusGame/_button", StringComparison.Ordinal)));
 	}
 
 	[Fact]
