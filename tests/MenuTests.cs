@@ -253,7 +253,7 @@ public class MenuTests : IClassFixture<MenuSave>
 		int silver = Start(log[0], "silverLabel") - 100;
 		AssertInOrder(log[0], "label silverLabel: " + silver, "label Caption: Evol split title", "[EvolutionAction: FirstId=",
 			"panel Root/GUICamera/InfoCardMain", "label param3ValueLabel: 150", "label titleLabel: Arrow tower", "label label: 15",
-			"clicked Root/GUICamera/InfoCardMain/checkboxX2", "panel Root/GUICamera/InfoCardMain", "label param3ValueLabel: 10", "label silverLabel: " + (silver - 200));
+			"clicked Root/GUICamera/InfoCardMain/checkboxX2", "panel Root/GUICamera/InfoCardMain", "label param3ValueLabel: 160", "label silverLabel: " + (silver - 200));
 		AssertInOrder(log[1], "[player] scene MenuScene", "label silverLabel: " + (silver - 200), "label limitLabel: " + Start(log[0], "limitLabel") + "/",
 			"panel Root/GUICamera/InfoCardMain", "label titleLabel: Arrow tower", "label label: 15");
 	}
@@ -324,7 +324,7 @@ public class MenuTests : IClassFixture<MenuSave>
 		string[] log = Menu(p => p.CurrentCollection["1"].EvolLevel = 3, new[] { "click " + LevelSelect + "colletionButton", "frames 30", "click infoButton#0", "frames 30",
 			"screen", "click Root/GUICamera/InfoCardMain/checkboxX4", "frames 10" }, new string[0]);
 		AssertInOrder(log[0], "panel Root/GUICamera/InfoCardMain", "label param2ValueLabel: 80", "clicked Root/GUICamera/InfoCardMain/checkboxX4",
-			"panel Root/GUICamera/InfoCardMain", "label param2ValueLabel: 100");
+			"panel Root/GUICamera/InfoCardMain", "label param2ValueLabel: 120");
 	}
 
 	// A level-up (set on the profile as the session's reward would) and the rate flag (set after wins from player level 3)

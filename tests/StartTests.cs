@@ -127,7 +127,8 @@ public class StartTests
 				"Type=SessionOver LevelKey=Level0" + level + ", Mode=Normal, Result=Win] com.fenbenix.td.transaction.SessionActionResult");
 	}
 
-	// Once Level04 is won the forge is open: in Level05 a tapped tower (the cannon, evolved in the forge) is upgraded in battle.
+	// Once Level04 is won the forge is open: in Level05 a tapped tower (the cannon, evolved in the forge) is upgraded in battle,
+	// and tapped again its menu shows the upgrade's stats.
 	// Once Level05 is won the shop is open: a spare arrow tower is sold from its card info. The six rarity stones Level03 gave
 	// raise the cannon's rarity for 500 silver, and the first-buy offer the new profile was given stands in the shop.
 	[Fact]
@@ -136,7 +137,8 @@ public class StartTests
 		string log = Story.Value[0];
 		AssertInOrder(log, "Type=SessionOver LevelKey=Level04, Mode=Normal, Result=Win]", "MapManager: built AOE_tower on Tile(0)_12",
 			"panel HUDRoot/GUICamera/HUD/TowerUpgradePanel", "label UpgradeLabel: 25", "clicked HUDRoot/GUICamera/HUD/TowerUpgradePanel/UpgradeButton",
-			"label SellLabel: 50", "label UpgradeLabel: 50", "Type=SessionOver LevelKey=Level05, Mode=Normal, Result=Win]");
+			"label SellLabel: 50", "label UpgradeLabel: 50", "touched _Map/Tile(0)_12", "panel HUDRoot/GUICamera/HUD/TowerUpgradePanel/InfoPanel",
+			"label Label: 150", "label Label: 0.8", "label Label: 140", "Type=SessionOver LevelKey=Level05, Mode=Normal, Result=Win]");
 
 		const string Secondary = "Root/GUICamera/MenuInitPanel/SecondaryMenu/";
 		string menu = log.Substring(log.IndexOf("Type=SessionOver LevelKey=Level05", StringComparison.Ordinal));
