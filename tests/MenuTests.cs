@@ -263,7 +263,7 @@ public class MenuTests : IClassFixture<MenuSave>
 	{
 		string[] open = { "click " + LevelSelect + "MenuButton", "frames 20", "click ScoreButton", "frames 30", "screen" };
 		string[] log = Menu(new[] { open[0], open[1], open[2], open[3], open[4], "click WorldTab", "frames 20", "click MapsTab", "frames 30", "screen",
-			"click nextMap", "frames 10", "click nextMap", "frames 10", "screen", "click prevMap", "frames 10", "click prevMap", "frames 10", "click modeButton", "frames 10" },
+			"click nextMap", "frames 10", "click nextMap", "frames 10", "screen", "click modeButton", "frames 10", "screen", "click prevMap", "frames 10", "click prevMap", "frames 10" },
 			new[] { "click " + Secondary + "LevelUpPanel/continueButton", "frames 20", open[0], open[1], open[2], open[3] });
 		string score = log[0].Substring(log[0].IndexOf("label FriendsScoreLabel: ", StringComparison.Ordinal) + 25).Split('\n')[0];
 		AssertInOrder(log[0], "clicked 01_MainMenu_animation/Credits/CreditsController/PlayMenuPanel/ScoreButton",
@@ -271,8 +271,8 @@ public class MenuTests : IClassFixture<MenuSave>
 			"panel 01_MainMenu_animation/Credits/CreditsController/ScorePanel/Tabs/Friends", "label PlaceLabel: 1", "label NameLabel: Player", "label ScoreLabel: " + score, "clicked 01_MainMenu_animation/Credits/CreditsController/ScorePanel/Tabs/WorldTab",
 			"panel 01_MainMenu_animation/Credits/CreditsController/ScorePanel/Tabs/Maps", "label LevelLabel: Green valley", "label levelScore: " + score,
 			"MapScoreRow(Clone)", "label NameLabel: Player", "label ScoreLabel: " + score, "clicked 01_MainMenu_animation/Credits/CreditsController/ScorePanel/nextMap",
-			"label LevelLabel: Old bridge", "clicked 01_MainMenu_animation/Credits/CreditsController/ScorePanel/prevMap",
-			"clicked 01_MainMenu_animation/Credits/CreditsController/ScorePanel/Tabs/Maps/modeButton", "label LevelLabel: Green valley Heroic s", "label modeButtonLabel: Normal");
+			"label LevelLabel: Old bridge", "clicked 01_MainMenu_animation/Credits/CreditsController/ScorePanel/Tabs/Maps/modeButton", "label LevelLabel: Old bridge Heroic s",
+			"label modeButtonLabel: Normal", "clicked 01_MainMenu_animation/Credits/CreditsController/ScorePanel/prevMap", "label LevelLabel: Green valley Heroic s", "label modeButtonLabel: Normal");
 		Assert.True(int.Parse(score) > 0);
 		AssertInOrder(log[1], "panel 01_MainMenu_animation/Credits/CreditsController/ScorePanel", "label ScoreLabel: " + score);
 	}
