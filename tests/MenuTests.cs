@@ -88,9 +88,7 @@ public class MenuTests : IClassFixture<MenuSave>
 		string save = Path.Combine(Path.GetTempPath(), "menu-" + Guid.NewGuid().ToString("N"));
 		try
 		{
-			Directory.CreateDirectory(save);
-			foreach (string file in Directory.GetFiles(won.folder))
-				File.Copy(file, Path.Combine(save, Path.GetFileName(file)));
+			CopySave(won.folder, save);
 			if (change != null)
 				GameBoot.EditSave(save, change);
 			string[] head = { "frames 200", "screen", "click " + Secondary + "LevelUpPanel/continueButton", "frames 20", "click " + Secondary + "PANEL_Reward/InfoCard/collectButton", "frames 30",

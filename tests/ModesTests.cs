@@ -27,12 +27,7 @@ public class ModesTests : IClassFixture<MenuSave>
 	// On a copy of the won save, or of another save.
 	string Play(string[] lines, bool events = false, string from = null)
 	{
-		string save = Path.Combine(Path.GetTempPath(), "modes-" + Guid.NewGuid().ToString("N"));
-		foreach (string file in Directory.GetFiles(from ?? won.folder))
-		{
-			Directory.CreateDirectory(save);
-			File.Copy(file, Path.Combine(save, Path.GetFileName(file)));
-		}
+		string save = CopySave(from ?? won.folder, Path.Combine(Path.GetTempPath(), "modes-" + Guid.NewGuid().ToString("N")));
 		try
 		{
 			if (events)

@@ -31,6 +31,27 @@ static class PlayerProcess
 		}
 	}
 
+	// A copy of a save folder, for a run that leaves the original as it is.
+	public static string CopySave(string from, string to)
+	{
+		Directory.CreateDirectory(to);
+		foreach (string file in Directory.GetFiles(from))
+			File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+		return to;
+	}
+
+	// The server stand-in as its own process, as `dotnet run --project stubs/GameServer` starts it (with these arguments),
+	// once it says where it listens.
+	public static Process StandIn(string arguments, out string listening)
+	{
+		Process server = Process.Start(new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "GameServer.dll") + "\" " + arguments)
+		{
+			RedirectStandardOutput = true, UseShellExecute = false,
+		});
+		listening = server.StandardOutput.ReadLine();
+		return server;
+	}
+
 	public static string Script(string name, [CallerFilePath] string here = "")
 	{
 		return Path.Combine(Path.GetDirectoryName(here), "..", "player", "scripts", name);

@@ -51,10 +51,7 @@ public class ServerTests : IDisposable
 	{
 		string copy = Path.Combine(Path.GetTempPath(), "server-save-" + Guid.NewGuid().ToString("N"));
 		copies.Add(copy);
-		Directory.CreateDirectory(copy);
-		foreach (string file in Directory.GetFiles(save))
-			File.Copy(file, Path.Combine(copy, Path.GetFileName(file)));
-		return copy;
+		return PlayerProcess.CopySave(save, copy);
 	}
 
 	static string FreeUrl()
@@ -202,15 +199,11 @@ public class ServerTests : IDisposable
 	public void TheStandInStartedOnItsOwnReportsTheEventsOfItsFileAndThePingTurnsOnTheirBuffs()
 	{
 		string url = FreeUrl();
-		ProcessStartInfo info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "GameServer.dll") + "\" " + url)
-		{
-			RedirectStandardOutput = true, UseShellExecute = false,
-		};
-		using (Process server = Process.Start(info))
+		using (Process server = PlayerProcess.StandIn(url, out string listening))
 		{
 			try
 			{
-				Assert.Equal("[server] listening on " + url, server.StandardOutput.ReadLine());
+				Assert.Equal("[server] listening on " + url, listening);
 				Start(Copy(saves.Value[0]), url);
 				Assert.False(Player.Buffs.ContainsKey("paidLevel1Android"));
 				Frames(1900);

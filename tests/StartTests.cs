@@ -37,19 +37,12 @@ public class StartTests
 		string save = Path.Combine(Path.GetTempPath(), "story-" + Guid.NewGuid().ToString("N"));
 		AppDomain.CurrentDomain.ProcessExit += (s, e) => Directory.Delete(save, true);
 		string story = Run(save, Script("story.txt"), 16000);
-		string copy = save + "-daily";
-		Directory.CreateDirectory(copy);
-		foreach (string file in Directory.GetFiles(save))
-			File.Copy(file, Path.Combine(copy, Path.GetFileName(file)));
-		ProcessStartInfo info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "GameServer.dll") + "\"")
-		{
-			RedirectStandardOutput = true, UseShellExecute = false,
-		};
-		using (Process server = Process.Start(info))
+		string copy = CopySave(save, save + "-daily");
+		using (Process server = StandIn("", out string listening))
 		{
 			try
 			{
-				Assert.StartsWith("[server] listening on ", server.StandardOutput.ReadLine());
+				Assert.StartsWith("[server] listening on ", listening);
 				return new[] { story, Run(copy, Script("daily.txt"), 1000), save };
 			}
 			finally
