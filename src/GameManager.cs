@@ -135,7 +135,7 @@ public class GameManager : GameEntity
 	private void InitWallet(LevelSL levelSL)
 	{
 		Modifier wallet = new Modifier();
-		wallet.AddField(CreateWalletField(ModifierFieldTypes.Gold, levelSL.gold));
+		wallet.AddField(CreateWalletField(ModifierFieldTypes.Gold, levelSL.gold + CountTalentGold(TalentsNameTypes.IncreaseLevelStartMoney, levelSL.gold)));
 		wallet.AddField(CreateWalletField(ModifierFieldTypes.Lives, levelSL.health));
 		_modifierComponent.ApplyModifier(wallet, true);
 		if (MapManager.Instance.map != null && MapManager.Instance.map.modifier != null && !MapManager.Instance.map.modifier.isEmpty)
@@ -161,13 +161,21 @@ public class GameManager : GameEntity
 
 	public int CountKillPrimeBonus(float killGold)
 	{
+		return CountTalentGold(TalentsNameTypes.IncreaseKillBiuldingsBonusMoney, killGold);
+	}
+
+	/// <summary>
+	/// The gold a learned talent adds to an amount: its percent of it, or its real value.
+	/// </summary>
+	private static int CountTalentGold(TalentsNameTypes talentType, float gold)
+	{
 		if (null == ProfileManager.Instance || null == ProfileManager.Instance.Profile)
 			return 0;
-		ModifierField talent = BaseTalent.Instance.GetStaticModField(TalentsNameTypes.IncreaseKillBiuldingsBonusMoney);
+		ModifierField talent = BaseTalent.Instance.GetStaticModField(talentType);
 		if (null == talent)
 			return 0;
 		if (talent.valueType.type == ModifierValueTypes.isPercent)
-			return Mathf.FloorToInt(Mathf.Abs(killGold) * talent.modValue * 0.01f);
+			return Mathf.FloorToInt(Mathf.Abs(gold) * talent.modValue * 0.01f);
 		return (int)talent.modValue;
 	}
 	#endregion

@@ -195,10 +195,11 @@ public class MessageBoxManager : BaseMediator
 
 	public static KeyValuePair<string, string> GetMsgAndCaptionBySource(string source)
 	{
-		// Key is the caption, Value the message; each source of a reward card has its own message.
+		// Key is the caption, Value the message; each kind of source of a reward card has its own message, named by the
+		// source's leading letters (GeneralShop_Booster_1: GENERALSHOP, Level01Normal: LEVEL, Arena01_ArenaMGDrop0: ARENA).
 		if (string.IsNullOrEmpty(source))
 			return new KeyValuePair<string, string>("#LOOT_MINIGAME_MSG_CAPTION", "#LOOT_MINIGAME_FOGOTTEN_MSG");
-		return new KeyValuePair<string, string>("#LOOT_MINIGAME_MSG_CAPTION", "#LOOT_MINIGAME_MSG_" + source.ToUpperInvariant());
+		return new KeyValuePair<string, string>("#LOOT_MINIGAME_MSG_CAPTION", "#LOOT_MINIGAME_MSG_" + System.Text.RegularExpressions.Regex.Match(source, "^[A-Za-z]*").Value.ToUpperInvariant());
 	}
 
 	public void Clear()

@@ -262,19 +262,20 @@ public class BattleTests
 			Assert.Equal(55f, GameManager.Instance.Gold);
 
 			// An enchant card as its deck card selects it (the starting deck holds none), then a tap on the tower: the tower's
-			// shooter takes it, and the menu and the next hit show the shooter's damage (the upgrade's 10) raised by 20%.
+			// shooter takes it, and the menu and the next hit show the shooter's damage (the upgrade's 10, raised 30% by the card's
+			// evolution level 3) raised by 20%.
 			GameManager.Instance.SetPlayState(GamePlayStates.ApplyingEnchant, new EntitySelectedEventArgs(new com.fenbenix.td.model.Card { Key = Cards.Damage_enchant }), true);
 			Touch("Tile(0)_2");
 			Assert.Equal(Cards.Damage_enchant, tower.shooter.appliedEnchant.enchantType);
 			Assert.Equal(GamePlayStates.ApplyEnchant, GameManager.Instance.currentPlayState);
 			Assert.Equal(35f, GameManager.Instance.Gold);
 			Touch("Tile(0)_2");
-			Assert.Equal("120", GameObject.Find("TowerUpgradePanel/InfoPanel/param1/Label").GetComponent<UILabel>().text);
+			Assert.Equal("156", GameObject.Find("TowerUpgradePanel/InfoPanel/param1/Label").GetComponent<UILabel>().text);
 			BaseEnemyEntity[] creeps = UnityEngine.Object.FindObjectsOfType<BaseEnemyEntity>();
 			float[] health = creeps.Select(Health).ToArray();
 			for (int i = 0; i < 300 && creeps.Select(Health).SequenceEqual(health); i++)
 				EngineHost.Step();
-			Assert.Contains(12f, creeps.Select((c, i) => health[i] - Health(c)));
+			Assert.Contains(15.6f, creeps.Select((c, i) => health[i] - Health(c)));
 
 			// Once the level's camera hint lets the camera go, the screen turns to portrait (ScreenResolutionManager reports it):
 			// a two-finger twist orbits the camera at its height, by the gesture's angle over the width/height ratio (below one).
@@ -301,12 +302,12 @@ public class BattleTests
 				Screen.SetResolution(1280, 720, true);
 			}
 
-			// Selling gives back the price the menu shows.
+			// Selling gives back the price the menu shows: the tower's 30 and its upgrade's 15, less the 30% penalty in battle.
 			Touch("Tile(0)_2");
 			int sale = int.Parse(GameObject.Find("SellLabel").GetComponent<UILabel>().text);
 			float gold = GameManager.Instance.Gold;
 			Click("HUDRoot/GUICamera/HUD/TowerUpgradePanel/SellButton");
-			Assert.Equal(new[] { 30f, gold + 30 }, new[] { sale, GameManager.Instance.Gold });
+			Assert.Equal(new[] { 31f, gold + 31 }, new[] { sale, GameManager.Instance.Gold });
 
 			// The spell card on the tile nearest a creep: its fireball lands there and its splash takes half the spell's 40
 			// from a creep around it.

@@ -249,9 +249,10 @@ public class MenuTests : IClassFixture<MenuSave>
 			"click Root/GUICamera/InfoCardMain/checkboxX2", "frames 10" },
 			new[] { "click " + Secondary + "LevelUpPanel/continueButton", "frames 20", info[0], info[1], info[2], info[3], info[4] });
 		int silver = Start(log[0], "silverLabel") - 100;
-		AssertInOrder(log[0], "label silverLabel: " + silver, "label Caption: Evol split title", "[EvolutionAction: FirstId=",
-			"panel Root/GUICamera/InfoCardMain", "label param3ValueLabel: 150", "label titleLabel: Arrow tower", "label label: 15",
-			"clicked Root/GUICamera/InfoCardMain/checkboxX2", "panel Root/GUICamera/InfoCardMain", "label param3ValueLabel: 160", "label silverLabel: " + (silver - 200));
+		AssertInOrder(log[0], "label silverLabel: " + silver, "Efficiency: [b33c15]+20%[000000]\n(Fire rate: [b33c15]+0.3[000000],\nDamage: [b33c15]+16[000000],\nRange: [b33c15]+30[000000] )",
+			"label Caption: Evol split title", "[EvolutionAction: FirstId=",
+			"panel Root/GUICamera/InfoCardMain", "label param3ValueLabel: 180", "label titleLabel: Arrow tower", "label label: 15",
+			"clicked Root/GUICamera/InfoCardMain/checkboxX2", "panel Root/GUICamera/InfoCardMain", "label param3ValueLabel: 192", "label silverLabel: " + (silver - 200));
 		AssertInOrder(log[1], "[player] scene MenuScene", "label silverLabel: " + (silver - 200), "label limitLabel: " + Start(log[0], "limitLabel") + "/",
 			"panel Root/GUICamera/InfoCardMain", "label titleLabel: Arrow tower", "label label: 15");
 	}
@@ -269,8 +270,8 @@ public class MenuTests : IClassFixture<MenuSave>
 			"panel 01_MainMenu_animation/Credits/CreditsController/ScorePanel/Tabs/Friends", "label PlaceLabel: 1", "label NameLabel: Player", "label ScoreLabel: " + score, "clicked 01_MainMenu_animation/Credits/CreditsController/ScorePanel/Tabs/WorldTab",
 			"panel 01_MainMenu_animation/Credits/CreditsController/ScorePanel/Tabs/Maps", "label LevelLabel: Green valley", "label levelScore: " + score,
 			"MapScoreRow(Clone)", "label NameLabel: Player", "label ScoreLabel: " + score, "clicked 01_MainMenu_animation/Credits/CreditsController/ScorePanel/nextMap",
-			"label LevelLabel: Old bridge", "clicked 01_MainMenu_animation/Credits/CreditsController/ScorePanel/Tabs/Maps/modeButton", "label LevelLabel: Old bridge Heroic s",
-			"label modeButtonLabel: Normal", "clicked 01_MainMenu_animation/Credits/CreditsController/ScorePanel/prevMap", "label LevelLabel: Green valley Heroic s", "label modeButtonLabel: Normal");
+			"label LevelLabel: Old bridge", "clicked 01_MainMenu_animation/Credits/CreditsController/ScorePanel/Tabs/Maps/modeButton", "label LevelLabel: Old bridge Heroic\n",
+			"label modeButtonLabel: Normal", "clicked 01_MainMenu_animation/Credits/CreditsController/ScorePanel/prevMap", "label LevelLabel: Green valley Heroic\n", "label modeButtonLabel: Normal");
 		Assert.True(int.Parse(score) > 0);
 		AssertInOrder(log[1], "panel 01_MainMenu_animation/Credits/CreditsController/ScorePanel", "label ScoreLabel: " + score);
 	}
@@ -321,8 +322,8 @@ public class MenuTests : IClassFixture<MenuSave>
 	{
 		string[] log = Menu(p => p.CurrentCollection["1"].EvolLevel = 3, new[] { "click " + LevelSelect + "colletionButton", "frames 30", "click infoButton#0", "frames 30",
 			"screen", "click Root/GUICamera/InfoCardMain/checkboxX4", "frames 10" }, new string[0]);
-		AssertInOrder(log[0], "panel Root/GUICamera/InfoCardMain", "label param2ValueLabel: 80", "clicked Root/GUICamera/InfoCardMain/checkboxX4",
-			"panel Root/GUICamera/InfoCardMain", "label param2ValueLabel: 120");
+		AssertInOrder(log[0], "panel Root/GUICamera/InfoCardMain", "label param2ValueLabel: 104", "clicked Root/GUICamera/InfoCardMain/checkboxX4",
+			"panel Root/GUICamera/InfoCardMain", "label param2ValueLabel: 156");
 	}
 
 	// A level-up (set on the profile as the session's reward would) and the rate flag (set after wins from player level 3)

@@ -67,17 +67,19 @@ public class MessageBoxManagerTests
 		Assert.True(box == null);
 	}
 
-	// Texts and ids that come from the data and the scenes: the reward message of a card bought in the general shop, the
-	// caption and message of the server's profile choice (LaunchScene's template), and the Google Play leaderboard a
-	// Level02 score goes to.
+	// Texts and ids that come from the data and the scenes: the reward message of a card from each source the game sets (the
+	// shops', a level's key and mode, the arena's and its mini-game's, the forge's, an offer's, the console's), the caption and
+	// message of the server's profile choice (LaunchScene's template), and the Google Play leaderboard a Level02 score goes to.
 	[Fact]
-	public void TheGeneralShopsRewardMessageTheProfileChoicesCaptionAndTheLevel02LeaderboardAreFound()
+	public void EachSourcesRewardMessageTheProfileChoicesCaptionAndTheLevel02LeaderboardAreFound()
 	{
 		GameBoot.Load("texts");
 		// The language LocalizationExt (StartScene's) loads.
 		Localization.instance.Load((TextAsset)Resources.Load("TextResources/Locale/English"));
-		string message = MessageBoxManager.GetMsgAndCaptionBySource("GeneralShop").Value;
-		Assert.Equal("Loot minigame msg generalshop", Localization.instance.Get(message));
+		Assert.Equal("Loot minigame msg generalshop", Localization.instance.Get(MessageBoxManager.GetMsgAndCaptionBySource("GeneralShop_Booster_1").Value));
+		foreach (string source in new[] { "GeneralShop", "PersonalShop_Shoot_tower", "PremiumShop", "Restored", "Level01Normal", "Level02Hard",
+			"Survival01Survival", "Random01RandomEasy", "Event01Event", "Arena01", "Arena01_ArenaMGDrop0", "Evolution", "Fuse", "RarityUpgrade", "Booster_context1", "Cheat" })
+			Assert.DoesNotContain("#", Localization.instance.Get(MessageBoxManager.GetMsgAndCaptionBySource(source).Value));
 
 		MessageBoxManager.Instance.ShowChoiceProfileDialog(new com.fenbenix.td.transaction.ProfileDescription[0], null);
 		EngineHost.RunFrames(1);

@@ -94,14 +94,14 @@ public class StartTests
 			"sprite TutorialHintIcon: Dialog_icons_info_red", "Type=FixTutorialStep, Param=step2", "panel TutorialManager/TutorialPrefab", "label TutorialHintLabel: Pick a talent.");
 	}
 
-	// Step2 highlights the first talent and ends when a talent is picked (here unlocked with gold): the hint goes, and after the
-	// Level02 win the reward panel goes back to the menu.
+	// Step2 highlights the first talent and ends when a talent is picked (here unlocked with gold): the hint goes; bought with
+	// silver, the talent starts Level02 with 10% more gold, and after the Level02 win the reward panel goes back to the menu.
 	[Fact]
 	public void TheTalentsStepEndsWhenATalentIsPickedAndTheNextWinGoesBackToTheMenu()
 	{
 		string log = Tutorial.Value[0];
 		AssertInOrder(log, "label TutorialHintLabel: Pick a talent.", "[TalentAction: Type=BuyTalent, Param=1, Unlocked=False] com.fenbenix.td.transaction.ReturnActionResult",
-			"panel Root/GUICamera/MenuInitPanel/SecondaryMenu/TalentsPanel", "label Buy: Buy", "Type=SessionOver LevelKey=Level02, Mode=Normal, Result=Win]",
+			"panel Root/GUICamera/MenuInitPanel/SecondaryMenu/TalentsPanel", "label Buy: Buy", "Type=BuyTalent, Param=1, Unlocked=True] com.fenbenix.td.transaction.ReturnActionResult", "label PrimesLabel: 110", "Type=SessionOver LevelKey=Level02, Mode=Normal, Result=Win]",
 			"clicked HUDRoot/GUICamera/HUD/PANEL_Reward/InfoCard/collectButton", "[player] scene MenuScene", "Type=PanelEnter, Param=LevelUpPanel");
 		Assert.DoesNotContain("label TutorialHintLabel", log.Substring(log.IndexOf("Type=BuyTalent", StringComparison.Ordinal)));
 		Assert.DoesNotContain("for tutorial step!", log);
@@ -121,7 +121,7 @@ public class StartTests
 	}
 
 	// Once Level04 is won the forge is open: in Level05 a tapped tower (the cannon, evolved in the forge) is upgraded in battle,
-	// and tapped again its menu shows the upgrade's stats.
+	// its sale price then counts the upgrade's, and tapped again its menu shows the upgrade's stats raised 30% by the evolution.
 	// Once Level05 is won the shop is open: a spare arrow tower is sold from its card info. The six rarity stones Level03 gave
 	// raise the cannon's rarity for 500 silver, and the first-buy offer the new profile was given stands in the shop.
 	[Fact]
@@ -130,8 +130,8 @@ public class StartTests
 		string log = Story.Value[0];
 		AssertInOrder(log, "Type=SessionOver LevelKey=Level04, Mode=Normal, Result=Win]", "MapManager: built AOE_tower on Tile(0)_12",
 			"panel HUDRoot/GUICamera/HUD/TowerUpgradePanel", "label UpgradeLabel: 25", "clicked HUDRoot/GUICamera/HUD/TowerUpgradePanel/UpgradeButton",
-			"label SellLabel: 50", "label UpgradeLabel: 50", "touched _Map/Tile(0)_12", "panel HUDRoot/GUICamera/HUD/TowerUpgradePanel/InfoPanel",
-			"label Label: 150", "label Label: 0.8", "label Label: 140", "Type=SessionOver LevelKey=Level05, Mode=Normal, Result=Win]");
+			"label SellLabel: 52", "label UpgradeLabel: 50", "touched _Map/Tile(0)_12", "panel HUDRoot/GUICamera/HUD/TowerUpgradePanel/InfoPanel",
+			"label Label: 195", "label Label: 1.04", "label Label: 182", "Type=SessionOver LevelKey=Level05, Mode=Normal, Result=Win]");
 
 		const string Secondary = "Root/GUICamera/MenuInitPanel/SecondaryMenu/";
 		string menu = log.Substring(log.IndexOf("Type=SessionOver LevelKey=Level05", StringComparison.Ordinal));
