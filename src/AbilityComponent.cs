@@ -637,9 +637,9 @@ public class AbilityComponent : GameEntityComponent, IAbilityListener
             return cloned;
         }
 
-        // When there is nothing to exclude, the live list is returned, not a copy, so changes to
-        // the result change this component.
-        return _abilities;
+        // When there is nothing to exclude, every ability is cloned, so changes to the result do
+        // not change this component.
+        return Clone();
     }
 
     public void Clear()
@@ -711,7 +711,7 @@ public class AbilityComponent : GameEntityComponent, IAbilityListener
         // Equality compares only the count and whether each type can be found in the other
         // component; the order of abilities and their settings are ignored.
         for (var i = 0; i < _abilities.Count; i++)
-            if (abilityComponent.GetAbilityWithType(_abilities[i].AbilityType) == null)
+            if (abilityComponent.GetAnyAbilityWithType(_abilities[i].AbilityType) == null)
                 return false;
 
         return true;
