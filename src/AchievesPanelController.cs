@@ -212,6 +212,8 @@ public class AchievesPanelController : MonoBehaviour
 			else if(transform.localScale != Vector3.one)
 			{
 				transform.localScale = Vector3.one;
+
+				oldAspect = aspect;
 			}
 		}
 	}
