@@ -243,7 +243,7 @@ public class AnimatorComponent : GameEntityComponent
 				{
 					if (meshAnimation.animation.GetClip(name).wrapMode == WrapMode.Loop)
 					{
-						if (!meshAnimation.isPlaying)
+						if (!meshAnimation.animation.IsPlaying(name))
 						{
 							meshAnimation.Play(name);
 						}
@@ -353,7 +353,7 @@ public class AnimatorComponent : GameEntityComponent
 					// is stopped and played again from the start.
 					if (currentPlaying.playingAnimationName != animationName)
 					{
-						currentPlaying.CrossFade(animationName);
+						anim.CrossFade(animationName);
 						_animationName = animationName;
 						_waitAnimationDone = true;
 						_waitAnimation = anim;
