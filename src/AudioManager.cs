@@ -484,6 +484,7 @@ public class AudioManager : Mediator {
 						}
 					}
 					if(!isExisted) {
+						EndAudio(true, false, false, false);
 						AudioClip clipMusic = Library.Instance.GetAudioClipByName("Music_menu");
 						BaseSoundMediator bgSO = Play(clipMusic, mainCam.transform, 0f, 1, false);
 						bgSO.AudioTypeValue = AudioType.MUSIC;
@@ -834,6 +835,7 @@ public class AudioManager : Mediator {
 		// An unsupported language falls back to the first entry in "soundLocales", or to null when
 		// that list is empty.
 		string locale = GetVoiceLocale(Localization.instance.currentLanguage);
+		string baseSoundName = soundName;
 		soundName = soundName + "_" + locale;
 
 		AudioClip clip = Library.Instance.GetVoiceByName(soundName, fromCache);		
@@ -841,9 +843,9 @@ public class AudioManager : Mediator {
 		{
 			if(delay > 0f) 
 			{
-				// The delayed path returns null, and the coroutine later appends the locale a
-				// second time to the already suffixed name.
-				StartCoroutine(PlayVoiceCoroutine(soundName, fromCache, delay));
+				// The delayed path returns null, and the coroutine later appends the locale to
+				// the original name.
+				StartCoroutine(PlayVoiceCoroutine(baseSoundName, fromCache, delay));
 				return null;
 			}
 			BaseSoundMediator source = Play(clip, camTransform, CurrentVoiceVolume);
