@@ -25,6 +25,7 @@ public class AutoTweener : MonoBehaviour
 
     private int _size = 0;
     private int _finishedCount = 0;
+    private bool _isForward = true;
 
     private void Awake()
     {
@@ -53,6 +54,8 @@ public class AutoTweener : MonoBehaviour
     public void Play(bool isForward)
     {
         _finishedCount = 0;
+        bool swap = isForward != _isForward;
+        _isForward = isForward;
 
         // TweenTransform is in the map but has no case, so it only gets re-enabled without a
         // direction swap or Reset.
@@ -69,32 +72,32 @@ public class AutoTweener : MonoBehaviour
                     Vector3 tmpVectorTwo = tp.to;
                     // Playing the same direction twice leaves from and to as they are; switching
                     // direction swaps them.
-                    tp.from = isForward ? tmpVector : tmpVectorTwo;
-                    tp.to = isForward ? tmpVectorTwo : tmpVector;
+                    tp.from = swap ? tmpVectorTwo : tmpVector;
+                    tp.to = swap ? tmpVector : tmpVectorTwo;
                     break;
                 case 1: //Scale
                     TweenScale ts = (TweenScale)tweens[i];
                     ts.Reset();
                     Vector3 tmpVectorS1 = ts.from;
                     Vector3 tmpVectorS2 = ts.to;
-                    ts.from = isForward ? tmpVectorS1 : tmpVectorS2;
-                    ts.to = isForward ? tmpVectorS2 : tmpVectorS1;
+                    ts.from = swap ? tmpVectorS2 : tmpVectorS1;
+                    ts.to = swap ? tmpVectorS1 : tmpVectorS2;
                     break;
                 case 2: //Rotation
                     TweenRotation tr = (TweenRotation)tweens[i];
                     tr.Reset();
                     Vector3 tmpVectorR1 = tr.from;
                     Vector3 tmpVectorR2 = tr.to;
-                    tr.from = isForward ? tmpVectorR1 : tmpVectorR2;
-                    tr.to = isForward ? tmpVectorR2 : tmpVectorR1;
+                    tr.from = swap ? tmpVectorR2 : tmpVectorR1;
+                    tr.to = swap ? tmpVectorR1 : tmpVectorR2;
                     break;
                 case 3: //Color
                     TweenColor tc = (TweenColor)tweens[i];
                     tc.Reset();
                     Color tmpColor = tc.from;
                     Color tmpColorTwo = tc.to;
-                    tc.from = isForward ? tmpColor : tmpColorTwo;
-                    tc.to = isForward ? tmpColorTwo : tmpColor;
+                    tc.from = swap ? tmpColorTwo : tmpColor;
+                    tc.to = swap ? tmpColor : tmpColorTwo;
                     break;
             }
 
