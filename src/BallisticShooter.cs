@@ -79,7 +79,7 @@ public class BallisticShooter : InterceptorShooter
         // The curve parameter is bullet life scaled by speed, so a bullet with speed 2 lands after
         // 0.5 s of alive time; speed is read as curves per second, which is also why the reach
         // time estimate is 1 / speed.
-        float time = bullet.aliveTime * bullet.bulletSpeed * Time.timeScale;               
+        float time = bullet.aliveTime * bullet.bulletSpeed;
         if (time < 1)
         {
             bullet.info.transform.LookAt(_bezier.Interp(time));
