@@ -422,7 +422,7 @@ public class BaseEnemyEntity : GameEntity, IMediatable, IKillable, IReusable
 			{
 				WavesManager.Instance.AddCreepKillList(waveState, this);
 			}
-			if (GameManager.Instance.SessionState != null)
+			if (_isDead && GameManager.Instance.SessionState != null)
 			{
 				GameManager.Instance.SessionState.CreepKilled(_creepType);
 			}
@@ -454,9 +454,8 @@ public class BaseEnemyEntity : GameEntity, IMediatable, IKillable, IReusable
 		}
 		if (null != info.model)
 		{
-			// This stores the world position, while Deactivate restores it as localPosition; the
-			// two only agree when the model sits under an untransformed parent.
-			_defaultLocalPosition = info.model.position;
+			// This stores the local position, which Deactivate restores as localPosition.
+			_defaultLocalPosition = info.model.localPosition;
 		}
 		primeContainer = SearchForGameObject(info.transform, "PrimePoint");
 		if (null != _animatorComponent && _animatorComponent.HasAnimation(AnimationNames.Spawn))

@@ -269,6 +269,22 @@ public class BattleRulesTests
 		Assert.Equal(10, speed());
 	}
 
+	// A creep that leaves at the finish is no kill in the session's record, which the kill achievements count.
+	[Fact]
+	public void ACreepThatReachesTheFinishIsNoKill()
+	{
+		EngineHost.Reset();
+		NewPlayer();
+		GameManager game = new GameObject("GameManager").AddComponent<GameManager>();
+		new GameObject("WavesManager").AddComponent<WavesManager>();
+		game.SessionState = new SessionState(ProfileManager.Instance.Profile.GetLevelStatistic("Level01", GameModes.Normal), 100, 20, new Card[0], new Card[0]);
+		BaseEnemyEntity creep = Unit<BaseEnemyEntity>("creep", 100);
+		creep.creepType = "n_small_creep";
+		creep.waveState = new WaveState(new Wave(), null);
+		creep.AddToKillList();
+		Assert.DoesNotContain(game.SessionState.CreateSessionAction().Creeps, k => k.Kills > 0);
+	}
+
 	// From the player's start: the deck reads each card's price and cooldown from its own pooled entity, so an enchant
 	// card played after the spell card is not left with the spell's cooldown (an enchant has no in-game price, CardParams).
 	[Fact]
