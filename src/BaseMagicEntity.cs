@@ -251,7 +251,7 @@ public class BaseMagicEntity : GameEntity {
     	case GameStates.Lose:
 		if (null != shootFX) {
 			shootFX.Release();
-			spawnFX = null;
+			shootFX = null;
 		}
     		break;
     	}
