@@ -200,6 +200,7 @@ public class BaseMagicShooter : GameEntity {
 			if (modifierComponent.currentModifier.HasModifierField(ModifierFieldTypes.ShootCount) &&
 				_shootCount >= modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.ShootCount).modValue) {
 				Deactivate();
+				return;
 			}
 			
 			if (Shoot(_currentTargetToShoot)) {
