@@ -183,7 +183,7 @@ public abstract class BaseShooter : GameEntity, com.fenbenix.td.utils.ITriggerDe
                 Logger.LogError("ERROR: No parentTower.shooterType for tower " + parentTower.towerType);
             }
             _geEntitySL = gssl.GetEntityWithName(parentTower.shooterType.ToString());
-            if (_geEntitySL.setting != null)
+            if (_geEntitySL != null && _geEntitySL.setting != null)
             {
                 InitWithSetting(_geEntitySL.setting);
             }
@@ -194,7 +194,7 @@ public abstract class BaseShooter : GameEntity, com.fenbenix.td.utils.ITriggerDe
                 {
                     _entityFXSL = _geEntitySL.fx;
                 }
-                else if (_geEntitySL.setting.fx != null)
+                else if (_geEntitySL.setting != null && _geEntitySL.setting.fx != null)
                 {
                     _entityFXSL = _geEntitySL.setting.fx;
                 }
