@@ -83,7 +83,7 @@ public class BaseTalent
 
     /// <summary>
     /// Called once per talent, across every card resource. The bonus is a percentage of the
-    /// snapshot in defaultAbilities[0], not of the current value, so adding and then removing it
+    /// snapshot in defaultAbilities, not of the current value, so adding and then removing it
     /// returns to the start. For example, a base of 40 with talent abilities summing to 25 gives 40
     /// + 10 = 50, and going back gives 50 - 10 = 40.
     /// </summary>
@@ -108,29 +108,33 @@ public class BaseTalent
                                         }
 
                                         // The snapshot is taken before the first boost, so it
-                                        // holds the unboosted value. Every later ability on this
-                                        // shooter uses this same single entry.
+                                        // holds the unboosted value. Each ability on this
+                                        // shooter keeps its own entry.
                                         if (card.ShooterSL.setting.defaultAbilities == null) {
-                                            card.ShooterSL.setting.defaultAbilities = new AbilitySL[1];
-                                            card.ShooterSL.setting.defaultAbilities[0] = new AbilitySL();
-                                            card.ShooterSL.setting.defaultAbilities[0].settings.healthReal = card.ShooterSL.setting.abilities[index].settings.healthReal;
+                                            card.ShooterSL.setting.defaultAbilities = new AbilitySL[shooterSettings.abilities.Length];
+                                        }
+                                        if (card.ShooterSL.setting.defaultAbilities[index] == null) {
+                                            card.ShooterSL.setting.defaultAbilities[index] = new AbilitySL();
+                                            card.ShooterSL.setting.defaultAbilities[index].settings.healthReal = card.ShooterSL.setting.abilities[index].settings.healthReal;
                                         }
 
                                         // Level 1 adds the bonus. Any other level, 0 included,
                                         // takes the branch below and subtracts it.
-                                        if(changed) ability.settings.healthReal = ability.settings.healthReal + (float)((card.ShooterSL.setting.defaultAbilities[0].settings.healthReal / 100f ) * allRealBonus);
+                                        if(changed) ability.settings.healthReal = ability.settings.healthReal + (float)((card.ShooterSL.setting.defaultAbilities[index].settings.healthReal / 100f ) * allRealBonus);
                                     } else {
                                         for (int i = 0; i < talentPlayerAbility.Length; i++) {
                                             allRealBonus += talentPlayerAbility[i].settings.healthReal;
                                         }
 
                                         if (card.ShooterSL.setting.defaultAbilities == null) {
-                                            card.ShooterSL.setting.defaultAbilities = new AbilitySL[1];
-                                            card.ShooterSL.setting.defaultAbilities[0] = new AbilitySL();
-                                            card.ShooterSL.setting.defaultAbilities[0].settings.healthReal = card.ShooterSL.setting.abilities[index].settings.healthReal;
+                                            card.ShooterSL.setting.defaultAbilities = new AbilitySL[shooterSettings.abilities.Length];
+                                        }
+                                        if (card.ShooterSL.setting.defaultAbilities[index] == null) {
+                                            card.ShooterSL.setting.defaultAbilities[index] = new AbilitySL();
+                                            card.ShooterSL.setting.defaultAbilities[index].settings.healthReal = card.ShooterSL.setting.abilities[index].settings.healthReal;
                                         }
 
-                                        if (changed) ability.settings.healthReal = ability.settings.healthReal - (float)((card.ShooterSL.setting.defaultAbilities[0].settings.healthReal / 100f) * allRealBonus);
+                                        if (changed) ability.settings.healthReal = ability.settings.healthReal - (float)((card.ShooterSL.setting.defaultAbilities[index].settings.healthReal / 100f) * allRealBonus);
                                     }
                                 }
                             }
@@ -146,24 +150,28 @@ public class BaseTalent
                                         }
 
                                         if (card.ShooterSL.setting.defaultAbilities == null) {
-                                            card.ShooterSL.setting.defaultAbilities = new AbilitySL[1];
-                                            card.ShooterSL.setting.defaultAbilities[0] = new AbilitySL();
-                                            card.ShooterSL.setting.defaultAbilities[0].settings.healthReal = card.ShooterSL.setting.abilities[index].settings.healthReal;
+                                            card.ShooterSL.setting.defaultAbilities = new AbilitySL[shooterSettings.abilities.Length];
+                                        }
+                                        if (card.ShooterSL.setting.defaultAbilities[index] == null) {
+                                            card.ShooterSL.setting.defaultAbilities[index] = new AbilitySL();
+                                            card.ShooterSL.setting.defaultAbilities[index].settings.healthReal = card.ShooterSL.setting.abilities[index].settings.healthReal;
                                         }
 
-                                        if (changed) ability.settings.healthReal = ability.settings.healthReal + (float)((card.ShooterSL.setting.defaultAbilities[0].settings.healthReal / 100f) * allRealBonus);
+                                        if (changed) ability.settings.healthReal = ability.settings.healthReal + (float)((card.ShooterSL.setting.defaultAbilities[index].settings.healthReal / 100f) * allRealBonus);
                                     } else {
                                         for (int i = 0; i < talentPlayerAbility.Length; i++) {
                                             allRealBonus += talentPlayerAbility[i].settings.healthReal;
                                         }
 
                                         if (card.ShooterSL.setting.defaultAbilities == null) {
-                                            card.ShooterSL.setting.defaultAbilities = new AbilitySL[1];
-                                            card.ShooterSL.setting.defaultAbilities[0] = new AbilitySL();
-                                            card.ShooterSL.setting.defaultAbilities[0].settings.healthReal = card.ShooterSL.setting.abilities[index].settings.healthReal;
+                                            card.ShooterSL.setting.defaultAbilities = new AbilitySL[shooterSettings.abilities.Length];
+                                        }
+                                        if (card.ShooterSL.setting.defaultAbilities[index] == null) {
+                                            card.ShooterSL.setting.defaultAbilities[index] = new AbilitySL();
+                                            card.ShooterSL.setting.defaultAbilities[index].settings.healthReal = card.ShooterSL.setting.abilities[index].settings.healthReal;
                                         }
 
-                                        if (changed) ability.settings.healthReal = ability.settings.healthReal - (float)((card.ShooterSL.setting.defaultAbilities[0].settings.healthReal / 100f) * allRealBonus);
+                                        if (changed) ability.settings.healthReal = ability.settings.healthReal - (float)((card.ShooterSL.setting.defaultAbilities[index].settings.healthReal / 100f) * allRealBonus);
                                     }
                                 }
                             }
