@@ -14,9 +14,7 @@ public class BaseTowerComparer : IEqualityComparer<BaseTowerEntity>
 
     public int GetHashCode(BaseTowerEntity bt)
     {
-        // int.Parse throws a FormatException unless towerType, shooterType and entityType all read
-        // as integers.
-        int hCode = int.Parse(bt.towerType.ToString()) ^ int.Parse(bt.shooterType) ^ int.Parse(bt.entityType);
+        int hCode = (int)bt.towerType;
         return hCode.GetHashCode();
     }
 }
