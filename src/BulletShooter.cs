@@ -22,6 +22,9 @@ public class BulletShooter : BaseShooter
 
     public static GameObject BulletsPoolContainer;
 
+    private static int _liveShooters;
+    private bool _countedAsLive;
+
     protected Dictionary<MapWaypointEntity, float> _tilesInRange;
     /// <summary>
     /// Используем для рейнджовых выстрелов
@@ -40,6 +43,12 @@ public class BulletShooter : BaseShooter
     public override void WarmUp()
     {
         base.WarmUp();
+
+        if (!_countedAsLive)
+        {
+            _countedAsLive = true;
+            _liveShooters++;
+        }
 
         _tilesInRange = new Dictionary<MapWaypointEntity, float>();
 
@@ -249,10 +258,17 @@ public class BulletShooter : BaseShooter
     //При разрушении объекта очищаем пул, чтобы не оставалось мертвых ссылок
     private void OnDestroy()
     {
+        if (_countedAsLive)
+        {
+            _countedAsLive = false;
+            _liveShooters--;
+        }
+        if (_liveShooters > 0)
+            return;
         if (BulletsPool != null)
         {
-            // The pool and containers are static, so destroying one shooter clears them for all
-            // shooters.
+            // The pool and containers are static, so they are cleared only when the last
+            // shooter is destroyed.
             if (BulletsPool.AllObjects.Count() > 0)
                 BulletsPool.Clear();
             BulletsPool = null;
