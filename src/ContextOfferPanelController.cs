@@ -157,8 +157,11 @@ public class ContextOfferPanelController : MonoBehaviour
 	private void HandleEventStartDeactivating(object sender, EventArgs e)
 	{
 		// Collect mode hooks the collect handler onto connectButton in the social-network branch;
-		// it is not unhooked here, so each reopening adds another subscription.
+		// it is unhooked here together with the login and like handlers.
 		connectButton.Click -= ConnectButton_Click;
+		connectButton.Click -= CollectButton_Click;
+		fbLoginButton.Click -= ConnectButton_Click;
+		fbLikeButton.Click -= LikeButton_Click;
 
 		// Restores what activation changed: the hidden exit button in collect mode, otherwise the
 		// exit sprite.
