@@ -32,12 +32,12 @@ public static class DateTimeExtensions
 	public static string ToStringTimeSpan( this TimeSpan timeSpan )
 	{
 		// 1 day 5 h gives "1d:5h", 90 min gives "1h:30" and 75 s gives "1:15". Exactly 24 h takes
-		// the hours branch, where Hours is 0.
-		if ( timeSpan.TotalDays > 1 )
+		// the days branch.
+		if ( timeSpan.TotalDays >= 1 )
 		{
 			return string.Format( "{0}d:{1}h", (int)timeSpan.TotalDays, timeSpan.Hours);
 		}
-		else if (timeSpan.TotalHours > 1)
+		else if (timeSpan.TotalHours >= 1)
 		{
 			return string.Format( "{0}h:{1}", timeSpan.Hours, timeSpan.Minutes );
 		}
