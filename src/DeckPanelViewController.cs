@@ -137,8 +137,7 @@ public class DeckPanelViewController : MonoBehaviour
             var card = cardGO.GetComponent<ViewDeckItem>();
             cardGO.name = prefix + i;
             card.index = i;
-            // A slot asking for a deck update always rebuilds in normal mode, even while arena
-            // mode is shown.
+            // A slot asking for a deck update rebuilds in the mode currently shown.
             card.needUpdateDeck += CallEventUpdateDeck;
             card.cardCategory = category;
             card.cardItem = null;
@@ -401,7 +400,7 @@ public class DeckPanelViewController : MonoBehaviour
 
     public void CallEventUpdateDeck(object sender, EventArgs ar)
     {
-        UpdateDeck(false);
+        UpdateDeck(_isArenaMode);
     }
 
     public ViewDeckItem GetViewDeckByIndex(int i)
