@@ -980,11 +980,10 @@ public class EndGamePanelController : UIPanelController
             {
                 ProfileParts parts = ProfileParts.Main;
 
-                // The bonus adds the amounts currently shown by the counters. If the count has not
-                // finished, this is less than the final total. The labels then show twice that
-                // value.
-                var money = Mathf.RoundToInt(coinsValueCurrent);
-                var exp = Mathf.RoundToInt(expValueCurrent);
+                // The bonus adds the final session totals, even if the count has not finished.
+                // The labels then show twice that value.
+                var money = Mathf.RoundToInt(coinsValueTarget);
+                var exp = Mathf.RoundToInt(expValueTarget);
 
                 ProfileHelper.AddMoney(money, Currency.Silver, ProfileManager.Instance.Profile);
                 ProfileHelper.AddExp(exp, ProfileManager.Instance.Profile, "videoReward", ref parts);
