@@ -1037,6 +1037,9 @@ public class FacebookManager : BaseMediator
 		catch(System.Exception e )
 		{
 			Logger.LogInfo(e.Message);
+			if (invocation == _currentInvocation) {
+				_currentInvocation = null;
+			}
 		}
 	}
 
