@@ -134,10 +134,10 @@ public class FieldTileEntity : MapWaypointEntity
                 {
                     foreach (MapObjectSL nextEntity in entitySL.mapObjects)
                     {
-                        if (nextEntity.objectType == MapObjectTypes.Rune)
-                        {
-                            tilename = nextEntity.name;
-                        }
+                        if (nextEntity.objectType != MapObjectTypes.Rune)
+                            continue;
+
+                        tilename = nextEntity.name;
 
                         // The rune prefab and its entity data are both looked up by the same name.
                         _runeFX = (GameObject)GameObject.Instantiate(Library.Instance.GetMapObjectByName(tilename), Vector3.zero, Quaternion.identity);
@@ -153,6 +153,7 @@ public class FieldTileEntity : MapWaypointEntity
                                 runeEntity.entitySL = runeEntitySL;
                             }
                         }
+                        break;
                     }
                 }
             }
