@@ -652,9 +652,9 @@ public class FuseController : MonoBehaviour
 
 	void EndAnimationHandler(object sender, EventArgs e)
 	{
-		// The main card is captured before Clear nulls it, so the stats bar gets the pre-fuse
+		// The copy taken before the fuse is used, so the stats bar gets the pre-fuse
 		// card.
-		Card temp = _mainCard;
+		Card temp = _sourceCard;
 		if (infoCardController != null)
 		{			
 			infoCardController.Show(_resultCard, InfoCardController.InfoCardModes.ForgeModeFX);
