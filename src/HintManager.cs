@@ -156,8 +156,8 @@ public class HintManager : BaseMediator
 				{
                     GameObject goArrow = Instantiate(arrow) as GameObject;
 					goArrow.transform.parent = hintGO.transform;
-					goArrow.transform.localPosition = new Vector3(endP.x - vector.x / currentHint.coords.steps * x - sizeView.x/2,
-					                                               endP.y - vector.y / currentHint.coords.steps * x - sizeView.y/2,
+					goArrow.transform.localPosition = new Vector3(endP.x - vector.x / currentHint.coords.steps * x,
+					                                               endP.y - vector.y / currentHint.coords.steps * x,
 					                                            0);
 					goArrow.transform.localRotation = Quaternion.identity;
 					goArrow.transform.localScale = new Vector3( 6, 7, 1 );
@@ -284,8 +284,8 @@ public class HintManager : BaseMediator
 				{
 					GameObject goArrow = Instantiate(arrow) as GameObject;
 					goArrow.transform.parent = hintGO.transform;
-					goArrow.transform.localPosition = new Vector3(endP.x - vector.x / currentHint.coords.steps * x - sizeView.x/2,
-					                                              endP.y - vector.y / currentHint.coords.steps * x - sizeView.y/2,
+					goArrow.transform.localPosition = new Vector3(endP.x - vector.x / currentHint.coords.steps * x,
+					                                              endP.y - vector.y / currentHint.coords.steps * x,
 					                                              0);
 					goArrow.transform.localRotation = Quaternion.identity;
 					goArrow.transform.localScale = new Vector3( 6, 7, 1);
