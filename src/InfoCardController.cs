@@ -236,8 +236,8 @@ public class InfoCardController : MonoBehaviour
         if (null != fxDiamond)
             fxDiamond.Stop();
 
-        // The pad panel is added only when a pad is connected at start. Later code guards its use
-        // with the same check.
+        // The pad panel is added here when a pad is connected at start, otherwise by SetMode once
+        // a pad appears. Later code guards its use with the same check.
         if (PadControllerManager.Exists && PadControllerManager.Instance.PadCount() > 0)
         {
             _buttonsPanel = gameObject.AddComponent<PadPanelController>();
@@ -296,7 +296,7 @@ public class InfoCardController : MonoBehaviour
             // The blocker colour is saved before the collect or disappear tween and restored when
             // it ends.
             _blokerColor = blockerButton.background.color;
-            if (CurrentCard.Params.CardSL.isCollect)
+            if (CurrentCard.Params.CardSL.isCollect ? null != collectTween : null == disappearTween)
             {
                 collectTween.Play();
                 collectTween.AllTweensFinished += HandleCollectTweenAllTweensFinished;
@@ -321,9 +321,11 @@ public class InfoCardController : MonoBehaviour
     void HandleCollectTweenAllTweensFinished(object sender, EventArgs e)
     {
         // The handler is removed from both tweens, since only one of them was subscribed,
-        // depending on the card's collect flag.
-        collectTween.AllTweensFinished -= HandleCollectTweenAllTweensFinished;
-        disappearTween.AllTweensFinished -= HandleCollectTweenAllTweensFinished;
+        // depending on the card's collect flag and which tweens exist.
+        if (null != collectTween)
+            collectTween.AllTweensFinished -= HandleCollectTweenAllTweensFinished;
+        if (null != disappearTween)
+            disappearTween.AllTweensFinished -= HandleCollectTweenAllTweensFinished;
         blockerButton.background.color = _blokerColor;
 
         // After the closing tween, the card's position, scale and widget alpha are reset so the
@@ -784,6 +786,14 @@ public class InfoCardController : MonoBehaviour
 
         if (PadControllerManager.Exists && PadControllerManager.Instance.PadCount() > 0)
         {
+            if (null == _buttonsPanel)
+            {
+                _buttonsPanel = gameObject.AddComponent<PadPanelController>();
+                _buttonsPanel.KeyForInput = ControllerButtons.BUTA;
+                _buttonsPanel.actionForSelect = AnimationOrTween.Trigger.OnHover;
+                _buttonsPanel.SetAllKeysAndStickNavigation();
+            }
+
             _padHelperConfig.Add(ControllerButtons.LEFT, string.Empty);
             _padHelperConfig.Add(ControllerButtons.RIGHT, Localization.instance.Get("#PAD_NAVIGATE"));
             _padHelperConfig.Add(ControllerButtons.BUTA, Localization.instance.Get("OK"));
@@ -1088,8 +1098,8 @@ public class InfoCardController : MonoBehaviour
             fxDiamond.Stop();
         }
 
-        // _buttonsPanel is created in Awake only when a pad was connected at that time. This
-        // refreshes its navigation after the buttons were shown or hidden.
+        // _buttonsPanel exists whenever a pad is connected, created in Awake or at the start of
+        // SetMode. This refreshes its navigation after the buttons were shown or hidden.
         if (PadControllerManager.Exists && PadControllerManager.Instance.PadCount() > 0)
         {
             _buttonsPanel.panel_EventActivated(null, null);
