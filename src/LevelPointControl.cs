@@ -81,8 +81,7 @@ public class LevelPointControl : MonoBehaviour
                     }
                 }
             }
-            // UpdateView reads _levelStat.Mode without a null check at the end, so a null
-            // statistic on a visible button reaches that read.
+            // UpdateView shows three stars for a null statistic on a visible button.
             UpdateView();            
         }
     }
@@ -211,7 +210,7 @@ public class LevelPointControl : MonoBehaviour
         {
             // The effect is only created when the icon has a child named after the key, which
             // serves as its anchor.
-            Transform t = button.background.transform.FindChild(key);
+            Transform t = key == null ? null : button.background.transform.FindChild(key);
             if (t != null && key != null)
             {
                 currentParticle = Library.Instance.GetUIFXObjectByName(key);
@@ -537,6 +536,8 @@ public class LevelPointControl : MonoBehaviour
         else
         {
             starsCount = 3;
+            ShowStars(starsCount, true);
+            return;
         }            
 
         // Event and arena levels show no stars and get a single countdown; the null check keeps
