@@ -657,12 +657,16 @@ public class LevelSelectMap : MonoBehaviour
         }
         else
         {
-            // First throws InvalidOperationException when no slot key contains the level key with
-            // an empty slot. Slots count as free only while they have no children, which is why
+            // First throws InvalidOperationException when no slot key is the level key plus "_" and
+            // a number with an empty slot. Slots count as free only while they have no children, which is why
             // hidden satellites are moved back under the map. The chosen slot's suffix then
             // overwrites the level index, e.g. key "forest" and slot "forest_03" give index 3.
-            var freePos = _randomLevelPosDict.First(kv => kv.Key.Contains(satellite.LevelStat.LevelSL.key) && kv.Value.childCount == 0);
-            satellite.LevelStat.LevelSL.index = int.Parse(freePos.Key.Replace(satellite.LevelStat.LevelSL.key + "_", String.Empty));
+            string prefix = satellite.LevelStat.LevelSL.key + "_";
+            int slotIndex;
+            var freePos = _randomLevelPosDict.First(kv => kv.Key.StartsWith(prefix, StringComparison.Ordinal)
+                                                          && int.TryParse(kv.Key.Substring(prefix.Length), out slotIndex)
+                                                          && kv.Value.childCount == 0);
+            satellite.LevelStat.LevelSL.index = int.Parse(freePos.Key.Substring(prefix.Length));
             satellite.transform.parent = freePos.Value;
             satellite.transform.localPosition = Vector3.zero;
         }
