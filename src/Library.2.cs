@@ -417,9 +417,9 @@ public class Library : BaseMediator
     public GameObject GetMapObjectByName(string name)
     {
 		GameObject result = null;
-		// A cache hit falls to the else branch, so the editor tile name only returns
-		// tileEditorPrefab when it is already cached; otherwise it goes through the bundle load.
-		if (null != mapObjectsPrefabs && !mapObjectsPrefabs.TryGetValue(name, out result))
+		// The editor tile name skips the cache and bundle load and always falls to the else
+		// branch, which returns tileEditorPrefab.
+		if (name != "EditorFieldTilePrefab" && null != mapObjectsPrefabs && !mapObjectsPrefabs.TryGetValue(name, out result))
 		{
 			result = AssetBundleManager.Instance.Load("Prefabs/Entities/MapObjects/" + name, typeof(GameObject)) as GameObject;
 
