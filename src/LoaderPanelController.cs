@@ -69,11 +69,18 @@ public class LoaderPanelController : Mediator
 			string toolTip = Localization.instance.Get(toolTipKey);
 
 			if (toolTipKey == toolTip) {
-				// Retries until a key has a translation; this never ends if none of the 21 tip
-				// keys are translated.
-				while (toolTipKey == toolTip) {
+				// Retries random keys until one has a translation; shows no tip if none of the 21
+				// tip keys are translated.
+				bool anyTip = false;
+				for (int i = 0; i < 21 && !anyTip; i++) {
+					anyTip = Localization.instance.Get("#LOAD_TOOL_TIP_" + i) != "#LOAD_TOOL_TIP_" + i;
+				}
+				while (anyTip && toolTipKey == toolTip) {
 					toolTipKey = "#LOAD_TOOL_TIP_" + Random.Range(0, 21);
 					toolTip = Localization.instance.Get(toolTipKey);
+				}
+				if (!anyTip) {
+					toolTip = "";
 				}
 			}
 
