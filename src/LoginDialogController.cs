@@ -276,6 +276,7 @@ public class LoginDialogController : MonoBehaviour {
         // name with.
         string result = (sender.GetResult() as com.fenbenix.td.transaction.ReturnActionResult).Return;
         if (!String.IsNullOrEmpty(result)) {
+            _setLoginNow = false;
             _hintText = Localization.instance.Get(result);
             SetValid(false);
         } else {
