@@ -364,10 +364,9 @@ public class LootMiniGameManager : MonoBehaviour
 		infoCardController.EventTraidResult += TraidResult;
 		_currentLoot = ProfileManager.Instance.Profile.Loot;
 		_daily = false;
-		if (_titlePanel != null)
+		if (_titlePanel != null && _currentLoot != null)
 		{
-			// Runs before the null check below, so _currentLoot must be set whenever a title panel
-			// is assigned.
+			// Runs before the null check below, so the title is set only when there is a loot.
 			_titlePanel.SetTitleString(Localization.instance.Get(_currentLoot.Description));
 		}
 		_currentState = LootStates.BeforeMix;
@@ -595,6 +594,7 @@ public class LootMiniGameManager : MonoBehaviour
 		_cardsAnimation = ((Component)cardsFolder).gameObject.GetComponent<UITweenContainer>();
 		infoCardController.EventCollect -= CollectCard;
 		infoCardController.EventTraidResult -= TraidResult;
+		pan.EventStartActivating -= HandlePanEventStartActivating;
 		pan.EventStartActivating += HandlePanEventStartActivating;
 	}
 
@@ -1111,9 +1111,9 @@ public class LootMiniGameManager : MonoBehaviour
 			_cardsAnimation.Refresh();
 			_cardsAnimation.AllTweensFinished += AnimationStops;
 			_cardsAnimation.Play(dir, null);
-			// Loot that has not passed Bought2 opens every slot for a free pick and records the
+			// Loot that has not passed the mix opens every slot for a free pick and records the
 			// mix. Later states keep all slots closed.
-			if (_currentLoot.State <= LootStates.Bought2)
+			if (_currentLoot.State <= LootStates.AfterMix)
 			{
 				for (int m = 0; m < allowToOpen.Count; m++)
 				{
