@@ -80,7 +80,7 @@ public class MapScoreController : MonoBehaviour
 		{
 			string key = mapKeys[currentMap];
 			LevelStatistic stat = ProfileManager.Instance.Profile.GetStoryLevel(key, _hardMode);
-			if(stat.Status > 0)
+			if(stat != null && stat.Status > 0)
 			{
 				scoreController.LeaderboardPlayButtonClick(key);
 			}
@@ -110,7 +110,8 @@ public class MapScoreController : MonoBehaviour
 			
 		    // The leaderboard key is the level key joined with its mode, so normal and heroic
 		    // boards are kept apart.
-		    InitGrid(NormalGridPanel, stat.LevelKey + stat.Mode);
+		    if (stat != null)
+		        InitGrid(NormalGridPanel, stat.LevelKey + stat.Mode);
             if (stat != null)
             {
     		    LevelSprite.spriteName = stat.LevelSL.sceneName;
@@ -163,7 +164,8 @@ public class MapScoreController : MonoBehaviour
             }
 			else
 			{
-				LevelLabel.text = Localization.instance.Get(stat.LevelSL.name);
+				if (stat != null)
+					LevelLabel.text = Localization.instance.Get(stat.LevelSL.name);
 				if (modeButton.activeSelf)
 					modeButton.SetActive(false);
 			}
