@@ -251,7 +251,7 @@ public class MediumCardController : MonoBehaviour {
 				}
 				buyButton.background.spriteName = "but_buy_green";
 				buyButton.label.text = string.Empty;
-				buyButton.IsEnabled = true;
+				buyButton.IsEnabled = MonetizationManager.Instance.SupersonicManager.RewardedVideoVisability;
 			}
 		}
 	}
