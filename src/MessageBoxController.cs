@@ -110,6 +110,9 @@ public class MessageBoxController : MonoBehaviour {
         if (returnResult != null) {
             returnResult(this, new ResultEventArgs(result, ContentObject));
         }
+        if (ReturnResultDelegate != null) {
+            ReturnResultDelegate(this, new ResultEventArgs(result, ContentObject));
+        }
     }
 
 
