@@ -188,7 +188,19 @@ public class MockServer : MonoBehaviour
             else
             {
 
-                object result = item.processor.Process(item.action);
+                object result;
+                try
+                {
+                    result = item.processor.Process(item.action);
+                }
+                catch (Exception e)
+                {
+                    if (Done != null)
+                    {
+                        Done(item.id, null, e);
+                    }
+                    return;
+                }
                 MakeResponce(item.id, result);
             }
         }
