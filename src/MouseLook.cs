@@ -76,13 +76,13 @@ public class MouseLook : MonoBehaviour {
 		}
 		
 		// The height is restored after the local WASD move, so pitch does not lift or sink the
-		// camera. Q and E then move along local forward, not world up.
+		// camera. Q and E then move along world up.
 		float y = transform.position.y;
 		
 		transform.Translate(dir * speed * Time.deltaTime, Space.Self);
 		transform.position = new Vector3 (transform.position.x, y, transform.position.z);
 		
-		transform.Translate (Vector3.forward * moveY * speed * Time.deltaTime, Space.Self);
+		transform.Translate (Vector3.up * moveY * speed * Time.deltaTime, Space.World);
 	}
 	
 	void Start ()
