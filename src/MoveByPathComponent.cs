@@ -187,11 +187,10 @@ public class MoveByPathComponent : MoveComponent
                         if (null != field)
                         {
                             // The lives lost are capped at the player's remaining lives. In the
-                            // capped case the stored value is positive, not negated like the
-                            // uncapped one.
+                            // capped case the stored value is negated like the uncapped one.
                             if (((BaseEnemyEntity)Owner).CapturedPrimeCount > GameManager.Instance.modifierComponent.currentModifier.fields[ModifierFieldTypes.Lives].modValue)
                             {
-                                field.modValue = GameManager.Instance.modifierComponent.currentModifier.fields[ModifierFieldTypes.Lives].modValue;
+                                field.modValue = -GameManager.Instance.modifierComponent.currentModifier.fields[ModifierFieldTypes.Lives].modValue;
                             }
                             else
                             {
@@ -255,7 +254,7 @@ public class MoveByPathComponent : MoveComponent
 
                     // Once the node is empty, a capturing enemy is rerouted straight to the last
                     // checkpoint, starting from where it is.
-                    if (nodePrimeValue == 0 && TargetCheckpointIndex < CheckpointNodes.Length - 1)
+                    if (node.currentModifier.GetFieldByType(ModifierFieldTypes.Prime).modValue == 0 && TargetCheckpointIndex < CheckpointNodes.Length - 1)
                     {
                         currentPosition = base.transform.position;
 
