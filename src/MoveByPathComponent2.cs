@@ -81,8 +81,10 @@ public class MoveByPathComponent2 : MoveComponent {
             _currentVectorNode = null;
         } else {            
             
-            // A passed-in currentNode is only used when there are fewer than two checkpoints; here
-            // the field is set only when currentNode is null.
+            // A passed-in currentNode is the start node, heading for the given checkpoint; when it is
+            // null the start is taken from the checkpoints instead.
+            _currentNode = currentNode;
+            _targetCheckpointIndex = targetCheckpointIndex;
             if(currentNode == null) {
                 if(targetCheckpointIndex == 0) {
                     _currentNode = checkpointNodes[0];
