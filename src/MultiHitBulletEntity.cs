@@ -78,6 +78,7 @@ public class MultiHitBulletEntity : BaseBulletEntity
 	{
 		base.OnShooted();
 		_isHitted = false;
+		_hits = 0;
 		// Forces the first distance check to treat any real distance as closer.
 		lastMagnitudeToTarget = int.MaxValue;
 		startPosition = this.parentShooter.transform.position;
