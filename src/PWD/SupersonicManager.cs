@@ -154,10 +154,15 @@ namespace PWD
 
     /// <summary>
     /// Re-inits only the parts whose init-success event has not fired. It creates no events object
-    /// and subscribes no handlers; those come only from Init.
+    /// and subscribes no handlers; those come only from Init, which it runs if Init has not completed.
     /// </summary>
     public void TryReinit()
     {
+      if (!_inited)
+      {
+        Init();
+        return;
+      }
       UpdateCount();
       var uid = KeychainUUID.GetUUID();
       try
