@@ -85,9 +85,9 @@ public class PadPanelController : MonoBehaviour
 		{
 			slider = NGUITools.FindInParents<ListSlide>(this.gameObject);
 		}
-		// The grid is always looked up again, replacing any value set in the inspector. Auto
+		// The grid is looked up only when none is set in the inspector. Auto
 		// scroll reads its cellHeight whenever a draggable panel exists.
-		_grid = NGUITools.FindInParents<UIGrid>(this.gameObject);
+		if (_grid == null) _grid = NGUITools.FindInParents<UIGrid>(this.gameObject);
 		// Inside a scrollable list the single stick directions are switched to the left stick,
 		// replacing any inspector values.
 		if (_DraggablePanel != null)
@@ -202,7 +202,11 @@ public class PadPanelController : MonoBehaviour
 					if (firstElement != null && slider != null && NGUITools.CheckAvtiveForGamePad(slider.rightButton.GetComponent<BoxCollider>()))
 					{
 						slider.SlideRight();
-						if(firstElement.right != null) firstElement = firstElement.right;
+						if(firstElement.right != null)
+						{
+							firstElement.SendMessage(actionForSelect.ToString(), false, SendMessageOptions.DontRequireReceiver);
+							firstElement = firstElement.right;
+						}
 						panel_EventActivated(null,null);
 					}
 				}
@@ -238,7 +242,11 @@ public class PadPanelController : MonoBehaviour
 					if (firstElement != null && slider != null && NGUITools.CheckAvtiveForGamePad(slider.leftButton.GetComponent<BoxCollider>()))
 					{
 						slider.SlideLeft();
-						if(firstElement.left != null) firstElement = firstElement.left;
+						if(firstElement.left != null)
+						{
+							firstElement.SendMessage(actionForSelect.ToString(), false, SendMessageOptions.DontRequireReceiver);
+							firstElement = firstElement.left;
+						}
 						panel_EventActivated(null,null);
 					}
 				}
