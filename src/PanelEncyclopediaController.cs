@@ -481,9 +481,9 @@ public class PanelEncyclopediaController : MonoBehaviour
 					foreach (Transform hit in enemyGrid.transform)
 					{
 						ied			=	hit.GetComponent<ItemEncyclopediaData>();
-						// Dereferences firstKey.EntitySL without the null check used in the unlock
-						// pass, so the first creep must have an EntitySL.
-						if (firstKey == ied.cardResource && firstKey.EntitySL.unlock_prerequisite.Confirm(ProfileManager.Instance.Profile))
+						// A first creep without an EntitySL counts as unlocked, as in the unlock
+						// pass.
+						if (firstKey == ied.cardResource && (firstKey.EntitySL == null || firstKey.EntitySL.unlock_prerequisite.Confirm(ProfileManager.Instance.Profile)))
 						{
 							ied.check.isChecked = true;
 						}
@@ -498,7 +498,7 @@ public class PanelEncyclopediaController : MonoBehaviour
 
 					// The info card stays visible only when the grid has items and the first enemy
 					// is unlocked; otherwise it is hidden.
-					if (enemyGrid.transform.childCount > 0 && firstKey.EntitySL.unlock_prerequisite.Confirm(ProfileManager.Instance.Profile))
+					if (enemyGrid.transform.childCount > 0 && (firstKey.EntitySL == null || firstKey.EntitySL.unlock_prerequisite.Confirm(ProfileManager.Instance.Profile)))
 					{
 						
 					}
@@ -659,8 +659,9 @@ public class PanelEncyclopediaController : MonoBehaviour
 
 
 			}
-			// Always cleared after a tab switch, so the next comic tap replays the open tween.
-			activeComicsInfo = false;
+			// Cleared after a tab switch, except when the Story tab left a comic showing, so the
+			// next comic tap replays the open tween.
+			if (name != "Story") activeComicsInfo = false;
 		}
 	}
 
