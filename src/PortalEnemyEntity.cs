@@ -14,6 +14,7 @@ public class PortalEnemyEntity : BaseEnemyEntity
 {
 	private List<BaseEnemyEntity> _demonTotemsList;
 	private Dictionary<BaseEnemyEntity, LineRenderer> _lineRenderers;
+	private Dictionary<BaseEnemyEntity, GameEntity> _fxByTotem;
 	
     private GameEntity _fx;
 
@@ -28,6 +29,7 @@ public class PortalEnemyEntity : BaseEnemyEntity
 		
 		_demonTotemsList = new List<BaseEnemyEntity>();
 		_lineRenderers = new Dictionary<BaseEnemyEntity, LineRenderer>();
+		_fxByTotem = new Dictionary<BaseEnemyEntity, GameEntity>();
 	}
 	
 	protected override void SpawnAnimAnimationEnded()
@@ -71,6 +73,7 @@ public class PortalEnemyEntity : BaseEnemyEntity
                         // Keyed by totem so that OnDemonTotemDead can drop the beam of the totem
                         // that sent the event.
                         _lineRenderers.Add(entity, line);
+                        _fxByTotem.Add(entity, _fx);
                     }
 				}
 			}
@@ -98,9 +101,12 @@ public class PortalEnemyEntity : BaseEnemyEntity
 				_lineRenderers.Remove((BaseEnemyEntity) sender);
 			}
 
-			if (this._fx != null) {
-				this._fx.Release(false);
-				this._fx = null;
+			GameEntity totemFx;
+			if (_fxByTotem.TryGetValue((BaseEnemyEntity) sender, out totemFx)) {
+				if (totemFx != null) {
+					totemFx.Release(false);
+				}
+				_fxByTotem.Remove((BaseEnemyEntity) sender);
 			}
 		}
 	}
