@@ -15,7 +15,7 @@ public class ProxyBehaivour : MonoBehaviour
 		if (delagateMediator is BaseMediator)
 			(delagateMediator as BaseMediator).OnCollisionEnter(collision);
 		else
-			CallMethod( "OnTriggerEnter", new object[] { collision} );
+			CallMethod( "OnCollisionEnter", new object[] { collision} );
 	}
 	
 	void OnCollisionExit( Collision collision)
