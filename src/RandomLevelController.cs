@@ -247,6 +247,9 @@ public class RandomLevelController : MonoBehaviour {
     }
 
     IEnumerator Showing(float delta) {
+		if (_levelStat != null) {
+			_levelStat.Status = (int)com.fenbenix.td.model.LevelStatisticStates.Opened;
+		}
         if (_dots != null && _dots.Count != 0) {
             foreach (UISprite dot in _dots) {
                 dot.enabled = true;
@@ -289,7 +292,7 @@ public class RandomLevelController : MonoBehaviour {
         {
             if (currentParticle == null)
             {
-                Transform trans = button.background.transform.FindChild(key);
+                Transform trans = String.IsNullOrEmpty(key) ? null : button.background.transform.FindChild(key);
                 if (trans != null && key != null)
                 {
                     currentParticle = Library.Instance.GetUIFXObjectByName(key);
