@@ -471,7 +471,7 @@ public class ResourceManager : BaseMediator {
 
         if (resourceSettings.Any(rs => !rs.download))
         {
-            resourceSettings = resourceSettings.Where(rs => rs.download = true).ToArray();
+            resourceSettings = resourceSettings.Where(rs => rs.download).ToArray();
         }
     }
 
