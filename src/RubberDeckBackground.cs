@@ -66,8 +66,9 @@ public class RubberDeckBackground : MonoBehaviour
 		{
 			Vector3 localPosition = item2.targetRubber.transform.localPosition;
 			// x is set absolutely from size.x * direct.x + offset.x, while y adds offset.y to the
-			// current y on every call.
+			// current y once, and offset.y is then cleared.
 			item2.targetRubber.transform.localPosition = new Vector3(size.x * item2.direct.x + item2.offset.x, localPosition.y + item2.offset.y, localPosition.z);
+			item2.offset.y = 0f;
 		}
 	}
 
