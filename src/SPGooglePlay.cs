@@ -353,6 +353,7 @@ public class SPGooglePlay : SocialPlatform
         }
 
         _prevLoggedInUserId = userId;
+        LoginCanceled = false;
         var info = PlayGameServices.getLocalPlayerInfo();
         if (info != null)
         {
