@@ -203,8 +203,7 @@ public class SessionDeckCardUIButton : Mediator
     {
         base.Awake();
 
-        // The subscription is never removed in the code shown, so the handler stays on the
-        // GameManager event as long as the GameManager lives.
+        // The subscription is removed in OnDestroy.
         GameManager.Instance.onStateChanged += GameStateHasChanged;
 
         _iconSprite = SearchForGameObject(info.transform, "CardSprite").GetComponentInChildren<UISprite>();
@@ -252,6 +251,14 @@ public class SessionDeckCardUIButton : Mediator
         // The hold delay for a long-press is read once at startup. Later changes to the preference
         // are not picked up.
         _holdDelay = GlobalPreferences.Instance.GetValue("holdDelay").ToFloat();
+    }
+
+    private void OnDestroy()
+    {
+        if (GameManager.Exists)
+        {
+            GameManager.Instance.onStateChanged -= GameStateHasChanged;
+        }
     }
 
     public override void Update()
@@ -723,10 +730,11 @@ public class SessionDeckCardUIButton : Mediator
                 _lockSprite.enabled = false;
                 _unlockedLockSprite.enabled = false;
                 _blink.enabled = false;
-                // Blank destroys the price container for good. Later states that show the price
-                // only hide or show the field, and the Locked and FreeBlank null checks guard
-                // against the destroyed object.
-                Destroy(_priceContainer);
+                // Blank hides the price container, as Locked and FreeBlank do; Normal shows it again.
+                if( null != _priceContainer)
+                {
+                    _priceContainer.SetActive(false);
+                }
                 break;
 			case StateEnum.FreeBlank:
                 _cardButton.enabled = false;
@@ -760,6 +768,10 @@ public class SessionDeckCardUIButton : Mediator
                 _dragging = false;
                 _iconSprite.color = _defaultIconColor;
                 _priceTextField.label.color = GetColorByUpkeepLevel();
+                if( null != _priceContainer)
+                {
+                    _priceContainer.SetActive(true);
+                }
                 _priceTextField.Show(true);
                 _iconSprite.enabled = true;
                 _eventCollider.enabled = true;
