@@ -228,7 +228,7 @@ public class SessionLevelInfoController : MonoBehaviour
     if (waves > 7)
     {
       EnemyWaveBg.gameObject.transform.localScale = new Vector3((waves - 7) * 60 + 430, 50, 1);
-      Bg.gameObject.transform.localScale = new Vector3((waves - 7) * 60 + 500, 202, 1);
+      Bg.gameObject.transform.localScale = new Vector3((waves - 7) * 60 + 500, Bg.gameObject.transform.localScale.y, 1);
     }
 
     for (int i = 0; i < waves; i++)
