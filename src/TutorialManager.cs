@@ -655,6 +655,12 @@ public class TutorialManager : Mediator {
 		// Stops a pending NextTutorialStep, including one waiting on a step delay. Running iTween
 		// tweens are not stopped here.
 		StopAllCoroutines();
+		// A step stopped before its animation began (e.g. during its delay) still holds the UI
+		// lock NextTutorialStep took; a running animation unlocks through its OnComplete callbacks.
+		if (_block != null && !animationInProgress)
+		{
+			GUIUtils.LockUICamera(false);
+		}
 		// Must be read before the block and index are cleared.
 		bool startSleepTimer = (_block != null && _block.id == "step8" && curActionIndex == 0);
 		curActionIndex = -1;
