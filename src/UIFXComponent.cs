@@ -59,6 +59,7 @@ public class UIFXComponent : Mediator
             {
                elements[i].Release(false);
             }
+            elements.Clear();
          }
       }
    }
@@ -142,10 +143,9 @@ public class UIFXComponent : Mediator
                }
                else
                {
-                  // Replaces the stored list, so only the last effect spawned for an event is
-                  // tracked; with several prefabs per event, earlier ones are not released by
-                  // OnDisable or OnDestroy.
-                  _fxDictionary[eventName] = list;
+                  // Appends to the stored list, so every effect spawned for an event stays
+                  // tracked and is released by OnDisable or OnDestroy.
+                  _fxDictionary[eventName].Add(spawnedFX);
                }
 
                spawnedFX.cachedGameObject.SetActive(true);
