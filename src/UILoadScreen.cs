@@ -278,6 +278,7 @@ public class UILoadScreen : BaseMediator
 			{
 				// Showing plays the tween backwards; hiding plays it forwards and deactivates the
 				// visuals when it finishes.
+				tweenContainer.AllTweensFinished -= HideFinished;
 				tweenContainer.Play(false);
 				loadBG.SetActive(show);
 				loadBar.SetActive(show);
