@@ -114,8 +114,8 @@ public class UIPanelManager : MonoBehaviour
 		{
 			_tmp = CurrentPanel.deactivateOnDismiss;
 			CurrentPanel.deactivateOnDismiss = false;
-			// This handler is added on every refresh and never removed here, so repeated refreshes
-			// add it again.
+			// This handler is attached once per refresh and removed again when it runs.
+			CurrentPanel.EventDeactivated -= RefreshCurrentPanelEventDeactivated;
 			CurrentPanel.EventDeactivated += RefreshCurrentPanelEventDeactivated;
 			CurrentPanel.StartDeactivating();
 		}
@@ -123,6 +123,8 @@ public class UIPanelManager : MonoBehaviour
 
 	void RefreshCurrentPanelEventDeactivated (object sender, EventArgs e)
 	{
+		if (CurrentPanel != null)
+			CurrentPanel.EventDeactivated -= RefreshCurrentPanelEventDeactivated;
 		StartCoroutine(ActiveCurrentPanel(CurrentPanel));
 	}
 
@@ -275,7 +277,7 @@ public class UIPanelManager : MonoBehaviour
 		else
 		{
 			// Back is ignored while the current panel's tweens are playing.
-			if (CurrentPanel!=null && !CurrentPanel.tweenContainer.Playing)
+			if (CurrentPanel!=null && (CurrentPanel.tweenContainer == null || !CurrentPanel.tweenContainer.Playing))
 			{
 				TutorialManager.Instance.OnTrigger(TutorialTrigger.PressButton, "BackButton");
 				CurrentPanel.Back();
