@@ -499,8 +499,7 @@ public class UITweenContainer : IgnoreTimeScale
             //если надо брать начальные значения или в обратном направлении - брать конечные
             if (tw.resetOnPlay)
             {
-                // Any resetOnPlay entry clears the timer. This stops the check below from calling
-                // StopTweens, which would raise AllTweensFinished for the interrupted run.
+                // Any resetOnPlay entry clears the timer.
                 _tweenTimer = -1;
 
                 if (tw is TargetTweenColorAlfa)
@@ -569,12 +568,12 @@ public class UITweenContainer : IgnoreTimeScale
             }
         }
 
-        _finishEventArgs = finishAgrs;
-
         // A run that is still in progress is stopped first. This fires AllTweensFinished with the
-        // new args, because _finishEventArgs has already been overwritten.
-        if (_tweenTimer >= 0)
+        // old run's args, before the new args are stored.
+        if (_playing)
             StopTweens();
+
+        _finishEventArgs = finishAgrs;
         // The UI camera is locked only if it is not already locked. StopTweens and OnDestroy still
         // unlock it whenever lockUI is set.
         if (lockUI && !GUIUtils.IsLocked)
@@ -583,15 +582,15 @@ public class UITweenContainer : IgnoreTimeScale
         _tweenTimer = -1;
         _playing = true;
 
-        // Running the first Update immediately starts zero-delay tweens in this frame rather than
-        // the next one.
-        if (enabled && gameObject.activeSelf)
-            Update();
-        
         // The autoTweener plays in the opposite direction flag, matching the reversed from/to
         // convention above.
         if(null != autoTweener)
             autoTweener.Play(!forward);
+
+        // Running the first Update immediately starts zero-delay tweens in this frame rather than
+        // the next one.
+        if (enabled && gameObject.activeSelf)
+            Update();
         if (StartPaying != null)
             StartPaying(this, EventArgs.Empty);
     }
