@@ -52,8 +52,8 @@ public class WaiterWWW : MonoBehaviour
 
     private readonly LinkedList<DelayItem> _delaylist = new LinkedList<DelayItem>();
     /// <summary>
-    /// Seconds a request may run before it is reported as "Timeout". The same value also decides
-    /// when a delayed item is started.
+    /// Seconds a request may run before it is reported as "Timeout". Delayed items are started
+    /// after `wait` seconds instead.
     /// </summary>
     public float timeout = 3.40282347E+38f;
     public float wait = 2f;
@@ -181,7 +181,7 @@ public class WaiterWWW : MonoBehaviour
                     // Takes the next node before a possible Remove, so removing items does not
                     // break the walk.
                     nextDelay = node.Next;
-                    if (Mathf.Abs(Time.realtimeSinceStartup - t.time) > timeout)
+                    if (Mathf.Abs(Time.realtimeSinceStartup - t.time) > wait)
                     {
                         _delaylist.Remove(node);
                         var target = CreateWWW(t.url, t.request);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using com.fenbenix.td.utils;
 using com.fenbenix.td.utils.pool;
+using UnityEngine;
 using Xunit;
 
 // The engine stand-in keeps one world in static state, so tests run one at a time.
@@ -36,5 +37,18 @@ public class UtilsTests
 		Assert.Equal(new[] { 1, 2 }, box.Inner.Items);
 		Assert.Equal(new[] { 1, 2, 3 }, copy.Inner.Items);
 		Assert.Throws<ArgumentException>(() => ObjectCopier.Clone(new UtilsTests()));
+	}
+
+	// A transaction's retry goes through WaitWithDelay: the request is sent once the waiter's delay is over, and its
+	// callback reports the answer (here a refused connection).
+	[Fact]
+	public void ARequestWaitedWithDelayIsSentAfterTheDelay()
+	{
+		EngineHost.Reset();
+		WaiterWWW waiter = new GameObject("WaiterWWW").AddComponent<WaiterWWW>();
+		bool called = false;
+		waiter.WaitWithDelay("retry", "http://127.0.0.1:9/", null, (s, e) => called = true);
+		EngineHost.RunFrames(120);
+		Assert.True(called);
 	}
 }
