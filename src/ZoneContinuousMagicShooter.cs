@@ -100,7 +100,7 @@ public class ZoneContinuousMagicShooter : BaseMagicShooter
             _lifeTime = modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.FireRate).modValue;
         }
 
-        if (modifierComponent.currentModifier.HasModifierField(ModifierFieldTypes.FireRate))
+        if (modifierComponent.currentModifier.HasModifierField(ModifierFieldTypes.FireRange))
         {
             CapsuleCollider cc;
             // The capsule is only built when no collider exists yet; its radius comes from
@@ -355,6 +355,8 @@ public class ZoneContinuousMagicShooter : BaseMagicShooter
         // leaving.
         if (null != enemy && enemy.isAlive && _enemiesToShoot.Contains(enemy))
         {
+            if (_enemiesToShoot.IndexOf(enemy) >= _enemiesToShoot.Count - _newcomersCount)
+                _newcomersCount--;
             _enemiesToShoot.Remove(enemy);
             _enemiesToUnapply.Enqueue(enemy);
         }
