@@ -93,7 +93,7 @@ public class ZoneMagicShooter : BaseMagicShooter
             _lifeTime = modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.FireRate).modValue;
         }
 
-        if (modifierComponent.currentModifier.HasModifierField(ModifierFieldTypes.FireRate))
+        if (modifierComponent.currentModifier.HasModifierField(ModifierFieldTypes.FireRange))
         {
             CapsuleCollider cc;
             // A capsule is added only when no collider exists; the radius comes from FireRange and
@@ -336,6 +336,8 @@ public class ZoneMagicShooter : BaseMagicShooter
         BaseEnemyEntity enemy = collider.transform.GetComponent<BaseEnemyEntity>();
         if (null != enemy && enemy.isAlive && _enemiesToShoot.Contains(enemy))
         {
+            if (_enemiesToShoot.IndexOf(enemy) >= _enemiesToShoot.Count - _newcomersCount)
+                _newcomersCount--;
             _enemiesToShoot.Remove(enemy);
             _enemiesToUnapply.Enqueue(enemy);
         }
