@@ -49,7 +49,7 @@ public class ZoneShooter : BaseShooter
 		{
 			var enemyForReference = _enemiesToShoot[i];
 			// Enemies already carrying this tower's affect of the first ability type are skipped
-			// by the early return below, so an enemy is never hit twice by the same source.
+			// below, so an enemy is never hit twice by the same source.
 			if (null != enemyForReference && enemyForReference.isAlive && enemyForReference.isActive && this.AbleShootToEnemyType(enemyForReference))
 			{
 			    if (abilityComponent.HasAbilities())
@@ -57,7 +57,7 @@ public class ZoneShooter : BaseShooter
 			        var affect = enemyForReference.GetAffectWithAbilityType(abilityComponent.Abilities[0].AbilityType);
 			        if (null != affect && affect.Source == this)
 			        {
-			            return base.Shoot(target);
+			            continue;
 			        }
                     OnHit(enemyForReference);
                 }
@@ -169,11 +169,10 @@ public class ZoneShooter : BaseShooter
                     if (abilityComponent.HasAbilities())
                     {
                         var affect = enemy.GetAffectWithAbilityType(abilityComponent.Abilities[0].AbilityType);
-                        // Returns from the whole LateUpdate, leaving the remaining newcomers
-                        // unprocessed and skipping the unapply queue and base.LateUpdate for this
-                        // frame.
+                        // Skips this newcomer only; the remaining newcomers, the unapply queue
+                        // and base.LateUpdate are still processed this frame.
                         if (null != affect && affect.Source == this)
-                            return;
+                            continue;
 
                         OnHit(enemy);
                         enemy.onAffectDeactivated += OnAffectDeactivated;
