@@ -26,7 +26,7 @@ namespace com.fenbenix.objectmodel
         public TResult Get<TResult>(string propertyName, TResult defaultResult)
         {
             // Throws InvalidCastException if the stored value is not a TResult.
-            return (TResult) Get(propertyName, defaultResult);
+            return (TResult) Get(propertyName, (object) defaultResult);
         }
 
         /// <summary>
