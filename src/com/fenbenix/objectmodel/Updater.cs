@@ -38,6 +38,7 @@ namespace com.fenbenix.objectmodel
 		private Updater(System.Type targetType)
 		{
 			this._targetType = targetType;
+			Updater._cache[targetType] = this;
 			this._scheme = this.GetSheme(targetType);
 			switch (this._scheme)
 			{
@@ -136,7 +137,7 @@ namespace com.fenbenix.objectmodel
 			if (!Updater._cache.TryGetValue(forType, out updater))
 			{
 				updater = new Updater(forType);
-				Updater._cache.Add(forType, updater);
+				Updater._cache[forType] = updater;
 			}
 			return updater;
 		}
@@ -200,7 +201,7 @@ namespace com.fenbenix.objectmodel
 			{
 				return Updater.UpdateSchemes.Dynamic;
 			}
-			TypeCode typeCode = System.Type.GetTypeCode(targetType);
+			TypeCode typeCode = System.Type.GetTypeCode(Nullable.GetUnderlyingType(targetType) ?? targetType);
 			if (typeCode != TypeCode.Empty && typeCode != TypeCode.Object)
 			{
 				return Updater.UpdateSchemes.Convert;
@@ -291,7 +292,7 @@ namespace com.fenbenix.objectmodel
 			object result = oldValue;
 			try
 			{
-				result = System.Convert.ChangeType(node.Data, this._targetType);
+				result = System.Convert.ChangeType(node.Data, Nullable.GetUnderlyingType(this._targetType) ?? this._targetType);
 			}
 			catch (System.Exception ex)
 			{
