@@ -271,8 +271,8 @@ namespace com.fenbenix.td.affecting.abilities {
                 // Each trigger enter adds one enemy to the end of _enemiesToAffect and bumps
                 // _newcomersCount, so the newcomers are always the last _newcomersCount entries.
                 // With 5 enemies and 2 newcomers, the loop handles index 3 and then index 4, in
-                // arrival order. If exits have made the count exceed the list size, the loop does
-                // not run and the leftover count stays for the next frame.
+                // arrival order. OnTriggerExit lowers the count when a pending newcomer leaves, so
+                // it never exceeds the list size.
                 while(_newcomersCount > 0 && _newcomersCount <= _enemiesToAffect.Count) {
                     _newcomersCount--;
                     // The decrement happens before indexing, so the "- 1" lands on the oldest
@@ -308,6 +308,8 @@ namespace com.fenbenix.td.affecting.abilities {
             // An exit is queued only for an enemy that is still tracked, so an exit without a
             // matching enter is ignored.
             if (null != enemy && _enemiesToAffect.Contains(enemy)) {
+                if (_enemiesToAffect.IndexOf(enemy) >= _enemiesToAffect.Count - _newcomersCount)
+                    _newcomersCount--;
                 _enemiesToAffect.Remove(enemy);
                 _enemiesToUnapply.Enqueue(enemy);
             }
@@ -867,6 +869,7 @@ namespace com.fenbenix.td.affecting.abilities {
                 }
                 _abilityFXs.Clear();
                 _abilityFXs.TrimExcess();
+                _abilityFX = null;
             } else {
                 if (null != _abilityFX) {
                     _abilityFX.Release();
