@@ -23,8 +23,8 @@ namespace com.fenbenix.td.affecting.abilities
     public override float GetAbilityMultiplierDPS(Modifier modifier)
     {
       // The expected extra damage per shot is the excess multiplier times the chance. For example,
-      // 2.0 with a 0.25 chance gives 0.25.
-      return (settings.healthPercent - 1.0f) * settings.chance;
+      // 200 with a 0.25 chance gives 0.25.
+      return (settings.healthPercent * 0.01f - 1.0f) * settings.chance;
     }
 
     public override bool ApplyToModifier(ref Modifier modifier, Modifier damageModifier)
