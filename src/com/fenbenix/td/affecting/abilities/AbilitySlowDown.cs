@@ -90,8 +90,8 @@ namespace com.fenbenix.td.affecting.abilities
                 {
                     if (modifier.HasModifierField(ModifierFieldTypes.Speed))
                     {
-                        // Unapply writes the stored amount rather than subtracting it.
-                        modifier.fields[ModifierFieldTypes.Speed].modValue = _abilitySpeed;
+                        // Unapply adds the stored amount to the existing value rather than subtracting it.
+                        modifier.fields[ModifierFieldTypes.Speed].modValue += _abilitySpeed;
                     }
                     else
                     {
