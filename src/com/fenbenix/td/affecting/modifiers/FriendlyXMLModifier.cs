@@ -81,6 +81,7 @@ namespace com.fenbenix.td.affecting.modifiers {
             foreach (ModifierField item in this.fields) {
                 ModifierField newMod = new ModifierField();
                 newMod.isApplyToDefault = item.isApplyToDefault;
+                newMod.isStackable = item.isStackable;
                 newMod.valueType = item.valueType;
                 newMod.modType = item.modType;
                 newMod.modValue = item.modValue;
