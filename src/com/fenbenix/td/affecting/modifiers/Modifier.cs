@@ -65,8 +65,8 @@ namespace com.fenbenix.td.affecting.modifiers
         }
 
         /// <summary>
-        /// The fieldsStack argument is not stored; the new instance starts with an empty stack, and
-        /// the operators pass operand1.fieldsStack only for the shape of the call.
+        /// The fieldsStack argument is shared, not copied; a null one leaves the new instance with
+        /// an empty stack. The operators pass operand1.fieldsStack so stacked bonuses carry over.
         /// </summary>
         public Modifier(Dictionary<ModifierFieldTypes, ModifierField> modFields,
                         Dictionary<ModifierFieldTypes, List<ModifierField>> fieldsStack,
@@ -81,6 +81,9 @@ namespace com.fenbenix.td.affecting.modifiers
                 _fieldsStack = new Dictionary<ModifierFieldTypes, List<ModifierField>>();
             else
                 _fieldsStack.Clear();
+
+            if (null != fieldsStack)
+                _fieldsStack = fieldsStack;
 
             _isApplied = applied;
             foreach (ModifierField modValue in modFields.Values)
@@ -245,11 +248,10 @@ namespace com.fenbenix.td.affecting.modifiers
                 ModifierField modCompValue;
                 if (modToApply._fields.TryGetValue(modValue.modType, out modCompValue))
                 {
-                    // Setting result here does not undo a false already found for an earlier
-                    // field; it only skips the range check for flags.
+                    // Flags skip the range check; a false already found for an earlier field
+                    // stands.
                     if (modCompValue.valueType.type == ModifierValueTypes.isBitFlag)
                     {
-                        result = true;
                         continue;
                     }
 
@@ -301,6 +303,7 @@ namespace com.fenbenix.td.affecting.modifiers
             {
                 ModifierField modField = new ModifierField();
                 modField.isApplyToDefault = modValue.isApplyToDefault;
+                modField.isStackable = modValue.isStackable;
                 modField.valueType = modValue.valueType;
                 modField.modType = modValue.modType;
                 modField.modValue = modValue.modValue;
@@ -331,6 +334,7 @@ namespace com.fenbenix.td.affecting.modifiers
             {
                 ModifierField modField = new ModifierField();
                 modField.isApplyToDefault = modValue.isApplyToDefault;
+                modField.isStackable = modValue.isStackable;
                 modField.valueType = modValue.valueType;
                 modField.modType = modValue.modType;
                 modField.modValue = modValue.modValue;
@@ -363,6 +367,7 @@ namespace com.fenbenix.td.affecting.modifiers
                 {
                     ModifierField modField = new ModifierField();
                     modField.isApplyToDefault = modValue.isApplyToDefault;
+                    modField.isStackable = modValue.isStackable;
                     modField.valueType = modValue.valueType;
                     modField.modType = modValue.modType;
                     modField.modValue = modValue.modValue;
@@ -396,6 +401,7 @@ namespace com.fenbenix.td.affecting.modifiers
                 {
                     ModifierField modField = new ModifierField();
                     modField.isApplyToDefault = modValue.isApplyToDefault;
+                    modField.isStackable = modValue.isStackable;
                     modField.valueType = modValue.valueType;
                     modField.modType = modValue.modType;
                     modField.modValue = modValue.modValue;
@@ -475,10 +481,10 @@ namespace com.fenbenix.td.affecting.modifiers
                         {
                             if (ModifierValueTypes.isPercent == modCompField.valueType.type)
                             {
-                                // With base b and percent p this gives b * b * p / 100, e.g. b 10
-                                // and p 50 gives 50.
+                                // With base b and percent p this gives b * p / 100, e.g. b 10
+                                // and p 50 gives 5.
                                 bufferValue = (modCompField.isApplyToDefault ? modValue.defaultValue : modValue.modValue)
-                                            * ((modCompField.isApplyToDefault ? modValue.defaultValue : modValue.modValue) * modCompField.modValue) * 0.01f;
+                                            * modCompField.modValue * 0.01f;
                             }
                             else if (ModifierValueTypes.isRealValue == modCompField.valueType.type)
                             {
@@ -636,7 +642,7 @@ namespace com.fenbenix.td.affecting.modifiers
                 resDic.Add(modValue.modType, modField);
             }
 
-            // The result holds the same field objects; its own fieldsStack starts empty.
+            // The result holds the same field objects and shares operand1's fieldsStack.
             Modifier resultMod = new Modifier(resDic, operand1.fieldsStack, isApplied);
             return resultMod;
         }
@@ -690,11 +696,9 @@ namespace com.fenbenix.td.affecting.modifiers
                                 {
                                     if (ModifierValueTypes.isPercent == modCompField.valueType.type)
                                     {
-                                        // Division by zero is possible when the base or the bonus
-                                        // is 0; float division then yields infinity or NaN instead
-                                        // of throwing.
-                                        bufferValue = modValue.modValue
-                                                  / ((modCompField.isApplyToDefault ? modValue.defaultValue : modValue.modValue) * modCompField.modValue) / 100.0f;
+                                        // Division by zero is possible when the bonus is 0; float
+                                        // division then yields infinity or NaN instead of throwing.
+                                        bufferValue = modValue.modValue / (modCompField.modValue * 0.01f);
                                     }
                                     if (ModifierValueTypes.isRealValue == modCompField.valueType.type)
                                     {
