@@ -72,6 +72,7 @@ namespace com.fenbenix.td.core
 			base.Start();
 			// The error handling
 			ProfileManager.Instance.TransactionError += Instance.OnTransactionError;
+			ProfileManager.Instance.TransactionCreated += Instance.OnTransactionCreated;
 		}
 
 		private void OnTransactionCreated(com.fenbenix.td.transaction.ITransaction sender)
