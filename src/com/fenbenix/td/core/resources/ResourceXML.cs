@@ -117,6 +117,7 @@ namespace com.fenbenix.td.core.resources
 				Logger.LogInfo("Loading external resource: " + url);
 
 				WWW loader = new WWW(url);
+				try {
 				yield return loader;
 
 				// On a download error the bundled file is loaded instead, so a failed fetch still
@@ -136,7 +137,10 @@ namespace com.fenbenix.td.core.resources
 					Logger.LogWarning("ExternalLoadResource (" + this.resourceName + "): " + loader.error);
 					LoadResource();
 				}
-				loader.Dispose();
+				} finally {
+					loader.Dispose();
+					IsLoading = false;
+				}
 			}
 			yield break;
 		}
