@@ -262,6 +262,7 @@ namespace com.fenbenix.td.entities.enemies
 			waveCloning._number = this._number;
 			waveCloning.enemyType = this.enemyType;
 			waveCloning.icon = this.icon;
+			waveCloning.hpCoef = this.hpCoef;
 			waveCloning.spawnTimer = this.spawnTimer;
 			waveCloning.count = this.count;
 			waveCloning.swarmCount = this.swarmCount;
