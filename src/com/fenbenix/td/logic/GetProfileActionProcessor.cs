@@ -68,7 +68,7 @@ namespace com.fenbenix.td.logic
                     // anything not recognised as JSON is decompressed first.
                     if (!NetUtility.IsJson(text))
                     {
-                        var zippedText = NetUtility.Zip(Encoding.UTF8.GetBytes(defaultProfileText.text), CompressionMode.Decompress);
+                        var zippedText = NetUtility.Zip(defaultProfileText.bytes, CompressionMode.Decompress);
                         text = Encoding.UTF8.GetString(zippedText);
                     }
 
