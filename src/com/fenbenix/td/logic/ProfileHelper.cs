@@ -272,7 +272,7 @@ namespace com.fenbenix.td.logic
 				}
 
 				Card card = GetRandomCardFromList(cardKeysList, random, randomItem.checkUsefulness, randomItem.evolLevel, randomItem.fuseLevel);
-				res.Add(card);
+				if (card != null) res.Add(card);
 			}
 			return res;
 		}
@@ -857,7 +857,7 @@ namespace com.fenbenix.td.logic
 				if (rg.fishingPercent > 0 && rg.fishingPercent >= r.NextDouble() * 100)
 				{
 					var bestCard = ProfileManager.Instance.Profile.CurrentCollection.Values.OrderByDescending(c => c.Params.CalcPriority()).FirstOrDefault();
-					if (bestCard != null)
+					if (bestCard != null && seq.Length > 0)
 					{
 						var temp = CreateCard(bestCard.Key);
 						if (canOverlfow)
