@@ -984,7 +984,7 @@ namespace com.fenbenix.td.logic
 				}
 				stringBuilder.Append("{\"name\":\"Slot\",\"children\":[");
 				AppendProperty("Index", item.Index.ToString(), stringBuilder, coma: true);
-				AppendProperty("CardId", item.CardId, stringBuilder, coma: true);
+				AppendProperty("CardId", item.CardId, stringBuilder, coma: false);
 				stringBuilder.Append("]}");
 				flag = false;
 			}
