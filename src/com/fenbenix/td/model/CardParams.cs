@@ -789,7 +789,7 @@ namespace com.fenbenix.td.model
 
             // A card with no forge ability patterns returns an empty dictionary before any ability
             // is evaluated.
-            if(CardSL.forgeSettings.abilities == null || CardSL.forgeSettings.abilities.Length == 0)
+            if(CardSL.forgeSettings == null || CardSL.forgeSettings.abilities == null || CardSL.forgeSettings.abilities.Length == 0)
             {
                 return resultDictionary;
             }
@@ -900,16 +900,15 @@ namespace com.fenbenix.td.model
 			
 			var percent = distributionPercent * 0.01f;
 			evolPercent = EvolutionSetting.increasePercent * 0.01f;
-			// A zero increase percent stays zero so it is treated as a neutral factor of 1 below,
+			// The card's own evolution bonus is added to the increase percent before it becomes a
+			// factor, so with no increase percent a bonus of 10 yields 1.1 here.
+			var evolBonus = TargetCard.EvolBonus * 0.01f;
+			evolPercent += evolBonus;
+			// A zero total stays zero so it is treated as a neutral factor of 1 below,
 			// not as a multiplier of 0.
 			if (evolPercent != 0) {
 				evolPercent = evolPercent + 1;
 			}
-
-			// The card's own evolution bonus is added after the increase percent became a factor,
-			// so with no increase percent a bonus of 10 yields 0.1 here.
-			var evolBonus = TargetCard.EvolBonus * 0.01f;
-			evolPercent += evolBonus;
 
 			// Fuse level 1 contributes no fuse bonus; level 3 with fuseIncreasePercent 5 gives
 			// 0.10, then factor 1.10.
@@ -1104,7 +1103,7 @@ namespace com.fenbenix.td.model
 			} else if (Category == CardCategories.Enchant) {
 				// Enchant strength is shown relative to a Normal-rarity power, e.g. pwr 20,
 				// fuseMod 1, normal pwr 10 shows "x2".
-				return string.Format ("x{0}", CardResource.RaritySetting.pwr * CardResource.CardSL.forgeSettings.fuseMod / CardResource.ForgeParams.GetSettingsByRarity (CardRarity.Normal).pwr);
+				return string.Format ("x{0}", CardResource.RaritySetting.pwr * GetFuseModPercent () / CardResource.ForgeParams.GetSettingsByRarity (CardRarity.Normal).pwr);
 			} else if (Category == CardCategories.Mirror || Category == CardCategories.RarityUpgrade) {
 				return string.Empty;
 			}
