@@ -110,7 +110,7 @@ namespace com.fenbenix.td.model
 					// changing CardId is picked up on the next read.
 					if ( _card == null || cardId != _card.Id )
 					{
-                        if (!_cardDict.TryGetValue(cardId, out _card))
+                        if (_cardDict == null || !_cardDict.TryGetValue(cardId, out _card))
                         {
                             // An id that is missing from the collection yields null instead of
                             // throwing.
