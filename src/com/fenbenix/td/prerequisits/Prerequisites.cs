@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Xml;
@@ -160,7 +161,7 @@ namespace com.fenbenix.td.prerequisits {
             var commonNode = document.FirstChild;
             // если она вообще существует
             if (commonNode != null) {
-                // Every child that is not "description" replaces Prerequisite, so with several
+                // Every element child that is not "description" replaces Prerequisite, so with several
                 // rule children only the last one is kept.
                 foreach (XmlNode subNode in commonNode) {
                     switch (subNode.Name) {
@@ -172,7 +173,8 @@ namespace com.fenbenix.td.prerequisits {
                         default:
                             // An unknown tag makes ParsePrerequisite return null, and the
                             // PrerequisiteSL then confirms false.
-                            Prerequisite = ParsePrerequisite(subNode);
+                            if (subNode.NodeType == XmlNodeType.Element)
+                                Prerequisite = ParsePrerequisite(subNode);
                             break;
                     }
                 }
@@ -242,16 +244,16 @@ namespace com.fenbenix.td.prerequisits {
                     // таг отбора
                     case "select":
                         // разбираем первый sub проверку и назначаем как проверку для отбора элементов колекции для тестироания
-                        if (subNode.ChildNodes.Count > 0)
-                            prerequisite.SelectPrerequisite = ParsePrerequisite(subNode.FirstChild);
+                        if (subNode.SelectSingleNode("*") != null)
+                            prerequisite.SelectPrerequisite = ParsePrerequisite(subNode.SelectSingleNode("*"));
                         // With no select block, SelectPrerequisite stays null and every element is
                         // tested.
                         break;
                     // таг проверки элементов колекции
                     case "condition":
                         // разбираем первый sub проверку и назначаем как проверку для элементов колекции для тестироания
-                        if (subNode.ChildNodes.Count > 0)
-                            prerequisite.ItemPrerequisite = ParsePrerequisite(subNode.FirstChild);
+                        if (subNode.SelectSingleNode("*") != null)
+                            prerequisite.ItemPrerequisite = ParsePrerequisite(subNode.SelectSingleNode("*"));
                         // With no condition block, ItemPrerequisite stays the default
                         // BasePrerequisite, which passes any non-null element.
                         break;
@@ -284,9 +286,12 @@ namespace com.fenbenix.td.prerequisits {
                     break;
             }
             // Проверяем каждый sub node
-            foreach (XmlNode subNode in node.ChildNodes)
+            foreach (XmlNode subNode in node.ChildNodes) {
                 // добавляем в список проверок sub нод
-                prerequisite.Items.Add(ParsePrerequisite(subNode));
+                var item = ParsePrerequisite(subNode);
+                if (item != null)
+                    prerequisite.Items.Add(item);
+            }
             // возвращаем результат
             return prerequisite;
         }
@@ -306,8 +311,8 @@ namespace com.fenbenix.td.prerequisits {
             if (attr != null)
                 prerequisite.PropertyName = attr.Value;
             // пытаемся получить первую ноду
-            var internalNode = node.FirstChild;
-            // Only the first child is taken as the nested check; further children are ignored.
+            var internalNode = node.SelectSingleNode("*");
+            // Only the first element child is taken as the nested check; further children are ignored.
             if (internalNode != null)
                 prerequisite.Prerequisite = ParsePrerequisite(internalNode);
             // возвращаем результат
@@ -528,7 +533,7 @@ namespace com.fenbenix.td.prerequisits {
                 case "buff":
                     return ParseBuffPrerequisite(node);
             }
-            // Unknown tags yield null; containers keep such nulls in Items.
+            // Unknown tags yield null; containers leave such nulls out of Items.
             return null;
         }
 
@@ -747,6 +752,8 @@ namespace com.fenbenix.td.prerequisits {
             Type propertyType = null;
             // получаем значение объекта
             object objectValue = null;
+            if (args == null)
+                return false;
             // если имя свойства не задано - берем сам объект
             if (string.IsNullOrEmpty(PropertyName)) {
                 // An empty PropertyName compares the argument itself, which is how items of
@@ -790,7 +797,7 @@ namespace com.fenbenix.td.prerequisits {
                         case "Single":
                         case "Double":
                             // разбираем проверяемое значение из строки
-                            var controlValue = Single.Parse(Value);
+                            var controlValue = Single.Parse(Value, CultureInfo.InvariantCulture);
                             // преобразуем реальное значение в Single
                             var realValue = Convert.ToSingle(objectValue);
                             // телперь смотрим тип проверки
@@ -931,7 +938,7 @@ namespace com.fenbenix.td.prerequisits {
         /// вложенной проверки нет, то просто проверяется, что свойство существует.</returns>
         public override bool Confirm(object args) {
             // название свойства не задано - возвращаем false
-            if (string.IsNullOrEmpty(PropertyName))
+            if (string.IsNullOrEmpty(PropertyName) || args == null)
                 return false;
             // ищем в args свойство по имени
             var memberInfo = ReflectionCache.GetMemberInfo(args.GetType(), PropertyName);
