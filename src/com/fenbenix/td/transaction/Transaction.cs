@@ -111,7 +111,7 @@ namespace com.fenbenix.td.transaction
 		    if (IsDone)
 		        return;
 
-			if ((ResultType == null && result == null) || ResultType.IsAssignableFrom(result.GetType()))
+			if ((ResultType == null && result == null) || (ResultType != null && result != null && ResultType.IsAssignableFrom(result.GetType())))
 			{
 			    if (result is ServerActionResult)
 			    {
