@@ -329,8 +329,8 @@ namespace com.fenbenix.td.utils.pool
 
         public bool Remove(T obj)
         {
-            if (_busyObjects.Count > 0)
-                return _busyObjects.Remove(obj);
+            if (_busyObjects.Count > 0 && _busyObjects.Remove(obj))
+                return true;
             else
                 return _freeObjects.Count > 0 && _freeObjects.Remove(obj);
         }
