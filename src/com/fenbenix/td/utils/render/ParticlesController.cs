@@ -160,7 +160,7 @@ namespace com.fenbenix.td.utils.render
 			{
 				foreach (ParticleEmitter val in _emitters.Values)
 				{
-					if (val.name != name)
+					if (val.name == name)
 					{
 						val.emit = false;
 						val.ClearParticles();
