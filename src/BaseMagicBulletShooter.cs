@@ -182,7 +182,7 @@ public class BaseMagicBulletShooter : BaseMagicShooter
 	{
 		// Lerp factor grows with time alive and speed, e.g. 0.2 s at speed 2 gives 0.4; at 1 or
 		// more the bullet counts as arrived.
-		float timeSpent = bullet.aliveTime * bullet.bulletSpeed * Time.timeScale;
+		float timeSpent = bullet.aliveTime * bullet.bulletSpeed;
 		
 		if(timeSpent < 1)
 		bullet.info.transform.position = Vector3.Lerp(bullet.info.transform.position, targetPosition, timeSpent);

@@ -74,9 +74,9 @@ public class LinearShooter : InterceptorShooter
 
     protected virtual bool TranslateBullet(MultiHitBulletEntity bullet, float magnitudeToTarget)
     {
-        // Unlike the base class, this also scales by timeScale and always lerps from
-        // startPosition, so the path does not depend on the frame rate.
-        float aliveTime = bullet.aliveTime * bullet.bulletSpeed*Time.timeScale;
+        // Unlike the base class, this always lerps from startPosition, so the path does not
+        // depend on the frame rate.
+        float aliveTime = bullet.aliveTime * bullet.bulletSpeed;
         
         bullet.info.transform.LookAt(bullet.targetPoint + _offset);
         if (aliveTime < 1f)
