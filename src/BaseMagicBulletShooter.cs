@@ -20,12 +20,20 @@ public class BaseMagicBulletShooter : BaseMagicShooter
 	public static ReusableObjectPool<BaseBulletEntity> BulletsMagicPool;
 	public static Transform BulletsMagicContainer;
 	public static GameObject BulletsMagicPoolContainer;
+	private static int _liveShooters;
+	private bool _countedAsLive;
 	
 
 	#region Overrides of GameEntity
 	public override void WarmUp()
 	{
 		base.WarmUp();
+
+		if (!_countedAsLive)
+		{
+			_countedAsLive = true;
+			_liveShooters++;
+		}
 
 		BulletsMagicContainer = GameObject.Find("_Bullets").transform;
 		if(!string.IsNullOrEmpty(_geEntitySL.setting.bulletType))
@@ -198,8 +206,15 @@ public class BaseMagicBulletShooter : BaseMagicShooter
 
 	private void OnDestroy()
 	{
-		// Static pool fields are reset so a later scene builds a fresh pool instead of using
-		// destroyed objects.
+		if (_countedAsLive)
+		{
+			_countedAsLive = false;
+			_liveShooters--;
+		}
+		// The pool is shared by all magic shooters, so it is reset only when the last one is
+		// destroyed; a later scene then builds a fresh pool instead of using destroyed objects.
+		if (_liveShooters > 0)
+			return;
 		if (BulletsMagicPool!=null)
 		{
 			if (BulletsMagicPool.AllObjects.Count() > 0)
