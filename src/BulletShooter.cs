@@ -57,7 +57,7 @@ public class BulletShooter : BaseShooter
         if (null == BulletsContainer)
             BulletsContainer = GameObject.Find("_Bullets").transform;
 
-        if (!string.IsNullOrEmpty(_geEntitySL.setting.bulletType))
+        if (_geEntitySL != null && _geEntitySL.setting != null && !string.IsNullOrEmpty(_geEntitySL.setting.bulletType))
             bulletType = _geEntitySL.setting.bulletType;
         // Kept so ResetEntity can put bulletType back after an upgrade has swapped it.
         _defaultBulletType = bulletType;
