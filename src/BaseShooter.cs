@@ -886,6 +886,8 @@ public abstract class BaseShooter : GameEntity, com.fenbenix.td.utils.ITriggerDe
 				_currentTargetPoint = Vector3.zero;
 			}
 			
+			if (_enemiesToShoot.IndexOf(enemyToRemove) >= _enemiesToShoot.Count - _newcomersCount)
+				_newcomersCount--;
 			_enemiesToShoot.Remove(enemyToRemove);
 			_transformsToCheckRaycast.Remove(enemyToRemove.info.transform);
 		}
