@@ -88,9 +88,9 @@ namespace com.fenbenix.td.affecting.abilities
 				{
 					if(modifier.HasModifierField(ModifierFieldTypes.Speed))
 					{
-						// Sets the Speed field to the stored bonus instead of subtracting it,
-						// which drops any other value the field held.
-						modifier.fields[ModifierFieldTypes.Speed].modValue = _abilitySpeed;
+						// Adds the stored bonus to the existing value, so other speed effects on
+						// the same modifier are kept.
+						modifier.fields[ModifierFieldTypes.Speed].modValue += _abilitySpeed;
 					}
 					else
 					{
