@@ -47,6 +47,7 @@ namespace com.fenbenix.td.affecting.abilities
                 // Once a self-destroy timer is set, the fx is dropped from the tracked list so it
                 // is not removed twice.
                 _abilityFXs.Remove(_abilityFX);
+                _abilityFX = null;
             }
         }
         
