@@ -69,8 +69,9 @@ public class UIPanelController : BaseMediator
 
 		if (tweenContainer != null)
 		{
-			// The handler removes itself when the tweens finish, so each activation adds exactly
-			// one subscription.
+			// Removing before adding keeps one subscription when the last activation's tweens have
+			// not finished; the handler removes itself when they finish.
+			tweenContainer.AllTweensFinished -= ActivatingTweensFinished;
 			tweenContainer.AllTweensFinished += ActivatingTweensFinished;
 			tweenContainer.Play(false, finishArgs);
 		}
@@ -120,6 +121,7 @@ public class UIPanelController : BaseMediator
 
 		if (tweenContainer != null)
 		{
+			tweenContainer.AllTweensFinished -= DeactivatingTweensFinished;
 			tweenContainer.AllTweensFinished += DeactivatingTweensFinished;
 			tweenContainer.Play(true, e);
 		}
