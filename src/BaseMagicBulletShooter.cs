@@ -20,12 +20,20 @@ public class BaseMagicBulletShooter : BaseMagicShooter
 	public static ReusableObjectPool<BaseBulletEntity> BulletsMagicPool;
 	public static Transform BulletsMagicContainer;
 	public static GameObject BulletsMagicPoolContainer;
+	private static int _liveShooters;
+	private bool _countedAsLive;
 	
 
 	#region Overrides of GameEntity
 	public override void WarmUp()
 	{
 		base.WarmUp();
+
+		if (!_countedAsLive)
+		{
+			_countedAsLive = true;
+			_liveShooters++;
+		}
 
 		BulletsMagicContainer = GameObject.Find("_Bullets").transform;
 		if(!string.IsNullOrEmpty(_geEntitySL.setting.bulletType))
@@ -182,7 +190,7 @@ public class BaseMagicBulletShooter : BaseMagicShooter
 	{
 		// Lerp factor grows with time alive and speed, e.g. 0.2 s at speed 2 gives 0.4; at 1 or
 		// more the bullet counts as arrived.
-		float timeSpent = bullet.aliveTime * bullet.bulletSpeed * Time.timeScale;
+		float timeSpent = bullet.aliveTime * bullet.bulletSpeed;
 		
 		if(timeSpent < 1)
 		bullet.info.transform.position = Vector3.Lerp(bullet.info.transform.position, targetPosition, timeSpent);
@@ -198,8 +206,15 @@ public class BaseMagicBulletShooter : BaseMagicShooter
 
 	private void OnDestroy()
 	{
-		// Static pool fields are reset so a later scene builds a fresh pool instead of using
-		// destroyed objects.
+		if (_countedAsLive)
+		{
+			_countedAsLive = false;
+			_liveShooters--;
+		}
+		// The pool is shared by all magic shooters, so it is reset only when the last one is
+		// destroyed; a later scene then builds a fresh pool instead of using destroyed objects.
+		if (_liveShooters > 0)
+			return;
 		if (BulletsMagicPool!=null)
 		{
 			if (BulletsMagicPool.AllObjects.Count() > 0)

@@ -22,6 +22,9 @@ public class BulletShooter : BaseShooter
 
     public static GameObject BulletsPoolContainer;
 
+    private static int _liveShooters;
+    private bool _countedAsLive;
+
     protected Dictionary<MapWaypointEntity, float> _tilesInRange;
     /// <summary>
     /// Используем для рейнджовых выстрелов
@@ -41,6 +44,12 @@ public class BulletShooter : BaseShooter
     {
         base.WarmUp();
 
+        if (!_countedAsLive)
+        {
+            _countedAsLive = true;
+            _liveShooters++;
+        }
+
         _tilesInRange = new Dictionary<MapWaypointEntity, float>();
 
         // The bullet container is static and shared by every shooter, so only the first shooter
@@ -48,7 +57,7 @@ public class BulletShooter : BaseShooter
         if (null == BulletsContainer)
             BulletsContainer = GameObject.Find("_Bullets").transform;
 
-        if (!string.IsNullOrEmpty(_geEntitySL.setting.bulletType))
+        if (_geEntitySL != null && _geEntitySL.setting != null && !string.IsNullOrEmpty(_geEntitySL.setting.bulletType))
             bulletType = _geEntitySL.setting.bulletType;
         // Kept so ResetEntity can put bulletType back after an upgrade has swapped it.
         _defaultBulletType = bulletType;
@@ -249,10 +258,17 @@ public class BulletShooter : BaseShooter
     //При разрушении объекта очищаем пул, чтобы не оставалось мертвых ссылок
     private void OnDestroy()
     {
+        if (_countedAsLive)
+        {
+            _countedAsLive = false;
+            _liveShooters--;
+        }
+        if (_liveShooters > 0)
+            return;
         if (BulletsPool != null)
         {
-            // The pool and containers are static, so destroying one shooter clears them for all
-            // shooters.
+            // The pool and containers are static, so they are cleared only when the last
+            // shooter is destroyed.
             if (BulletsPool.AllObjects.Count() > 0)
                 BulletsPool.Clear();
             BulletsPool = null;
