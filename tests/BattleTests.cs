@@ -138,7 +138,7 @@ public class BattleTests
 			"MapManager: cast AOE_magic", "====>");
 	}
 
-	// Issue 7: the level started through LevelManager on the game's data; its waves walk to the end and cost lives.
+	// The level started through LevelManager on the game's data; its waves walk to the end and cost lives.
 	[Fact]
 	public void EnemiesThatReachTheEndCostLives()
 	{
