@@ -176,31 +176,31 @@ public class LootMiniGameManager : MonoBehaviour
 	private void Awake()
 	{
 		cardsFolderPanel = UnityEngine.Object.Instantiate(CardsFolderPrefab).GetComponentInChildren<UIPanel>();
-		cardsFolder = ((Component)cardsFolderPanel).gameObject.GetComponentInChildren<UIGrid>();
-		((Component)cardsFolderPanel).transform.parent = base.gameObject.transform;
-		((Component)cardsFolderPanel).transform.localScale = new Vector3(1f, 1f, 1f);
-		((Component)cardsFolderPanel).transform.localPosition = new Vector3(0f, -260f, -2f);
+		cardsFolder = cardsFolderPanel.gameObject.GetComponentInChildren<UIGrid>();
+		cardsFolderPanel.transform.parent = base.gameObject.transform;
+		cardsFolderPanel.transform.localScale = new Vector3(1f, 1f, 1f);
+		cardsFolderPanel.transform.localPosition = new Vector3(0f, -260f, -2f);
 		pan.EventActivated += HandlePanEventActivated;
 		pan.EventStartActivating += HandlePanEventStartActivating;
 		pan.EventStartDeactivating += HandlePanEventDeactivating;
 		pan.EventDeactivated += HandlePanEventDeactivated;
-		((Behaviour)winlabel).enabled = false;
-		_buttonLabel = ((Component)_button).gameObject.GetComponentInChildren<UILabel>();
+		winlabel.enabled = false;
+		_buttonLabel = _button.gameObject.GetComponentInChildren<UILabel>();
 		config = new Dictionary<GamePadButtons, string>();
-		_buttonPadClick = ((Component)_button).gameObject.AddComponent<PadControllerClick>();
+		_buttonPadClick = _button.gameObject.AddComponent<PadControllerClick>();
 		_buttonPadClick.Key = ControllerButtons.BUTA;
-		_buyMorePadClick = ((Component)_byMoreButton).gameObject.AddComponent<PadControllerClick>();
+		_buyMorePadClick = _byMoreButton.gameObject.AddComponent<PadControllerClick>();
 		_buyMorePadClick.Key = ControllerButtons.BUTX;
-		_padFinish = ((Component)finishButton).gameObject.AddComponent<PadControllerClick>();
+		_padFinish = finishButton.gameObject.AddComponent<PadControllerClick>();
 		_padFinish.Key = ControllerButtons.BUTX;
 		_gridList = new List<MediumCardController>();
 		_patchList = new List<SecretCardPatchPrefabController>();
 		_placeholderList = new List<Transform>();
 		allowToOpen = new List<int>();
-		_cardsAnimation = ((Component)cardsFolder).gameObject.GetComponent<UITweenContainer>();
+		_cardsAnimation = cardsFolder.gameObject.GetComponent<UITweenContainer>();
 		_button.Click += ButtonClicked;
 		finishButton.Click += HandleFinishButtonClick;
-		((Component)_byMoreButton).gameObject.SetActive(false);
+		_byMoreButton.gameObject.SetActive(false);
 		_x2Button.Click += OnX2Button;
 		if (fxCardMix != null && fxCardMix.isPlaying)
 		{
@@ -275,7 +275,7 @@ public class LootMiniGameManager : MonoBehaviour
 	{
 		if (base.gameObject.activeSelf && e.Contains("Silver") && playerSilverRewardPanel != null)
 		{
-			((Component)playerSilverRewardPanel.FindChild("silver_Label")).GetComponent<UILabel>().text = ProfileManager.Instance.Profile.Silver.ToString();
+			playerSilverRewardPanel.FindChild("silver_Label").GetComponent<UILabel>().text = ProfileManager.Instance.Profile.Silver.ToString();
 		}
 	}
 
@@ -317,7 +317,7 @@ public class LootMiniGameManager : MonoBehaviour
 					silverLabel.text = string.Format("[00FF00]{0}[-]", baseSilver * 2);
 					expaLabel.text = string.Format("[00FF00]{0}[-]", baseExp * 2);
 					_videoRewardTaken = true;
-					((Component)_x2Button).gameObject.SetActive(false);
+					_x2Button.gameObject.SetActive(false);
 				}
 			});
 		}
@@ -343,7 +343,7 @@ public class LootMiniGameManager : MonoBehaviour
 			_showFinish = false;
 		}
 		finishButton.isVisible = false;
-		((Component)_byMoreButton).gameObject.SetActive(false);
+		_byMoreButton.gameObject.SetActive(false);
 		dir = false;
 		_descrLabel.text = string.Empty;
 		if (GameManager.Exists)
@@ -381,32 +381,32 @@ public class LootMiniGameManager : MonoBehaviour
 			_lootCards = _currentLoot.Cards.Values.ToList();
 			_lootSequence = _currentLoot.Sequence;
 		}
-		((Component)playerSilverRewardPanel).gameObject.SetActive(SessionReward != null);
-		((Component)levelRewardPanel).gameObject.SetActive(SessionReward != null && (!GameModesExpansions.IsSurvival(LevelManager.Instance.CurrentMode) || _currentLoot == null));
-		((Component)bonusRewardPanel).gameObject.SetActive(SessionReward != null && (!GameModesExpansions.IsSurvival(LevelManager.Instance.CurrentMode) || _currentLoot == null));
-		((Component)levelResultPanel).gameObject.SetActive(SessionReward != null && (!GameModesExpansions.IsSurvival(LevelManager.Instance.CurrentMode) || _currentLoot == null));
-		((Component)Grad1).gameObject.SetActive(SessionReward != null && (!GameModesExpansions.IsSurvival(LevelManager.Instance.CurrentMode) || _currentLoot == null));
-		((Component)Grad2).gameObject.SetActive(SessionReward != null && (!GameModesExpansions.IsSurvival(LevelManager.Instance.CurrentMode) || _currentLoot == null));
+		playerSilverRewardPanel.gameObject.SetActive(SessionReward != null);
+		levelRewardPanel.gameObject.SetActive(SessionReward != null && (!GameModesExpansions.IsSurvival(LevelManager.Instance.CurrentMode) || _currentLoot == null));
+		bonusRewardPanel.gameObject.SetActive(SessionReward != null && (!GameModesExpansions.IsSurvival(LevelManager.Instance.CurrentMode) || _currentLoot == null));
+		levelResultPanel.gameObject.SetActive(SessionReward != null && (!GameModesExpansions.IsSurvival(LevelManager.Instance.CurrentMode) || _currentLoot == null));
+		Grad1.gameObject.SetActive(SessionReward != null && (!GameModesExpansions.IsSurvival(LevelManager.Instance.CurrentMode) || _currentLoot == null));
+		Grad2.gameObject.SetActive(SessionReward != null && (!GameModesExpansions.IsSurvival(LevelManager.Instance.CurrentMode) || _currentLoot == null));
 		if (SessionReward != null && (!GameModesExpansions.IsSurvival(LevelManager.Instance.CurrentMode) || _currentLoot == null))
 		{
-			((Component)_x2Button).gameObject.SetActive(MonetizationManager.Instance.SupersonicManager.RewardedVideoVisability);
+			_x2Button.gameObject.SetActive(MonetizationManager.Instance.SupersonicManager.RewardedVideoVisability);
 			AudioManager.Instance.PlayEvent(new GameEntitySFXSL("sfx_win", false, 0, 0.6f, false), null);
 		}
 		else
 		{
-			((Component)_x2Button).gameObject.SetActive(false);
+			_x2Button.gameObject.SetActive(false);
 		}
 		if (SessionReward != null && GameModesExpansions.IsSurvival(LevelManager.Instance.CurrentMode) && _currentLoot != null)
 		{
-			((Component)playerSilverRewardPanel).gameObject.transform.localPosition = new Vector3(-130f, -366f, 0f);
+			playerSilverRewardPanel.gameObject.transform.localPosition = new Vector3(-130f, -366f, 0f);
 		}
 		else
 		{
-			((Component)playerSilverRewardPanel).gameObject.transform.localPosition = new Vector3(139f, -366f, 0f);
+			playerSilverRewardPanel.gameObject.transform.localPosition = new Vector3(139f, -366f, 0f);
 		}
-		((Component)skeleton).gameObject.SetActive(GameManager.Exists && GameModesExpansions.IsSurvival(LevelManager.Instance.CurrentMode) && _currentLoot == null);
-		((Component)chest).gameObject.SetActive(!((Component)skeleton).gameObject.activeSelf);
-		((Component)chestBack).gameObject.SetActive(!((Component)skeleton).gameObject.activeSelf);
+		skeleton.gameObject.SetActive(GameManager.Exists && GameModesExpansions.IsSurvival(LevelManager.Instance.CurrentMode) && _currentLoot == null);
+		chest.gameObject.SetActive(!skeleton.gameObject.activeSelf);
+		chestBack.gameObject.SetActive(!skeleton.gameObject.activeSelf);
 		if (SessionReward == null || (GameModesExpansions.IsSurvival(LevelManager.Instance.CurrentMode) && _currentLoot != null))
 		{
 			borderSprite.localScale = new Vector3(borderSprite.localScale.x, 352f, borderSprite.localScale.z);
@@ -476,8 +476,8 @@ public class LootMiniGameManager : MonoBehaviour
 		}
 		if (SessionReward != null)
 		{
-			((Component)tintSprite).transform.localPosition = new Vector3(((Component)tintSprite).transform.localPosition.x, ((Component)tintSprite).transform.localPosition.y, -2f);
-			((Behaviour)winlabel).enabled = true;
+			tintSprite.transform.localPosition = new Vector3(tintSprite.transform.localPosition.x, tintSprite.transform.localPosition.y, -2f);
+			winlabel.enabled = true;
 			if (GameModesExpansions.IsSurvival(LevelManager.Instance.CurrentMode))
 			{
 				winlabel.text = string.Format(Localization.instance.Get("#STAGE_NUMBER"), WavesManager.Instance.CurrentSurvivalStage + 1);
@@ -486,45 +486,45 @@ public class LootMiniGameManager : MonoBehaviour
 			{
 				winlabel.text = Localization.instance.Get("#VICTORY");
 			}
-			((Behaviour)((Component)levelResultPanel.FindChild("exp_Label")).GetComponent<LabelGainingValue>()).enabled = true;
-			((Behaviour)((Component)levelResultPanel.FindChild("silver_Label")).GetComponent<LabelGainingValue>()).enabled = true;
+			levelResultPanel.FindChild("exp_Label").GetComponent<LabelGainingValue>().enabled = true;
+			levelResultPanel.FindChild("silver_Label").GetComponent<LabelGainingValue>().enabled = true;
 			if (!GameModesExpansions.IsSurvival(LevelManager.Instance.CurrentMode))
 			{
-				((Component)levelResultPanel.FindChild("exp")).GetComponent<UISprite>().spriteName = "lifeIco";
-				((Component)levelResultPanel.FindChild("exp")).GetComponent<UISprite>().MakePixelPerfect();
+				levelResultPanel.FindChild("exp").GetComponent<UISprite>().spriteName = "lifeIco";
+				levelResultPanel.FindChild("exp").GetComponent<UISprite>().MakePixelPerfect();
 				silverLabel.text = SessionReward.BaseSilver.ToString();
 				expaLabel.text = SessionReward.BaseExp.ToString();
-				((Component)bonusRewardPanel.FindChild("silver_Label")).GetComponent<UILabel>().text = SessionReward.BonusSilver.ToString();
-				((Component)bonusRewardPanel.FindChild("exp_Label")).GetComponent<UILabel>().text = SessionReward.BonusExp.ToString();
-				((Component)levelResultPanel.FindChild("silver_Label")).GetComponent<UILabel>().text = GameManager.Instance.modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.Gold).modValue.ToString();
-				((Component)levelResultPanel.FindChild("exp_Label")).GetComponent<UILabel>().text = GameManager.Instance.modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.Lives).modValue.ToString();
+				bonusRewardPanel.FindChild("silver_Label").GetComponent<UILabel>().text = SessionReward.BonusSilver.ToString();
+				bonusRewardPanel.FindChild("exp_Label").GetComponent<UILabel>().text = SessionReward.BonusExp.ToString();
+				levelResultPanel.FindChild("silver_Label").GetComponent<UILabel>().text = GameManager.Instance.modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.Gold).modValue.ToString();
+				levelResultPanel.FindChild("exp_Label").GetComponent<UILabel>().text = GameManager.Instance.modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.Lives).modValue.ToString();
 			}
 			else
 			{
-				((Component)levelResultPanel.FindChild("exp")).GetComponent<UISprite>().spriteName = "waveIco";
-				((Component)levelResultPanel.FindChild("exp")).GetComponent<UISprite>().MakePixelPerfect();
+				levelResultPanel.FindChild("exp").GetComponent<UISprite>().spriteName = "waveIco";
+				levelResultPanel.FindChild("exp").GetComponent<UISprite>().MakePixelPerfect();
 				if (_currentLoot != null)
 				{
-					((Component)bonusRewardPanel.FindChild("silver_Label")).GetComponent<UILabel>().text = SessionReward.BonusSilver.ToString();
-					((Component)bonusRewardPanel.FindChild("exp_Label")).GetComponent<UILabel>().text = SessionReward.BonusExp.ToString();
+					bonusRewardPanel.FindChild("silver_Label").GetComponent<UILabel>().text = SessionReward.BonusSilver.ToString();
+					bonusRewardPanel.FindChild("exp_Label").GetComponent<UILabel>().text = SessionReward.BonusExp.ToString();
 				}
 				else
 				{
 					silverLabel.text = SessionReward.BaseSilver.ToString();
 					expaLabel.text = SessionReward.BaseExp.ToString();
-					((Component)bonusRewardPanel.FindChild("silver_Label")).GetComponent<UILabel>().text = SessionReward.BonusSilver.ToString();
-					((Component)bonusRewardPanel.FindChild("exp_Label")).GetComponent<UILabel>().text = SessionReward.BonusExp.ToString();
-					((Behaviour)((Component)levelResultPanel.FindChild("silver_Label")).GetComponent<LabelGainingValue>()).enabled = false;
-					((Behaviour)((Component)levelResultPanel.FindChild("exp_Label")).GetComponent<LabelGainingValue>()).enabled = false;
-					((Component)levelResultPanel.FindChild("silver_Label")).GetComponent<UILabel>().text = GameManager.Instance.modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.Gold).modValue.ToString();
-					((Component)levelResultPanel.FindChild("exp_Label")).GetComponent<UILabel>().text = SessionReward.Stars + "/" + LevelManager.Instance.CurrentLevel.LevelSL.stages[WavesManager.Instance.SurvivalStagesCount - 1].wavesCount;
+					bonusRewardPanel.FindChild("silver_Label").GetComponent<UILabel>().text = SessionReward.BonusSilver.ToString();
+					bonusRewardPanel.FindChild("exp_Label").GetComponent<UILabel>().text = SessionReward.BonusExp.ToString();
+					levelResultPanel.FindChild("silver_Label").GetComponent<LabelGainingValue>().enabled = false;
+					levelResultPanel.FindChild("exp_Label").GetComponent<LabelGainingValue>().enabled = false;
+					levelResultPanel.FindChild("silver_Label").GetComponent<UILabel>().text = GameManager.Instance.modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.Gold).modValue.ToString();
+					levelResultPanel.FindChild("exp_Label").GetComponent<UILabel>().text = SessionReward.Stars + "/" + LevelManager.Instance.CurrentLevel.LevelSL.stages[WavesManager.Instance.SurvivalStagesCount - 1].wavesCount;
 				}
 			}
-			UILabel component = ((Component)playerSilverRewardPanel.FindChild("silver_Label")).GetComponent<UILabel>();
-			UISlicedSprite component2 = ((Component)playerSilverRewardPanel.FindChild("bg")).GetComponent<UISlicedSprite>();
-			((Component)playerSilverRewardPanel.FindChild("silver_Label")).GetComponent<LabelGainingValue>().firstInit = true;
+			UILabel component = playerSilverRewardPanel.FindChild("silver_Label").GetComponent<UILabel>();
+			UISlicedSprite component2 = playerSilverRewardPanel.FindChild("bg").GetComponent<UISlicedSprite>();
+			playerSilverRewardPanel.FindChild("silver_Label").GetComponent<LabelGainingValue>().firstInit = true;
 			component.text = ProfileManager.Instance.Profile.Silver.ToString();
-			((Component)component2).transform.localScale = new Vector3(240f + ((Component)component).transform.localScale.x * component.relativeSize.x, ((Component)component2).transform.localScale.y, ((Component)component2).transform.localScale.z);
+			component2.transform.localScale = new Vector3(240f + component.transform.localScale.x * component.relativeSize.x, component2.transform.localScale.y, component2.transform.localScale.z);
 		}
 		else
 		{
@@ -580,18 +580,18 @@ public class LootMiniGameManager : MonoBehaviour
 		ShowPatch(false);
 		_lootCards = null;
 		_lootSequence = null;
-		MediumCardController[] componentsInChildren = ((Component)cardsFolder).GetComponentsInChildren<MediumCardController>();
+		MediumCardController[] componentsInChildren = cardsFolder.GetComponentsInChildren<MediumCardController>();
 		foreach (MediumCardController mediumCardController in componentsInChildren)
 		{
-			UnityEngine.Object.Destroy(((Component)mediumCardController).gameObject);
+			UnityEngine.Object.Destroy(mediumCardController.gameObject);
 		}
-		UnityEngine.Object.Destroy(((Component)((Component)cardsFolder).transform.parent).gameObject);
+		UnityEngine.Object.Destroy(cardsFolder.transform.parent.gameObject);
 		cardsFolderPanel = UnityEngine.Object.Instantiate(CardsFolderPrefab).GetComponentInChildren<UIPanel>();
-		cardsFolder = ((Component)cardsFolderPanel).gameObject.GetComponentInChildren<UIGrid>();
-		((Component)cardsFolderPanel).transform.parent = base.gameObject.transform;
-		((Component)cardsFolderPanel).transform.localScale = new Vector3(1f, 1f, 1f);
-		((Component)cardsFolderPanel).transform.localPosition = new Vector3(0f, -260f, -2f);
-		_cardsAnimation = ((Component)cardsFolder).gameObject.GetComponent<UITweenContainer>();
+		cardsFolder = cardsFolderPanel.gameObject.GetComponentInChildren<UIGrid>();
+		cardsFolderPanel.transform.parent = base.gameObject.transform;
+		cardsFolderPanel.transform.localScale = new Vector3(1f, 1f, 1f);
+		cardsFolderPanel.transform.localPosition = new Vector3(0f, -260f, -2f);
+		_cardsAnimation = cardsFolder.gameObject.GetComponent<UITweenContainer>();
 		infoCardController.EventCollect -= CollectCard;
 		infoCardController.EventTraidResult -= TraidResult;
 		pan.EventStartActivating -= HandlePanEventStartActivating;
@@ -607,10 +607,10 @@ public class LootMiniGameManager : MonoBehaviour
 	{
 		if (PadControllerManager.Exists && PadControllerManager.Instance.PadCount() > 0)
 		{
-			panelController = ((Component)cardsFolder).gameObject.GetComponent<PadPanelController>();
+			panelController = cardsFolder.gameObject.GetComponent<PadPanelController>();
 			if (panelController == null)
 			{
-				panelController = ((Component)cardsFolder).gameObject.AddComponent<PadPanelController>();
+				panelController = cardsFolder.gameObject.AddComponent<PadPanelController>();
 				panelController.SetDefaultNavigationInputs();
 				panelController.actionForSelect = AnimationOrTween.Trigger.OnHover;
 				panelController.KeyForInput = ControllerButtons.BUTA;
@@ -621,21 +621,21 @@ public class LootMiniGameManager : MonoBehaviour
 			}
 		}
 		_openedForVideoCount = 0;
-		MediumCardController[] componentsInChildren = ((Component)cardsFolder).GetComponentsInChildren<MediumCardController>();
+		MediumCardController[] componentsInChildren = cardsFolder.GetComponentsInChildren<MediumCardController>();
 		foreach (MediumCardController mediumCardController in componentsInChildren)
 		{
-			UnityEngine.Object.Destroy(((Component)mediumCardController).gameObject);
+			UnityEngine.Object.Destroy(mediumCardController.gameObject);
 		}
 		if (_lootCards != null)
 		{
 			for (int i = 0; i < _lootCards.Count; i++)
 			{
 				MediumCardController component = UnityEngine.Object.Instantiate(SmallInfoCardItemPrefab).GetComponentInChildren<MediumCardController>();
-				((Component)component).transform.parent = ((Component)cardsFolder).transform;
-				((Component)component).transform.localScale = new Vector3(1f, 1f, 1f);
-				((Component)component).transform.localPosition = new Vector3(0f, 0f, 0f);
+				component.transform.parent = cardsFolder.transform;
+				component.transform.localScale = new Vector3(1f, 1f, 1f);
+				component.transform.localPosition = new Vector3(0f, 0f, 0f);
 				component.checkOnClick = false;
-				((Component)component.buyButton).gameObject.SetActive(false);
+				component.buyButton.gameObject.SetActive(false);
 				component.Card = _lootCards[i];
 				if (_currentLoot.Type == LootTypes.Booster)
 				{
@@ -646,30 +646,30 @@ public class LootMiniGameManager : MonoBehaviour
 			}
 			cardsFolder.Reposition();
 			cardsFolder.repositionNow = true;
-			((Component)cardsFolder).gameObject.transform.localPosition = new Vector3((int)Math.Floor((0f - cardsFolder.cellWidth) * (float)_gridList.Count / 2f + cardsFolder.cellWidth / 2f), ((Component)cardsFolder).transform.localPosition.y, ((Component)cardsFolder).transform.localPosition.z);
+			cardsFolder.gameObject.transform.localPosition = new Vector3((int)Math.Floor((0f - cardsFolder.cellWidth) * _gridList.Count / 2f + cardsFolder.cellWidth / 2f), cardsFolder.transform.localPosition.y, cardsFolder.transform.localPosition.z);
 			for (int j = 0; j < _gridList.Count; j++)
 			{
-				_cardsAnimation.vector3Tweens[j].target = ((Component)_gridList[j]).gameObject;
+				_cardsAnimation.vector3Tweens[j].target = _gridList[j].gameObject;
 				// Every card tweens toward the centre of the row, which is the gather step of the
 				// shuffle animation.
-				_cardsAnimation.vector3Tweens[j].to = new Vector3((float)(_gridList.Count - 1) * cardsFolder.cellWidth / 2f, 0f, 0f);
-				_cardsAnimation.vector3Tweens[j].from = ((Component)_gridList[j]).gameObject.transform.localPosition;
+				_cardsAnimation.vector3Tweens[j].to = new Vector3((_gridList.Count - 1) * cardsFolder.cellWidth / 2f, 0f, 0f);
+				_cardsAnimation.vector3Tweens[j].from = _gridList[j].gameObject.transform.localPosition;
 				SecretCardPatchPrefabController component2 = UnityEngine.Object.Instantiate(SecretCardPatchPrefab).GetComponent<SecretCardPatchPrefabController>();
 				// Standard loot patches stay hidden until the first shuffle finishes.
 				component2.Enabled = _currentLoot.Type != LootTypes.LootGame;
 				component2.IsBlocked = false;
-				((Component)component2).transform.parent = ((Component)_gridList[j]).gameObject.transform;
-				((Component)component2).transform.localScale = new Vector3(1f, 1f, 1f);
-				((Component)component2).transform.localPosition = new Vector3(0f, 0f, -20f);
+				component2.transform.parent = _gridList[j].gameObject.transform;
+				component2.transform.localScale = new Vector3(1f, 1f, 1f);
+				component2.transform.localPosition = new Vector3(0f, 0f, -20f);
 				component2.count = j;
 				component2.AllowRollOverSprite = true;
 				component2.Click += SecretPatchClicked;
 				_patchList.Add(component2);
 				Transform component3 = UnityEngine.Object.Instantiate(PlaceHolderPrefab).GetComponent<Transform>();
-				((Component)component3).transform.parent = ((Component)((Component)cardsFolder).gameObject.transform.parent).transform;
-				((Component)component3).transform.localScale = new Vector3(1f, 1f, 1f);
-				((Component)component3).transform.localPosition = ((Component)cardsFolder).transform.localPosition + ((Component)_gridList[j]).gameObject.transform.localPosition + new Vector3(0f, 0f, 1f);
-				((Behaviour)((Component)component3).GetComponentInChildren<UISlicedSprite>()).enabled = false;
+				component3.transform.parent = cardsFolder.gameObject.transform.parent.transform;
+				component3.transform.localScale = new Vector3(1f, 1f, 1f);
+				component3.transform.localPosition = cardsFolder.transform.localPosition + _gridList[j].gameObject.transform.localPosition + new Vector3(0f, 0f, 1f);
+				component3.GetComponentInChildren<UISlicedSprite>().enabled = false;
 				_placeholderList.Add(component3);
 				allowToOpen.Add(0);
 			}
@@ -683,7 +683,7 @@ public class LootMiniGameManager : MonoBehaviour
 				ChancePrice = 0;
 				for (int k = 0; k < _gridList.Count; k++)
 				{
-					((Behaviour)_patchList[k].card).enabled = false;
+					_patchList[k].card.enabled = false;
 					_gridList[k].infoButton.isVisible = true;
 				}
 				_currentState = LootStates.Opened;
@@ -730,32 +730,32 @@ public class LootMiniGameManager : MonoBehaviour
 			for (int n = 0; n < WavesManager.Instance.SurvivalStagesCount; n++)
 			{
 				MediumCardController stageCard = UnityEngine.Object.Instantiate(SmallInfoCardItemPrefab).GetComponentInChildren<MediumCardController>();
-				((Component)stageCard).transform.parent = ((Component)cardsFolder).transform;
-				((Component)stageCard).transform.localScale = new Vector3(1f, 1f, 1f);
-				((Component)stageCard).transform.localPosition = new Vector3(0f, 0f, 0f);
+				stageCard.transform.parent = cardsFolder.transform;
+				stageCard.transform.localScale = new Vector3(1f, 1f, 1f);
+				stageCard.transform.localPosition = new Vector3(0f, 0f, 0f);
 				stageCard.checkOnClick = false;
-				((Component)stageCard.buyButton).gameObject.SetActive(false);
+				stageCard.buyButton.gameObject.SetActive(false);
 				stageCard.infoButton.isVisible = false;
 				_gridList.Add(stageCard);
 			}
 			cardsFolder.Reposition();
 			cardsFolder.repositionNow = true;
-			((Component)cardsFolder).gameObject.transform.localPosition = new Vector3((int)Math.Floor((0f - cardsFolder.cellWidth) * (float)_gridList.Count / 2f + cardsFolder.cellWidth / 2f), ((Component)cardsFolder).transform.localPosition.y, ((Component)cardsFolder).transform.localPosition.z);
+			cardsFolder.gameObject.transform.localPosition = new Vector3((int)Math.Floor((0f - cardsFolder.cellWidth) * _gridList.Count / 2f + cardsFolder.cellWidth / 2f), cardsFolder.transform.localPosition.y, cardsFolder.transform.localPosition.z);
 			foreach (MediumCardController stageCard in _gridList)
 			{
-				((Component)stageCard).gameObject.SetActive(false);
+				stageCard.gameObject.SetActive(false);
 			}
 			for (int s = 0; s < _gridList.Count; s++)
 			{
-				_cardsAnimation.vector3Tweens[s].target = ((Component)_gridList[s]).gameObject;
-				_cardsAnimation.vector3Tweens[s].to = new Vector3((float)(_gridList.Count - 1) * cardsFolder.cellWidth / 2f, 0f, 0f);
-				_cardsAnimation.vector3Tweens[s].from = ((Component)_gridList[s]).gameObject.transform.localPosition;
+				_cardsAnimation.vector3Tweens[s].target = _gridList[s].gameObject;
+				_cardsAnimation.vector3Tweens[s].to = new Vector3((_gridList.Count - 1) * cardsFolder.cellWidth / 2f, 0f, 0f);
+				_cardsAnimation.vector3Tweens[s].from = _gridList[s].gameObject.transform.localPosition;
 				SecretCardPatchPrefabController stagePatch = UnityEngine.Object.Instantiate(SecretCardPatchPrefab).GetComponent<SecretCardPatchPrefabController>();
 				stagePatch.Enabled = true;
 				stagePatch.IsBlocked = false;
-				((Component)stagePatch).transform.parent = ((Component)_gridList[s]).gameObject.transform.parent;
-				((Component)stagePatch).transform.localScale = new Vector3(1f, 1f, 1f);
-				((Component)stagePatch).transform.localPosition = new Vector3(0f, 0f, -10f);
+				stagePatch.transform.parent = _gridList[s].gameObject.transform.parent;
+				stagePatch.transform.localScale = new Vector3(1f, 1f, 1f);
+				stagePatch.transform.localPosition = new Vector3(0f, 0f, -10f);
 				stagePatch.count = s;
 				stagePatch.AllowRollOverSprite = false;
 				string chestSprite = CardParams.GetLootKindSmallSprite(ResourceManager.Instance.RandomGroups.GetKind(LevelManager.Instance.CurrentLevel.LevelSL.stages[s].reward.rewardDrop.rg));
@@ -771,10 +771,10 @@ public class LootMiniGameManager : MonoBehaviour
 				}
 				_patchList.Add(stagePatch);
 				Transform stagePlaceholder = UnityEngine.Object.Instantiate(PlaceHolderPrefab).GetComponent<Transform>();
-				((Component)stagePlaceholder).transform.parent = ((Component)((Component)cardsFolder).gameObject.transform.parent).transform;
-				((Component)stagePlaceholder).transform.localScale = new Vector3(1f, 1f, 1f);
-				((Component)stagePlaceholder).transform.localPosition = ((Component)cardsFolder).transform.localPosition + ((Component)_gridList[s]).gameObject.transform.localPosition + new Vector3(0f, 0f, 1f);
-				((Behaviour)((Component)stagePlaceholder).GetComponentInChildren<UISlicedSprite>()).enabled = true;
+				stagePlaceholder.transform.parent = cardsFolder.gameObject.transform.parent.transform;
+				stagePlaceholder.transform.localScale = new Vector3(1f, 1f, 1f);
+				stagePlaceholder.transform.localPosition = cardsFolder.transform.localPosition + _gridList[s].gameObject.transform.localPosition + new Vector3(0f, 0f, 1f);
+				stagePlaceholder.GetComponentInChildren<UISlicedSprite>().enabled = true;
 				_placeholderList.Add(stagePlaceholder);
 				allowToOpen.Add(0);
 			}
@@ -855,7 +855,7 @@ public class LootMiniGameManager : MonoBehaviour
 				else if (ProfileManager.Instance.Profile.BufferContainesSimpleCards(true))
 				{
 					rewardPanel.SetContinueAction(ButtonClickedAction);
-					pan.Manager.StartSetCurrentPanel(((UnityEngine.Object)((Component)rewardPanel).gameObject).name);
+					pan.Manager.StartSetCurrentPanel(rewardPanel.gameObject.name);
 				}
 				else
 				{
@@ -867,7 +867,7 @@ public class LootMiniGameManager : MonoBehaviour
 			else if (ProfileManager.Instance.Profile.BufferContainesSimpleCards(GameManager.Exists))
 			{
 				rewardPanel.SetContinueAction(ButtonClickedAction);
-				pan.Manager.StartSetCurrentPanel(((UnityEngine.Object)((Component)rewardPanel).gameObject).name);
+				pan.Manager.StartSetCurrentPanel(rewardPanel.gameObject.name);
 			}
 			else
 			{
@@ -929,7 +929,7 @@ public class LootMiniGameManager : MonoBehaviour
 					else if (ProfileManager.Instance.Profile.BufferContainesSimpleCards(true))
 					{
 						rewardPanel.SetContinueAction(ButtonClickedAction);
-						pan.Manager.StartSetCurrentPanel(((UnityEngine.Object)((Component)rewardPanel).gameObject).name);
+						pan.Manager.StartSetCurrentPanel(rewardPanel.gameObject.name);
 					}
 					else
 					{
@@ -941,7 +941,7 @@ public class LootMiniGameManager : MonoBehaviour
 				else if (ProfileManager.Instance.Profile.BufferContainesSimpleCards(GameManager.Exists))
 				{
 					rewardPanel.SetContinueAction(ButtonClickedAction);
-					pan.Manager.StartSetCurrentPanel(((UnityEngine.Object)((Component)rewardPanel).gameObject).name);
+					pan.Manager.StartSetCurrentPanel(rewardPanel.gameObject.name);
 				}
 				else
 				{
@@ -978,7 +978,7 @@ public class LootMiniGameManager : MonoBehaviour
 		}
 		// The fallback target scales world x by screen height and world y by screen width, the
 		// same mapping used for the gold and silver targets. Exp uses its world position unscaled.
-		Vector3 vector = new Vector3((float)UnityEngine.Screen.height * limitCardTarget.position.x / 2f, (float)UnityEngine.Screen.width * limitCardTarget.position.y / 2f, -300f);
+		Vector3 vector = new Vector3(UnityEngine.Screen.height * limitCardTarget.position.x / 2f, UnityEngine.Screen.width * limitCardTarget.position.y / 2f, -300f);
 		foreach (MediumCardController item in _gridList)
 		{
 			if (!(item != null))
@@ -986,16 +986,16 @@ public class LootMiniGameManager : MonoBehaviour
 				continue;
 			}
 			Transform component = UnityEngine.Object.Instantiate(FxUsingCard).GetComponent<Transform>();
-			((Component)component).transform.parent = base.transform.parent;
-			((Component)component).transform.position = new Vector3(((Component)item).transform.position.x * 500f, ((Component)item).transform.position.y * 500f - 20f, -200f);
+			component.transform.parent = base.transform.parent;
+			component.transform.position = new Vector3(item.transform.position.x * 500f, item.transform.position.y * 500f - 20f, -200f);
 			Vector3 vector2;
 			switch (item.Card.Params.Category)
 			{
 			case CardCategories.Gold:
-				vector2 = ((!(goldCardTarget != null)) ? vector : new Vector3((float)UnityEngine.Screen.height * goldCardTarget.position.x / 2f, (float)UnityEngine.Screen.width * goldCardTarget.position.y / 2f, -300f));
+				vector2 = ((!(goldCardTarget != null)) ? vector : new Vector3(UnityEngine.Screen.height * goldCardTarget.position.x / 2f, UnityEngine.Screen.width * goldCardTarget.position.y / 2f, -300f));
 				break;
 			case CardCategories.Silver:
-				vector2 = ((!(silverCardTarget != null)) ? vector : new Vector3((float)UnityEngine.Screen.height * silverCardTarget.position.x / 2f, (float)UnityEngine.Screen.width * silverCardTarget.position.y / 2f, -300f));
+				vector2 = ((!(silverCardTarget != null)) ? vector : new Vector3(UnityEngine.Screen.height * silverCardTarget.position.x / 2f, UnityEngine.Screen.width * silverCardTarget.position.y / 2f, -300f));
 				break;
 			case CardCategories.Exp:
 				vector2 = ((!(expaCardTarget != null)) ? vector : expaCardTarget.transform.position);
@@ -1004,19 +1004,19 @@ public class LootMiniGameManager : MonoBehaviour
 				vector2 = vector;
 				break;
 			}
-			UnityEngine.Object.Destroy(((Component)item).gameObject);
+			UnityEngine.Object.Destroy(item.gameObject);
 			// The UI stays locked until each fly effect finishes. OnUpdateTween then unlocks it
 			// and destroys the effect.
 			GUIUtils.LockUICamera(true);
-			((Component)component).GetComponent<TweenPosition>().eventReceiver = ((Component)component).gameObject;
-			((Component)component).GetComponent<TweenPosition>().from = ((Component)component).transform.position;
-			((Component)component).GetComponent<TweenPosition>().to = vector2;
-			((Component)component).GetComponent<TweenPosition>().onFinished = OnUpdateTween;
+			component.GetComponent<TweenPosition>().eventReceiver = component.gameObject;
+			component.GetComponent<TweenPosition>().from = component.transform.position;
+			component.GetComponent<TweenPosition>().to = vector2;
+			component.GetComponent<TweenPosition>().onFinished = OnUpdateTween;
 		}
 		if (ProfileManager.Instance.Profile.BufferContainesSimpleCards(GameManager.Exists))
 		{
 			rewardPanel.SetContinueAction(ButtonClickedAction);
-			pan.Manager.StartSetCurrentPanel(((UnityEngine.Object)((Component)rewardPanel).gameObject).name);
+			pan.Manager.StartSetCurrentPanel(rewardPanel.gameObject.name);
 		}
 		else if (_showOneMoreTime)
 		{
@@ -1050,7 +1050,7 @@ public class LootMiniGameManager : MonoBehaviour
 			_buttonLabel.text = Localization.instance.Get("#BTN_CONTINUE");
 			finishButton.isVisible = _showFinish;
 			EnableFinishButton(_button.IsEnabled);
-			((Behaviour)tweenAlphaButton).enabled = false;
+			tweenAlphaButton.enabled = false;
 			// For loot already past the mix, every patch is covered and blocked until a pick is
 			// bought.
 			if (_currentLoot.State >= LootStates.AfterMix)
@@ -1067,7 +1067,7 @@ public class LootMiniGameManager : MonoBehaviour
 			{
 				ChancePrice *= 2;
 				ChangePrice();
-				((Behaviour)tweenAlphaButton).enabled = true;
+				tweenAlphaButton.enabled = true;
 			}
 			if (_currentLoot.State >= LootStates.OpenedCheckAlert)
 			{
@@ -1167,7 +1167,7 @@ public class LootMiniGameManager : MonoBehaviour
 				// Each opened card advances the loot state by one step, so the state doubles as a
 				// count of opened and bought picks.
 				_currentLoot.State++;
-				Transform component = ((Component)(sender as SecretCardPatchPrefabController)).transform;
+				Transform component = (sender as SecretCardPatchPrefabController).transform;
 				// Scale and position are stored here because LootTakeCard_Done runs later and
 				// shows the revealed card from where the patch stood.
 				_openedTargetLocalScale = component.localScale;
@@ -1175,7 +1175,7 @@ public class LootMiniGameManager : MonoBehaviour
 				ProfileManager.Instance.LootTakeCard(cardFromSequence.Id, _currentLoot.Type, _daily).Done += LootTakeCard_Done;
 			}
 			((SecretCardPatchPrefabController)sender).Enabled = false;
-			((Component)((SecretCardPatchPrefabController)sender).card).transform.localScale = new Vector3(0f, 0f, 0f);
+			((SecretCardPatchPrefabController)sender).card.transform.localScale = new Vector3(0f, 0f, 0f);
 			((SecretCardPatchPrefabController)sender).PlayFX();
 			for (int i = 0; i < _patchList.Count; i++)
 			{
@@ -1189,13 +1189,13 @@ public class LootMiniGameManager : MonoBehaviour
 			for (int j = 0; j < allowToOpen.Count; j++)
 			{
 				allowToOpen[j] = 0;
-				((Behaviour)((Component)_placeholderList[j]).GetComponentInChildren<UISlicedSprite>()).enabled = true;
+				_placeholderList[j].GetComponentInChildren<UISlicedSprite>().enabled = true;
 			}
 			// Set after the reset loop, so the slot just opened stays at -1 and can never be
 			// offered again.
 			allowToOpen[((SecretCardPatchPrefabController)sender).count] = -1;
-			UnityEngine.Object.Destroy(((Component)_gridList[((SecretCardPatchPrefabController)sender).count]).gameObject);
-			((Behaviour)tweenAlphaButton).enabled = true;
+			UnityEngine.Object.Destroy(_gridList[((SecretCardPatchPrefabController)sender).count].gameObject);
+			tweenAlphaButton.enabled = true;
 			// For standard loot, reaching Opened skips one further step, so after the free pick
 			// the state lands on the first bought stage and the continue button is re-enabled.
 			if (_currentLoot.Type == LootTypes.LootGame && _currentLoot.State == LootStates.Opened)
@@ -1466,7 +1466,7 @@ public class LootMiniGameManager : MonoBehaviour
 		Card card = (sender as MediumCardController).Card;
 		if (card != null)
 		{
-			infoCardController.Show(card, InfoCardController.InfoCardModes.InfoMode, ((Component)(sender as MediumCardController)).GetComponent<Transform>());
+			infoCardController.Show(card, InfoCardController.InfoCardModes.InfoMode, (sender as MediumCardController).GetComponent<Transform>());
 		}
 	}
 
@@ -1482,32 +1482,32 @@ public class LootMiniGameManager : MonoBehaviour
 			return;
 		}
 		list.Clear();
-		SecretCardPatchPrefabController[] componentsInChildren = ((Component)cardsFolder).GetComponentsInChildren<SecretCardPatchPrefabController>();
+		SecretCardPatchPrefabController[] componentsInChildren = cardsFolder.GetComponentsInChildren<SecretCardPatchPrefabController>();
 		foreach (SecretCardPatchPrefabController secretCardPatchPrefabController in componentsInChildren)
 		{
-			list.Add(((Component)secretCardPatchPrefabController).gameObject);
+			list.Add(secretCardPatchPrefabController.gameObject);
 		}
 		list = list.OrderBy((GameObject item) => item.transform.parent.localPosition.x).ToList();
 		if (_currentLoot.Type == LootTypes.LootGame)
 		{
 			if (finishButton.IsVisible)
 			{
-				list.Add(((Component)finishButton).gameObject);
+				list.Add(finishButton.gameObject);
 			}
 			if (_button.isVisible)
 			{
-				list.Add(((Component)_button).gameObject);
+				list.Add(_button.gameObject);
 			}
 		}
 		if (_currentLoot.Type == LootTypes.Booster)
 		{
-			if (((Component)_byMoreButton).gameObject.activeSelf)
+			if (_byMoreButton.gameObject.activeSelf)
 			{
-				list.Add(((Component)_buyMorePadClick).gameObject);
+				list.Add(_buyMorePadClick.gameObject);
 			}
 			if (_button.isVisible)
 			{
-				list.Add(((Component)_button).gameObject);
+				list.Add(_button.gameObject);
 			}
 		}
 		panelController.firstElement = PadPanelController.CreateNodeGrid(list, false, false);
