@@ -218,14 +218,14 @@ public class LootMiniGameManager : MonoBehaviour
 	/// </summary>
 	private void panelController_ItemSelectedEvent(object sender, AnimationOrTween.Trigger e)
 	{
-		GameObject gameObject = sender as GameObject;
-		SecretCardPatchPrefabController component = null;
-		if (!(gameObject != null))
+		GameObject senderObject = sender as GameObject;
+		SecretCardPatchPrefabController patch = null;
+		if (!(senderObject != null))
 		{
 			return;
 		}
-		component = gameObject.GetComponent<SecretCardPatchPrefabController>();
-		if (component == null)
+		patch = senderObject.GetComponent<SecretCardPatchPrefabController>();
+		if (patch == null)
 		{
 			if (prevCard != null)
 			{
@@ -233,19 +233,19 @@ public class LootMiniGameManager : MonoBehaviour
 			}
 			return;
 		}
-		MediumCardController mediumCardController = NGUITools.FindInParents<MediumCardController>(gameObject);
+		MediumCardController mediumCardController = NGUITools.FindInParents<MediumCardController>(senderObject);
 		if (mediumCardController != null)
 		{
 			_prevCard = mediumCardController;
 		}
-		if (component != null)
+		if (patch != null)
 		{
 			if (prevCard != null)
 			{
 				prevCard.onMouseExit();
 			}
-			component.onMouseOver();
-			prevCard = component;
+			patch.onMouseOver();
+			prevCard = patch;
 		}
 	}
 
@@ -520,11 +520,11 @@ public class LootMiniGameManager : MonoBehaviour
 					levelResultPanel.FindChild("exp_Label").GetComponent<UILabel>().text = SessionReward.Stars + "/" + LevelManager.Instance.CurrentLevel.LevelSL.stages[WavesManager.Instance.SurvivalStagesCount - 1].wavesCount;
 				}
 			}
-			UILabel component = playerSilverRewardPanel.FindChild("silver_Label").GetComponent<UILabel>();
-			UISlicedSprite component2 = playerSilverRewardPanel.FindChild("bg").GetComponent<UISlicedSprite>();
+			UILabel playerSilverLabel = playerSilverRewardPanel.FindChild("silver_Label").GetComponent<UILabel>();
+			UISlicedSprite playerSilverBg = playerSilverRewardPanel.FindChild("bg").GetComponent<UISlicedSprite>();
 			playerSilverRewardPanel.FindChild("silver_Label").GetComponent<LabelGainingValue>().firstInit = true;
-			component.text = ProfileManager.Instance.Profile.Silver.ToString();
-			component2.transform.localScale = new Vector3(240f + component.transform.localScale.x * component.relativeSize.x, component2.transform.localScale.y, component2.transform.localScale.z);
+			playerSilverLabel.text = ProfileManager.Instance.Profile.Silver.ToString();
+			playerSilverBg.transform.localScale = new Vector3(240f + playerSilverLabel.transform.localScale.x * playerSilverLabel.relativeSize.x, playerSilverBg.transform.localScale.y, playerSilverBg.transform.localScale.z);
 		}
 		else
 		{
@@ -630,19 +630,19 @@ public class LootMiniGameManager : MonoBehaviour
 		{
 			for (int i = 0; i < _lootCards.Count; i++)
 			{
-				MediumCardController component = UnityEngine.Object.Instantiate(SmallInfoCardItemPrefab).GetComponentInChildren<MediumCardController>();
-				component.transform.parent = cardsFolder.transform;
-				component.transform.localScale = new Vector3(1f, 1f, 1f);
-				component.transform.localPosition = new Vector3(0f, 0f, 0f);
-				component.checkOnClick = false;
-				component.buyButton.gameObject.SetActive(false);
-				component.Card = _lootCards[i];
+				MediumCardController cardController = UnityEngine.Object.Instantiate(SmallInfoCardItemPrefab).GetComponentInChildren<MediumCardController>();
+				cardController.transform.parent = cardsFolder.transform;
+				cardController.transform.localScale = new Vector3(1f, 1f, 1f);
+				cardController.transform.localPosition = new Vector3(0f, 0f, 0f);
+				cardController.checkOnClick = false;
+				cardController.buyButton.gameObject.SetActive(false);
+				cardController.Card = _lootCards[i];
 				if (_currentLoot.Type == LootTypes.Booster)
 				{
-					component.infoButton.isVisible = true;
+					cardController.infoButton.isVisible = true;
 				}
-				component.InfoClick += HandleControllerInfoClick;
-				_gridList.Add(component);
+				cardController.InfoClick += HandleControllerInfoClick;
+				_gridList.Add(cardController);
 			}
 			cardsFolder.Reposition();
 			cardsFolder.repositionNow = true;
@@ -654,23 +654,23 @@ public class LootMiniGameManager : MonoBehaviour
 				// shuffle animation.
 				_cardsAnimation.vector3Tweens[j].to = new Vector3((_gridList.Count - 1) * cardsFolder.cellWidth / 2f, 0f, 0f);
 				_cardsAnimation.vector3Tweens[j].from = _gridList[j].gameObject.transform.localPosition;
-				SecretCardPatchPrefabController component2 = UnityEngine.Object.Instantiate(SecretCardPatchPrefab).GetComponent<SecretCardPatchPrefabController>();
+				SecretCardPatchPrefabController patch = UnityEngine.Object.Instantiate(SecretCardPatchPrefab).GetComponent<SecretCardPatchPrefabController>();
 				// Standard loot patches stay hidden until the first shuffle finishes.
-				component2.Enabled = _currentLoot.Type != LootTypes.LootGame;
-				component2.IsBlocked = false;
-				component2.transform.parent = _gridList[j].gameObject.transform;
-				component2.transform.localScale = new Vector3(1f, 1f, 1f);
-				component2.transform.localPosition = new Vector3(0f, 0f, -20f);
-				component2.count = j;
-				component2.AllowRollOverSprite = true;
-				component2.Click += SecretPatchClicked;
-				_patchList.Add(component2);
-				Transform component3 = UnityEngine.Object.Instantiate(PlaceHolderPrefab).GetComponent<Transform>();
-				component3.transform.parent = cardsFolder.gameObject.transform.parent.transform;
-				component3.transform.localScale = new Vector3(1f, 1f, 1f);
-				component3.transform.localPosition = cardsFolder.transform.localPosition + _gridList[j].gameObject.transform.localPosition + new Vector3(0f, 0f, 1f);
-				component3.GetComponentInChildren<UISlicedSprite>().enabled = false;
-				_placeholderList.Add(component3);
+				patch.Enabled = _currentLoot.Type != LootTypes.LootGame;
+				patch.IsBlocked = false;
+				patch.transform.parent = _gridList[j].gameObject.transform;
+				patch.transform.localScale = new Vector3(1f, 1f, 1f);
+				patch.transform.localPosition = new Vector3(0f, 0f, -20f);
+				patch.count = j;
+				patch.AllowRollOverSprite = true;
+				patch.Click += SecretPatchClicked;
+				_patchList.Add(patch);
+				Transform placeholder = UnityEngine.Object.Instantiate(PlaceHolderPrefab).GetComponent<Transform>();
+				placeholder.transform.parent = cardsFolder.gameObject.transform.parent.transform;
+				placeholder.transform.localScale = new Vector3(1f, 1f, 1f);
+				placeholder.transform.localPosition = cardsFolder.transform.localPosition + _gridList[j].gameObject.transform.localPosition + new Vector3(0f, 0f, 1f);
+				placeholder.GetComponentInChildren<UISlicedSprite>().enabled = false;
+				_placeholderList.Add(placeholder);
 				allowToOpen.Add(0);
 			}
 			UpdatePanelsItems();
@@ -692,21 +692,21 @@ public class LootMiniGameManager : MonoBehaviour
 				_buttonLabel.text = Localization.instance.Get("#TAKE_ALL");
 				finishButton.isVisible = _showFinish;
 				EnableFinishButton(true);
-				// flag stays true only if every card has status bit 1 set. Such a loot can be
+				// allMayOverflow stays true only if every card has status bit 1 set. Such a loot can be
 				// taken even when the collection is over the card limit.
-				bool flag = true;
-				if (flag)
+				bool allMayOverflow = true;
+				if (allMayOverflow)
 				{
 					for (int l = 0; l < _lootCards.Count; l++)
 					{
 						if (!FlagsHelper.CheckBit(_lootCards[l].Status, 1))
 						{
-							flag = false;
+							allMayOverflow = false;
 							break;
 						}
 					}
 				}
-				if (ProfileManager.Instance.Profile.CurrentCollection.Count > ProfileManager.Instance.Profile.CardLimit && !flag)
+				if (ProfileManager.Instance.Profile.CurrentCollection.Count > ProfileManager.Instance.Profile.CardLimit && !allMayOverflow)
 				{
 					_button.IsEnabled = false;
 					animationGlow.SetActive(false);
@@ -978,40 +978,40 @@ public class LootMiniGameManager : MonoBehaviour
 		}
 		// The fallback target scales world x by screen height and world y by screen width, the
 		// same mapping used for the gold and silver targets. Exp uses its world position unscaled.
-		Vector3 vector = new Vector3(UnityEngine.Screen.height * limitCardTarget.position.x / 2f, UnityEngine.Screen.width * limitCardTarget.position.y / 2f, -300f);
+		Vector3 fallbackTarget = new Vector3(UnityEngine.Screen.height * limitCardTarget.position.x / 2f, UnityEngine.Screen.width * limitCardTarget.position.y / 2f, -300f);
 		foreach (MediumCardController item in _gridList)
 		{
 			if (!(item != null))
 			{
 				continue;
 			}
-			Transform component = UnityEngine.Object.Instantiate(FxUsingCard).GetComponent<Transform>();
-			component.transform.parent = base.transform.parent;
-			component.transform.position = new Vector3(item.transform.position.x * 500f, item.transform.position.y * 500f - 20f, -200f);
-			Vector3 vector2;
+			Transform flyFx = UnityEngine.Object.Instantiate(FxUsingCard).GetComponent<Transform>();
+			flyFx.transform.parent = base.transform.parent;
+			flyFx.transform.position = new Vector3(item.transform.position.x * 500f, item.transform.position.y * 500f - 20f, -200f);
+			Vector3 flyTarget;
 			switch (item.Card.Params.Category)
 			{
 			case CardCategories.Gold:
-				vector2 = ((!(goldCardTarget != null)) ? vector : new Vector3(UnityEngine.Screen.height * goldCardTarget.position.x / 2f, UnityEngine.Screen.width * goldCardTarget.position.y / 2f, -300f));
+				flyTarget = ((!(goldCardTarget != null)) ? fallbackTarget : new Vector3(UnityEngine.Screen.height * goldCardTarget.position.x / 2f, UnityEngine.Screen.width * goldCardTarget.position.y / 2f, -300f));
 				break;
 			case CardCategories.Silver:
-				vector2 = ((!(silverCardTarget != null)) ? vector : new Vector3(UnityEngine.Screen.height * silverCardTarget.position.x / 2f, UnityEngine.Screen.width * silverCardTarget.position.y / 2f, -300f));
+				flyTarget = ((!(silverCardTarget != null)) ? fallbackTarget : new Vector3(UnityEngine.Screen.height * silverCardTarget.position.x / 2f, UnityEngine.Screen.width * silverCardTarget.position.y / 2f, -300f));
 				break;
 			case CardCategories.Exp:
-				vector2 = ((!(expaCardTarget != null)) ? vector : expaCardTarget.transform.position);
+				flyTarget = ((!(expaCardTarget != null)) ? fallbackTarget : expaCardTarget.transform.position);
 				break;
 			default:
-				vector2 = vector;
+				flyTarget = fallbackTarget;
 				break;
 			}
 			UnityEngine.Object.Destroy(item.gameObject);
 			// The UI stays locked until each fly effect finishes. OnUpdateTween then unlocks it
 			// and destroys the effect.
 			GUIUtils.LockUICamera(true);
-			component.GetComponent<TweenPosition>().eventReceiver = component.gameObject;
-			component.GetComponent<TweenPosition>().from = component.transform.position;
-			component.GetComponent<TweenPosition>().to = vector2;
-			component.GetComponent<TweenPosition>().onFinished = OnUpdateTween;
+			flyFx.GetComponent<TweenPosition>().eventReceiver = flyFx.gameObject;
+			flyFx.GetComponent<TweenPosition>().from = flyFx.transform.position;
+			flyFx.GetComponent<TweenPosition>().to = flyTarget;
+			flyFx.GetComponent<TweenPosition>().onFinished = OnUpdateTween;
 		}
 		if (ProfileManager.Instance.Profile.BufferContainesSimpleCards(GameManager.Exists))
 		{
@@ -1098,15 +1098,15 @@ public class LootMiniGameManager : MonoBehaviour
 			}
 			// Cards are shuffled by swapping the tween start positions. Tween k then returns card
 			// k to the stored position of another card.
-			int[] array = ShuffleCards();
-			ArrayList arrayList = new ArrayList();
-			for (int k = 0; k < array.Length; k++)
+			int[] order = ShuffleCards();
+			ArrayList startPositions = new ArrayList();
+			for (int k = 0; k < order.Length; k++)
 			{
-				arrayList.Add(_cardsAnimation.vector3Tweens[k].from);
+				startPositions.Add(_cardsAnimation.vector3Tweens[k].from);
 			}
-			for (int l = 0; l < array.Length; l++)
+			for (int l = 0; l < order.Length; l++)
 			{
-				_cardsAnimation.vector3Tweens[l].from = (Vector3)arrayList[array[l]];
+				_cardsAnimation.vector3Tweens[l].from = (Vector3)startPositions[order[l]];
 			}
 			_cardsAnimation.Refresh();
 			_cardsAnimation.AllTweensFinished += AnimationStops;
@@ -1167,11 +1167,11 @@ public class LootMiniGameManager : MonoBehaviour
 				// Each opened card advances the loot state by one step, so the state doubles as a
 				// count of opened and bought picks.
 				_currentLoot.State++;
-				Transform component = (sender as SecretCardPatchPrefabController).transform;
+				Transform patchTransform = (sender as SecretCardPatchPrefabController).transform;
 				// Scale and position are stored here because LootTakeCard_Done runs later and
 				// shows the revealed card from where the patch stood.
-				_openedTargetLocalScale = component.localScale;
-				_openedTargetPos = component.position;
+				_openedTargetLocalScale = patchTransform.localScale;
+				_openedTargetPos = patchTransform.position;
 				ProfileManager.Instance.LootTakeCard(cardFromSequence.Id, _currentLoot.Type, _daily).Done += LootTakeCard_Done;
 			}
 			((SecretCardPatchPrefabController)sender).Enabled = false;
@@ -1258,7 +1258,7 @@ public class LootMiniGameManager : MonoBehaviour
 		infoCardController.Show(card, InfoCardController.InfoCardModes.InfoRewardMode, _openedTargetPos, _openedTargetLocalScale);
 	}
 
-	private void ShowPrice(bool flag)
+	private void ShowPrice(bool show)
 	{
 		if (_currentLoot.Type == LootTypes.LootGame)
 		{
@@ -1266,19 +1266,19 @@ public class LootMiniGameManager : MonoBehaviour
 			{
 				if (patch != null)
 				{
-					patch.IsBlocked = flag;
+					patch.IsBlocked = show;
 				}
 			}
 		}
 	}
 
-	private void ShowPatch(bool flag)
+	private void ShowPatch(bool show)
 	{
 		foreach (SecretCardPatchPrefabController patch in _patchList)
 		{
 			if (patch != null)
 			{
-				patch.Enabled = flag;
+				patch.Enabled = show;
 			}
 		}
 	}
@@ -1291,14 +1291,14 @@ public class LootMiniGameManager : MonoBehaviour
 	{
 		// A video pick is offered only when silver cannot cover the price, no pick has yet been
 		// opened by video, and rewarded video is visible.
-		bool flag = ChancePrice > ProfileManager.Instance.Profile.Silver && _openedForVideoCount == 0 && MonetizationManager.Instance.SupersonicManager.RewardedVideoVisability;
+		bool offerVideo = ChancePrice > ProfileManager.Instance.Profile.Silver && _openedForVideoCount == 0 && MonetizationManager.Instance.SupersonicManager.RewardedVideoVisability;
 		foreach (SecretCardPatchPrefabController patch in _patchList)
 		{
 			if (!(patch != null))
 			{
 				continue;
 			}
-			if (!flag)
+			if (!offerVideo)
 			{
 				patch.AllowedOpenForVideo = false;
 				patch.price.text = ChancePrice.ToString();
@@ -1339,7 +1339,7 @@ public class LootMiniGameManager : MonoBehaviour
 			// Silver is deducted before the slot opens, and nothing here checks that the balance
 			// covers it.
 			ProfileManager.Instance.Profile.Silver -= ChancePrice;
-			int num = 0;
+			int boughtSlot = 0;
 			// Slots at 1 and the pending slot at 2 are both opened. The first SecretPatchClicked
 			// resets every slot to 0, so in practice only the first eligible slot in index order
 			// is opened.
@@ -1355,14 +1355,14 @@ public class LootMiniGameManager : MonoBehaviour
 					allowToOpen[i] = 1;
 					_patchList[i].IsBlocked = false;
 					SecretPatchClicked(_patchList[i], null);
-					// num keeps the index of the slot that was waiting on this purchase and is
+					// boughtSlot keeps the index of the slot that was waiting on this purchase and is
 					// reported in the statistics event.
-					num = i;
+					boughtSlot = i;
 				}
 			}
 			if (_currentLoot.Type == LootTypes.LootGame && StatisticManager.Exists)
 			{
-				StatisticManager.Instance.SendCustomEvent("purchase", "Silver", "Farm", "Card_" + num, ChancePrice.ToString(), ProfileManager.Instance.Profile.Level.ToString(), StatisticManager.GetProgressLevelDictionary());
+				StatisticManager.Instance.SendCustomEvent("purchase", "Silver", "Farm", "Card_" + boughtSlot, ChancePrice.ToString(), ProfileManager.Instance.Profile.Level.ToString(), StatisticManager.GetProgressLevelDictionary());
 			}
 			// Each paid pick doubles the price, e.g. 100, then 200, then 400.
 			ChancePrice *= 2;
@@ -1444,21 +1444,21 @@ public class LootMiniGameManager : MonoBehaviour
 	/// </summary>
 	private int[] ShuffleCards()
 	{
-		int[] array = new int[_lootCards.Count];
+		int[] order = new int[_lootCards.Count];
 		for (int i = 0; i < _lootCards.Count; i++)
 		{
-			array[i] = i;
+			order[i] = i;
 		}
 		System.Random random = new System.Random();
 		// The last element needs no swap, since Next(j, Length) would only return j.
-		for (int j = 0; j < array.Length - 1; j++)
+		for (int j = 0; j < order.Length - 1; j++)
 		{
-			int num = random.Next(j, array.Length);
-			int num2 = array[j];
-			array[j] = array[num];
-			array[num] = num2;
+			int swapWith = random.Next(j, order.Length);
+			int held = order[j];
+			order[j] = order[swapWith];
+			order[swapWith] = held;
 		}
-		return array;
+		return order;
 	}
 
 	private void HandleControllerInfoClick(object sender, EventArgs e)
