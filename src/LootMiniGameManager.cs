@@ -219,12 +219,11 @@ public class LootMiniGameManager : MonoBehaviour
 	private void panelController_ItemSelectedEvent(object sender, AnimationOrTween.Trigger e)
 	{
 		GameObject senderObject = sender as GameObject;
-		SecretCardPatchPrefabController patch = null;
-		if (!(senderObject != null))
+		if (senderObject == null)
 		{
 			return;
 		}
-		patch = senderObject.GetComponent<SecretCardPatchPrefabController>();
+		SecretCardPatchPrefabController patch = senderObject.GetComponent<SecretCardPatchPrefabController>();
 		if (patch == null)
 		{
 			if (prevCard != null)
@@ -695,15 +694,12 @@ public class LootMiniGameManager : MonoBehaviour
 				// allMayOverflow stays true only if every card has status bit 1 set. Such a loot can be
 				// taken even when the collection is over the card limit.
 				bool allMayOverflow = true;
-				if (allMayOverflow)
+				for (int l = 0; l < _lootCards.Count; l++)
 				{
-					for (int l = 0; l < _lootCards.Count; l++)
+					if (!FlagsHelper.CheckBit(_lootCards[l].Status, 1))
 					{
-						if (!FlagsHelper.CheckBit(_lootCards[l].Status, 1))
-						{
-							allMayOverflow = false;
-							break;
-						}
+						allMayOverflow = false;
+						break;
 					}
 				}
 				if (ProfileManager.Instance.Profile.CurrentCollection.Count > ProfileManager.Instance.Profile.CardLimit && !allMayOverflow)
@@ -981,7 +977,7 @@ public class LootMiniGameManager : MonoBehaviour
 		Vector3 fallbackTarget = new Vector3(UnityEngine.Screen.height * limitCardTarget.position.x / 2f, UnityEngine.Screen.width * limitCardTarget.position.y / 2f, -300f);
 		foreach (MediumCardController item in _gridList)
 		{
-			if (!(item != null))
+			if (item == null)
 			{
 				continue;
 			}
@@ -992,13 +988,13 @@ public class LootMiniGameManager : MonoBehaviour
 			switch (item.Card.Params.Category)
 			{
 			case CardCategories.Gold:
-				flyTarget = ((!(goldCardTarget != null)) ? fallbackTarget : new Vector3(UnityEngine.Screen.height * goldCardTarget.position.x / 2f, UnityEngine.Screen.width * goldCardTarget.position.y / 2f, -300f));
+				flyTarget = ((goldCardTarget == null) ? fallbackTarget : new Vector3(UnityEngine.Screen.height * goldCardTarget.position.x / 2f, UnityEngine.Screen.width * goldCardTarget.position.y / 2f, -300f));
 				break;
 			case CardCategories.Silver:
-				flyTarget = ((!(silverCardTarget != null)) ? fallbackTarget : new Vector3(UnityEngine.Screen.height * silverCardTarget.position.x / 2f, UnityEngine.Screen.width * silverCardTarget.position.y / 2f, -300f));
+				flyTarget = ((silverCardTarget == null) ? fallbackTarget : new Vector3(UnityEngine.Screen.height * silverCardTarget.position.x / 2f, UnityEngine.Screen.width * silverCardTarget.position.y / 2f, -300f));
 				break;
 			case CardCategories.Exp:
-				flyTarget = ((!(expaCardTarget != null)) ? fallbackTarget : expaCardTarget.transform.position);
+				flyTarget = ((expaCardTarget == null) ? fallbackTarget : expaCardTarget.transform.position);
 				break;
 			default:
 				flyTarget = fallbackTarget;
@@ -1294,7 +1290,7 @@ public class LootMiniGameManager : MonoBehaviour
 		bool offerVideo = ChancePrice > ProfileManager.Instance.Profile.Silver && _openedForVideoCount == 0 && MonetizationManager.Instance.SupersonicManager.RewardedVideoVisability;
 		foreach (SecretCardPatchPrefabController patch in _patchList)
 		{
-			if (!(patch != null))
+			if (patch == null)
 			{
 				continue;
 			}
