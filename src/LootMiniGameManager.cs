@@ -691,12 +691,12 @@ public class LootMiniGameManager : MonoBehaviour
 				_buttonLabel.text = Localization.instance.Get("#TAKE_ALL");
 				finishButton.isVisible = _showFinish;
 				EnableFinishButton(true);
-				// allMayOverflow stays true only if every card has status bit 1 set. Such a loot can be
-				// taken even when the collection is over the card limit.
+				// allMayOverflow stays true only if every card has the UpgradeBooster status bit set. Such
+				// a loot can be taken even when the collection is over the card limit.
 				bool allMayOverflow = true;
 				for (int l = 0; l < _lootCards.Count; l++)
 				{
-					if (!FlagsHelper.CheckBit(_lootCards[l].Status, 1))
+					if (!FlagsHelper.CheckBit(_lootCards[l].Status, CardStatusFlags.UpgradeBooster))
 					{
 						allMayOverflow = false;
 						break;
