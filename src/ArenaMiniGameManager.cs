@@ -386,7 +386,7 @@ public class ArenaMiniGameManager : MonoBehaviour
                 StatisticManager.Instance.SendCustomEvent("purchase", "Silver", "Arena", "Card_" + OpeningPrice, OpeningPrice.ToString(), ProfileManager.Instance.Profile.Level.ToString(), dict);
             }
 
-            if (_slotIndex < 0 || _slotIndex >= 5)
+            if (_slotIndex < 0 || _slotIndex >= STACK_COUNT)
                 return;
 
             _isBusy = true;
@@ -423,7 +423,7 @@ public class ArenaMiniGameManager : MonoBehaviour
             return;
 
         // Guards the _gridList index against a slot that was never set or was reset.
-        if (_slotIndex < 0 || _slotIndex >= 5)
+        if (_slotIndex < 0 || _slotIndex >= STACK_COUNT)
             return;
         var card = _gridList[_slotIndex].Card;
         if (card != null)
