@@ -68,9 +68,7 @@ namespace com.fenbenix.td.core.resources
 				resourceName = name;
 			}
 
-			// Values of 25 and above fall back to Unknown, so this bound has to move whenever
-			// ResourceTypes grows.
-			if ((int)type < 25){
+			if (type < ResourceTypes.MAX){
 				resourceType = type;
 			} else {
 				resourceType = ResourceTypes.Unknown;
