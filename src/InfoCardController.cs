@@ -838,11 +838,11 @@ public class InfoCardController : MonoBehaviour
         {
             if ((mode & InfoCardModes.Collect) != 0 && null != CurrentCard)
             {
-                // For collectable cards, Collect is offered when status bit 1 is set or the
-                // collection still has room (space >= 0). Non-collectable cards can always be
-                // taken.
+                // For collectable cards, Collect is offered when the UpgradeBooster status bit is
+                // set or the collection still has room (space >= 0). Non-collectable cards can
+                // always be taken.
                 if (CurrentCard.Params.CardSL.isCollect)
-                    collectButton.IsVisible = FlagsHelper.CheckBit(CurrentCard.Status, 1) || ProfileManager.Instance.Profile.GetCardCollectionSpace() >= 0;
+                    collectButton.IsVisible = FlagsHelper.CheckBit(CurrentCard.Status, CardStatusFlags.UpgradeBooster) || ProfileManager.Instance.Profile.GetCardCollectionSpace() >= 0;
                 else
                     collectButton.IsVisible = true;
             }
@@ -1618,11 +1618,11 @@ public class InfoCardController : MonoBehaviour
         int limit = ProfileManager.Instance.Profile.CardLimit;
 
         string collectStr = string.Format(Localization.instance.Get("#CARD_COUNT_LABEL"), count, limit);
-        // At or over the limit, the label turns the error colour. Only cards without status bit 1
-        // also get the can't-add text.
+        // At or over the limit, the label turns the error colour. Only cards without the
+        // UpgradeBooster status bit also get the can't-add text.
         if ((count >= limit))
         {
-            if (!FlagsHelper.CheckBit(CurrentCard.Status, 1))
+            if (!FlagsHelper.CheckBit(CurrentCard.Status, CardStatusFlags.UpgradeBooster))
             {
                 // On small screens, the can't-add warning is replaced by a space so the label
                 // stays on one line.
