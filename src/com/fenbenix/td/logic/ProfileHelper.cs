@@ -578,9 +578,9 @@ namespace com.fenbenix.td.logic
 					}
 					if (canOverflow)
 					{
-						// Bit 1 of Status is the overflow mark that canOverflow sets. The same bit
-						// is used in CollectCard and CreateLoot.
-						cl.Status = cl.Status.SetBit(1);
+						// The UpgradeBooster bit of Status is the overflow mark that canOverflow sets. The
+						// same bit is used in CollectCard and CreateLoot.
+						cl.Status = cl.Status.SetBit(CardStatusFlags.UpgradeBooster);
 					}
 					profile.BufferCollection.Add(cl.Id, cl);
 					parts |= ProfileParts.BufferCollection;
@@ -609,7 +609,7 @@ namespace com.fenbenix.td.logic
 					cl.Date = DateTime.UtcNow.ToUnixTimeMiliseonds();
 					if (canOverflow)
 					{
-						cl.Status = cl.Status.SetBit(1);
+						cl.Status = cl.Status.SetBit(CardStatusFlags.UpgradeBooster);
 					}
 					if (!String.IsNullOrEmpty(cardSource))
 					{
@@ -782,7 +782,7 @@ namespace com.fenbenix.td.logic
 			{
 				if (canOverlfow)
 				{
-					c.Status = c.Status.SetBit(1);
+					c.Status = c.Status.SetBit(CardStatusFlags.UpgradeBooster);
 				}
 				c.Source = cardSource;
 				loot.Cards.Add(c.Id, c);
@@ -862,7 +862,7 @@ namespace com.fenbenix.td.logic
 						var temp = CreateCard(bestCard.Key);
 						if (canOverlfow)
 						{
-							temp.Status = temp.Status.SetBit(1);
+							temp.Status = temp.Status.SetBit(CardStatusFlags.UpgradeBooster);
 						}
 						temp.Source = cardSource;
 
