@@ -412,9 +412,9 @@ public class LevelPointControl : MonoBehaviour
         int starsCount = 0;
         if (_levelStat != null)
         {            
-            // Status 2 is treated like a level never won: it keeps the not-yet-completed icon,
-            // effect and new-level animation.
-            if(_levelStat.Wins == 0 || _levelStat.Status == 2)
+            // Status Opened is treated like a level never won: it keeps the not-yet-completed
+            // icon, effect and new-level animation.
+            if(_levelStat.Wins == 0 || _levelStat.Status == LevelStatisticStates.Opened)
             {                    
                 if (_levelStat.Mode == GameModes.Event)
                 {
@@ -559,13 +559,13 @@ public class LevelPointControl : MonoBehaviour
         }
         else
         {           
-            // Stars are laid out by count but only drawn for won levels with status above 2.
-            ShowStars(starsCount, _levelStat.Wins > 0 && _levelStat.Status > 2);
+            // Stars are laid out by count but only drawn for won levels with status above Opened.
+            ShowStars(starsCount, _levelStat.Wins > 0 && _levelStat.Status > LevelStatisticStates.Opened);
         }
     }
     /// <summary>
     /// When the event ends the timer is removed and the marker hidden; a level whose unlock
-    /// prerequisite the profile no longer meets gets status 0.
+    /// prerequisite the profile no longer meets gets status Locked.
     /// </summary>
     private void EventLevelTimer_EventEnd(object sender, EventArgs e)
     { 
@@ -580,7 +580,7 @@ public class LevelPointControl : MonoBehaviour
             {
                 if (!_levelStat.LevelSL.unlockPrerequisite.Confirm(ProfileManager.Instance.Profile))
                 {
-                    _levelStat.Status = 0;
+                    _levelStat.Status = LevelStatisticStates.Locked;
                 }
             }
         }
