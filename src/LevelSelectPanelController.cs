@@ -578,7 +578,7 @@ public class LevelSelectPanelController : MonoBehaviour
             BillingController.Instance.TryRestorePurchases();
         }
         // If It was first start 
-        // #5415:Проверить IOS и Android remote push нотификации
+        // Проверить IOS и Android remote push нотификации
         if (IosNotificationManager.Exists &&
             IosNotificationManager.Instance.NeedEnableRemoteNotifications(ProfileManager.Instance.Profile))
         {
@@ -612,11 +612,11 @@ public class LevelSelectPanelController : MonoBehaviour
             return;
         }
 
-        // The hard-mode unlock screen appears once the hard version of Level01 reaches status 1,
+        // The hard-mode unlock screen appears once the hard version of Level01 reaches status New,
         // until its tutorial is marked done.
         if (!ProfileManager.Instance.Profile.IsComletedTutorial("HardmodeOpened") &&
             ProfileManager.Instance.Profile.GetStoryLevel("Level01" + GameModes.Hard)
-                .Status == 1)
+                .Status == LevelStatisticStates.New)
         {
             secondaryMenu.StartSetCurrentPanel("LevelUpPanel");
             levelUpPanelController.ShowHardScreen();
@@ -734,7 +734,7 @@ public class LevelSelectPanelController : MonoBehaviour
             }
         }
 
-        // #5402:grind::показ спец оферов
+        // grind::показ спец оферов
         if (ProfileManager.Instance.Profile.CheckFlag(FlagProperties.TegraOffer))
         {
             secondaryMenu.StartSetCurrentPanel("ContextOfferPanel");
@@ -776,7 +776,7 @@ public class LevelSelectPanelController : MonoBehaviour
 			}
 		}
 
-        //#5415:Проверить IOS и Android remote push нотификации
+        //Проверить IOS и Android remote push нотификации
         if (IosNotificationManager.Exists &&
             IosNotificationManager.Instance.HasPendingNotifications() &&
             mainPanel.NextPanel == null)
@@ -818,7 +818,7 @@ public class LevelSelectPanelController : MonoBehaviour
 		// HandleMapEventTutorial_FinishedTween turns it off when it fires the OpenLevel trigger.
 		foreach (var lStat in ProfileManager.Instance.Profile.StoryLevels.Values)
 		{
-			if (lStat.Mode == GameModes.Normal && lStat.Wins == 0 && lStat.Status > 0 && TutorialManager.Instance.checkTrigger(TutorialTrigger.OpenLevel,lStat.LevelKey))
+			if (lStat.Mode == GameModes.Normal && lStat.Wins == 0 && lStat.Status > LevelStatisticStates.Locked && TutorialManager.Instance.checkTrigger(TutorialTrigger.OpenLevel,lStat.LevelKey))
 			{
 				TutorialManager.Instance.PrefabColliderOn();
 				break;
@@ -840,7 +840,7 @@ public class LevelSelectPanelController : MonoBehaviour
             bInitialTween = false;
             foreach (var lStat in ProfileManager.Instance.Profile.StoryLevels.Values)
             {
-                if (lStat.Mode == GameModes.Normal && lStat.Wins == 0 && lStat.Status > 0)
+                if (lStat.Mode == GameModes.Normal && lStat.Wins == 0 && lStat.Status > LevelStatisticStates.Locked)
                 {
                     if (TutorialManager.Instance.isShown)
                         TutorialManager.Instance.PrefabColliderOff();
@@ -848,7 +848,7 @@ public class LevelSelectPanelController : MonoBehaviour
                 }
 
                 // Survival fires a single generic trigger and stops the scan.
-                if (lStat.Mode == GameModes.Survival && lStat.Wins == 0 && lStat.Status > 0)
+                if (lStat.Mode == GameModes.Survival && lStat.Wins == 0 && lStat.Status > LevelStatisticStates.Locked)
                 {
                     if (TutorialManager.Instance.isShown)
                         TutorialManager.Instance.PrefabColliderOff();
