@@ -1058,7 +1058,7 @@ namespace com.fenbenix.td.model
         {
             var result = new List<LevelStatistic>();
 
-            foreach (var ls in StoryLevels.Values.Where(ls => ls.Mode.IsSurvival() && ls.Status == 0))
+            foreach (var ls in StoryLevels.Values.Where(ls => ls.Mode.IsSurvival() && ls.Status == LevelStatisticStates.Locked))
             {
                 if(ls.LevelSL.unlockPrerequisite.Confirm(this))
                 {
@@ -1071,7 +1071,7 @@ namespace com.fenbenix.td.model
 
         public bool ContainesNewStorySurvival()
         {
-            return StoryLevels.Values.Any(ls => ls.Mode.IsSurvival() && ls.Status == 1);
+            return StoryLevels.Values.Any(ls => ls.Mode.IsSurvival() && ls.Status == LevelStatisticStates.New);
         }
 
         public LevelStatistic GetLevelStatistic(string key, GameModes mode)
@@ -1171,7 +1171,7 @@ namespace com.fenbenix.td.model
             {
                 // Picks the open level with the highest index in the chosen mode; null if none is
                 // open.
-                if (ls.Mode == mode && ls.Status > 0 && ls.LevelSL.index > maxIndex)
+                if (ls.Mode == mode && ls.Status > LevelStatisticStates.Locked && ls.LevelSL.index > maxIndex)
                 {
                     maxIndex = ls.LevelSL.index;
                     result = ls;
@@ -1264,11 +1264,11 @@ namespace com.fenbenix.td.model
                 if (current.Mode.IsNormal())
                     return StoryLevels.Values
                                       .OrderBy(ls => ls.LevelSL.index)
-                                      .FirstOrDefault(ls => ls.Status > 0 && ls.Mode.IsNormal() && ls.LevelSL.index > current.LevelSL.index);
+                                      .FirstOrDefault(ls => ls.Status > LevelStatisticStates.Locked && ls.Mode.IsNormal() && ls.LevelSL.index > current.LevelSL.index);
 
                 return StoryLevels.Values
                                       .OrderBy(ls => ls.LevelSL.index)
-                                      .FirstOrDefault(ls => ls.Status > 0 && (ls.Mode.IsHard() || ls.Mode == GameModes.Event || ls.Mode == GameModes.Arena) && ls.LevelSL.index > current.LevelSL.index);
+                                      .FirstOrDefault(ls => ls.Status > LevelStatisticStates.Locked && (ls.Mode.IsHard() || ls.Mode == GameModes.Event || ls.Mode == GameModes.Arena) && ls.LevelSL.index > current.LevelSL.index);
             }
         }
 
@@ -1307,11 +1307,11 @@ namespace com.fenbenix.td.model
                 if (current.Mode.IsNormal())
                     return StoryLevels.Values
                                       .OrderByDescending(ls => ls.LevelSL.index)
-                                      .FirstOrDefault(ls => ls.Status > 0 && ls.Mode.IsNormal() && ls.LevelSL.index < current.LevelSL.index);
+                                      .FirstOrDefault(ls => ls.Status > LevelStatisticStates.Locked && ls.Mode.IsNormal() && ls.LevelSL.index < current.LevelSL.index);
 
                 return StoryLevels.Values
                                       .OrderByDescending(ls => ls.LevelSL.index)
-                                      .FirstOrDefault(ls => ls.Status > 0 && (ls.Mode.IsHard() || ls.Mode == GameModes.Event || ls.Mode == GameModes.Arena) && ls.LevelSL.index < current.LevelSL.index);
+                                      .FirstOrDefault(ls => ls.Status > LevelStatisticStates.Locked && (ls.Mode.IsHard() || ls.Mode == GameModes.Event || ls.Mode == GameModes.Arena) && ls.LevelSL.index < current.LevelSL.index);
             }
         }
 
@@ -1365,7 +1365,7 @@ namespace com.fenbenix.td.model
             {
                 // Throws if the normal Boss01 statistic is missing.
                 LevelStatistic boss1LS = StoryLevels["Boss01" + GameModes.Normal];
-                if(boss1LS.Status > 0)
+                if(boss1LS.Status > LevelStatisticStates.Locked)
                 {
                     LevelStatistic lastLS = GetLastStoryLevel();
                     // Shows forge help after a loss or exit on an unbeaten level at or past the
