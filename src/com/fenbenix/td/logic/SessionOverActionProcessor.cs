@@ -175,16 +175,16 @@ namespace com.fenbenix.td.logic
 							var levels = ProfileManager.Instance.Profile.GetSurvivalToOpen();
 							foreach (var level in levels) 
 							{
-								level.Status = 1;
+								level.Status = LevelStatisticStates.New;
 							}
 
 							var nextLevel = ProfileManager.Instance.Profile.GetNextLevel(_ls);
 
-							// Status 2 marks this level as beaten, and 1 marks a level as open.
-							_ls.Status = 2;
+							// Status Opened marks this level as beaten, and New marks a level as open.
+							_ls.Status = LevelStatisticStates.Opened;
 							if (nextLevel != null) 
 							{
-								nextLevel.Status = 1;
+								nextLevel.Status = LevelStatisticStates.New;
 								if (nextLevel.LevelSL.satellites > 0 && GrindsHelper.TryGenerateGrinds(nextLevel, ProfileManager.Instance.Profile, false))
 								{
 									_parts |= ProfileParts.Grinds;
@@ -193,7 +193,7 @@ namespace com.fenbenix.td.logic
 							else if (_ls.Mode == GameModes.Normal)
 							{
 								nextLevel = ProfileManager.Instance.Profile.StoryLevels["Level01" + GameModes.Hard];
-								nextLevel.Status = 1;
+								nextLevel.Status = LevelStatisticStates.New;
 								if (nextLevel.LevelSL.satellites > 0 && GrindsHelper.TryGenerateGrinds(nextLevel, ProfileManager.Instance.Profile, false))
 								{
 									_parts |= ProfileParts.Grinds;
