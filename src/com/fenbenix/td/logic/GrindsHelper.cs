@@ -94,7 +94,7 @@ namespace com.fenbenix.td.logic {
                 grind = new LevelStatistic() {
                     LevelKey = levelKey,
                     Mode = mode,
-                    Status = 1
+                    Status = LevelStatisticStates.New
                 };
                 if (generateLevelSL) {
                     GenerateGrindLevelSL(grind, profile);
@@ -125,7 +125,7 @@ namespace com.fenbenix.td.logic {
                     var gameMap = new LevelStatistic {
                         LevelKey = ls.LevelKey,
                         Mode = GameModes.RandomEasy,
-                        Status = 1
+                        Status = LevelStatisticStates.New
                     };
                     if (generateLevelSL) {
                         gameMap.LevelSL = GenerateGrindLevelSL(ls.LevelKey, GameModes.RandomEasy, ignoreMaps);
@@ -144,7 +144,7 @@ namespace com.fenbenix.td.logic {
                     var gameMap = new LevelStatistic {
                         LevelKey = ls.LevelKey,
                         Mode = GameModes.RandomMedium,
-                        Status = 1
+                        Status = LevelStatisticStates.New
                     };
                     if (generateLevelSL) {
                         index = index + 1;
@@ -165,7 +165,7 @@ namespace com.fenbenix.td.logic {
                     var gameMap = new LevelStatistic {
                         LevelKey = ls.LevelKey,
                         Mode = GameModes.RandomSurvival,
-                        Status = 1
+                        Status = LevelStatisticStates.New
                     };
                     if (generateLevelSL) {
                         index = index + 1;
