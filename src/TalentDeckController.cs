@@ -128,8 +128,8 @@ public class TalentDeckController : MonoBehaviour {
         {
             // A unique name absent from the profile's Talents collection fails here.
             _item.Talent = ProfileManager.Instance.Profile.Talents[_item.Talent.TalentSL.uniqueName];
-            // Status below 1 means the talent is not yet available and is drawn greyed.
-            _item.IsDisabled = (_item.Talent.Status < 1);
+            // Status below Unlock means the talent is not yet available and is drawn greyed.
+            _item.IsDisabled = (_item.Talent.Status < TalentState.Unlock);
             if (_item.Talent.Level == 1)
             {
                 _item.isBought = true;
@@ -213,8 +213,8 @@ public class TalentDeckController : MonoBehaviour {
             #endregion
         }
 
-        // Status 0 means locked; the button is greyed at half alpha and disabled.
-        if( _activeTalent != null && _activeTalent.Status == 0)//недоступен
+        // Status Lock means locked; the button is greyed at half alpha and disabled.
+        if( _activeTalent != null && _activeTalent.Status == TalentState.Lock)//недоступен
         {
             foreach (UIButtonColor button in plusButton.GetComponents<UIButtonColor>())
             {
@@ -225,7 +225,7 @@ public class TalentDeckController : MonoBehaviour {
             buyGold.color = new Color(1f, 1f, 1f, 0.5f);
         }
         //Когда таланта еще нет
-        if (_activeTalent != null && _activeTalent.Status > 0 && _activeTalent.Level == 0)
+        if (_activeTalent != null && _activeTalent.Status > TalentState.Lock && _activeTalent.Level == 0)
         {
             foreach (UIButtonColor button in plusButton.GetComponents<UIButtonColor>())
             {
@@ -249,10 +249,10 @@ public class TalentDeckController : MonoBehaviour {
         // The level requirement shows only for locked talents; available and bought ones clear the
         // text.
         if( _activeTalent != null &&
-            (_activeTalent.Level == 0 || _activeTalent.Status == 0))
+            (_activeTalent.Level == 0 || _activeTalent.Status == TalentState.Lock))
         {
 
-            if (_activeTalent.Status == 0)
+            if (_activeTalent.Status == TalentState.Lock)
             {
                 requiredText.text = Localization.instance.Get("#REQUIRED") 
                                     + " "
@@ -271,9 +271,9 @@ public class TalentDeckController : MonoBehaviour {
         //////////////////////////////////////////////////////////////Всплывашка кнопка отщупать
         TutorialManager tutorial;
 
-        // Status 2 is set by ShowUnblockFx after an unlock; only that state fires the tutorial
-        // trigger.
-        if (_activeTalent != null && _activeTalent.Level == 0 && _activeTalent.Status == 2)
+        // Status Opened is set by ShowUnblockFx after an unlock; only that state fires the
+        // tutorial trigger.
+        if (_activeTalent != null && _activeTalent.Level == 0 && _activeTalent.Status == TalentState.Opened)
         {
             tutorial = TutorialManager.Instance;
 
@@ -286,7 +286,7 @@ public class TalentDeckController : MonoBehaviour {
 
         // Кнопка отуманки таланта
         if (talentsUnlockable && _activeTalent != null 
-            && _activeTalent.Status == 0 && _activeTalent.TalentSL.unlockPrice > 0)
+            && _activeTalent.Status == TalentState.Lock && _activeTalent.TalentSL.unlockPrice > 0)
         {
             switch (_activeTalent.TalentSL.unlockCurrency)
             {
@@ -341,7 +341,7 @@ public class TalentDeckController : MonoBehaviour {
         {
             // Unlocking takes precedence over buying whenever the same condition as in UpdateDeck
             // holds.
-            if (talentsUnlockable && _activeTalent.Status == 0 
+            if (talentsUnlockable && _activeTalent.Status == TalentState.Lock 
                 && _activeTalent.TalentSL.unlockPrice > 0)
             {
                 int currency = 0;
@@ -565,8 +565,9 @@ public class TalentDeckController : MonoBehaviour {
             return;
         }
         
-        // Status 1 is required by ShowUnblockFx, which then advances the grid item to status 2.
-        _activeTalent.Status = 1;
+        // Status Unlock is required by ShowUnblockFx, which then advances the grid item to status
+        // Opened.
+        _activeTalent.Status = TalentState.Unlock;
         for (int i = 0; i < talentMenu.grid._talentIconsList.Count; i++)
         {
             // Matches by reference, so the grid item must share the same Talent instance as the
