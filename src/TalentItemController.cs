@@ -163,7 +163,7 @@ public class TalentItemController : MonoBehaviour {
              if (blocked != null)
                  blocked.enabled = false;
              // Отображение блокиратора в шоп-странице талантов
-             if (_talent != null && !isInDeck && !_isBought && _talent.Status == 1 && blocked != null)
+             if (_talent != null && !isInDeck && !_isBought && _talent.Status == TalentState.Unlock && blocked != null)
              {
                  blocked.enabled = true;
              }
@@ -255,10 +255,10 @@ public class TalentItemController : MonoBehaviour {
 
     public void ShowUnblockFx()
     {
-        // Only status 1 advances to 2, so a repeated call does not replay the effect.
-        if (_talent != null && !isInDeck && !_isBought && _talent.Status == 1)
+        // Only status Unlock advances to Opened, so a repeated call does not replay the effect.
+        if (_talent != null && !isInDeck && !_isBought && _talent.Status == TalentState.Unlock)
         {
-            _talent.Status = 2;
+            _talent.Status = TalentState.Opened;
 
             if (fxTalentOpened != null && !fxTalentOpened.isPlaying)
             {
