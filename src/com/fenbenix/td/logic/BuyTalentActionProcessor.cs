@@ -8,8 +8,8 @@ using com.fenbenix.td.utils.multithreading;
 namespace com.fenbenix.td.logic
 {
     /// <summary>
-    /// A talent is unlocked first (status 1) and then bought (status 2, level 1). par.Unlocked
-    /// tells which step this request is.
+    /// A talent is unlocked first (status Unlock) and then bought (status Opened, level 1).
+    /// par.Unlocked tells which step this request is.
     /// </summary>
     public class BuyTalentActionProcessor : IActionProcessor
     {
@@ -29,13 +29,13 @@ namespace com.fenbenix.td.logic
                     {
                         // Main covers the money change and Talents the status change; slot talents
                         // add their deck part below.
-                        ProfileParts flag = ProfileParts.Main | ProfileParts.Talents;
+                        ProfileParts parts = ProfileParts.Main | ProfileParts.Talents;
 
                         if (!par.Unlocked)
                         {
                             ProfileHelper.AddMoney(-talent.TalentSL.unlockPrice, talent.TalentSL.unlockCurrency, ProfileManager.Instance.Profile);
 
-                            talent.Status = 1;
+                            talent.Status = TalentState.Unlock;
 
                             if (StatisticManager.Exists)
                             {
@@ -47,7 +47,7 @@ namespace com.fenbenix.td.logic
                         {
                             ProfileHelper.AddMoney(-talent.TalentSL.price, talent.TalentSL.currency, ProfileManager.Instance.Profile);
 
-                            talent.Status = 2;
+                            talent.Status = TalentState.Opened;
                             talent.Level = 1;
 
                             switch (talent.TalentSL.type)
@@ -76,7 +76,7 @@ namespace com.fenbenix.td.logic
                                         slot.CardId = string.Empty;
                                         ProfileManager.Instance.Profile.TowerDeck.Add(slot.Index, slot);
 
-                                        flag |= ProfileParts.TowerDeck;
+                                        parts |= ProfileParts.TowerDeck;
                                     }
                                     break;
                                 case TalentsNameTypes.Open2MagicSlot:
@@ -87,7 +87,7 @@ namespace com.fenbenix.td.logic
                                         slot.CardId = string.Empty;
                                         ProfileManager.Instance.Profile.MagicDeck.Add(slot.Index, slot);
 
-                                        flag |= ProfileParts.MagicDeck;
+                                        parts |= ProfileParts.MagicDeck;
                                     }
                                     break;
                                 default:
@@ -113,7 +113,7 @@ namespace com.fenbenix.td.logic
                             }
 
                         }
-                        ProfileStorage.Instance.SaveCurrentProfile(flag);
+                        ProfileStorage.Instance.SaveCurrentProfile(parts);
                     }
                     catch (Exception e)
                     {
