@@ -232,10 +232,10 @@ namespace com.fenbenix.td.logic
 			differenceTreeNode.Children.Add(item);
 			item = SerializeUtility.JsonStr2Obj<DifferenceTreeNode>(GetEncryptString(userKey + ProfileParts.CurrentCollection, encryptKey));
 			differenceTreeNode.Children.Add(item);
-			string encryptString = GetEncryptString(userKey + ProfileParts.Arena, encryptKey);
-			if (!string.IsNullOrEmpty(encryptString))
+			string arenaJson = GetEncryptString(userKey + ProfileParts.Arena, encryptKey);
+			if (!string.IsNullOrEmpty(arenaJson))
 			{
-				item = SerializeUtility.JsonStr2Obj<DifferenceTreeNode>(encryptString);
+				item = SerializeUtility.JsonStr2Obj<DifferenceTreeNode>(arenaJson);
 				differenceTreeNode.Children.Add(item);
 			}
 			item = SerializeUtility.JsonStr2Obj<DifferenceTreeNode>(GetEncryptString(userKey + ProfileParts.BufferCollection, encryptKey));
@@ -244,10 +244,10 @@ namespace com.fenbenix.td.logic
 			differenceTreeNode.Children.Add(item);
 			item = SerializeUtility.JsonStr2Obj<DifferenceTreeNode>(GetEncryptString(userKey + ProfileParts.PersonalShop, encryptKey));
 			differenceTreeNode.Children.Add(item);
-			string encryptString2 = GetEncryptString(userKey + ProfileParts.ContextShop, encryptKey);
-			if (!string.IsNullOrEmpty(encryptString2))
+			string contextShopJson = GetEncryptString(userKey + ProfileParts.ContextShop, encryptKey);
+			if (!string.IsNullOrEmpty(contextShopJson))
 			{
-				item = SerializeUtility.JsonStr2Obj<DifferenceTreeNode>(encryptString2);
+				item = SerializeUtility.JsonStr2Obj<DifferenceTreeNode>(contextShopJson);
 				differenceTreeNode.Children.Add(item);
 			}
 			item = SerializeUtility.JsonStr2Obj<DifferenceTreeNode>(GetEncryptString(userKey + ProfileParts.TowerDeck, encryptKey));
@@ -258,28 +258,28 @@ namespace com.fenbenix.td.logic
 			differenceTreeNode.Children.Add(item);
 			item = SerializeUtility.JsonStr2Obj<DifferenceTreeNode>(GetEncryptString(userKey + ProfileParts.TutorialSteps, encryptKey));
 			differenceTreeNode.Children.Add(item);
-			string encryptString3 = GetEncryptString(userKey + ProfileParts.VideoRewardsCDs, encryptKey);
-			if (!string.IsNullOrEmpty(encryptString3))
+			string videoRewardsJson = GetEncryptString(userKey + ProfileParts.VideoRewardsCDs, encryptKey);
+			if (!string.IsNullOrEmpty(videoRewardsJson))
 			{
-				item = SerializeUtility.JsonStr2Obj<DifferenceTreeNode>(encryptString3);
+				item = SerializeUtility.JsonStr2Obj<DifferenceTreeNode>(videoRewardsJson);
 				differenceTreeNode.Children.Add(item);
 			}
-			string text = GetEncryptString(userKey + ProfileParts.Offers, encryptKey);
+			string offersJson = GetEncryptString(userKey + ProfileParts.Offers, encryptKey);
 			// A stored Offers part that contains a Remove action or a LoginCount entry is dropped
 			// entirely. The profile then loads with no Offers child.
-			if (text != null && (text.Contains("\"action\":\"Remove\"") || text.Contains("LoginCount")))
+			if (offersJson != null && (offersJson.Contains("\"action\":\"Remove\"") || offersJson.Contains("LoginCount")))
 			{
-				text = null;
+				offersJson = null;
 			}
-			if (!string.IsNullOrEmpty(text))
+			if (!string.IsNullOrEmpty(offersJson))
 			{
-				item = SerializeUtility.JsonStr2Obj<DifferenceTreeNode>(text);
+				item = SerializeUtility.JsonStr2Obj<DifferenceTreeNode>(offersJson);
 				differenceTreeNode.Children.Add(item);
 			}
-			string encryptString4 = GetEncryptString(userKey + ProfileParts.Buffs, encryptKey);
-			if (!string.IsNullOrEmpty(encryptString4))
+			string buffsJson = GetEncryptString(userKey + ProfileParts.Buffs, encryptKey);
+			if (!string.IsNullOrEmpty(buffsJson))
 			{
-				item = SerializeUtility.JsonStr2Obj<DifferenceTreeNode>(encryptString4);
+				item = SerializeUtility.JsonStr2Obj<DifferenceTreeNode>(buffsJson);
 				differenceTreeNode.Children.Add(item);
 			}
 			item = SerializeUtility.JsonStr2Obj<DifferenceTreeNode>(GetEncryptString(userKey + ProfileParts.GrindStatistics, encryptKey));
@@ -349,16 +349,16 @@ namespace com.fenbenix.td.logic
 				ProfileHelper.FixTalents(ProfileManager.Instance.Profile, ResourceManager.Instance.Talents);
 				foreach (LevelStatistic item in ProfileManager.Instance.Profile.GetSurvivalToOpen())
 				{
-					item.Status = 1;
+					item.Status = LevelStatisticStates.New;
 				}
-				// Reaching the "Boss06Normal" progress level opens "Level01Hard" if it is still at
-				// status 0. A status that is already set is kept.
+				// Reaching the "Boss06Normal" progress level opens "Level01Hard" if it is still
+				// Locked. A status that is already set is kept.
 				if (ProfileManager.Instance.Profile.ProgressLevel == "Boss06Normal")
 				{
 					LevelStatistic storyLevel = ProfileManager.Instance.Profile.GetStoryLevel("Level01Hard");
-					if (storyLevel.Status == 0)
+					if (storyLevel.Status == LevelStatisticStates.Locked)
 					{
-						storyLevel.Status = 1;
+						storyLevel.Status = LevelStatisticStates.New;
 					}
 				}
 			}
@@ -751,10 +751,10 @@ namespace com.fenbenix.td.logic
 			UpdatableDictionary<Cards, OfferState> offerStates = offers.OfferStates;
 			if (offerStates != null)
 			{
-				bool flag = true;
+				bool first = true;
 				foreach (OfferState value in offerStates.Values)
 				{
-					if (!flag)
+					if (!first)
 					{
 						stringBuilder.Append(",");
 					}
@@ -764,7 +764,7 @@ namespace com.fenbenix.td.logic
 					AppendProperty("Off", value.Off.ToString(), stringBuilder, coma: true);
 					AppendProperty("AgeCounter", value.AgeCounter.ToString(), stringBuilder, coma: false);
 					stringBuilder.Append("]}");
-					flag = false;
+					first = false;
 				}
 			}
 			stringBuilder.Append("]}");
@@ -773,18 +773,18 @@ namespace com.fenbenix.td.logic
 			UpdatableDictionary<string, TriggerCounter> triggerCounters = offers.TriggerCounters;
 			if (triggerCounters != null)
 			{
-				bool flag2 = true;
-				foreach (TriggerCounter value2 in triggerCounters.Values)
+				bool firstCounter = true;
+				foreach (TriggerCounter counter in triggerCounters.Values)
 				{
-					if (!flag2)
+					if (!firstCounter)
 					{
 						stringBuilder.Append(",");
 					}
 					stringBuilder.Append("{\"name\":\"TriggerCounter\",\"children\":[");
-					AppendProperty("Name", value2.Name, stringBuilder, coma: true);
-					AppendProperty("Counter", value2.Counter.ToString(), stringBuilder, coma: false);
+					AppendProperty("Name", counter.Name, stringBuilder, coma: true);
+					AppendProperty("Counter", counter.Counter.ToString(), stringBuilder, coma: false);
 					stringBuilder.Append("]}");
-					flag2 = false;
+					firstCounter = false;
 				}
 			}
 			stringBuilder.Append("]}");
@@ -802,10 +802,10 @@ namespace com.fenbenix.td.logic
 			UpdatableDictionary<string, CardDropCounter> cardDropCounters = arena.CardDropCounters;
 			if (cardDropCounters != null)
 			{
-				bool flag = true;
+				bool first = true;
 				foreach (CardDropCounter value in cardDropCounters.Values)
 				{
-					if (!flag)
+					if (!first)
 					{
 						stringBuilder.Append(",");
 					}
@@ -813,7 +813,7 @@ namespace com.fenbenix.td.logic
 					AppendProperty("Name", value.Name, stringBuilder, coma: true);
 					AppendProperty("Counter", value.Counter.ToString(), stringBuilder, coma: false);
 					stringBuilder.Append("]}");
-					flag = false;
+					first = false;
 				}
 			}
 			stringBuilder.Append("]}");
@@ -828,10 +828,10 @@ namespace com.fenbenix.td.logic
 			stringBuilder.Append("{\"name\":\"Buffs\",\"action\":\"Set\",\"children\":[");
 			if (buffs != null && buffs.Count > 0)
 			{
-				bool flag = true;
+				bool first = true;
 				foreach (Buff value in buffs.Values)
 				{
-					if (!flag)
+					if (!first)
 					{
 						stringBuilder.Append(",");
 					}
@@ -850,7 +850,7 @@ namespace com.fenbenix.td.logic
 					}
 					AppendProperty("Currency", value.Currency.ToString(), stringBuilder, coma: false);
 					stringBuilder.Append("]}");
-					flag = false;
+					first = false;
 				}
 			}
 			stringBuilder.Append("]}");
@@ -861,14 +861,14 @@ namespace com.fenbenix.td.logic
 		{
 			System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
 			stringBuilder.Append("{\"name\":\"StoryLevels\",\"action\":\"Update\",\"children\":[");
-			bool flag = true;
+			bool first = true;
 			foreach (LevelStatistic value in profile.StoryLevels.Values)
 			{
-				// Levels at status 0 are left out, so only opened or played levels are stored. On
+				// Locked levels are left out, so only opened or played levels are stored. On
 				// load, missing levels keep their defaults.
-				if (value.Status != 0)
+				if (value.Status != LevelStatisticStates.Locked)
 				{
-					if (!flag)
+					if (!first)
 					{
 						stringBuilder.Append(",");
 					}
@@ -882,7 +882,7 @@ namespace com.fenbenix.td.logic
 					AppendProperty("Stars", value.Stars.ToString(), stringBuilder, coma: true);
 					AppendProperty("Status", value.Status.ToString(), stringBuilder, coma: false);
 					stringBuilder.Append("]}");
-					flag = false;
+					first = false;
 				}
 			}
 			stringBuilder.Append("]}");
@@ -907,10 +907,10 @@ namespace com.fenbenix.td.logic
 		{
 			System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
 			stringBuilder.Append("{\"name\":\"Talents\",\"action\":\"Update\",\"children\":[");
-			bool flag = true;
+			bool first = true;
 			foreach (Talent value in profile.Talents.Values)
 			{
-				if (!flag)
+				if (!first)
 				{
 					stringBuilder.Append(",");
 				}
@@ -919,7 +919,7 @@ namespace com.fenbenix.td.logic
 				AppendProperty("Level", value.Level.ToString(), stringBuilder, coma: true);
 				AppendProperty("Status", value.Status.ToString(), stringBuilder, coma: false);
 				stringBuilder.Append("]}");
-				flag = false;
+				first = false;
 			}
 			stringBuilder.Append("]}");
 			return stringBuilder.ToString();
@@ -939,10 +939,10 @@ namespace com.fenbenix.td.logic
 			stringBuilder.Append("{\"name\":\"ContextShop\",\"action\":\"Set\",\"children\":[");
 			if (contextShop != null && contextShop.Count > 0)
 			{
-				bool flag = true;
+				bool first = true;
 				foreach (ContextOffer value in contextShop.Values)
 				{
-					if (!flag)
+					if (!first)
 					{
 						stringBuilder.Append(",");
 					}
@@ -950,7 +950,7 @@ namespace com.fenbenix.td.logic
 					AppendProperty("Key", value.Key.ToString(), stringBuilder, coma: true);
 					AppendProperty("ExpireTime", value.ExpireTime.ToString(), stringBuilder, coma: false);
 					stringBuilder.Append("]}");
-					flag = false;
+					first = false;
 				}
 			}
 			stringBuilder.Append("]}");
@@ -961,9 +961,9 @@ namespace com.fenbenix.td.logic
 		{
 			System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
 			stringBuilder.Append("{\"name\":\"");
-			// The node name treats any nonzero category as Magic. This relies on
-			// CardCategories.Tower being 0, the same value the switch below maps to TowerDeck.
-			stringBuilder.Append((category != 0) ? "MagicDeck" : "TowerDeck");
+			// The node name treats any category other than Tower as Magic, as the switch below
+			// does.
+			stringBuilder.Append((category != CardCategories.Tower) ? "MagicDeck" : "TowerDeck");
 			stringBuilder.Append("\",\"action\":\"Set\",\"children\":[");
 			ICollection<DeckSlot> collection;
 			switch (category)
@@ -975,10 +975,10 @@ namespace com.fenbenix.td.logic
 				collection = profile.TowerDeck.Values;
 				break;
 			}
-			bool flag = true;
+			bool first = true;
 			foreach (DeckSlot item in collection)
 			{
-				if (!flag)
+				if (!first)
 				{
 					stringBuilder.Append(",");
 				}
@@ -986,7 +986,7 @@ namespace com.fenbenix.td.logic
 				AppendProperty("Index", item.Index.ToString(), stringBuilder, coma: true);
 				AppendProperty("CardId", item.CardId, stringBuilder, coma: false);
 				stringBuilder.Append("]}");
-				flag = false;
+				first = false;
 			}
 			stringBuilder.Append("]}");
 			return stringBuilder.ToString();
@@ -996,10 +996,10 @@ namespace com.fenbenix.td.logic
 		{
 			System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
 			stringBuilder.Append("{\"name\":\"Achieves\",\"action\":\"Update\",\"children\":[");
-			bool flag = true;
+			bool first = true;
 			foreach (Achieve value in profile.Achieves.Values)
 			{
-				if (!flag)
+				if (!first)
 				{
 					stringBuilder.Append(",");
 				}
@@ -1009,7 +1009,7 @@ namespace com.fenbenix.td.logic
 				AppendProperty("LastModify", value.LastModify.ToString(), stringBuilder, coma: true);
 				AppendProperty("Completed", value.Completed.ToString(), stringBuilder, coma: false);
 				stringBuilder.Append("]}");
-				flag = false;
+				first = false;
 			}
 			stringBuilder.Append("]}");
 			return stringBuilder.ToString();
@@ -1019,10 +1019,10 @@ namespace com.fenbenix.td.logic
 		{
 			System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
 			stringBuilder.Append("{\"name\":\"TutorialSteps\",\"action\":\"Set\",\"children\":[");
-			bool flag = true;
+			bool first = true;
 			foreach (TutorialStep value in profile.TutorialSteps.Values)
 			{
-				if (!flag)
+				if (!first)
 				{
 					stringBuilder.Append(",");
 				}
@@ -1030,7 +1030,7 @@ namespace com.fenbenix.td.logic
 				AppendProperty("Id", value.Id, stringBuilder, coma: true);
 				AppendProperty("Completed", value.Completed.ToString(), stringBuilder, coma: false);
 				stringBuilder.Append("]}");
-				flag = false;
+				first = false;
 			}
 			stringBuilder.Append("]}");
 			return stringBuilder.ToString();
@@ -1048,10 +1048,10 @@ namespace com.fenbenix.td.logic
 			}
 			System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
 			stringBuilder.Append("{\"name\":\"VideoRewardsCDs\",\"action\":\"Set\",\"children\":[");
-			bool flag = true;
+			bool first = true;
 			foreach (VideoRewardCD value in profile.VideoRewardsCDs.Values)
 			{
-				if (!flag)
+				if (!first)
 				{
 					stringBuilder.Append(",");
 				}
@@ -1059,7 +1059,7 @@ namespace com.fenbenix.td.logic
 				AppendProperty("Key", value.Key.ToString(), stringBuilder, coma: true);
 				AppendProperty("Cooldown", value.Cooldown.ToString(), stringBuilder, coma: false);
 				stringBuilder.Append("]}");
-				flag = false;
+				first = false;
 			}
 			stringBuilder.Append("]}");
 			return stringBuilder.ToString();
@@ -1069,12 +1069,12 @@ namespace com.fenbenix.td.logic
 		{
 			System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
 			stringBuilder.Append("{\"name\":\"Grinds\",\"action\":\"Set\",\"children\":[");
-			bool flag = true;
+			bool first = true;
 			foreach (LevelStatistic value in profile.Grinds.Values)
 			{
-				if (value.Status != 0)
+				if (value.Status != LevelStatisticStates.Locked)
 				{
-					if (!flag)
+					if (!first)
 					{
 						stringBuilder.Append(",");
 					}
@@ -1088,7 +1088,7 @@ namespace com.fenbenix.td.logic
 					AppendProperty("Stars", value.Stars.ToString(), stringBuilder, coma: true);
 					AppendProperty("Status", value.Status.ToString(), stringBuilder, coma: false);
 					stringBuilder.Append("]}");
-					flag = false;
+					first = false;
 				}
 			}
 			stringBuilder.Append("]}");
@@ -1166,10 +1166,10 @@ namespace com.fenbenix.td.logic
 			sb.Append("{\"name\":\"");
 			sb.Append(name);
 			sb.Append("\",\"action\":\"Set\",\"children\":[");
-			bool flag = true;
+			bool first = true;
 			foreach (Card card in cards)
 			{
-				if (!flag)
+				if (!first)
 				{
 					sb.Append(",");
 				}
@@ -1183,7 +1183,7 @@ namespace com.fenbenix.td.logic
 				AppendProperty("Source", card.Source, sb, coma: true);
 				AppendProperty("Status", card.Status.ToString(), sb, coma: false);
 				sb.Append("]}");
-				flag = false;
+				first = false;
 			}
 			sb.Append("]}");
 			if (coma)
