@@ -32,19 +32,19 @@ namespace com.fenbenix.td.logic
     {
       if (oldLevel < newLevel)
       {
-        List<Achieve> list = new List<Achieve>();
-        bool flag = false;
+        List<Achieve> newAchieves = new List<Achieve>();
+        bool changed = false;
         for (int i = oldLevel + 1; i <= newLevel; i++)
         {
           // The level number is both the value and the ID check, so an achievement is met by
           // reaching a level at or above its target with the matching ID.
-          flag |= SetAchieveValue(AchieveCategories.GainLevel, i, list, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionGlobal, 1), new AchievePrereqCheck(AchievePrereqCategories.ID, i) });
+          changed |= SetAchieveValue(AchieveCategories.GainLevel, i, newAchieves, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionGlobal, 1), new AchievePrereqCheck(AchievePrereqCategories.ID, i) });
         }
-        if (flag)
+        if (changed)
         {
           parts |= ProfileParts.Achieves;
         }
-        SetAchieveReward(list, ref parts);
+        SetAchieveReward(newAchieves, ref parts);
       }
     }
 
@@ -67,24 +67,23 @@ namespace com.fenbenix.td.logic
     }
 
     /// <summary>
-    /// Counts distinct card keys of the given rarity in the collection, limited to the default
-    /// category and Magic. Duplicate copies of one card count once.
+    /// Counts distinct card keys of the given rarity in the collection, limited to Tower and
+    /// Magic. Duplicate copies of one card count once.
     /// </summary>
     public static void CheckGetCardAchieves(CardRarity rarity, ref ProfileParts parts)
     {
-      List<Achieve> list = new List<Achieve>();
-      bool flag = false;
-      int num = ProfileManager.Instance.Profile.CurrentCollection.Values
-        .Where<Card>(c => c.Params.Rarity == rarity && (c.Params.Category == default(CardCategories) || c.Params.Category == CardCategories.Magic))
+      List<Achieve> newAchieves = new List<Achieve>();
+      int distinctCards = ProfileManager.Instance.Profile.CurrentCollection.Values
+        .Where<Card>(c => c.Params.Rarity == rarity && (c.Params.Category == CardCategories.Tower || c.Params.Category == CardCategories.Magic))
         .Select<Card, Cards>(c => c.Key)
         .Distinct<Cards>()
         .Count<Cards>();
-      flag = SetAchieveValue(AchieveCategories.GainCards, num, list, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionGlobal, 1), new AchievePrereqCheck(AchievePrereqCategories.GainedCardRarity, rarity.ToString()) });
-      if (flag)
+      bool changed = SetAchieveValue(AchieveCategories.GainCards, distinctCards, newAchieves, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionGlobal, 1), new AchievePrereqCheck(AchievePrereqCategories.GainedCardRarity, rarity.ToString()) });
+      if (changed)
       {
         parts |= ProfileParts.Achieves;
       }
-      SetAchieveReward(list, ref parts);
+      SetAchieveReward(newAchieves, ref parts);
     }
 
     /// <summary>
@@ -95,7 +94,7 @@ namespace com.fenbenix.td.logic
     public static AchieveStatus[] ForecastAchieves(SessionAction action)
     {
       int? forecast;
-      List<AchieveStatus> list = new List<AchieveStatus>();
+      List<AchieveStatus> statuses = new List<AchieveStatus>();
       foreach (Achieve achieve in ProfileManager.Instance.Profile.GetAchievesInLevel(ProfileManager.Instance.Profile.GetLevelStatistic(action.LevelKey, action.Mode)))
       {
         if (achieve.Completed)
@@ -108,7 +107,7 @@ namespace com.fenbenix.td.logic
           forecast = ForecastAchieve(achieve, action.Provocations, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()) });
           if (forecast.HasValue)
           {
-            list.Add(new AchieveStatus(achieve.Key, forecast.Value));
+            statuses.Add(new AchieveStatus(achieve.Key, forecast.Value));
           }
         }
         else if (category == AchieveCategories.BuildTower)
@@ -121,7 +120,7 @@ namespace com.fenbenix.td.logic
           forecast = ForecastAchieve(achieve, builds, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.TowersBuildCount, builds) });
           if (forecast.HasValue)
           {
-            list.Add(new AchieveStatus(achieve.Key, forecast.Value));
+            statuses.Add(new AchieveStatus(achieve.Key, forecast.Value));
           }
           else
           {
@@ -132,7 +131,7 @@ namespace com.fenbenix.td.logic
               forecast = ForecastAchieve(achieve, tower.Builds, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.ID, tower.CardKey.ToString()), new AchievePrereqCheck(AchievePrereqCategories.TowersBuildCount, tower.Builds) });
               if (forecast.HasValue)
               {
-                list.Add(new AchieveStatus(achieve.Key, forecast.Value));
+                statuses.Add(new AchieveStatus(achieve.Key, forecast.Value));
                 break;
               }
             }
@@ -156,7 +155,7 @@ namespace com.fenbenix.td.logic
           forecast = ForecastAchieve(achieve, 1, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.ID, tower.CardKey.ToString()), new AchievePrereqCheck(AchievePrereqCategories.TowersBuildCount, tower.Builds) });
           if (forecast.HasValue)
           {
-            list.Add(new AchieveStatus(achieve.Key, forecast.Value));
+            statuses.Add(new AchieveStatus(achieve.Key, forecast.Value));
           }
         }
         else if (category == AchieveCategories.KillCreep)
@@ -169,7 +168,7 @@ namespace com.fenbenix.td.logic
           forecast = ForecastAchieve(achieve, kills, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()) });
           if (forecast.HasValue)
           {
-            list.Add(new AchieveStatus(achieve.Key, forecast.Value));
+            statuses.Add(new AchieveStatus(achieve.Key, forecast.Value));
           }
           else
           {
@@ -178,7 +177,7 @@ namespace com.fenbenix.td.logic
               forecast = ForecastAchieve(achieve, killing.Kills, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.ID, killing.Target) });
               if (forecast.HasValue)
               {
-                list.Add(new AchieveStatus(achieve.Key, forecast.Value));
+                statuses.Add(new AchieveStatus(achieve.Key, forecast.Value));
                 break;
               }
             }
@@ -194,7 +193,7 @@ namespace com.fenbenix.td.logic
           forecast = ForecastAchieve(achieve, kills, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()) });
           if (forecast.HasValue)
           {
-            list.Add(new AchieveStatus(achieve.Key, forecast.Value));
+            statuses.Add(new AchieveStatus(achieve.Key, forecast.Value));
           }
           else
           {
@@ -203,7 +202,7 @@ namespace com.fenbenix.td.logic
               forecast = ForecastAchieve(achieve, killing.Kills, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.ID, killing.Target) });
               if (forecast.HasValue)
               {
-                list.Add(new AchieveStatus(achieve.Key, forecast.Value));
+                statuses.Add(new AchieveStatus(achieve.Key, forecast.Value));
                 break;
               }
             }
@@ -221,7 +220,7 @@ namespace com.fenbenix.td.logic
           forecast = ForecastAchieve(achieve, damage, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()) });
           if (forecast.HasValue)
           {
-            list.Add(new AchieveStatus(achieve.Key, forecast.Value));
+            statuses.Add(new AchieveStatus(achieve.Key, forecast.Value));
           }
           else
           {
@@ -230,7 +229,7 @@ namespace com.fenbenix.td.logic
               forecast = ForecastAchieve(achieve, (int) magic.Damage, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.ID, magic.CardKey.ToString()) });
               if (forecast.HasValue)
               {
-                list.Add(new AchieveStatus(achieve.Key, forecast.Value));
+                statuses.Add(new AchieveStatus(achieve.Key, forecast.Value));
                 break;
               }
             }
@@ -246,7 +245,7 @@ namespace com.fenbenix.td.logic
           forecast = ForecastAchieve(achieve, sales, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.TowersBuildCount, sales) });
           if (forecast.HasValue)
           {
-            list.Add(new AchieveStatus(achieve.Key, forecast.Value));
+            statuses.Add(new AchieveStatus(achieve.Key, forecast.Value));
           }
           else
           {
@@ -255,7 +254,7 @@ namespace com.fenbenix.td.logic
               forecast = ForecastAchieve(achieve, tower.Sales, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.ID, tower.CardKey.ToString()), new AchievePrereqCheck(AchievePrereqCategories.TowersBuildCount, tower.Sales) });
               if (forecast.HasValue)
               {
-                list.Add(new AchieveStatus(achieve.Key, forecast.Value));
+                statuses.Add(new AchieveStatus(achieve.Key, forecast.Value));
                 break;
               }
             }
@@ -279,19 +278,19 @@ namespace com.fenbenix.td.logic
           forecast = ForecastAchieve(achieve, up1 + up2, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()) });
           if (forecast.HasValue)
           {
-            list.Add(new AchieveStatus(achieve.Key, forecast.Value));
+            statuses.Add(new AchieveStatus(achieve.Key, forecast.Value));
             continue;
           }
           forecast = ForecastAchieve(achieve, up1, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.Tier, 2) });
           if (forecast.HasValue)
           {
-            list.Add(new AchieveStatus(achieve.Key, forecast.Value));
+            statuses.Add(new AchieveStatus(achieve.Key, forecast.Value));
             continue;
           }
           forecast = ForecastAchieve(achieve, up2, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.Tier, 3) });
           if (forecast.HasValue)
           {
-            list.Add(new AchieveStatus(achieve.Key, forecast.Value));
+            statuses.Add(new AchieveStatus(achieve.Key, forecast.Value));
             continue;
           }
           foreach (TowerCardUsage tower in action.Towers)
@@ -299,13 +298,13 @@ namespace com.fenbenix.td.logic
             forecast = ForecastAchieve(achieve, tower.Up1Count, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.Tier, 2), new AchievePrereqCheck(AchievePrereqCategories.ID, tower.CardKey.ToString()) });
             if (forecast.HasValue)
             {
-              list.Add(new AchieveStatus(achieve.Key, forecast.Value));
+              statuses.Add(new AchieveStatus(achieve.Key, forecast.Value));
               break;
             }
             forecast = ForecastAchieve(achieve, tower.Up2Count, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.Tier, 3), new AchievePrereqCheck(AchievePrereqCategories.ID, tower.CardKey.ToString()) });
             if (forecast.HasValue)
             {
-              list.Add(new AchieveStatus(achieve.Key, forecast.Value));
+              statuses.Add(new AchieveStatus(achieve.Key, forecast.Value));
               break;
             }
           }
@@ -323,7 +322,7 @@ namespace com.fenbenix.td.logic
             forecast = ForecastAchieve(achieve, 1, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()) });
             if (forecast.HasValue)
             {
-              list.Add(new AchieveStatus(achieve.Key, forecast.Value));
+              statuses.Add(new AchieveStatus(achieve.Key, forecast.Value));
             }
           }
         }
@@ -337,7 +336,7 @@ namespace com.fenbenix.td.logic
           forecast = ForecastAchieve(achieve, uses, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()) });
           if (forecast.HasValue)
           {
-            list.Add(new AchieveStatus(achieve.Key, forecast.Value));
+            statuses.Add(new AchieveStatus(achieve.Key, forecast.Value));
           }
           else
           {
@@ -346,7 +345,7 @@ namespace com.fenbenix.td.logic
               forecast = ForecastAchieve(achieve, magic.Uses, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.ID, magic.CardKey.ToString()) });
               if (forecast.HasValue)
               {
-                list.Add(new AchieveStatus(achieve.Key, forecast.Value));
+                statuses.Add(new AchieveStatus(achieve.Key, forecast.Value));
                 break;
               }
             }
@@ -378,11 +377,11 @@ namespace com.fenbenix.td.logic
           forecast = ForecastAchieve(achieve, 1, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.SessionStars, 0), new AchievePrereqCheck(AchievePrereqCategories.SessionPrimeLeft, action.Prime - action.SellPool), new AchievePrereqCheck(AchievePrereqCategories.SessionHealthLeft, action.Life), new AchievePrereqCheck(AchievePrereqCategories.TowersBuildCount, towerBuilds), new AchievePrereqCheck(AchievePrereqCategories.MagicUsedCount, magicUses), new AchievePrereqCheck(AchievePrereqCategories.TowerUsedId, towerKeys), new AchievePrereqCheck(AchievePrereqCategories.MagicUsedId, magicKeys) });
           if (forecast.HasValue)
           {
-            list.Add(new AchieveStatus(achieve.Key, forecast.Value));
+            statuses.Add(new AchieveStatus(achieve.Key, forecast.Value));
           }
         }
       }
-      return list.ToArray();
+      return statuses.ToArray();
     }
 
     /// <summary>
@@ -392,10 +391,10 @@ namespace com.fenbenix.td.logic
     /// </summary>
     public static void CheckAchieves(SessionAction action, int stars, ref ProfileParts parts)
     {
-      List<Achieve> list = new List<Achieve>();
-      bool flag = false;
+      List<Achieve> newAchieves = new List<Achieve>();
+      bool changed = false;
       // Copied so the placeholder towers added below do not change action.Towers.
-      List<TowerCardUsage> list2 = action.Towers.ToList<TowerCardUsage>();
+      List<TowerCardUsage> towers = action.Towers.ToList<TowerCardUsage>();
       foreach (Achieve achieve in ProfileManager.Instance.Profile.GetAchievesInLevel(ProfileManager.Instance.Profile.GetLevelStatistic(action.LevelKey, action.Mode)))
       {
         // Only unfinished WinLevelBuildTower achievements need a placeholder for a tower the
@@ -409,32 +408,32 @@ namespace com.fenbenix.td.logic
         {
           continue;
         }
-        if (!list2.Any<TowerCardUsage>(t => t.CardKey.ToString() == prereq.val))
+        if (!towers.Any<TowerCardUsage>(t => t.CardKey.ToString() == prereq.val))
         {
           // Zero builds, sales and upgrades: the placeholder adds nothing to the totals, but lets
           // the per-tower checks below see that tower.
-          list2.Add(new TowerCardUsage { CardKey = (Cards) Enum.Parse(typeof(Cards), prereq.val) });
+          towers.Add(new TowerCardUsage { CardKey = (Cards) Enum.Parse(typeof(Cards), prereq.val) });
         }
       }
 
       if (action.Provocations > 0)
       {
-        flag |= AddAchieveValue(AchieveCategories.ForceWave, action.Provocations, list, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionGlobal, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()) });
-        flag |= SetAchieveValue(AchieveCategories.ForceWave, action.Provocations, list, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()) });
+        changed |= AddAchieveValue(AchieveCategories.ForceWave, action.Provocations, newAchieves, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionGlobal, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()) });
+        changed |= SetAchieveValue(AchieveCategories.ForceWave, action.Provocations, newAchieves, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()) });
       }
 
       int builds = 0;
-      foreach (TowerCardUsage usage in list2)
+      foreach (TowerCardUsage usage in towers)
       {
         // Runs for every tower, including placeholders with zero builds, so conditions on a zero
         // build count can be met.
-        flag |= SetAchieveValue(AchieveCategories.BuildTower, usage.Builds, list, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.ID, usage.CardKey.ToString()), new AchievePrereqCheck(AchievePrereqCategories.TowersBuildCount, usage.Builds) });
-        flag |= SetAchieveValue(AchieveCategories.WinLevelBuildTower, 1, list, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.ID, usage.CardKey.ToString()), new AchievePrereqCheck(AchievePrereqCategories.TowersBuildCount, usage.Builds) });
+        changed |= SetAchieveValue(AchieveCategories.BuildTower, usage.Builds, newAchieves, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.ID, usage.CardKey.ToString()), new AchievePrereqCheck(AchievePrereqCategories.TowersBuildCount, usage.Builds) });
+        changed |= SetAchieveValue(AchieveCategories.WinLevelBuildTower, 1, newAchieves, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.ID, usage.CardKey.ToString()), new AchievePrereqCheck(AchievePrereqCategories.TowersBuildCount, usage.Builds) });
         // Global progress only grows for towers actually built.
         if (usage.Builds != 0)
         {
           builds += usage.Builds;
-          flag |= AddAchieveValue(AchieveCategories.BuildTower, usage.Builds, list, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionGlobal, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.ID, usage.CardKey.ToString()), new AchievePrereqCheck(AchievePrereqCategories.TowersBuildCount, usage.Builds) });
+          changed |= AddAchieveValue(AchieveCategories.BuildTower, usage.Builds, newAchieves, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionGlobal, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.ID, usage.CardKey.ToString()), new AchievePrereqCheck(AchievePrereqCategories.TowersBuildCount, usage.Builds) });
         }
       }
       // Session totals are checked only when non-zero. Per-item checks above may already have
@@ -442,7 +441,7 @@ namespace com.fenbenix.td.logic
       // then on.
       if (builds > 0)
       {
-        flag |= SetAchieveValue(AchieveCategories.BuildTower, builds, list, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.TowersBuildCount, builds) });
+        changed |= SetAchieveValue(AchieveCategories.BuildTower, builds, newAchieves, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.TowersBuildCount, builds) });
       }
 
       int creepKills = 0;
@@ -453,12 +452,12 @@ namespace com.fenbenix.td.logic
           continue;
         }
         creepKills += killing.Kills;
-        flag |= AddAchieveValue(AchieveCategories.KillCreep, killing.Kills, list, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionGlobal, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.ID, killing.Target) });
-        flag |= SetAchieveValue(AchieveCategories.KillCreep, killing.Kills, list, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.ID, killing.Target) });
+        changed |= AddAchieveValue(AchieveCategories.KillCreep, killing.Kills, newAchieves, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionGlobal, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.ID, killing.Target) });
+        changed |= SetAchieveValue(AchieveCategories.KillCreep, killing.Kills, newAchieves, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.ID, killing.Target) });
       }
       if (creepKills > 0)
       {
-        flag |= SetAchieveValue(AchieveCategories.KillCreep, creepKills, list, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()) });
+        changed |= SetAchieveValue(AchieveCategories.KillCreep, creepKills, newAchieves, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()) });
       }
 
       int totemKills = 0;
@@ -469,12 +468,12 @@ namespace com.fenbenix.td.logic
           continue;
         }
         totemKills += killing.Kills;
-        flag |= AddAchieveValue(AchieveCategories.KillTotem, killing.Kills, list, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionGlobal, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.ID, killing.Target) });
-        flag |= SetAchieveValue(AchieveCategories.KillTotem, killing.Kills, list, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.ID, killing.Target) });
+        changed |= AddAchieveValue(AchieveCategories.KillTotem, killing.Kills, newAchieves, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionGlobal, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.ID, killing.Target) });
+        changed |= SetAchieveValue(AchieveCategories.KillTotem, killing.Kills, newAchieves, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.ID, killing.Target) });
       }
       if (totemKills > 0)
       {
-        flag |= SetAchieveValue(AchieveCategories.KillTotem, totemKills, list, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()) });
+        changed |= SetAchieveValue(AchieveCategories.KillTotem, totemKills, newAchieves, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()) });
       }
 
       // Damage is summed as float and truncated once for the total, but each card's share is
@@ -487,69 +486,69 @@ namespace com.fenbenix.td.logic
           continue;
         }
         damage += magic.Damage;
-        flag |= AddAchieveValue(AchieveCategories.DealMagicDamage, (int) magic.Damage, list, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionGlobal, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.ID, magic.CardKey.ToString()) });
-        flag |= SetAchieveValue(AchieveCategories.DealMagicDamage, (int) magic.Damage, list, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.ID, magic.CardKey.ToString()) });
+        changed |= AddAchieveValue(AchieveCategories.DealMagicDamage, (int) magic.Damage, newAchieves, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionGlobal, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.ID, magic.CardKey.ToString()) });
+        changed |= SetAchieveValue(AchieveCategories.DealMagicDamage, (int) magic.Damage, newAchieves, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.ID, magic.CardKey.ToString()) });
       }
       if (damage > 0f)
       {
-        flag |= SetAchieveValue(AchieveCategories.DealMagicDamage, (int) damage, list, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()) });
+        changed |= SetAchieveValue(AchieveCategories.DealMagicDamage, (int) damage, newAchieves, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()) });
       }
 
       int sales = 0;
-      foreach (TowerCardUsage usage in list2)
+      foreach (TowerCardUsage usage in towers)
       {
         if (usage.Sales == 0)
         {
           continue;
         }
         sales += usage.Sales;
-        flag |= AddAchieveValue(AchieveCategories.SellTower, usage.Sales, list, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionGlobal, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.ID, usage.CardKey.ToString()) });
-        flag |= SetAchieveValue(AchieveCategories.SellTower, usage.Sales, list, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.ID, usage.CardKey.ToString()) });
+        changed |= AddAchieveValue(AchieveCategories.SellTower, usage.Sales, newAchieves, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionGlobal, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.ID, usage.CardKey.ToString()) });
+        changed |= SetAchieveValue(AchieveCategories.SellTower, usage.Sales, newAchieves, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.ID, usage.CardKey.ToString()) });
       }
       if (sales > 0)
       {
-        flag |= SetAchieveValue(AchieveCategories.SellTower, sales, list, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()) });
+        changed |= SetAchieveValue(AchieveCategories.SellTower, sales, newAchieves, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()) });
       }
 
       int up1 = 0;
       int up2 = 0;
-      foreach (TowerCardUsage usage in list2)
+      foreach (TowerCardUsage usage in towers)
       {
         up1 += usage.Up1Count;
         up2 += usage.Up2Count;
         if (usage.Up1Count > 0)
         {
-          flag |= AddAchieveValue(AchieveCategories.UpgradeTower, usage.Up1Count, list, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionGlobal, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.Tier, 2), new AchievePrereqCheck(AchievePrereqCategories.ID, usage.CardKey.ToString()) });
-          flag |= SetAchieveValue(AchieveCategories.UpgradeTower, usage.Up1Count, list, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.Tier, 2), new AchievePrereqCheck(AchievePrereqCategories.ID, usage.CardKey.ToString()) });
+          changed |= AddAchieveValue(AchieveCategories.UpgradeTower, usage.Up1Count, newAchieves, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionGlobal, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.Tier, 2), new AchievePrereqCheck(AchievePrereqCategories.ID, usage.CardKey.ToString()) });
+          changed |= SetAchieveValue(AchieveCategories.UpgradeTower, usage.Up1Count, newAchieves, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.Tier, 2), new AchievePrereqCheck(AchievePrereqCategories.ID, usage.CardKey.ToString()) });
         }
         if (usage.Up2Count > 0)
         {
-          flag |= AddAchieveValue(AchieveCategories.UpgradeTower, usage.Up2Count, list, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionGlobal, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.Tier, 3), new AchievePrereqCheck(AchievePrereqCategories.ID, usage.CardKey.ToString()) });
-          flag |= SetAchieveValue(AchieveCategories.UpgradeTower, usage.Up2Count, list, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.Tier, 3), new AchievePrereqCheck(AchievePrereqCategories.ID, usage.CardKey.ToString()) });
+          changed |= AddAchieveValue(AchieveCategories.UpgradeTower, usage.Up2Count, newAchieves, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionGlobal, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.Tier, 3), new AchievePrereqCheck(AchievePrereqCategories.ID, usage.CardKey.ToString()) });
+          changed |= SetAchieveValue(AchieveCategories.UpgradeTower, usage.Up2Count, newAchieves, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.Tier, 3), new AchievePrereqCheck(AchievePrereqCategories.ID, usage.CardKey.ToString()) });
         }
       }
       if (up1 > 0)
       {
-        flag |= SetAchieveValue(AchieveCategories.UpgradeTower, up1, list, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.Tier, 2) });
+        changed |= SetAchieveValue(AchieveCategories.UpgradeTower, up1, newAchieves, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.Tier, 2) });
       }
       if (up2 > 0)
       {
-        flag |= SetAchieveValue(AchieveCategories.UpgradeTower, up2, list, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.Tier, 3) });
+        changed |= SetAchieveValue(AchieveCategories.UpgradeTower, up2, newAchieves, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.Tier, 3) });
       }
       // Without any upgrade the session counts towards WinLevelWithoutUpgrades instead of upgrade
       // totals.
       if (up1 + up2 > 0)
       {
-        flag |= SetAchieveValue(AchieveCategories.UpgradeTower, up1 + up2, list, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()) });
+        changed |= SetAchieveValue(AchieveCategories.UpgradeTower, up1 + up2, newAchieves, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()) });
       }
       else
       {
-        flag |= AddAchieveValue(AchieveCategories.WinLevelWithoutUpgrades, 1, list, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionGlobal, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()) });
-        flag |= SetAchieveValue(AchieveCategories.WinLevelWithoutUpgrades, 1, list, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()) });
+        changed |= AddAchieveValue(AchieveCategories.WinLevelWithoutUpgrades, 1, newAchieves, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionGlobal, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()) });
+        changed |= SetAchieveValue(AchieveCategories.WinLevelWithoutUpgrades, 1, newAchieves, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()) });
       }
 
       // Waves count globally by mode only, with no level check.
-      flag |= AddAchieveValue(AchieveCategories.KillWaves, action.WavesCount, list, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionGlobal, 1), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()) });
+      changed |= AddAchieveValue(AchieveCategories.KillWaves, action.WavesCount, newAchieves, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionGlobal, 1), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()) });
 
       int magicUses = 0;
       foreach (MagicCardUsage magic in action.Magic)
@@ -559,64 +558,64 @@ namespace com.fenbenix.td.logic
           continue;
         }
         magicUses += magic.Uses;
-        flag |= AddAchieveValue(AchieveCategories.UseMagic, magic.Uses, list, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionGlobal, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.ID, magic.CardKey.ToString()) });
-        flag |= SetAchieveValue(AchieveCategories.UseMagic, magic.Uses, list, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.ID, magic.CardKey.ToString()) });
+        changed |= AddAchieveValue(AchieveCategories.UseMagic, magic.Uses, newAchieves, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionGlobal, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.ID, magic.CardKey.ToString()) });
+        changed |= SetAchieveValue(AchieveCategories.UseMagic, magic.Uses, newAchieves, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.ID, magic.CardKey.ToString()) });
       }
       if (magicUses > 0)
       {
-        flag |= SetAchieveValue(AchieveCategories.UseMagic, magicUses, list, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()) });
+        changed |= SetAchieveValue(AchieveCategories.UseMagic, magicUses, newAchieves, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()) });
       }
 
       // Recomputed so the WinLevel checks see the same counts and key lists as the forecast
       // builds.
-      List<string> list3 = new List<string>();
+      List<string> magicIds = new List<string>();
       magicUses = 0;
       foreach (MagicCardUsage magic in action.Magic)
       {
         if (magic.Uses != 0)
         {
-          list3.Add(magic.CardKey.ToString());
+          magicIds.Add(magic.CardKey.ToString());
           magicUses += magic.Uses;
         }
       }
 
-      List<string> list4 = new List<string>();
+      List<string> towerIds = new List<string>();
       builds = 0;
-      foreach (TowerCardUsage usage in list2)
+      foreach (TowerCardUsage usage in towers)
       {
         if (usage.Builds != 0)
         {
-          list4.Add(usage.CardKey.ToString());
+          towerIds.Add(usage.CardKey.ToString());
           builds += usage.Builds;
         }
       }
 
       // Stays empty when the mode matches none of these groups.
-      string str = string.Empty;
+      string modeGroup = string.Empty;
       if (action.Mode.IsHard())
       {
-        str = "Hard";
+        modeGroup = "Hard";
       }
       else if (action.Mode.IsNormal())
       {
-        str = "Normal";
+        modeGroup = "Normal";
       }
       else if (action.Mode.IsRandom())
       {
-        str = "Random";
+        modeGroup = "Random";
       }
       else if (action.Mode.IsSurvival())
       {
-        str = "Survival";
+        modeGroup = "Survival";
       }
 
-      flag |= AddAchieveValue(AchieveCategories.WinLevel, 1, list, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionGlobal, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.SessionModeExpansion, str), new AchievePrereqCheck(AchievePrereqCategories.SessionStars, stars), new AchievePrereqCheck(AchievePrereqCategories.SessionPrimeLeft, action.Prime - action.SellPool), new AchievePrereqCheck(AchievePrereqCategories.SessionHealthLeft, action.Life), new AchievePrereqCheck(AchievePrereqCategories.TowersBuildCount, builds), new AchievePrereqCheck(AchievePrereqCategories.MagicUsedCount, magicUses), new AchievePrereqCheck(AchievePrereqCategories.TowerUsedId, list4), new AchievePrereqCheck(AchievePrereqCategories.MagicUsedId, list3) });
-      flag |= SetAchieveValue(AchieveCategories.WinLevel, 1, list, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.SessionModeExpansion, str), new AchievePrereqCheck(AchievePrereqCategories.SessionStars, stars), new AchievePrereqCheck(AchievePrereqCategories.SessionPrimeLeft, action.Prime - action.SellPool), new AchievePrereqCheck(AchievePrereqCategories.SessionHealthLeft, action.Life), new AchievePrereqCheck(AchievePrereqCategories.TowersBuildCount, builds), new AchievePrereqCheck(AchievePrereqCategories.MagicUsedCount, magicUses), new AchievePrereqCheck(AchievePrereqCategories.TowerUsedId, list4), new AchievePrereqCheck(AchievePrereqCategories.MagicUsedId, list3) });
-      if (flag)
+      changed |= AddAchieveValue(AchieveCategories.WinLevel, 1, newAchieves, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionGlobal, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.SessionModeExpansion, modeGroup), new AchievePrereqCheck(AchievePrereqCategories.SessionStars, stars), new AchievePrereqCheck(AchievePrereqCategories.SessionPrimeLeft, action.Prime - action.SellPool), new AchievePrereqCheck(AchievePrereqCategories.SessionHealthLeft, action.Life), new AchievePrereqCheck(AchievePrereqCategories.TowersBuildCount, builds), new AchievePrereqCheck(AchievePrereqCategories.MagicUsedCount, magicUses), new AchievePrereqCheck(AchievePrereqCategories.TowerUsedId, towerIds), new AchievePrereqCheck(AchievePrereqCategories.MagicUsedId, magicIds) });
+      changed |= SetAchieveValue(AchieveCategories.WinLevel, 1, newAchieves, new AchievePrereqCheck[] { new AchievePrereqCheck(AchievePrereqCategories.ActionPerSession, 1), new AchievePrereqCheck(AchievePrereqCategories.Level, action.LevelKey), new AchievePrereqCheck(AchievePrereqCategories.SessionMode, action.Mode.ToString()), new AchievePrereqCheck(AchievePrereqCategories.SessionModeExpansion, modeGroup), new AchievePrereqCheck(AchievePrereqCategories.SessionStars, stars), new AchievePrereqCheck(AchievePrereqCategories.SessionPrimeLeft, action.Prime - action.SellPool), new AchievePrereqCheck(AchievePrereqCategories.SessionHealthLeft, action.Life), new AchievePrereqCheck(AchievePrereqCategories.TowersBuildCount, builds), new AchievePrereqCheck(AchievePrereqCategories.MagicUsedCount, magicUses), new AchievePrereqCheck(AchievePrereqCategories.TowerUsedId, towerIds), new AchievePrereqCheck(AchievePrereqCategories.MagicUsedId, magicIds) });
+      if (changed)
       {
         parts |= ProfileParts.Achieves;
       }
-      SetAchieveReward(list, action.LevelKey, action.Mode, ref parts);
+      SetAchieveReward(newAchieves, action.LevelKey, action.Mode, ref parts);
     }
 
     /// <summary>
@@ -638,15 +637,15 @@ namespace com.fenbenix.td.logic
       {
         return;
       }
-      int num = 0;
-      int num2 = 0;
-      int num3 = 0;
+      int gold = 0;
+      int silver = 0;
+      int xp = 0;
       foreach (Achieve achieve in newAchieves)
       {
         AchieveSL achieveSL = achieve.Params.AchieveSL;
-        num += achieveSL.rewardGold;
-        num2 += achieveSL.rewardSilver;
-        num3 += achieveSL.rewardXP;
+        gold += achieveSL.rewardGold;
+        silver += achieveSL.rewardSilver;
+        xp += achieveSL.rewardXP;
         if (StatisticManager.Exists)
         {
           Dictionary<string, string> dictionary = StatisticManager.GetProgressLevelDictionary();
@@ -657,27 +656,27 @@ namespace com.fenbenix.td.logic
           dictionary["achievement_full_name"] = achieve.Key;
           // The event label uses underscores for spaces and is cut to 32 characters; the full key
           // travels in the dictionary.
-          string str = achieve.Key.Replace(' ', '_');
-          str = str.Substring(0, Math.Min(32, str.Length));
-          StatisticManager.ForceInstance.SendCustomEvent("achievement", "Progress", "Achievement", str, "1", ProfileManager.Instance.Profile.Level.ToString(), dictionary);
+          string eventLabel = achieve.Key.Replace(' ', '_');
+          eventLabel = eventLabel.Substring(0, Math.Min(32, eventLabel.Length));
+          StatisticManager.ForceInstance.SendCustomEvent("achievement", "Progress", "Achievement", eventLabel, "1", ProfileManager.Instance.Profile.Level.ToString(), dictionary);
         }
       }
-      if (num > 0)
+      if (gold > 0)
       {
-        KongregateManager.SubmitStatistics("earnstars", num);
-        ProfileManager.Instance.Profile.Gold += num;
+        KongregateManager.SubmitStatistics("earnstars", gold);
+        ProfileManager.Instance.Profile.Gold += gold;
         parts |= ProfileParts.Main;
       }
-      if (num2 > 0)
+      if (silver > 0)
       {
-        ProfileManager.Instance.Profile.Silver += num2;
+        ProfileManager.Instance.Profile.Silver += silver;
         parts |= ProfileParts.Main;
       }
-      if (num3 > 0)
+      if (xp > 0)
       {
         // Experience goes through ProfileHelper.AddExp, which gets the parts flags so it can mark
         // what it changed.
-        ProfileHelper.AddExp(num3, ProfileManager.Instance.Profile, "Achieve", ref parts);
+        ProfileHelper.AddExp(xp, ProfileManager.Instance.Profile, "Achieve", ref parts);
       }
       // While collecting, gains are queued in AchieveStatistics instead of sent. Otherwise they
       // are sent only when a SyncManager exists and allows it, and dropped when it does not.
@@ -691,11 +690,11 @@ namespace com.fenbenix.td.logic
       }
       else if ((SyncManager.Instance != null) && SyncManager.Instance.CanSendStatistics)
       {
-        AchieveGainedParam param2 = new AchieveGainedParam();
-        param2.LevelKey = levelKey;
-        param2.Mode = mode;
-        param2.AchieveKeys = newAchieves.Select<Achieve, string>(a => a.Key).ToArray<string>();
-        ProfileManager.Instance.SendStatistics(StatEventTypes.AchieveGained, param2);
+        AchieveGainedParam param = new AchieveGainedParam();
+        param.LevelKey = levelKey;
+        param.Mode = mode;
+        param.AchieveKeys = newAchieves.Select<Achieve, string>(a => a.Key).ToArray<string>();
+        ProfileManager.Instance.SendStatistics(StatEventTypes.AchieveGained, param);
       }
     }
 
@@ -703,7 +702,7 @@ namespace com.fenbenix.td.logic
     {
       // Completion here needs the single value passed in to reach the target; partial progress is
       // never stored, which suits per-session goals that must be met within one session.
-      bool flag = false;
+      bool changed = false;
       foreach (Achieve item in GetAchievesByCategory(category))
       {
         if (item.Completed)
@@ -717,11 +716,11 @@ namespace com.fenbenix.td.logic
           item.Progress = item.Params.AchieveSL.targetCount;
           item.Completed = true;
           item.LastModify = DateTimeExtensions.ToUnixTimeMiliseonds(DateTime.UtcNow);
-          flag = true;
+          changed = true;
           newAchieves.Add(item);
         }
       }
-      return flag;
+      return changed;
     }
 
     private static void SetAchieveToZero(AchieveCategories category, params AchievePrereqCheck[] checkPrereqs)
@@ -746,7 +745,7 @@ namespace com.fenbenix.td.logic
     /// </summary>
     private static bool AddAchieveValue(AchieveCategories category, int value, List<Achieve> newAchieves, params AchievePrereqCheck[] checkPrereqs)
     {
-      bool flag = false;
+      bool changed = false;
       foreach (Achieve item in GetAchievesByCategory(category))
       {
         if (item.Completed)
@@ -765,16 +764,16 @@ namespace com.fenbenix.td.logic
           item.Completed = true;
           item.LastModify = DateTimeExtensions.ToUnixTimeMiliseonds(DateTime.UtcNow);
           newAchieves.Add(item);
-          flag = true;
+          changed = true;
         }
         else if (value > 0)
         {
           item.Progress += value;
           item.LastModify = DateTimeExtensions.ToUnixTimeMiliseonds(DateTime.UtcNow);
-          flag = true;
+          changed = true;
         }
       }
-      return flag;
+      return changed;
     }
 
     /// <summary>
@@ -799,14 +798,14 @@ namespace com.fenbenix.td.logic
     {
       foreach (AchievePrereqSL condition in achieve.Params.AchieveSL.prereqs)
       {
-        bool flag = false;
+        bool matched = false;
         // Check order matters: a check that satisfies the condition breaks out before the Not
         // test. Only checks that come before a match can trigger the rejection.
         foreach (AchievePrereqCheck checkPrereq in checkPrereqs)
         {
           if (condition.Check(checkPrereq))
           {
-            flag = true;
+            matched = true;
             break;
           }
           // A Not condition rejects the achievement as soon as a non-matching check of the same
@@ -817,7 +816,7 @@ namespace com.fenbenix.td.logic
             return false;
           }
         }
-        if (!flag)
+        if (!matched)
         {
           return false;
         }
