@@ -48,18 +48,16 @@ namespace com.fenbenix.objectmodel
 				System.Reflection.PropertyInfo[] properties = this._targetType.GetProperties();
 				if (properties.Length > 0)
 				{
-					System.Reflection.PropertyInfo[] array = properties;
-					for (int i = 0; i < array.Length; i++)
+					for (int i = 0; i < properties.Length; i++)
 					{
-						System.Reflection.PropertyInfo propInfo = array[i];
+						System.Reflection.PropertyInfo propInfo = properties[i];
 						object[] customAttributes = propInfo.GetCustomAttributes(typeof(UpdatePropertyAttribute), true);
 						int j = 0;
 						// Only the first UpdatePropertyAttribute is used; the break leaves after
 						// one. A duplicate resolved name makes Dictionary.Add throw.
 						while (j < customAttributes.Length)
 						{
-							object obj = customAttributes[j];
-							UpdatePropertyAttribute updatePropertyAttribute = (UpdatePropertyAttribute)obj;
+							UpdatePropertyAttribute updatePropertyAttribute = (UpdatePropertyAttribute)customAttributes[j];
 							this._propertyUpdaters.Add((!string.IsNullOrEmpty(updatePropertyAttribute.PropertyName)) ? updatePropertyAttribute.PropertyName : propInfo.Name, Updater.GetUpdater((updatePropertyAttribute.PropertyType != null) ? updatePropertyAttribute.PropertyType : propInfo.PropertyType));
 							break;
 						}
@@ -67,11 +65,10 @@ namespace com.fenbenix.objectmodel
 				}
 				// Class-level UpdateHidePropertyAttribute entries add names with no backing
 				// property, so Dynamic objects can still receive typed values for them.
-				object[] customAttributes2 = this._targetType.GetCustomAttributes(typeof(UpdateHidePropertyAttribute), true);
-				for (int k = 0; k < customAttributes2.Length; k++)
+				object[] hideAttributes = this._targetType.GetCustomAttributes(typeof(UpdateHidePropertyAttribute), true);
+				for (int i = 0; i < hideAttributes.Length; i++)
 				{
-					object obj = customAttributes2[k];
-					UpdateHidePropertyAttribute updateHidePropertyAttribute = (UpdateHidePropertyAttribute)obj;
+					UpdateHidePropertyAttribute updateHidePropertyAttribute = (UpdateHidePropertyAttribute)hideAttributes[i];
 					this._propertyUpdaters.Add(updateHidePropertyAttribute.PropertyName, Updater.GetUpdater(updateHidePropertyAttribute.PropertyType));
 				}
 				break;
@@ -94,9 +91,9 @@ namespace com.fenbenix.objectmodel
 				this._propertyUpdaters = new Dictionary<string, Updater>();
 				this._memberInfoDict = new Dictionary<string, MemberInfo>();
 				System.Reflection.PropertyInfo[] properties = this._targetType.GetProperties();
-				for (int l = 0; l < properties.Length; l++)
+				for (int i = 0; i < properties.Length; i++)
 				{
-					System.Reflection.PropertyInfo propInfo = properties[l];
+					System.Reflection.PropertyInfo propInfo = properties[i];
 					// Read-only properties are skipped, so incoming children with those names are
 					// ignored by UpdateObject.
 					if (propInfo.GetSetMethod() != null)
@@ -117,9 +114,9 @@ namespace com.fenbenix.objectmodel
 				// A field whose name matches an already registered property name or attribute name
 				// makes Add throw.
 				System.Reflection.FieldInfo[] fields = this._targetType.GetFields();
-				for (int m = 0; m < fields.Length; m++)
+				for (int i = 0; i < fields.Length; i++)
 				{
-					System.Reflection.FieldInfo field = fields[m];
+					System.Reflection.FieldInfo field = fields[i];
 					this._memberInfoDict.Add(field.Name, field);
 					this._propertyUpdaters.Add(field.Name, Updater.GetUpdater(field.FieldType));
 				}
@@ -143,11 +140,11 @@ namespace com.fenbenix.objectmodel
 		}
 		public static T Update<T>(DifferenceTreeNode node, T oldValue)
 		{
-			return (T)((object)Updater.GetUpdater(typeof(T)).UpdateOrParse(node, oldValue));
+			return (T)Updater.GetUpdater(typeof(T)).UpdateOrParse(node, oldValue);
 		}
 		public static T Parse<T>(DifferenceTreeNode node)
 		{
-			return (T)((object)Updater.GetUpdater(typeof(T)).UpdateOrParse(node, null));
+			return (T)Updater.GetUpdater(typeof(T)).UpdateOrParse(node, null);
 		}
 		/// <summary>
 		/// Unknown names fall back to the string updater, so the raw node data is stored as a
@@ -374,16 +371,16 @@ namespace com.fenbenix.objectmodel
 		/// </summary>
 		private object UpdateDynamic(DifferenceTreeNode node, object oldValue)
 		{
-			bool flag = oldValue == null;
-			IDynamicProperties dynamicProperties = (!flag) ? (oldValue as IDynamicProperties) : (System.Activator.CreateInstance(this._targetType) as IDynamicProperties);
-			if (node.Action == NodeActions.Set || flag)
+			bool isNew = oldValue == null;
+			IDynamicProperties dynamicProperties = (!isNew) ? (oldValue as IDynamicProperties) : (System.Activator.CreateInstance(this._targetType) as IDynamicProperties);
+			if (node.Action == NodeActions.Set || isNew)
 			{
 				dynamicProperties.ClearProperties();
 				if (node.ChildCount > 0)
 				{
-					foreach (DifferenceTreeNode current in node.Children)
+					foreach (DifferenceTreeNode child in node.Children)
 					{
-						dynamicProperties.Set(current.Name, this.GetPropertyUpdater(current.Name).UpdateOrParse(current, null));
+						dynamicProperties.Set(child.Name, this.GetPropertyUpdater(child.Name).UpdateOrParse(child, null));
 					}
 				}
 			}
@@ -391,9 +388,9 @@ namespace com.fenbenix.objectmodel
 			{
 				if (node.ChildCount > 0)
 				{
-					foreach (DifferenceTreeNode current2 in node.Children)
+					foreach (DifferenceTreeNode child in node.Children)
 					{
-						dynamicProperties.Set(current2.Name, this.GetPropertyUpdater(current2.Name).UpdateOrParse(current2, dynamicProperties.Get(current2.Name, null)));
+						dynamicProperties.Set(child.Name, this.GetPropertyUpdater(child.Name).UpdateOrParse(child, dynamicProperties.Get(child.Name, null)));
 					}
 				}
 			}
@@ -411,50 +408,46 @@ namespace com.fenbenix.objectmodel
 		/// </summary>
 		private object UpdateObject(DifferenceTreeNode node, object oldValue)
 		{
-			bool flag = oldValue == null || node.Action == NodeActions.Set;
-			object obj = (!flag) ? oldValue : System.Activator.CreateInstance(this._targetType);
+			bool fromScratch = oldValue == null || node.Action == NodeActions.Set;
+			object obj = (!fromScratch) ? oldValue : System.Activator.CreateInstance(this._targetType);
 			if (node.ChildCount > 0)
 			{
-				if (flag)
+				if (fromScratch)
 				{
-					foreach (DifferenceTreeNode current in node.Children)
+					foreach (DifferenceTreeNode child in node.Children)
 					{
 						MemberInfo memberInfo;
-						if (this._memberInfoDict.TryGetValue(current.Name, out memberInfo))
+						if (this._memberInfoDict.TryGetValue(child.Name, out memberInfo))
 						{
 							if (memberInfo is System.Reflection.PropertyInfo)
 							{
 								System.Reflection.PropertyInfo propertyInfo = memberInfo as System.Reflection.PropertyInfo;
-								propertyInfo.SetValue(obj, this.GetPropertyUpdater(current.Name).UpdateOrParse(current, null), null);
+								propertyInfo.SetValue(obj, this.GetPropertyUpdater(child.Name).UpdateOrParse(child, null), null);
 							}
 							else
 							{
 								System.Reflection.FieldInfo fieldInfo = memberInfo as System.Reflection.FieldInfo;
-								fieldInfo.SetValue(obj, this.GetPropertyUpdater(current.Name).UpdateOrParse(current, null));
+								fieldInfo.SetValue(obj, this.GetPropertyUpdater(child.Name).UpdateOrParse(child, null));
 							}
 						}
 					}
 				}
 				else
 				{
-					using (List<DifferenceTreeNode>.Enumerator enumerator2 = node.Children.GetEnumerator())
+					foreach (DifferenceTreeNode child in node.Children)
 					{
-						while (enumerator2.MoveNext())
+						MemberInfo memberInfo;
+						if (this._memberInfoDict.TryGetValue(child.Name, out memberInfo))
 						{
-							DifferenceTreeNode current2 = enumerator2.Current;
-							MemberInfo memberInfo;
-							if (this._memberInfoDict.TryGetValue(current2.Name, out memberInfo))
+							if (memberInfo is System.Reflection.PropertyInfo)
 							{
-								if (memberInfo is System.Reflection.PropertyInfo)
-								{
-									System.Reflection.PropertyInfo propertyInfo2 = memberInfo as System.Reflection.PropertyInfo;
-									propertyInfo2.SetValue(obj, this.GetPropertyUpdater(current2.Name).UpdateOrParse(current2, propertyInfo2.GetValue(obj, null)), null);
-								}
-								else
-								{
-									System.Reflection.FieldInfo fieldInfo2 = memberInfo as System.Reflection.FieldInfo;
-									fieldInfo2.SetValue(obj, this.GetPropertyUpdater(current2.Name).UpdateOrParse(current2, fieldInfo2.GetValue(obj)));
-								}
+								System.Reflection.PropertyInfo propertyInfo = memberInfo as System.Reflection.PropertyInfo;
+								propertyInfo.SetValue(obj, this.GetPropertyUpdater(child.Name).UpdateOrParse(child, propertyInfo.GetValue(obj, null)), null);
+							}
+							else
+							{
+								System.Reflection.FieldInfo fieldInfo = memberInfo as System.Reflection.FieldInfo;
+								fieldInfo.SetValue(obj, this.GetPropertyUpdater(child.Name).UpdateOrParse(child, fieldInfo.GetValue(obj)));
 							}
 						}
 					}
