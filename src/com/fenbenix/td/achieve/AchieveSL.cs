@@ -94,12 +94,12 @@ namespace com.fenbenix.td.achieve
 			}
             for (int i = 0; i < PrereqList.Count; i++)
 			{
-				bool flag = false;
+				bool matched = false;
 				for (int j = 0; j < checkPrereqs.Length; j++)
 				{
                     if (PrereqList[i].Check(checkPrereqs[j]))
 					{
-						flag = true;
+						matched = true;
 						break;
 					}
                     if (PrereqList[i].type == AchievePrereqTypes.Not && PrereqList[i].category == checkPrereqs[j].Category)
@@ -107,7 +107,7 @@ namespace com.fenbenix.td.achieve
 						return false;
 					}
 				}
-				if (!flag)
+				if (!matched)
 				{
 					return false;
 				}
@@ -121,11 +121,11 @@ namespace com.fenbenix.td.achieve
 		/// </summary>
 		public AchievePrereqSL GetPrereq(AchievePrereqCategories prereqCategory)
 		{
-            foreach (AchievePrereqSL current in prereqs)
+            foreach (AchievePrereqSL prereq in prereqs)
 			{
-				if (current.category == prereqCategory)
+				if (prereq.category == prereqCategory)
 				{
-					return current;
+					return prereq;
 				}
 			}
 			return null;
