@@ -32,8 +32,8 @@ public class FriendsPanelController : BaseMediator {
 	public override void Awake()
 	{
 		base.Awake();
-		GameObject _prefab = UnityEngine.Object.Instantiate<GameObject>(this.friendsPanelPrefab);
-		this.friendsDeckController = _prefab.GetComponentInChildren<FriendsDeckPanelController>();
+		GameObject friendsPanel = UnityEngine.Object.Instantiate<GameObject>(this.friendsPanelPrefab);
+		this.friendsDeckController = friendsPanel.GetComponentInChildren<FriendsDeckPanelController>();
 		this.friendsDeckController.transform.parent = base.transform;
 		this.friendsDeckController.transform.localScale = new Vector3(1f, 1f, 1f);
 		// On screens below 768 the deck sits 120 units left, and the opened tween below is rebased
@@ -124,11 +124,11 @@ public class FriendsPanelController : BaseMediator {
 	{
 		List<PlayerScorePosition> list = new List<PlayerScorePosition>();
 		PlayerScorePosition[] friendLeaderboard = ProfileManager.Instance.Profile.GetFriendLeaderboard();
-		foreach (PlayerScorePosition current in friendLeaderboard)
+		foreach (PlayerScorePosition entry in friendLeaderboard)
 		{
-			if (current.id != ProfileManager.Instance.Profile.Id)
+			if (entry.id != ProfileManager.Instance.Profile.Id)
 			{
-				list.Add(current);
+				list.Add(entry);
 			}
 		}
 		return list.ToArray();
@@ -142,14 +142,14 @@ public class FriendsPanelController : BaseMediator {
 	private PlayerScorePosition[] FormFriendsList()
 	{
 		List<PlayerScorePosition> list = new List<PlayerScorePosition>();
-		bool flag = false;
+		bool foundSelf = false;
 		PlayerScorePosition[] friendLeaderboard = ProfileManager.Instance.Profile.GetFriendLeaderboard();
-		foreach (PlayerScorePosition current in friendLeaderboard)
+		foreach (PlayerScorePosition entry in friendLeaderboard)
 		{
-			if (current.id == ProfileManager.Instance.Profile.Id)
+			if (entry.id == ProfileManager.Instance.Profile.Id)
 			{
-				list.Add(current);
-				flag = true;
+				list.Add(entry);
+				foundSelf = true;
 				if (list.Count == 5)
 				{
 					break;
@@ -157,18 +157,18 @@ public class FriendsPanelController : BaseMediator {
 			}
 			else
 			{
-				if (flag)
+				if (foundSelf)
 				{
 					if (list.Count < 5)
 					{
-						list.Add(current);
+						list.Add(entry);
 						continue;
 					}
 					break;
 				}
 				else if (list.Count < 4)
 				{
-					list.Add(current);
+					list.Add(entry);
 					continue;
 				}
 			}
@@ -328,7 +328,7 @@ public class FriendsPanelController : BaseMediator {
 		this.friendsDeckController._deckCards[index].transform.parent = base.gameObject.transform;
 		UnityEngine.Object.Destroy(this.friendsDeckController._deckCards[index].gameObject);
 		this.friendsDeckController._deckCards.RemoveAt(index);
-		PlayerScorePosition player = new PlayerScorePosition();
+		PlayerScorePosition player;
 		if (toTheRight)
 		{
 			player = this.LastSortedFriends[this.firstInGrid + 4];
