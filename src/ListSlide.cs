@@ -120,16 +120,16 @@ public class ListSlide : MonoBehaviour
 			// Yields -1 for a leftward drag and +1 for a rightward one; delta is nonzero here
 			// because it passed the threshold.
 			int sign = Mathf.CeilToInt (currentDelta.x / Mathf.Abs (currentDelta.x));
-			bool flag = false;
+			bool canSlide;
 			if (sign < 0) {
 				// Moves left only if another full page remains; the +1 absorbs float error at the
 				// last page.
-				flag = target.localPosition.x - sizeList > startPosition - allLine + 1;
+				canSlide = target.localPosition.x - sizeList > startPosition - allLine + 1;
 			} else {
-				flag = Mathf.CeilToInt (target.localPosition.x + sizeList) <= Mathf.CeilToInt (startPosition);
+				canSlide = Mathf.CeilToInt (target.localPosition.x + sizeList) <= Mathf.CeilToInt (startPosition);
 			}
 
-			if (flag) {
+			if (canSlide) {
 				iTween.MoveTo (target.gameObject, iTween.Hash ("position", new Vector3 (target.localPosition.x + sign * sizeList,
 				                                                                       target.localPosition.y, target.localPosition.z), "time", 0.5f, "islocal", true, "onComplete", "CheckButtons"));
 
@@ -173,11 +173,11 @@ public class ListSlide : MonoBehaviour
 	{
 		// Item count over items per column gives the column count; 10 items at 3 per line gives 4
 		// columns.
-		float i = (listHelper.Items.Count / (float)grid.maxPerLine);
+		float exactColumns = (listHelper.Items.Count / (float)grid.maxPerLine);
 
-		int n = Mathf.CeilToInt (i);
+		int columns = Mathf.CeilToInt (exactColumns);
 
-		allLine = grid.cellWidth * n;
+		allLine = grid.cellWidth * columns;
 	}
 
 	private void CalcDotsCount ()
@@ -198,16 +198,16 @@ public class ListSlide : MonoBehaviour
 		if (allLine == 0) {
 			target.localPosition = new Vector3 (startPosition, target.localPosition.y, target.localPosition.z);
 		} else if (allLine <= Mathf.Abs (target.localPosition.x - startPosition)) {
-			int num = 0;
+			int page = 0;
 			float elementPos = startPosition;
 			
 			// Steps one page at a time until past the content end, then backs up one page to land
 			// on the last page.
 			while (allLine > Mathf.Abs (elementPos - startPosition)) {
-				num++;
+				page++;
 				elementPos -= sizeList;
 			}
-			num--;
+			page--;
 			elementPos += sizeList;
 
 			target.localPosition = new Vector3 (elementPos, target.localPosition.y, target.localPosition.z);
