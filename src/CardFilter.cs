@@ -44,8 +44,8 @@ public class CardFilter : MonoBehaviour
         {
             // Keys are 1-based button names: "1" selects filterPanel[0]. A key that is not a
             // number or is out of range throws.
-            int num = int.Parse(key);
-            TypeFilter type = filterPanel[num - 1];
+            int buttonNumber = int.Parse(key);
+            TypeFilter type = filterPanel[buttonNumber - 1];
 
             // If getCards is set it supplies the cards; otherwise the current collection is used,
             // limited to the categories in sort.
@@ -135,8 +135,7 @@ public class CardFilter : MonoBehaviour
     /// </summary>
     public void ChangeArrow(string name, bool invertParam)
     {
-        Transform f = _grid.FindChild(name);
-        Transform arrow = f.FindChild("ButtonArrow");
+        Transform arrow = _grid.FindChild(name).FindChild("ButtonArrow");
         Vector3 old = arrow.localScale;
         if(invertParam)
         {
