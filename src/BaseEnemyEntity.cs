@@ -544,12 +544,12 @@ public class BaseEnemyEntity : GameEntity, IMediatable, IKillable, IReusable
 					}
 				}
 			}
-			ModifierField fieldByType2 = modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.Prime);
-			if (null != fieldByType2)
+			ModifierField primeField = modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.Prime);
+			if (null != primeField)
 			{
 				// Capacity is taken as an absolute value, so a negative setting such as -2 gives
 				// 2.
-				_primeCapacity = Mathf.Abs((int)fieldByType2.modValue);
+				_primeCapacity = Mathf.Abs((int)primeField.modValue);
 			}
 		}
 		// Enemies keep animating off screen so the animation-finished callbacks still fire.
@@ -669,16 +669,16 @@ public class BaseEnemyEntity : GameEntity, IMediatable, IKillable, IReusable
 				Modifier modifier = _modifierComponent.currentModifier.DeepCopyExcludeType(ModifierFieldTypes.Lives);
 				if (modifier.HasModifierField(ModifierFieldTypes.Gold))
 				{
-					int num = GameManager.Instance.CountKillPrimeBonus(modifier.GetFieldByType(ModifierFieldTypes.Gold).modValue);
+					int primeBonus = GameManager.Instance.CountKillPrimeBonus(modifier.GetFieldByType(ModifierFieldTypes.Gold).modValue);
 					if (modifier.GetFieldByType(ModifierFieldTypes.Gold).notification != null)
 					{
-						if (num > 0)
+						if (primeBonus > 0)
 						{
 							modifier.GetFieldByType(ModifierFieldTypes.Gold).notification.prefab = "bonusNotification";
 							// The bonus is added to the copied modifier only, e.g. base 10 with
 							// bonus 3 pays 13 and shows 3.
-							modifier.GetFieldByType(ModifierFieldTypes.Gold).modValue += num;
-							modifier.GetFieldByType(ModifierFieldTypes.Gold).notification.optionalText = num.ToString();
+							modifier.GetFieldByType(ModifierFieldTypes.Gold).modValue += primeBonus;
+							modifier.GetFieldByType(ModifierFieldTypes.Gold).notification.optionalText = primeBonus.ToString();
 						}
 						else
 						{
@@ -737,15 +737,15 @@ public class BaseEnemyEntity : GameEntity, IMediatable, IKillable, IReusable
 		{
 			return;
 		}
-		float modValue2 = modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.Speed).modValue;
+		float speed = modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.Speed).modValue;
 		if (null != _moveComponent)
 		{
-			_moveComponent.moveSpeed = modValue2;
+			_moveComponent.moveSpeed = speed;
 		}
 		AnimatorComponent animatorComponent = this.LookupComponentByType<AnimatorComponent>();
 		if (null != animatorComponent)
 		{
-			currentState = animatorComponent.GetStateFromSpeed(modValue2);
+			currentState = animatorComponent.GetStateFromSpeed(speed);
 		}
 	}
 
@@ -772,7 +772,7 @@ public class BaseEnemyEntity : GameEntity, IMediatable, IKillable, IReusable
 	protected void OnStateChanged()
 	{
 		AnimatorComponent animatorComponent = this.LookupComponentByType<AnimatorComponent>();
-		if (!(null != animatorComponent))
+		if (animatorComponent == null)
 		{
 			return;
 		}
@@ -781,7 +781,7 @@ public class BaseEnemyEntity : GameEntity, IMediatable, IKillable, IReusable
 		{
 			animatorComponent.StopAnimations();
 		}
-		else if ((int)currentState <= 4)
+		else if (currentState <= AnimationStates.Fall)
 		{
 			if (!animatorComponent.isPlaying && isActive)
 			{
@@ -851,7 +851,7 @@ public class BaseEnemyEntity : GameEntity, IMediatable, IKillable, IReusable
 		}
 		if (waveState != null && waveState.healthIncPercent != 0f)
 		{
-			Modifier modifier2 = new Modifier();
+			Modifier healthIncrease = new Modifier();
 			ModifierField modifierField = new ModifierField();
 			// The per-wave health increase is additive and is not written into the default by the
 			// field itself; the SaveToDefault below does that.
@@ -860,9 +860,9 @@ public class BaseEnemyEntity : GameEntity, IMediatable, IKillable, IReusable
 			modifierField.modValue = waveState.healthIncPercent;
 			modifierField.defaultValue = modifierField.modValue;
 			modifierField.applyType = ModifierApplyTypes.Additive;
-			modifier2.AddField(modifierField);
-			modifierComponent.EnlargeModifier(modifier2);
-			modifierComponent.ApplyModifier(modifier2, false);
+			healthIncrease.AddField(modifierField);
+			modifierComponent.EnlargeModifier(healthIncrease);
+			modifierComponent.ApplyModifier(healthIncrease, false);
 			modifierComponent.currentModifier.SaveToDefault();
 		}
 	}
