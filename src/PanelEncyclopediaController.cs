@@ -154,9 +154,9 @@ public class PanelEncyclopediaController : MonoBehaviour
 	{
 
 		if(sender != null){
-			var buffer = (sender as GameObject).GetComponent<ItemEncyclopediaData>();
-			if(buffer.check.enabled){
-				prevItemEnemy = buffer.GetComponent<PadControllerClick>();
+			var itemData = (sender as GameObject).GetComponent<ItemEncyclopediaData>();
+			if(itemData.check.enabled){
+				prevItemEnemy = itemData.GetComponent<PadControllerClick>();
 			}else{
 				if(prevItemEnemy != null){
 					enemyPadController.firstElement = prevItemEnemy;
@@ -169,9 +169,9 @@ public class PanelEncyclopediaController : MonoBehaviour
 	{
 
 		if(sender != null){
-			var buffer = (sender as GameObject).GetComponent<ItemEncyclopediaData>();
-			if(buffer.check.enabled){
-				prevCardEnemy = buffer.GetComponent<PadControllerClick>();
+			var itemData = (sender as GameObject).GetComponent<ItemEncyclopediaData>();
+			if(itemData.check.enabled){
+				prevCardEnemy = itemData.GetComponent<PadControllerClick>();
 			}else{
 				if(prevCardEnemy != null){
 					cardPadController.firstElement = prevCardEnemy;
@@ -188,10 +188,10 @@ public class PanelEncyclopediaController : MonoBehaviour
 
 	void CreateGrid(UIGrid grid, CardResource[] cardResources, bool setFirst, bool setSecond, bool cardSort)
 	{
-		var fl = false;
+		var markFirst = false;
 
 		if (setFirst || setSecond)
-			fl = true;
+			markFirst = true;
 
 		foreach (var cardRes in cardResources)
 		{
@@ -204,13 +204,13 @@ public class PanelEncyclopediaController : MonoBehaviour
 
 			ied.check.isChecked = false;
 
-			// fl is true only for the first item of a call that passes setFirst or setSecond, so
-			// only that item starts checked, and the first/second keys are taken from the first
-			// such call only.
-			if(fl)
+			// markFirst is true only for the first item of a call that passes setFirst or
+			// setSecond, so only that item starts checked, and the first/second keys are taken from
+			// the first such call only.
+			if(markFirst)
 			{
 				ied.check.startsChecked = true;
-				fl = false;
+				markFirst = false;
 
 				if (firstKey == null)
 				{
@@ -263,25 +263,25 @@ public class PanelEncyclopediaController : MonoBehaviour
 
 	void CreateStoryGrid()
 	{
-		foreach (var h in storySL.hero)
+		foreach (var hero in storySL.hero)
 		{
 			var item = Instantiate(ItemEncyclopediaHero) as GameObject;
 			item.transform.parent = storyGrid.transform.GetChild(0);
 			
 			var ied				=	item.GetComponent<ItemEncyclopediaData>();
-				ied.hero = h;
+				ied.hero = hero;
 
 			ied.check.radioButtonRoot = storyGrid.transform;
 
 			var btnMessage = item.GetComponent<UIButtonMessage>();
 			btnMessage.target = this.gameObject;
 			
-			item.name = String.Format("{0}/{1}", storyGrid.transform.GetChild(0).childCount + 1, h.name);
+			item.name = String.Format("{0}/{1}", storyGrid.transform.GetChild(0).childCount + 1, hero.name);
 
 			if (thirdKey == null)
-				thirdKey = h;
+				thirdKey = hero;
 
-			item.transform.FindChild("HeroIcon").GetComponent<UISprite>().spriteName = h.name;
+			item.transform.FindChild("HeroIcon").GetComponent<UISprite>().spriteName = hero.name;
 			item.transform.localScale = new Vector3(1, 1, 1);
 
 			item.transform.localPosition = new Vector3(0, 0, -6);
@@ -291,20 +291,20 @@ public class PanelEncyclopediaController : MonoBehaviour
 		gridHero = storyGrid.transform.GetChild(0).GetComponent<UIGrid>();
 		// The outer story cell height is rows times the hero cell height at three heroes per row;
 		// for example, 7 heroes gives ceil(7/3) = 3 rows.
-		float childCount = (float)gridHero.transform.childCount / 3;
-		storyGrid.cellHeight = Mathf.CeilToInt(childCount) * gridHero.cellHeight;
+		float exactRows = (float)gridHero.transform.childCount / 3;
+		storyGrid.cellHeight = Mathf.CeilToInt(exactRows) * gridHero.cellHeight;
 		gridHero.repositionNow = true;
 		storyGrid.repositionNow = true;
 
 		list = new List<GameObject>();
 
-		foreach (var h in storySL.comics)
+		foreach (var comic in storySL.comics)
 		{
 			var item = Instantiate(ItemEncyclopediaComics) as GameObject;
 			item.transform.parent = storyGrid.transform.GetChild(1);
 			
 			var ied				=	item.GetComponent<ItemEncyclopediaData>();
-				ied.comData = h;
+				ied.comData = comic;
 
 			var check = item.GetComponent<UICheckbox>();
 				check.radioButtonRoot = storyGrid.transform;
@@ -314,10 +314,10 @@ public class PanelEncyclopediaController : MonoBehaviour
 			var btnMessage = item.GetComponent<UIButtonMessage>();
 			btnMessage.target = this.gameObject;
 			
-			item.name = h.name;
+			item.name = comic.name;
 
-			item.transform.FindChild("Icon").GetComponent<UISprite>().spriteName = h.name;
-			item.transform.FindChild("Label").GetComponent<UILabel>().text = Localization.instance.Get(h.title);
+			item.transform.FindChild("Icon").GetComponent<UISprite>().spriteName = comic.name;
+			item.transform.FindChild("Label").GetComponent<UILabel>().text = Localization.instance.Get(comic.title);
 			item.transform.localScale = new Vector3(1, 1, 1);
 			
 			item.transform.localPosition = new Vector3(0, 0, -6);
@@ -340,9 +340,9 @@ public class PanelEncyclopediaController : MonoBehaviour
 
 		for (int j = enemyGrid.transform.childCount, i = 0; i < j; i++)
 		{
-			var hit = enemyGrid.transform.GetChild(i);
+			var child = enemyGrid.transform.GetChild(i);
 
-			var ied = hit.GetComponent<ItemEncyclopediaData>();
+			var ied = child.GetComponent<ItemEncyclopediaData>();
 
 			// An enemy without an EntitySL is always shown as unlocked; otherwise its unlock
 			// prerequisite is checked against the profile. openAllItems overrides both.
@@ -364,14 +364,14 @@ public class PanelEncyclopediaController : MonoBehaviour
 
 		for (int j = cardGrid.transform.childCount, i = 0; i < j; i++)
 		{
-			var hit = cardGrid.transform.GetChild(i);
+			var child = cardGrid.transform.GetChild(i);
 			
-			var ied = hit.GetComponent<ItemEncyclopediaData>();
+			var ied = child.GetComponent<ItemEncyclopediaData>();
 
 			// Cards are unlocked by the profile's open-card list, not by a prerequisite.
-			var flag = ProfileManager.Instance.Profile.IsOpenCard(ied.cardResource.CardSL.key);
+			var isOpen = ProfileManager.Instance.Profile.IsOpenCard(ied.cardResource.CardSL.key);
 
-			if (flag || openAllItems)
+			if (isOpen || openAllItems)
 			{
 				if (ied.bm != null) ied.bm.enabled = true;
 				if (ied.check != null) ied.check.enabled = true;
@@ -387,13 +387,13 @@ public class PanelEncyclopediaController : MonoBehaviour
 			}
 		}
 
-		var grid1 = storyGrid.transform.GetChild(0);
+		var heroGridTransform = storyGrid.transform.GetChild(0);
 
-		for (int j = grid1.childCount, i = 0; i < j; i++)
+		for (int j = heroGridTransform.childCount, i = 0; i < j; i++)
 		{
-			var hit = grid1.GetChild(i);
+			var child = heroGridTransform.GetChild(i);
 
-			var ied = hit.GetComponent<ItemEncyclopediaData>();
+			var ied = child.GetComponent<ItemEncyclopediaData>();
 			
 			if (ied.hero.unlock_prerequisite.Confirm(ProfileManager.Instance.Profile) || openAllItems)
 			{
@@ -411,39 +411,39 @@ public class PanelEncyclopediaController : MonoBehaviour
 			}
 		}
 
-		var grid2 = storyGrid.transform.GetChild(1);
-		var count = grid2.childCount;
-		var flag2 = false;
+		var comicsGridTransform = storyGrid.transform.GetChild(1);
+		var count = comicsGridTransform.childCount;
+		var anyComicUnlocked = false;
 		// Index 0 of the comics grid is the row's header, handled below: it is shown only while at
 		// least one comic is unlocked, so with no unlocked comics the whole comics row is hidden.
 		for (int i = 1; i < count; i++)
 		{
-			var hit = grid2.GetChild(i);
+			var child = comicsGridTransform.GetChild(i);
 
-			var ied = hit.GetComponent<ItemEncyclopediaData>();
+			var ied = child.GetComponent<ItemEncyclopediaData>();
 
 			if (ied.comData.unlock_prerequisite.Confirm(ProfileManager.Instance.Profile) || openAllItems)
 			{
-				flag2 = true;
-				if (!hit.gameObject.activeSelf) hit.gameObject.SetActive(true);
+				anyComicUnlocked = true;
+				if (!child.gameObject.activeSelf) child.gameObject.SetActive(true);
 			}
-			else if (hit.gameObject.activeSelf)
+			else if (child.gameObject.activeSelf)
 			{
-				hit.gameObject.SetActive(false);
+				child.gameObject.SetActive(false);
 			}
 		}
 
 		// Relies on the comics grid having at least one child; with an empty comics list
 		// GetChild(0) throws.
-		var first = grid2.GetChild(0);
+		var comicsHeader = comicsGridTransform.GetChild(0);
 
-		if (flag2)
+		if (anyComicUnlocked)
 		{
-			if (!first.gameObject.activeSelf) first.gameObject.SetActive(true);
+			if (!comicsHeader.gameObject.activeSelf) comicsHeader.gameObject.SetActive(true);
 		}
-		else if (first.gameObject.activeSelf)
+		else if (comicsHeader.gameObject.activeSelf)
 		{
-			first.gameObject.SetActive(false);
+			comicsHeader.gameObject.SetActive(false);
 		}
 		
 		// Start calls this with a null sender, so the tab refresh only runs on later activations,
@@ -455,15 +455,15 @@ public class PanelEncyclopediaController : MonoBehaviour
 	{
 		if (tabControl != null)
 		{
-			var name = tabControl.panelManager != null && tabControl.panelManager.CurrentPanel != null
+			var tabName = tabControl.panelManager != null && tabControl.panelManager.CurrentPanel != null
 				? tabControl.panelManager.CurrentPanel.name
 				: "Enemy";
 
 			ItemEncyclopediaData ied;
-			bool flag;
-			ItemEncyclopediaData trap;
+			bool secondKeyOpen;
+			ItemEncyclopediaData cardData;
 
-			switch (name)
+			switch (tabName)
 			{
 				case "Enemy": //TAB Enemy
 
@@ -478,9 +478,9 @@ public class PanelEncyclopediaController : MonoBehaviour
 					}
 
 					TapElement(firstKey);
-					foreach (Transform hit in enemyGrid.transform)
+					foreach (Transform child in enemyGrid.transform)
 					{
-						ied			=	hit.GetComponent<ItemEncyclopediaData>();
+						ied			=	child.GetComponent<ItemEncyclopediaData>();
 						// A first creep without an EntitySL counts as unlocked, as in the unlock
 						// pass.
 						if (firstKey == ied.cardResource && (firstKey.EntitySL == null || firstKey.EntitySL.unlock_prerequisite.Confirm(ProfileManager.Instance.Profile)))
@@ -534,22 +534,22 @@ public class PanelEncyclopediaController : MonoBehaviour
 					}
 
 					TapElement(secondKey);
-					flag = ProfileManager.Instance.Profile.IsOpenCard(secondKey.CardSL.key);
-					foreach (Transform hit in cardGrid.transform)
+					secondKeyOpen = ProfileManager.Instance.Profile.IsOpenCard(secondKey.CardSL.key);
+					foreach (Transform child in cardGrid.transform)
 					{
-						trap			=	hit.GetComponent<ItemEncyclopediaData>();
-						if (secondKey == trap.cardResource && flag)
+						cardData			=	child.GetComponent<ItemEncyclopediaData>();
+						if (secondKey == cardData.cardResource && secondKeyOpen)
 						{
-							trap.check.isChecked = true;
+							cardData.check.isChecked = true;
 						}
 						else
 						{
-							trap.check.isChecked = false;
-							trap.check.checkSprite.alpha = 0.01f;
+							cardData.check.isChecked = false;
+							cardData.check.checkSprite.alpha = 0.01f;
 						}
 					}
 
-					if (cardGrid.transform.childCount > 0 && flag)
+					if (cardGrid.transform.childCount > 0 && secondKeyOpen)
 					{
 
 					}
@@ -622,22 +622,22 @@ public class PanelEncyclopediaController : MonoBehaviour
 
 					TapElementStoryHero(thirdKey);
 
-					var grid1 = storyGrid.transform.GetChild(0);
+					var heroGridTransform = storyGrid.transform.GetChild(0);
 
-					for (int j = grid1.childCount, i = 0; i < j; i++)
+					for (int j = heroGridTransform.childCount, i = 0; i < j; i++)
 					{
-						var hit = grid1.GetChild(i);
+						var child = heroGridTransform.GetChild(i);
 
 						// Hero items are named "count/heroName", so the text after the first slash
 						// is compared with the hero name; a name without a slash gives IndexOf -1
 						// and compares the whole name.
-						if (thirdKey.name == hit.name.Remove(0, hit.name.IndexOf("/") + 1) && thirdKey.unlock_prerequisite.Confirm(ProfileManager.Instance.Profile))
+						if (thirdKey.name == child.name.Remove(0, child.name.IndexOf("/") + 1) && thirdKey.unlock_prerequisite.Confirm(ProfileManager.Instance.Profile))
 						{
-							hit.GetComponent<UICheckbox>().isChecked = true;
+							child.GetComponent<UICheckbox>().isChecked = true;
 						}
 						else
 						{
-							var cb = hit.GetComponent<UICheckbox>();
+							var cb = child.GetComponent<UICheckbox>();
 							cb.isChecked = false;
 							cb.checkSprite.alpha = 0.01f;
 						}
@@ -661,7 +661,7 @@ public class PanelEncyclopediaController : MonoBehaviour
 			}
 			// Cleared after a tab switch, except when the Story tab left a comic showing, so the
 			// next comic tap replays the open tween.
-			if (name != "Story") activeComicsInfo = false;
+			if (tabName != "Story") activeComicsInfo = false;
 		}
 	}
 
