@@ -107,8 +107,8 @@ public class ShopPanelController : MonoBehaviour
 	{
 		if (sender != null)
 		{
-			MediumCardController component = (sender as GameObject).GetComponent<MediumCardController>();
-			if (component != null)
+			MediumCardController cardController = (sender as GameObject).GetComponent<MediumCardController>();
+			if (cardController != null)
 			{
 				if (this._prevCard != null)
 				{
@@ -117,10 +117,10 @@ public class ShopPanelController : MonoBehaviour
 					Object.Destroy(this._prevCard.infoButton.GetComponent<PadControllerClick>());
 					this._prevCard.SetBorder(false);
 				}
-				component.SetBorder(true);
-				component.infoButton.gameObject.AddComponent<PadControllerClick>().Key = ControllerButtons.BUTY;
-				this._prev = component.GetComponent<PadControllerClick>();
-				this._prevCard = component;
+				cardController.SetBorder(true);
+				cardController.infoButton.gameObject.AddComponent<PadControllerClick>().Key = ControllerButtons.BUTY;
+				this._prev = cardController.GetComponent<PadControllerClick>();
+				this._prevCard = cardController;
 				return;
 			}
 			// A selected object that is not a card sends pad focus back to the last card's click
@@ -136,22 +136,22 @@ public class ShopPanelController : MonoBehaviour
 	{
 		if (sender != null)
 		{
-			MediumCardController component = (sender as GameObject).GetComponent<MediumCardController>();
-			if (component != null)
+			MediumCardController cardController = (sender as GameObject).GetComponent<MediumCardController>();
+			if (cardController != null)
 			{
 				if (this._prevCard != null)
 				{
 					Object.Destroy(this._prevCard.infoButton.GetComponent<PadControllerClick>());
 					this._prevCard.buyButton.SendMessage(e.ToString(), false, SendMessageOptions.DontRequireReceiver);
 				}
-				component.buyButton.SendMessage(e.ToString(), true, SendMessageOptions.DontRequireReceiver);
+				cardController.buyButton.SendMessage(e.ToString(), true, SendMessageOptions.DontRequireReceiver);
 				// During the tutorial the Y info shortcut is not added, so the button stays free.
 				if (!TutorialManager.Instance.isShown)
 				{
-					component.infoButton.gameObject.AddComponent<PadControllerClick>().Key = ControllerButtons.BUTY;
+					cardController.infoButton.gameObject.AddComponent<PadControllerClick>().Key = ControllerButtons.BUTY;
 				}
-				this._prev = component.GetComponent<PadControllerClick>();
-				this._prevCard = component;
+				this._prev = cardController.GetComponent<PadControllerClick>();
+				this._prevCard = cardController;
 				return;
 			}
 			if (this._prev != null)
@@ -212,40 +212,40 @@ public class ShopPanelController : MonoBehaviour
 
 	private void HandleCardsUpdatingItem(object sender, UIListHelper.UpdateItemArgs e)
 	{
-		MediumCardController component = e.Item.GetComponent<MediumCardController>();
+		MediumCardController cardController = e.Item.GetComponent<MediumCardController>();
 		if (e.IsNew)
 		{
-			component.Click += this.HandleCardClick;
-			component.InfoClick += this.HandleCardInfoClick;
-			component.checkOnClick = true;
-			DragDirect component2 = component.gameObject.GetComponent<DragDirect>();
-			component2.DragCompleted -= this.DragCard;
-			component2.DragCompleted += this.DragCard;
+			cardController.Click += this.HandleCardClick;
+			cardController.InfoClick += this.HandleCardInfoClick;
+			cardController.checkOnClick = true;
+			DragDirect dragDirect = cardController.gameObject.GetComponent<DragDirect>();
+			dragDirect.DragCompleted -= this.DragCard;
+			dragDirect.DragCompleted += this.DragCard;
 			// New list items have their own UIPanel removed so they draw in the list's panel.
 			Object.Destroy(e.Item.GetComponent<UIPanel>());
 		}
 		Card cardAsset = e.Content as Card;
-		component.Card = cardAsset;
-		component.SetPrice(true);
-		component.IsChecked = false;
-		component.IsShopCard = true;
+		cardController.Card = cardAsset;
+		cardController.SetPrice(true);
+		cardController.IsChecked = false;
+		cardController.IsShopCard = true;
 		// A card is locked while the player's level is below its requiredMinLevel, e.g. level 4
 		// against a minimum of 5.
-		component.LockVisible = (cardAsset.Params.ShopSL.requiredMinLevel > (long)ProfileManager.Instance.Profile.Level);
+		cardController.LockVisible = (cardAsset.Params.ShopSL.requiredMinLevel > (long)ProfileManager.Instance.Profile.Level);
 		if (!string.IsNullOrEmpty(cardAsset.Params.ShopSL.hotText))
 		{
-			component.SpecialOfferVisible = true;
+			cardController.SpecialOfferVisible = true;
 			return;
 		}
-		// Personal-shop cards get status bit 1 set and show as special offers; cards with hotText
-		// show as offers without that bit.
+		// Personal-shop cards get the UpgradeBooster status bit set and show as special offers;
+		// cards with hotText show as offers without that bit.
 		if (ProfileManager.Instance.Profile.PersonalShop.ContainsKey(cardAsset.Id))
 		{
-			cardAsset.Status = FlagsHelper.SetBit(cardAsset.Status, 1);
-			component.SpecialOfferVisible = true;
+			cardAsset.Status = FlagsHelper.SetBit(cardAsset.Status, CardStatusFlags.UpgradeBooster);
+			cardController.SpecialOfferVisible = true;
 			return;
 		}
-		component.SpecialOfferVisible = false;
+		cardController.SpecialOfferVisible = false;
 	}
 
 	private void HandleCardInfoClick(object sender, EventArgs e)
@@ -609,15 +609,15 @@ public class ShopPanelController : MonoBehaviour
 			Profile profile = ProfileManager.Instance.Profile;
 			// The special tab shows when there are special cards the profile allows, or
 			// context-shop offers, or both; with neither, the repositioner collapses it.
-			bool flag = profile.IsSpecialShowed() && profile.GetSpecialShopCards().Length>0;
-			bool flag1 = profile.ContextShop.Values.Count>0;
-			Debug.LogWarning($"Special: {flag}");
-			if (flag || flag1)
+			bool hasSpecialCards = profile.IsSpecialShowed() && profile.GetSpecialShopCards().Length>0;
+			bool hasContextOffers = profile.ContextShop.Values.Count>0;
+			Debug.LogWarning($"Special: {hasSpecialCards}");
+			if (hasSpecialCards || hasContextOffers)
 			{
 				Card[] cards = new Card[] { };
-				if (flag)
+				if (hasSpecialCards)
 				{
-					if (flag1)
+					if (hasContextOffers)
 					{
 						cards = profile.GetSpecialAndContextShopCards();
 					}
@@ -626,7 +626,7 @@ public class ShopPanelController : MonoBehaviour
 						cards = profile.GetSpecialShopCards();
 					}
 				}
-				else if (flag1)
+				else if (hasContextOffers)
 				{
 					cards = profile.GetContextShopCards();
 				}
@@ -639,7 +639,7 @@ public class ShopPanelController : MonoBehaviour
 			{
 				specialRepositioner.Reposition(true);
 			}
-			specialTabVisible = flag || flag1;
+			specialTabVisible = hasSpecialCards || hasContextOffers;
 		}
 		if (updateBoosters)
 		{
@@ -650,10 +650,10 @@ public class ShopPanelController : MonoBehaviour
 		{
 			// The buff name is the card key plus the login type, so the same buff is checked
 			// separately for each login type.
-			bool flag = ProfileManager.Instance.Profile.IsActiveBuff(Cards.Red_Diamond_buff.ToString() + ProfileManager.LoginType);
+			bool diamondBuffActive = ProfileManager.Instance.Profile.IsActiveBuff(Cards.Red_Diamond_buff.ToString() + ProfileManager.LoginType);
 			Vector3 localPosition = this.money.grid.transform.localPosition;
-			bool flag2 = false;
-			if (flag)
+			bool layoutChanged = false;
+			if (diamondBuffActive)
 			{
 				// Column count and grid y are only changed when the layout mode actually switches,
 				// which avoids repositioning on every refresh. The buffed layout uses 1 per line
@@ -662,22 +662,22 @@ public class ShopPanelController : MonoBehaviour
 				{
 					this.money.grid.maxPerLine = 1;
 					localPosition.y = -135f;
-					flag2 = true;
+					layoutChanged = true;
 				}
 			}
 			else if (this.money.grid.maxPerLine != 2)
 			{
 				this.money.grid.maxPerLine = 2;
 				localPosition.y = 105f;
-				flag2 = true;
+				layoutChanged = true;
 			}
-			if (flag2)
+			if (layoutChanged)
 			{
 				this.money.grid.transform.localPosition = localPosition;
 				this.money.grid.Reposition();
 			}
 			// The buff flag is passed on so the premium card set matches the chosen layout.
-			this.money.UpdateItems<Card>(ProfileManager.Instance.Profile.GetPremiumShopCards(flag));
+			this.money.UpdateItems<Card>(ProfileManager.Instance.Profile.GetPremiumShopCards(diamondBuffActive));
 			this.money.GetComponent<ListSlide>().UpdateSlide();
 		}
 	}
@@ -767,31 +767,31 @@ public class ShopPanelController : MonoBehaviour
 		{
 			// A drag on a card is passed on to the slide of its list: LEFT gives +10 on x, RIGHT
 			// gives -10, any other direction gives zero.
-			Vector2 value = new Vector2(0f, 0f);
+			Vector2 slide = new Vector2(0f, 0f);
 			if (dragDirect.KEY_DIRECT.Equals("LEFT"))
 			{
-				value = new Vector2(10f, 0f);
+				slide = new Vector2(10f, 0f);
 			}
 			else if (dragDirect.KEY_DIRECT.Equals("RIGHT"))
 			{
-				value = new Vector2(-10f, 0f);
+				slide = new Vector2(-10f, 0f);
 			}
-			this.boosters.GetComponent<ListSlide>().Drag(value);
+			this.boosters.GetComponent<ListSlide>().Drag(slide);
 			return;
 		}
 		default:
 			if (card.Params.Category == CardCategories.Gold || card.Params.Category == CardCategories.Silver)
 			{
-				Vector2 value2 = new Vector2(0f, 0f);
+				Vector2 slide = new Vector2(0f, 0f);
 				if (dragDirect.KEY_DIRECT.Equals("LEFT"))
 				{
-					value2 = new Vector2(10f, 0f);
+					slide = new Vector2(10f, 0f);
 				}
 				else if (dragDirect.KEY_DIRECT.Equals("RIGHT"))
 				{
-					value2 = new Vector2(-10f, 0f);
+					slide = new Vector2(-10f, 0f);
 				}
-				this.money.GetComponent<ListSlide>().Drag(value2);
+				this.money.GetComponent<ListSlide>().Drag(slide);
 			}
 			break;
 		}
