@@ -774,8 +774,8 @@ public class AchievesPanelController : MonoBehaviour
             Vector3 from = new Vector3(i * -896 - 16, 0, 0);
             Vector3 to = new Vector3(i * -896 + (-896) - 16, 0, 0);
 
-            tweenAllArr.Add((Vector3)from);
-            tweenAllArr.Add((Vector3)to);
+            tweenAllArr.Add(from);
+            tweenAllArr.Add(to);
         }
 
         tweenLevelsArr = new ArrayList (listCount * 2);
@@ -783,8 +783,8 @@ public class AchievesPanelController : MonoBehaviour
         {
             Vector3 from = new Vector3(i * -896 - 16, -16, 0);
             Vector3 to = new Vector3(i * -896 + (-896) - 16, -16, 0);
-            tweenLevelsArr.Add((Vector3)from);
-            tweenLevelsArr.Add((Vector3)to);
+            tweenLevelsArr.Add(from);
+            tweenLevelsArr.Add(to);
         }
 
         ActivateListing( _currentPage );
