@@ -231,7 +231,7 @@ ITriggerDelegate
 		{
 			if (!fxReusable.IsReleasable)
 			{
-				fxReusable = fxTransform.GetComponent<GameEntity>() as IReusable;
+				fxReusable = fxTransform.GetComponent<GameEntity>();
 			}
 			else
 			{
@@ -789,7 +789,7 @@ ITriggerDelegate
 
 	public static IComparer<Affect> sortAffectAscending()
 	{
-		return (IComparer<Affect>) new sortAffectAscendingHelper();
+		return new sortAffectAscendingHelper();
 	}
 	
 	/// <summary>
