@@ -192,7 +192,7 @@ public class BaseTalent
         return ProfileManager.Instance.Profile.Talents.Values//сюда входят сильные
                                                             .Where(t => t.TalentSL.type == staticTalentType && t.Level > 0)
                                                             .Select(t => t.TalentSL.description[num].modifier.fields[0]) //Выбрать модификатор
-                                                            .FirstOrDefault() as ModifierField;
+                                                            .FirstOrDefault();
     }
 
     /// <summary>
@@ -202,14 +202,14 @@ public class BaseTalent
         return ProfileManager.Instance.Profile.Talents.Values//сюда входят сильные
                                                             .Where(t => t.TalentSL.type == staticTalentType && t.Level > 0)
                                                             .Select(t => t.TalentSL.description[0].modifier) //Выбрать модификатор
-                                                            .ToArray() as ModifierSL[];
+                                                            .ToArray();
     }
 
     public ModifierSL GetTalentModifierSL(TalentsNameTypes staticTalentType, int num = 0) {
         return ProfileManager.Instance.Profile.Talents.Values//сюда входят сильные
                                                             .Where(t => t.TalentSL.type == staticTalentType && t.Level > 0)
                                                             .Select(t => t.TalentSL.description[num].modifier) //Выбрать модификатор
-                                                            .FirstOrDefault() as ModifierSL;
+                                                            .FirstOrDefault();
     }
 
     public ModifierSL[] getAllModificationTalentByEntity(GameEntity ge) {
