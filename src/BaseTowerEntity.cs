@@ -218,7 +218,7 @@ public class BaseTowerEntity : GameEntity, IEnchantable
 
 		// The map offset's Y and Z are swapped here, so the tower's Y offset takes mapOffset.z and
 		// its Z offset takes mapOffset.y.
-		_towerOffset = new Vector3((float)info.mapOffset.x, (float)info.mapOffset.z, (float)info.mapOffset.y);
+		_towerOffset = new Vector3(info.mapOffset.x, info.mapOffset.z, info.mapOffset.y);
 		_iconsContainer = SearchForGameObject(info.transform, "icons_point");
 
 		if (null == _iconsContainer)
@@ -419,10 +419,9 @@ public class BaseTowerEntity : GameEntity, IEnchantable
 								uolelf.abilityComponent.AddAbilities(_shooter.entitySL.upgrades[i].abilities,true);
 							}
 
-							ModifierSL towerUpgradeCost = new ModifierSL();
 							// Each upgrade's price is cut by the talent. SaveToDefault then keeps
 							// this as its default price.
-							towerUpgradeCost = BaseTalent.Instance.GetTalentModifierSL(TalentsNameTypes.DecreaseUpgradesCost);
+							ModifierSL towerUpgradeCost = BaseTalent.Instance.GetTalentModifierSL(TalentsNameTypes.DecreaseUpgradesCost);
 							if (towerUpgradeCost != null)
 							{
 								uolelf.modifierComponent.ApplyModifier(new Modifier(towerUpgradeCost.CloneFields()), false);
@@ -1180,10 +1179,10 @@ public class BaseTowerEntity : GameEntity, IEnchantable
         // upgrade.
         if (_upgradeLevel + 1 >= _upgradesList.Count) return null;
         
-        // Despite its name, true here means the next upgrade is open. For example, with EvolLevel
-        // 3, levels -1 and 0 can upgrade (2 > 0, 2 > 1), but level 1 cannot (2 > 2 is false).
-        bool nextLevelClosed = (CardItem.EvolLevel - 1) > _upgradeLevel + 1;
-        if (!nextLevelClosed) return null;
+        // For example, with EvolLevel 3, levels -1 and 0 can upgrade (2 > 0, 2 > 1), but level 1
+        // cannot (2 > 2 is false).
+        bool nextLevelOpen = (CardItem.EvolLevel - 1) > _upgradeLevel + 1;
+        if (!nextLevelOpen) return null;
         return _upgradesList[_upgradeLevel + 1];
     }
 
@@ -1211,8 +1210,7 @@ public class BaseTowerEntity : GameEntity, IEnchantable
 			modifierComponent.ApplyModifier(new Modifier(_geEntitySL.setting.modifier.CloneFields()), true);
 		}
 
-		ModifierSL towerSellToPartyPrice = new ModifierSL();
-		towerSellToPartyPrice = BaseTalent.Instance.GetTalentModifierSL(TalentsNameTypes.DecreaseTowerPrice);
+		ModifierSL towerSellToPartyPrice = BaseTalent.Instance.GetTalentModifierSL(TalentsNameTypes.DecreaseTowerPrice);
 		if (towerSellToPartyPrice != null)
 		{
 			modifierComponent.ApplyModifier(new Modifier(towerSellToPartyPrice.CloneFields()), false);
@@ -1281,8 +1279,8 @@ public class BaseTowerEntity : GameEntity, IEnchantable
 
         // Mirrors GetNextUpgrade: the tower counts as maxed exactly when that call would return
         // null.
-        bool nextLevelClosed = (CardItem.EvolLevel - 1) > _upgradeLevel + 1;
-        if (!nextLevelClosed) return true;
+        bool nextLevelOpen = (CardItem.EvolLevel - 1) > _upgradeLevel + 1;
+        if (!nextLevelOpen) return true;
         
         return false;
     }
