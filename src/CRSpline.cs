@@ -82,8 +82,8 @@ public class CRSpline
 		System.Array.Copy(pts, this.pts, pts.Length);
 	}
 	public CRSpline(System.Collections.Generic.IList<Vector3> ptsList) {
-		pts = new Vector3[((System.Collections.Generic.ICollection<Vector3>)ptsList).Count];
-		for (int i = 0; i < ((System.Collections.Generic.ICollection<Vector3>)ptsList).Count; i++)
+		pts = new Vector3[ptsList.Count];
+		for (int i = 0; i < ptsList.Count; i++)
 			pts[i] = ptsList[i];
 	}
 	
