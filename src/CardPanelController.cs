@@ -79,7 +79,7 @@ public class CardPanelController : MonoBehaviour
 		GameObject tempGO = null;
 		if (CardDict.ContainsKey(id))
 		{
-			tempGO = (GameObject)CardDict[id];
+			tempGO = CardDict[id];
 		}
 		return tempGO;
 	}
@@ -89,7 +89,7 @@ public class CardPanelController : MonoBehaviour
 		CardButtonController tempController = null;
 		if (CardDict.ContainsKey(id))
 		{
-			tempController = (CardButtonController)CardDict[id].GetComponentInChildren<CardButtonController>();
+			tempController = CardDict[id].GetComponentInChildren<CardButtonController>();
 		}
 		return tempController;
 	}
