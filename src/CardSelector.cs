@@ -49,8 +49,7 @@ public class CardSelector : MonoBehaviour
 		if(infoCardController == null)
 		{
 			GameObject _cameraGui = GameObject.Find("GUICamera");
-			Transform monster3dPositionTransform = null;
-			monster3dPositionTransform = _cameraGui.transform.FindChild("InfoCardMain");
+			Transform monster3dPositionTransform = _cameraGui.transform.FindChild("InfoCardMain");
 			
 			if(monster3dPositionTransform != null)
 			{
@@ -346,7 +345,7 @@ public class CardSelector : MonoBehaviour
 						int count = listSelector.grid.transform.childCount;
 						for(int i = 0; i<count; i++)
 						{
-							MediumCardController cardController = (MediumCardController)listSelector.grid.transform.GetChild(i).GetComponent<MediumCardController>();
+							MediumCardController cardController = listSelector.grid.transform.GetChild(i).GetComponent<MediumCardController>();
 							
 							if(cardController.Card == deleteCard)
 							{
@@ -381,7 +380,7 @@ public class CardSelector : MonoBehaviour
 				
 				for (int i=0;i<count;i++)
 				{
-					MediumCardController cardcontroller = (MediumCardController)listSelector.grid.transform.GetChild(i).GetComponent<MediumCardController>();
+					MediumCardController cardcontroller = listSelector.grid.transform.GetChild(i).GetComponent<MediumCardController>();
 					
 					if(cardcontroller.Card == deleteCard)
 					{
