@@ -245,12 +245,12 @@ public class DailyBonusManager : MonoBehaviour
 
                     // Effects are stopped at build and stored per day. They then play only when
                     // activation or ShowBuyTalentFX starts them.
-                    ps = ( ParticleSystem ) cardController.transform.parent.transform.Search( "fxSetGalochka" ).GetComponent < ParticleSystem > ( );
+                    ps = cardController.transform.parent.transform.Search( "fxSetGalochka" ).GetComponent < ParticleSystem > ( );
                     if ( ( ps != null ) && ( ps.isPlaying == true ) )
                         ps.Stop ( );
                     particlesList.Add ( ps );
 
-                    ps = ( ParticleSystem ) cardController.transform.parent.transform.Search( "fxBlockedTalentOpen" ).GetComponent < ParticleSystem > ( );
+                    ps = cardController.transform.parent.transform.Search( "fxBlockedTalentOpen" ).GetComponent < ParticleSystem > ( );
                     if ( ( ps != null ) && ( ps.isPlaying == true ) )
                         ps.Stop ( );
                     particlesUnblockList.Add ( ps );
