@@ -71,7 +71,7 @@ public class DotScrollList : MonoBehaviour
         for (int i = 0; i < listDot.Count; i++)
         {
             GameObject obj = listDot[i];
-            UICheckbox chk = (UICheckbox)obj.GetComponent<UICheckbox>();
+            UICheckbox chk = obj.GetComponent<UICheckbox>();
             if (index == i)
             {
                 chk.isChecked = true;
