@@ -33,7 +33,7 @@ public static class CloneUtils
 
     public static List<T> CloneList<T>(List<T> source)
     {
-        if ((object)source == null)
+        if (source == null)
             return null;
         List<T> clone = new List<T>(source.Count);
         if (source.Count > 0)
