@@ -97,8 +97,7 @@ public class FieldTileEntity : MapWaypointEntity
             }
 
             //loading talent nodes modifier
-            ModifierSL talentLevelModifier = new ModifierSL();
-            talentLevelModifier = BaseTalent.Instance.GetTalentModifierSL(TalentsNameTypes.IncreaseKillBiuldingsBonusMoney, 0);
+            ModifierSL talentLevelModifier = BaseTalent.Instance.GetTalentModifierSL(TalentsNameTypes.IncreaseKillBiuldingsBonusMoney, 0);
             if (talentLevelModifier != null)
             {
                 modifierComponent.ApplyModifier(new Modifier(talentLevelModifier.CloneFields()), false);
@@ -162,8 +161,8 @@ public class FieldTileEntity : MapWaypointEntity
 	
 	public void SetTileType( TileTypes pTileType)
 	{
-        // Values above 17 are ignored: the type stays unchanged and the tile is not reactivated.
-        if ((int)pTileType > 17)
+        // Values above MAX are ignored: the type stays unchanged and the tile is not reactivated.
+        if (pTileType > TileTypes.MAX)
             return;
 
         tileType = pTileType;
@@ -250,7 +249,7 @@ public class FieldTileEntity : MapWaypointEntity
             _boosterOwner = newBoosterOwner;
 			
 			// No effect is shown when the tower boosts itself.
-			if ((occupiedBy as IGameEntity) != _boosterOwner)
+			if (occupiedBy != _boosterOwner)
 				SpawnBoosterFX(true);
 		}
 
@@ -267,7 +266,7 @@ public class FieldTileEntity : MapWaypointEntity
     /// </summary>
     public void UnboostBy(IGameEntity newBoosterOwner)
     {
-        if ((IGameEntity)newBoosterOwner == (IGameEntity)_boosterOwner)
+        if (newBoosterOwner == _boosterOwner)
         {
             if (occupied && occupiedBy != null && occupiedBy is BaseTowerEntity)
             {
