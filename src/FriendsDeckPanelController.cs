@@ -29,7 +29,7 @@ public class FriendsDeckPanelController : MonoBehaviour
 
     public void Awake()
     {
-        _cardsGrid = GetComponentInChildren<UIGrid>() as UIGrid;
+        _cardsGrid = GetComponentInChildren<UIGrid>();
     }
     
     public PlayerScorePosition GetMine()
@@ -102,7 +102,7 @@ public class FriendsDeckPanelController : MonoBehaviour
     /// True means nothing changed. Ids and scores are checked as separate lists, so a matching id
     /// and an existing score from another player still count as unchanged.
     /// </summary>
-    public bool CheckFriendsChanges(Dictionary<int, PlayerScorePosition> friends)
+    public bool FriendsUnchanged(Dictionary<int, PlayerScorePosition> friends)
     {
         List<string> tids = new List<string>();
         List<int> tscore = new List<int>();
@@ -125,7 +125,7 @@ public class FriendsDeckPanelController : MonoBehaviour
     /// True means the profile matches the last saved copy. On a change the copy is updated and
     /// false is returned once.
     /// </summary>
-    public bool CheckMineChanges()
+    public bool MineUnchanged()
     {
         Mine = GetMine();
         if (null == lastSavedMine) {
