@@ -249,15 +249,15 @@ public class GameEntity : Mediator, IAffectable, IMediatable, IGameEntity, IReus
 		}
 		
 		if (null == _modifierComponent)
-			_modifierComponent = this.LookupComponentByType<ModifierComponent>() as ModifierComponent;
+			_modifierComponent = this.LookupComponentByType<ModifierComponent>();
 		
 		if (null == _abilityComponent)
-			_abilityComponent = this.LookupComponentByType<AbilityComponent>() as AbilityComponent;
+			_abilityComponent = this.LookupComponentByType<AbilityComponent>();
 		
 		if (null == _animatorComponent)
-			_animatorComponent = this.LookupComponentByType<AnimatorComponent>() as AnimatorComponent;
+			_animatorComponent = this.LookupComponentByType<AnimatorComponent>();
 		if (null == _particleSystemComponent)
-			_particleSystemComponent = this.LookupComponentByType<ParticleSystemComponent>() as ParticleSystemComponent;
+			_particleSystemComponent = this.LookupComponentByType<ParticleSystemComponent>();
 		
 		
 		var animations = gameObject.GetComponentsInChildren<Animation>();
@@ -276,7 +276,7 @@ public class GameEntity : Mediator, IAffectable, IMediatable, IGameEntity, IReus
 		}
 		
 		if (null == _colorAnimatorComponent)
-			_colorAnimatorComponent = this.LookupComponentByType<ColorAnimatorComponent>() as ColorAnimatorComponent;
+			_colorAnimatorComponent = this.LookupComponentByType<ColorAnimatorComponent>();
 		
 		_gameObjectReusable = GetComponent<GameObjectReusable>();
 		
@@ -347,7 +347,7 @@ public class GameEntity : Mediator, IAffectable, IMediatable, IGameEntity, IReus
 	{
 		// At most one AutoDestroyer is added per entity; later calls return the same one.
 		if (null == _autoDestroyer)
-			_autoDestroyer = info.gameObject.AddComponent<AutoDestroyer>() as AutoDestroyer;
+			_autoDestroyer = info.gameObject.AddComponent<AutoDestroyer>();
 		
 		return _autoDestroyer;
 	}
