@@ -202,7 +202,7 @@ public class Library : BaseMediator
 			return go.GetComponent<T>();
 		}
 
-		return (T)null;
+		return null;
 	}
 
 	public GameEntity GetSessionFXObjectByName(string name)
