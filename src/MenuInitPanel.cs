@@ -150,7 +150,7 @@ public class MenuInitPanel : MonoBehaviour
 
     public void ScoreClick()
     {
-        GoToScorePanel((ScoreControllerActivatedEventArgs)null);
+        GoToScorePanel(null);
     }
 
     public void OptionsClick()
