@@ -75,12 +75,12 @@ public class PrimeEntity : GameEntity
 			}
 			
 			com.fenbenix.td.affecting.modifiers.ModifierSL prbTalent;
-			prbTalent = (com.fenbenix.td.affecting.modifiers.ModifierSL)BaseTalent.Instance.GetTalentModifierSL(com.fenbenix.td.core.TalentsNameTypes.IncreasePrimeSpeed, 0);
+			prbTalent = BaseTalent.Instance.GetTalentModifierSL(com.fenbenix.td.core.TalentsNameTypes.IncreasePrimeSpeed, 0);
 			if(null != prbTalent)
 			{
 				modifierComponent.ApplyModifier(new com.fenbenix.td.affecting.modifiers.Modifier(prbTalent.CloneFields()), false);
 			}
-			prbTalent = (com.fenbenix.td.affecting.modifiers.ModifierSL)BaseTalent.Instance.GetTalentModifierSL(com.fenbenix.td.core.TalentsNameTypes.IncreaseNextWaveBonusAndPrimeSpeed, 0);
+			prbTalent = BaseTalent.Instance.GetTalentModifierSL(com.fenbenix.td.core.TalentsNameTypes.IncreaseNextWaveBonusAndPrimeSpeed, 0);
 			if(null != prbTalent)
 			{
 				modifierComponent.ApplyModifier(new com.fenbenix.td.affecting.modifiers.Modifier(prbTalent.CloneFields()), false);
