@@ -90,7 +90,7 @@ public class TaskManager : BaseMediator
   /// В случае ошибки кода, может сделать другой fallback ход </param>
   public ITaskStatus AddTask(Action method)
   {
-    ITask task = new Task(method, (Action)null);
+    ITask task = new Task(method, null);
     return _asyncWorker.AddTask(task, asyncDo);
   }
 
