@@ -241,7 +241,7 @@ public class TopPanelController : BaseMediator
             {
                 if (ResourceManager.Instance._textureDict.ContainsKey(profile.FacebookAvatarURL))
                 {
-                    playerAvatar.iconTexture.mainTexture = (Texture)ResourceManager.Instance._textureDict[profile.FacebookAvatarURL];
+                    playerAvatar.iconTexture.mainTexture = ResourceManager.Instance._textureDict[profile.FacebookAvatarURL];
                 }
                 else
                 {
