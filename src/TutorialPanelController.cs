@@ -103,7 +103,7 @@ public class TutorialPanelController : MonoBehaviour
 		t.SetPixel(0, 0, new Color(0,0,0, 1/1));
 		t.Apply();
 		tintMaterial.mainTexture = t;
-		tintMaterial.color = (Color32)new Color32(0, 0, 0, 125);
+		tintMaterial.color = new Color32(0, 0, 0, 125);
 		
 		_midMeshController = new TintMeshController(transform, _mid, tintMaterial, _uiCamera, _root);
 		_midMeshController.SetMesh();
