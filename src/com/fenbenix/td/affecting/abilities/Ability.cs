@@ -467,7 +467,7 @@ namespace com.fenbenix.td.affecting.abilities {
                 // The chain start is preferred over the direct source. Nested affects are then
                 // walked down to the root entity that fired, so the profiler credits the tower or
                 // magic shooter.
-                IGameEntity source = parentComponent.parentAffect.chainStart!=null ? parentComponent.parentAffect.chainStart as IGameEntity : parentComponent.parentAffect.Source;
+                IGameEntity source = parentComponent.parentAffect.chainStart!=null ? parentComponent.parentAffect.chainStart : parentComponent.parentAffect.Source;
                 while(source is Affect) {
                     source = ((Affect)source).Source;
                 }
@@ -529,7 +529,7 @@ namespace com.fenbenix.td.affecting.abilities {
         /// </summary>
         public virtual void Stop() {
             if (ProfilerInstance.Exists) {
-                IGameEntity source = parentComponent.parentAffect.chainStart != null ? parentComponent.parentAffect.chainStart as IGameEntity : parentComponent.parentAffect.Source;
+                IGameEntity source = parentComponent.parentAffect.chainStart != null ? parentComponent.parentAffect.chainStart : parentComponent.parentAffect.Source;
                 while (source is Affect) {
                     source = ((Affect)source).Source;
                 }
