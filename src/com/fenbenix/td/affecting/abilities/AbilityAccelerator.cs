@@ -34,7 +34,7 @@ namespace com.fenbenix.td.affecting.abilities
 		{
 			if(base.ApplyToModifier(ref modifier, damageModifier))
 			{
-                ModifierComponent mc = ((IGameEntity)(parentComponent.parentAffect.Destination)).LookupComponentByType<ModifierComponent>();
+                ModifierComponent mc = parentComponent.parentAffect.Destination.LookupComponentByType<ModifierComponent>();
                 if (mc.currentModifier != null && mc.currentModifier.HasModifierField(ModifierFieldTypes.Speed))
 				{
                     // The bonus is based on the default speed, not the modified one, so repeated
