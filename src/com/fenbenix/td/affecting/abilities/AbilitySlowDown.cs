@@ -43,7 +43,7 @@ namespace com.fenbenix.td.affecting.abilities
         {
             if (base.ApplyToModifier(ref modifier, damageModifier))
             {
-                ModifierComponent mc = (parentComponent.parentAffect.Destination as IGameEntity).LookupComponentByType<ModifierComponent>();
+                ModifierComponent mc = parentComponent.parentAffect.Destination.LookupComponentByType<ModifierComponent>();
 
                 if (null != mc.currentModifier &&
                     mc.currentModifier.HasModifierField(ModifierFieldTypes.Speed))
