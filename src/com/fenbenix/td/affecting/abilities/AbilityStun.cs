@@ -36,7 +36,7 @@ namespace com.fenbenix.td.affecting.abilities
         {
             if (base.ApplyToModifier(ref modifier, damageModifier) && settings.chance != 0)
             {
-                ModifierComponent mc = (parentComponent.parentAffect.Destination as IGameEntity).LookupComponentByType<ModifierComponent>();
+                ModifierComponent mc = parentComponent.parentAffect.Destination.LookupComponentByType<ModifierComponent>();
 
                 if (null != mc.currentModifier &&
                     mc.currentModifier.HasModifierField(ModifierFieldTypes.Speed))
