@@ -88,7 +88,7 @@ namespace com.fenbenix.td.affecting.abilities
 
 					foreach(var enemy in _enemiesToAffect)
 					{
-					  BaseEnemyEntity targetEnemy = enemy as BaseEnemyEntity;
+					  BaseEnemyEntity targetEnemy = enemy;
 					  if (targetEnemy.isAlive && targetEnemy.isActive && !targetEnemy.isTotem)
 					  {
 					    ModifierField enemyHealth = targetEnemy.modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.Health);
