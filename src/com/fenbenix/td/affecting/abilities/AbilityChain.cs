@@ -276,8 +276,7 @@ namespace com.fenbenix.td.affecting.abilities
 	  {
 		if(_enemiesInRange[i].isAlive && _enemiesInRange[i].isActive)
 		{
-		  float distance = 0;
-		  distance = Vector3.Distance(fromEnemy.info.transform.position, _enemiesInRange[i].info.transform.position);
+		  float distance = Vector3.Distance(fromEnemy.info.transform.position, _enemiesInRange[i].info.transform.position);
 		  if (distance <= distanceMin)
 		  {
 			distanceMin = distance;
