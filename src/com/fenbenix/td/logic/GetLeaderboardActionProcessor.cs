@@ -17,7 +17,7 @@ namespace com.fenbenix.td.logic
             LeaderboardActionResult result = new LeaderboardActionResult() { Type = ServerActionTypes.GetLeaderboard };
             result.Leaderboard = new PlayerScorePosition[]
             {
-                new PlayerScorePosition((Player)ProfileManager.Instance.Profile)
+                new PlayerScorePosition(ProfileManager.Instance.Profile)
                 {
                     score = ProfileManager.Instance.Profile.Score, 
                     position = 1
@@ -27,7 +27,7 @@ namespace com.fenbenix.td.logic
             // The event board uses EventScore in place of Score.
             result.EventLeaderboard = new PlayerScorePosition[]
             {
-                new PlayerScorePosition((Player)ProfileManager.Instance.Profile)
+                new PlayerScorePosition(ProfileManager.Instance.Profile)
                 {
                     score = ProfileManager.Instance.Profile.EventScore, 
                     position = 1
