@@ -153,7 +153,7 @@ public class AssetBundleManager
             {
                 if (type != null)
                 {
-                    string typeName = (type as MemberInfo).Name;
+                    string typeName = type.Name;
                     // UIAtlas assets are stored as GameObjects, so the prefab is loaded and its
                     // component is returned. That component can still be null.
                     if (typeName == "UIAtlas")
