@@ -93,7 +93,7 @@ public class XMLMapLoader : ScriptableObject
 			FileStream fs = null;
 			
 			filename = "TextResources/Maps/" + filename;
-			xtr = (XmlTextReader)OpenXmlFileForRead (filename);
+			xtr = OpenXmlFileForRead (filename);
 			Logger.LogInfo ("Loading " + filename);
 			
 			Waves waves = null;
@@ -428,7 +428,7 @@ public class XMLMapLoader : ScriptableObject
 			    Application.platform == RuntimePlatform.Android)
 			{
 				filename = "TextResources/XML/" + filename;
-				xtr = (XmlTextReader)OpenXmlFileForRead (filename);
+				xtr = OpenXmlFileForRead (filename);
 			}
 			else
 			{
