@@ -202,7 +202,7 @@ public class AudioManager : Mediator {
         // Timeout is drawn from [minVoiceTimeoutMS, maxVoiceTimeoutMS). Example: 30000 plus
         // Next(60000) gives 30000 to 89999 ms. If max does not exceed min, Next throws on a
         // negative argument and returns 0 on zero.
-        _nextVoiceTimeout = (int)( minVoiceTimeoutMS + rnd.Next( maxVoiceTimeoutMS - minVoiceTimeoutMS ) );
+        _nextVoiceTimeout = minVoiceTimeoutMS + rnd.Next( maxVoiceTimeoutMS - minVoiceTimeoutMS );
         // Floor so the gap never falls below minNoScaleTimeoutMS, even when minVoiceTimeoutMS is
         // set lower.
         if( _nextVoiceTimeout < minNoScaleTimeoutMS )
