@@ -48,7 +48,7 @@ public class LaunchManager : MonoBehaviour {
     private void Awake() {
         Platforms.CheckTegra();
         Application.targetFrameRate = 60;
-        Screen.sleepTimeout = (int)SleepTimeout.NeverSleep;
+        Screen.sleepTimeout = SleepTimeout.NeverSleep;
 
         if (AssetBundleManager.Instance == null) {
             AssetBundleManager.Init(false);
