@@ -385,8 +385,7 @@ public abstract class BaseBulletEntity : GameEntity, IShootable
 						if(ability.settings.abilityType == AbilityTypes.Invisible && !parentShooter.invisibleHpFlag)
 						{
 							invisibleHpModifier.ResetToDefault();
-							ModifierField field = null;
-							field =  BaseTalent.Instance.GetStaticModField(TalentsNameTypes.IncreaseInvisibleUnitsDamage,0);
+							ModifierField field = BaseTalent.Instance.GetStaticModField(TalentsNameTypes.IncreaseInvisibleUnitsDamage,0);
 							if(field != null)
 							{
 								invisibleHpModifier.AddField(field);
