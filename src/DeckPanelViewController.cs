@@ -309,8 +309,7 @@ public class DeckPanelViewController : MonoBehaviour
 	    }
 
 
-        int count = 0;
-        count = towerDeck.Count;
+        int count = towerDeck.Count;
         if (count < towerTutorial) count++;
         // Slot count is grown or shrunk to match the wanted count before states are applied.
         if (count > _towerSlotCount)
