@@ -49,15 +49,15 @@ public class TalkNotificationEntity : NotificationEntity
     // Both anchors must exist in the scene when Awake runs, or the .transform access throws.
     this._dialogsAnchor = GameObject.Find("UINotifications").transform;
     this._warningsAnchor = GameObject.Find("WarningsAnchor").transform;
-    Transform transform1 = this.SearchForGameObject(((GameEntity) this).info.transform, "CloseButton");
-    if ((UnityEngine.Object) null != (UnityEngine.Object) transform1)
-      this._closeButtonCollider = ((Component) transform1).GetComponent<Collider>();
-    Transform transform2 = this.SearchForGameObject(((GameEntity) this).info.transform, "CharacterName");
-    if ((UnityEngine.Object) null != (UnityEngine.Object) transform2)
-      this._characterName = ((Component) transform2).GetComponent<UILabel>();
-    Transform transform3 = this.SearchForGameObject(((GameEntity) this).info.transform, "CharacterIcon");
-    if ((UnityEngine.Object) null != (UnityEngine.Object) transform3)
-      this._characterIcon = ((Component) transform3).GetComponent<UISprite>();
+    Transform closeButton = this.SearchForGameObject(this.info.transform, "CloseButton");
+    if (null != closeButton)
+      this._closeButtonCollider = closeButton.GetComponent<Collider>();
+    Transform nameTransform = this.SearchForGameObject(this.info.transform, "CharacterName");
+    if (null != nameTransform)
+      this._characterName = nameTransform.GetComponent<UILabel>();
+    Transform iconTransform = this.SearchForGameObject(this.info.transform, "CharacterIcon");
+    if (null != iconTransform)
+      this._characterIcon = iconTransform.GetComponent<UISprite>();
     this._dependentHints = new List<NotificationEntity>();
   }
 
@@ -66,14 +66,14 @@ public class TalkNotificationEntity : NotificationEntity
     base.Show();
     // Warning notifications go under the warnings anchor, all others under the dialogs anchor.
     if (this.setting.prefab == "warningNotification")
-      ((GameEntity) this).info.transform.parent = this._warningsAnchor;
+      this.info.transform.parent = this._warningsAnchor;
     else
-      ((GameEntity) this).info.transform.parent = this._dialogsAnchor;
-    ((GameEntity) this).info.transform.localPosition = new Vector3(0.0f, 0.0f, -5f);
-    ((GameEntity) this).info.transform.localScale = Vector3.one;
+      this.info.transform.parent = this._dialogsAnchor;
+    this.info.transform.localPosition = new Vector3(0.0f, 0.0f, -5f);
+    this.info.transform.localScale = Vector3.one;
     this.Activate();
     if (this.info.gameObject.activeSelf)
-      ((MonoBehaviour) this).StartCoroutine(this.ActivateCoroutine());
+      this.StartCoroutine(this.ActivateCoroutine());
     return true;
   }
 
@@ -95,19 +95,19 @@ public class TalkNotificationEntity : NotificationEntity
 
   protected virtual void SetCharacterIcon(string icon)
   {
-    if ((UnityEngine.Object) null == (UnityEngine.Object) this._characterIcon)
+    if (null == this._characterIcon)
       return;
     // The sentinel disables the sprite rather than assigning a sprite name.
     if (icon == "not_blank")
     {
-      ((Behaviour) this._characterIcon).enabled = false;
+      this._characterIcon.enabled = false;
     }
     else
     {
-      ((Behaviour) this._characterIcon).enabled = true;
+      this._characterIcon.enabled = true;
       this._characterIcon.spriteName = icon;
-      ((UIWidget) this._characterIcon).MarkAsChanged();
-      ((UIWidget) this._characterIcon).MakePixelPerfect();
+      this._characterIcon.MarkAsChanged();
+      this._characterIcon.MakePixelPerfect();
     }
   }
 
@@ -123,8 +123,8 @@ public class TalkNotificationEntity : NotificationEntity
       if (dependentHint.setting.dismissOnGameState == GameStates.None && dependentHint.setting.dismissOnPlayState == GamePlayStates.None && dependentHint.isActive)
         dependentHint.Dismiss();
     }
-    ((GameEntity) this).info.transform.parent = this._notificationsContainer;
-    Debug.LogWarning((object) "====>");
+    this.info.transform.parent = this._notificationsContainer;
+    Debug.LogWarning("====>");
     base.Dismiss();
   }
 
@@ -138,7 +138,7 @@ public class TalkNotificationEntity : NotificationEntity
 
   protected virtual void SetCharacterName(string text)
   {
-    if (!((UnityEngine.Object) null != (UnityEngine.Object) this._characterName))
+    if (this._characterName == null)
       return;
     this._characterName.text = text;
   }
@@ -161,24 +161,24 @@ public class TalkNotificationEntity : NotificationEntity
             break;
           }
         }
-        yield return (object) null;
+        yield return null;
       }
       while (!AllHintsCompleted);
       this._tweenCompleted = true;
-      if ((UnityEngine.Object) null != (UnityEngine.Object) this._dismissButton)
-        ((Component) this._dismissButton).gameObject.SetActive(true);
+      if (null != this._dismissButton)
+        this._dismissButton.gameObject.SetActive(true);
     }
     else
     {
       this._tweenCompleted = true;
-      if ((UnityEngine.Object) null != (UnityEngine.Object) this._dismissButton)
-        ((Component) this._dismissButton).gameObject.SetActive(true);
+      if (null != this._dismissButton)
+        this._dismissButton.gameObject.SetActive(true);
     }
   }
 
   protected override void RunNotifyAnimation()
   {
-    if ((UnityEngine.Object) this.viewController != (UnityEngine.Object) null)
+    if (this.viewController != null)
       this.viewController.UpdateGUI();
     base.RunNotifyAnimation();
   }
@@ -186,13 +186,13 @@ public class TalkNotificationEntity : NotificationEntity
   protected override void OnTweenComplete(object sender, EventArgs e)
   {
     base.OnTweenComplete(sender, e);
-    if ((UnityEngine.Object) null != (UnityEngine.Object) this.viewController)
+    if (null != this.viewController)
       this.viewController.CompleteTween();
-    if (!((UnityEngine.Object) null != (UnityEngine.Object) this._closeButtonCollider))
+    if (this._closeButtonCollider == null)
       return;
     // The close button is clickable only for timed dialogues that are not dismissed by tapping the
     // screen.
-    if (!this.setting.tapOnScreenDismiss && (double) this.setting.showTimer > 0.0)
+    if (!this.setting.tapOnScreenDismiss && this.setting.showTimer > 0.0f)
       this._closeButtonCollider.enabled = true;
     else
       this._closeButtonCollider.enabled = false;
