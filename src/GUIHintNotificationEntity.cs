@@ -45,7 +45,7 @@ public class GUIHintNotificationEntity : MapHintNotificationEntity
     this.Activate();
     if (!string.IsNullOrEmpty(this.setting.snapObject))
     {
-      Transform ownerTransform = (Transform) null;
+      Transform ownerTransform = null;
       string snapObject = this.setting.snapObject;
       if (snapObject != null)
       {
@@ -56,14 +56,14 @@ public class GUIHintNotificationEntity : MapHintNotificationEntity
           case "Tower":
             // Every deck is scanned without stopping early, so when several usable cards match the
             // name the last one wins.
-            if ((UnityEngine.Object) NotificationManager.Instance != (UnityEngine.Object) null && (bool) ((UnityEngine.Object) NotificationManager.Instance.DeckController))
+            if (NotificationManager.Instance != null && (bool) NotificationManager.Instance.DeckController)
             {
               foreach (SessionDeckUIPanelController deck in NotificationManager.Instance.DeckController.DeckList)
               {
                 foreach (SessionDeckCardUIButton deckCard in deck.DeckCards)
                 {
                   // Blocked, Locked and Disabled cards are never chosen as anchors.
-                  if ((UnityEngine.Object) null != (UnityEngine.Object) deckCard && deckCard.cardItem != null && deckCard.currentState != StateEnum.Blocked && (deckCard.currentState != StateEnum.Locked && deckCard.currentState != StateEnum.Disabled) && deckCard.cardItem.Key.ToString() == this.setting.snapObjectName)
+                  if (null != deckCard && deckCard.cardItem != null && deckCard.currentState != StateEnum.Blocked && (deckCard.currentState != StateEnum.Locked && deckCard.currentState != StateEnum.Disabled) && deckCard.cardItem.Key.ToString() == this.setting.snapObjectName)
                     ownerTransform = deckCard.transform;
                 }
               }
@@ -79,7 +79,7 @@ public class GUIHintNotificationEntity : MapHintNotificationEntity
             break;
         }
       }
-      if ((UnityEngine.Object) null != (UnityEngine.Object) ownerTransform)
+      if (null != ownerTransform)
         this.ShowWithTransform(ownerTransform);
       else
         return false;
@@ -101,9 +101,9 @@ public class GUIHintNotificationEntity : MapHintNotificationEntity
     // A z of -5 keeps the hint in front of its owner in local space.
     this.info.transform.localPosition = new Vector3(0.0f, 0.0f, -5f);
     this.info.transform.localScale = Vector3.one;
-    if (!((UnityEngine.Object) null != (UnityEngine.Object) ownerTransform))
+    if (ownerTransform == null)
       return;
-    this.ShowAtPosition(((Component) ownerTransform).transform.TransformPoint(ownerTransform.position));
+    this.ShowAtPosition(ownerTransform.transform.TransformPoint(ownerTransform.position));
   }
 
   public override void ShowAtPosition(Vector3 spawnPosition)
@@ -111,14 +111,14 @@ public class GUIHintNotificationEntity : MapHintNotificationEntity
     this.Activate();
     if (!this.info.gameObject.activeSelf)
       return;
-    ((MonoBehaviour) this).StartCoroutine(this.ActivateCoroutine());
+    this.StartCoroutine(this.ActivateCoroutine());
   }
 
   protected override void RunNotifyAnimation()
   {
     // No tween runs here; completion is marked at once so a linked dialogue's dismiss button is
     // not held back.
-    this.OnTweenComplete((object) null, EventArgs.Empty);
+    this.OnTweenComplete(null, EventArgs.Empty);
   }
 
   protected override void OnTweenComplete(object sender, EventArgs e)
