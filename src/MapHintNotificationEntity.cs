@@ -34,12 +34,12 @@ public class MapHintNotificationEntity : NotificationEntity
     // found object lacking a GameEntity gives false.
     if (!string.IsNullOrEmpty(this.setting.snapObject))
     {
-      GameObject gameObject = GameObject.Find(this.setting.snapObject);
-      if ((UnityEngine.Object) null != (UnityEngine.Object) gameObject)
+      GameObject snapTarget = GameObject.Find(this.setting.snapObject);
+      if (null != snapTarget)
       {
-        GameEntity component = gameObject.GetComponent<GameEntity>();
-        if ((UnityEngine.Object) null != (UnityEngine.Object) component)
-          this.ShowWithOwner(component);
+        GameEntity ownerEntity = snapTarget.GetComponent<GameEntity>();
+        if (null != ownerEntity)
+          this.ShowWithOwner(ownerEntity);
         else
           return false;
       }
@@ -49,7 +49,7 @@ public class MapHintNotificationEntity : NotificationEntity
 
   public override void ShowWithOwner(GameEntity ownerEntity)
   {
-    if (!((UnityEngine.Object) null != (UnityEngine.Object) ownerEntity.info.transform))
+    if (ownerEntity.info.transform == null)
       return;
     // The offset is added here, and ShowAtPosition adds _offset again when it is non-zero.
     this.ShowAtPosition(ownerEntity.info.transform.position + this.offset);
@@ -57,23 +57,22 @@ public class MapHintNotificationEntity : NotificationEntity
 
   public override void ShowAtPosition(Vector3 spawnPosition)
   {
-    ((GameEntity) this).info.transform.position = spawnPosition;
+    this.info.transform.position = spawnPosition;
     if (this._offset != Vector3.zero)
     {
-      Transform transform = ((GameEntity) this).info.transform;
-      transform.position = transform.position + this._offset;
+      this.info.transform.position += this._offset;
     }
     this.Activate();
     // The activate coroutine only starts when Activate left the object active, since coroutines
     // cannot run on inactive objects.
     if (!this.info.gameObject.activeSelf)
       return;
-    ((MonoBehaviour) this).StartCoroutine(this.ActivateCoroutine());
+    this.StartCoroutine(this.ActivateCoroutine());
   }
 
   protected override void RunNotifyAnimation()
   {
-    this.OnTweenComplete((object) this, EventArgs.Empty);
+    this.OnTweenComplete(this, EventArgs.Empty);
   }
 
   protected override void OnTweenComplete(object sender, EventArgs e)
