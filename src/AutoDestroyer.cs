@@ -26,10 +26,10 @@ public class AutoDestroyer : MonoBehaviour
   public void InitWithGameManager()
   {
     if (this._reusableObject == null)
-      this._reusableObject = (com.fenbenix.td.utils.pool.IReusable) ((Component) this).gameObject.GetComponent<GameEntity>();
+      this._reusableObject = this.gameObject.GetComponent<GameEntity>();
     if (this._reusableObject != null)
       return;
-    this._reusableObject = (com.fenbenix.td.utils.pool.IReusable) ((Component) this).gameObject.GetComponent<GameObjectReusable>();
+    this._reusableObject = this.gameObject.GetComponent<GameObjectReusable>();
   }
 
   public void GameStateHasChangedDelegate(object state, EventArgs e)
@@ -40,12 +40,12 @@ public class AutoDestroyer : MonoBehaviour
     if (this._reusableObject != null)
       this._reusableObject.Release(false);
     else
-      UnityEngine.Object.Destroy((UnityEngine.Object) ((Component) this).gameObject);
+      UnityEngine.Object.Destroy(this.gameObject);
   }
 
   private void Update()
   {
-    if ((double) this._destroyTimer < 0.0)
+    if (this._destroyTimer < 0.0f)
       return;
     if (GameManager.Exists)
     {
@@ -56,7 +56,7 @@ public class AutoDestroyer : MonoBehaviour
     }
     else
       this._destroyTimer += Time.deltaTime;
-    if ((double) this._destroyTimer < (double) this._delay)
+    if (this._destroyTimer < this._delay)
       return;
     if (this._reusableObject != null)
     {
@@ -66,7 +66,7 @@ public class AutoDestroyer : MonoBehaviour
       this._reusableObject.Release(false);
     }
     else
-      UnityEngine.Object.Destroy((UnityEngine.Object) ((Component) this).gameObject);
+      UnityEngine.Object.Destroy(this.gameObject);
   }
 
   public void Run()
