@@ -17,12 +17,12 @@ public class CameraSafeZoneEmulation : MonoBehaviour
 
   public void UpdateSafeArea()
   {
-    Camera component = ((Component) this).GetComponent<Camera>();
-    if ((UnityEngine.Object) component == (UnityEngine.Object) null)
+    Camera targetCamera = this.GetComponent<Camera>();
+    if (targetCamera == null)
       return;
     // Shrinks the viewport equally on every side; an offset of 0.03 gives rect (0.03, 0.03, 0.94,
     // 0.94).
-    component.rect = new Rect(CameraSafeZoneEmulation.Offset, CameraSafeZoneEmulation.Offset, 1f - CameraSafeZoneEmulation.Offset * 2f, 1f - CameraSafeZoneEmulation.Offset * 2f);
+    targetCamera.rect = new Rect(CameraSafeZoneEmulation.Offset, CameraSafeZoneEmulation.Offset, 1f - CameraSafeZoneEmulation.Offset * 2f, 1f - CameraSafeZoneEmulation.Offset * 2f);
   }
 
   public static float Offset
