@@ -9,22 +9,22 @@ public static class ArrayUtils
   /// </summary>
   public static T[] SubArray<T>(this T[] data, int index, int length)
   {
-    T[] objArray = new T[length];
-    Array.Copy((Array) data, index, (Array) objArray, 0, length);
-    return objArray;
+    T[] result = new T[length];
+    Array.Copy(data, index, result, 0, length);
+    return result;
   }
 
   public static T[] ConcatArrays<T>(params T[][] list)
   {
     // Total size is the sum of lengths, e.g. {1,2} and {3} give a 3-element array; a null member
     // throws.
-    T[] objArray = new T[((IEnumerable<T[]>) list).Sum<T[]>((Func<T[], int>) (a => a.Length))];
+    T[] result = new T[list.Sum<T[]>(a => a.Length)];
     int destinationIndex = 0;
     for (int index = 0; index < list.Length; ++index)
     {
-      list[index].CopyTo((Array) objArray, destinationIndex);
+      list[index].CopyTo(result, destinationIndex);
       destinationIndex += list[index].Length;
     }
-    return objArray;
+    return result;
   }
 }
