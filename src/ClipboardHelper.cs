@@ -27,11 +27,11 @@ public class ClipboardHelper
   {
     get
     {
-      return (string) ClipboardHelper.GetSystemCopyBufferProperty().GetValue((object) null, (object[]) null);
+      return (string) ClipboardHelper.GetSystemCopyBufferProperty().GetValue(null, (object[]) null);
     }
     set
     {
-      ClipboardHelper.GetSystemCopyBufferProperty().SetValue((object) null, (object) value, (object[]) null);
+      ClipboardHelper.GetSystemCopyBufferProperty().SetValue(null, value, (object[]) null);
     }
   }
 }
