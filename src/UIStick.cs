@@ -19,10 +19,10 @@ public class UIStick : MonoBehaviour
 		Rect rect = new Rect((float)this.padding.left, (float)this.padding.top, (float)(Screen.width - this.padding.horizontal), (float)(Screen.height - this.padding.vertical));
 		if (this.container != null)
 		{
-			UIPanel component = this.container.GetComponent<UIPanel>();
-			if (component != null)
+			UIPanel containerPanel = this.container.GetComponent<UIPanel>();
+			if (containerPanel != null)
 			{
-				if (component.clipping == UIDrawCall.Clipping.None)
+				if (containerPanel.clipping == UIDrawCall.Clipping.None)
 				{
 					Debug.LogWarning("Container UIPanel has no clipping set. UIStick is not used.");
 					return;
@@ -31,8 +31,8 @@ public class UIStick : MonoBehaviour
 				rect.y = (float)this.padding.top;
 				// For a clipped container panel only its clip size counts; x and y stay at the
 				// padding, not the panel's position.
-				rect.width = component.clipRange[2] - this.padding.horizontal;
-				rect.height = component.clipRange[3] - this.padding.vertical;
+				rect.width = containerPanel.clipRange[2] - this.padding.horizontal;
+				rect.height = containerPanel.clipRange[3] - this.padding.vertical;
 			}
 			else
 			{
@@ -43,22 +43,22 @@ public class UIStick : MonoBehaviour
 				rect.height = this.container.localScale.y - (float)this.padding.vertical;
 			}
 		}
-		UIPanel component2 = base.GetComponent<UIPanel>();
-		Vector2 vector;
-		if (component2 != null)
+		UIPanel ownPanel = base.GetComponent<UIPanel>();
+		Vector2 contentPosition;
+		if (ownPanel != null)
 		{
-			if (component2.clipping == UIDrawCall.Clipping.None)
+			if (ownPanel.clipping == UIDrawCall.Clipping.None)
 			{
 				Debug.LogWarning("Space filling UIPanel has no clipping set. UIStick is not used.");
 				return;
 			}
-			Vector2 contentSize = new Vector2(component2.clipRange[2], component2.clipRange[3]);
-			vector = UIStick.GetContentPosition(rect, contentSize, this.side);
+			Vector2 contentSize = new Vector2(ownPanel.clipRange[2], ownPanel.clipRange[3]);
+			contentPosition = UIStick.GetContentPosition(rect, contentSize, this.side);
 		}
 		else
 		{
 			// Without its own panel this object's local scale is taken as its content size.
-			vector = UIStick.GetContentPosition(rect, base.transform.localScale, this.side);
+			contentPosition = UIStick.GetContentPosition(rect, base.transform.localScale, this.side);
 		}
 		if (!this.forceCenter)
 		{
@@ -66,21 +66,21 @@ public class UIStick : MonoBehaviour
 			// Right side keeps the current y.
 			if (this.side == UIAnchor.Side.Top || this.side == UIAnchor.Side.Bottom)
 			{
-				vector.x = base.transform.localPosition.x;
+				contentPosition.x = base.transform.localPosition.x;
 			}
 			if (this.side == UIAnchor.Side.Left || this.side == UIAnchor.Side.Right)
 			{
-				vector.y = base.transform.localPosition.y;
+				contentPosition.y = base.transform.localPosition.y;
 			}
 		}
 		if (!this.alterSizeInsteadOfPosition)
 		{
-			base.transform.localPosition = new Vector3(vector.x, vector.y, base.transform.localPosition.z);
+			base.transform.localPosition = new Vector3(contentPosition.x, contentPosition.y, base.transform.localPosition.z);
 		}
 		else
 		{
-			// This branch needs a UIPanel on this object; without one component2 is null here.
-			component2.clipRange = new Vector4(component2.clipRange[0], component2.clipRange[1], component2.clipRange[2] + (vector.x - base.transform.localPosition.x), component2.clipRange[3] + (vector.y - base.transform.localPosition.y));
+			// This branch needs a UIPanel on this object; without one ownPanel is null here.
+			ownPanel.clipRange = new Vector4(ownPanel.clipRange[0], ownPanel.clipRange[1], ownPanel.clipRange[2] + (contentPosition.x - base.transform.localPosition.x), ownPanel.clipRange[3] + (contentPosition.y - base.transform.localPosition.y));
 		}
 	}
 
