@@ -96,12 +96,11 @@ public class PadControllerClick : MonoBehaviour
 			{
 				// With ForceCheck every physics collider along the ray counts, so a covering
 				// widget does not block the click.
-				RaycastHit[] array = Physics.RaycastAll(this._guiCamera.ScreenPointToRay(this.pos));
-				foreach (RaycastHit raycastHit in array)
+				foreach (RaycastHit hit in Physics.RaycastAll(this._guiCamera.ScreenPointToRay(this.pos)))
 				{
 					// Matching is by object name, so another object with the same name on the ray
 					// also triggers this button.
-					if (raycastHit.collider.name == base.gameObject.name)
+					if (hit.collider.name == base.gameObject.name)
 					{
 						if (this.OnClickHandler != null)
 						{
@@ -141,10 +140,9 @@ public class PadControllerClick : MonoBehaviour
 					this.CalculateOffset(this._guiCamera, this._collider);
 					if (this.ForceCheck)
 					{
-						RaycastHit[] array2 = Physics.RaycastAll(this._guiCamera.ScreenPointToRay(this.pos));
-						foreach (RaycastHit raycastHit2 in array2)
+						foreach (RaycastHit hit in Physics.RaycastAll(this._guiCamera.ScreenPointToRay(this.pos)))
 						{
-							if (raycastHit2.collider.name == base.gameObject.name)
+							if (hit.collider.name == base.gameObject.name)
 							{
 								if (this.OnClickHandler != null)
 								{
@@ -182,10 +180,9 @@ public class PadControllerClick : MonoBehaviour
 					this.CalculateOffset(this._guiCamera, this._collider);
 					if (this.ForceCheck)
 					{
-						RaycastHit[] array4 = Physics.RaycastAll(this._guiCamera.ScreenPointToRay(this.pos));
-						foreach (RaycastHit raycastHit3 in array4)
+						foreach (RaycastHit hit in Physics.RaycastAll(this._guiCamera.ScreenPointToRay(this.pos)))
 						{
-							if (raycastHit3.collider.name == base.gameObject.name)
+							if (hit.collider.name == base.gameObject.name)
 							{
 								if (this.OnClickHandler != null)
 								{
@@ -227,10 +224,9 @@ public class PadControllerClick : MonoBehaviour
 			this.CalculateOffset(this._guiCamera, this._collider);
 			if (this.ForceCheck)
 			{
-				RaycastHit[] array = Physics.RaycastAll(this._guiCamera.ScreenPointToRay(this.pos));
-				foreach (RaycastHit raycastHit in array)
+				foreach (RaycastHit hit in Physics.RaycastAll(this._guiCamera.ScreenPointToRay(this.pos)))
 				{
-					if (raycastHit.collider.name == base.gameObject.name)
+					if (hit.collider.name == base.gameObject.name)
 					{
 						return true;
 					}
