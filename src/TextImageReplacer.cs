@@ -24,25 +24,25 @@ public class TextImageReplacer : MonoBehaviour
 
 	private int LineEndingsCount(string text)
 	{
-		int num = 0;
-		int num2 = 0;
-		while ((num = text.IndexOf("\n", num + 1)) >= 0)
+		int pos = 0;
+		int count = 0;
+		while ((pos = text.IndexOf("\n", pos + 1)) >= 0)
 		{
-			num2++;
+			count++;
 		}
-		return num2;
+		return count;
 	}
 
 	private void Update()
 	{
-		if (!(_label != null) || _lastText.Equals(_label.text))
+		if (_label == null || _lastText.Equals(_label.text))
 		{
 			return;
 		}
 		for (int i = 0; i < symbols.Length; i++)
 		{
-			int num = _label.text.IndexOf(symbols[i]);
-			if (num < 0)
+			int index = _label.text.IndexOf(symbols[i]);
+			if (index < 0)
 			{
 				// A symbol that is absent hides its sprite.
 				sprites[i].gameObject.SetActive(false);
@@ -51,16 +51,16 @@ public class TextImageReplacer : MonoBehaviour
 			// Width is divided by scale to get font units. The printed sizes below are scaled back
 			// to local units.
 			_font.WrapText(_label.text, out var text, _label.lineWidth / base.transform.localScale.x, 1000f, _label.maxLineCount, true, UIFont.SymbolStyle.Colored);
-			int num2 = LineEndingsCount(text);
-			Vector2 vector = _font.CalculatePrintedSize(text.Substring(Mathf.Max(0, text.LastIndexOf("\n"))), true, UIFont.SymbolStyle.Colored);
-			vector.Scale(base.transform.localScale);
-			Vector2 vector2 = _font.CalculatePrintedSize(symbols[i], true, UIFont.SymbolStyle.None);
-			vector2.Scale(base.transform.localScale);
+			int lineBreaks = LineEndingsCount(text);
+			Vector2 lastLineSize = _font.CalculatePrintedSize(text.Substring(Mathf.Max(0, text.LastIndexOf("\n"))), true, UIFont.SymbolStyle.Colored);
+			lastLineSize.Scale(base.transform.localScale);
+			Vector2 symbolSize = _font.CalculatePrintedSize(symbols[i], true, UIFont.SymbolStyle.None);
+			symbolSize.Scale(base.transform.localScale);
 			Vector3 localPosition = base.transform.localPosition;
 			// Example: a 30-high symbol with 2 line breaks moves y down 30. A 200-wide last line
 			// with a 20-wide symbol moves x left (200-20)/2+5 = 95.
-			localPosition.y -= (float)num2 * vector2.y / 2f;
-			localPosition.x -= (vector.x - vector2.x) / 2f + 5f;
+			localPosition.y -= (float)lineBreaks * symbolSize.y / 2f;
+			localPosition.x -= (lastLineSize.x - symbolSize.x) / 2f + 5f;
 			sprites[i].gameObject.SetActive(true);
 			sprites[i].transform.localPosition = localPosition;
 			// Every occurrence becomes two spaces to leave room for the sprite. Storing the new
