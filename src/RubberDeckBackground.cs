@@ -74,16 +74,16 @@ public class RubberDeckBackground : MonoBehaviour
 
 	public float CalcRubber()
 	{
-		UIGrid component = GetComponent<UIGrid>();
-		if (component != null)
+		UIGrid grid = GetComponent<UIGrid>();
+		if (grid != null)
 		{
 			// Line count is ceil(childCount / maxPerLine), with 0 treated as 1. For example, 7
 			// children with 3 per line give 3, so width = cellWidth * 3.
-			float f = (float)component.transform.childCount / (float)((component.maxPerLine != 0) ? component.maxPerLine : 1);
-			int num = Mathf.CeilToInt(f);
-			float num2 = component.cellWidth * (float)num;
-			ResetRubberSprite(new Vector2(num2, component.cellHeight));
-			return num2;
+			float lines = (float)grid.transform.childCount / (float)((grid.maxPerLine != 0) ? grid.maxPerLine : 1);
+			int lineCount = Mathf.CeilToInt(lines);
+			float width = grid.cellWidth * (float)lineCount;
+			ResetRubberSprite(new Vector2(width, grid.cellHeight));
+			return width;
 		}
 		// Without a UIGrid nothing is resized.
 		return 0f;
