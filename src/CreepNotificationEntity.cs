@@ -44,8 +44,7 @@ public class CreepNotificationEntity : TalkNotificationEntity
 		// Reparents into the shared icon container before the show coroutine runs.
 		ShowWithTransform(_creepNotificationContainer);
 
-		var iTween = this.info;
-		if (iTween.gameObject.activeSelf)
+		if (info.gameObject.activeSelf)
 			StartCoroutine(ActivateCoroutine());
 
 		return true;
