@@ -55,7 +55,6 @@ public class BaseSoundMediator : Mediator, IReusable
   {
     base.Awake();
     _source = GetComponent<AudioSource>();
-    var info = this.info;
     info.transform.parent = Container;
   }
 
@@ -78,7 +77,6 @@ public class BaseSoundMediator : Mediator, IReusable
     // container.
     if (!force)
     {
-      var info = this.info;
       info.transform.parent = Container;
     }
 
