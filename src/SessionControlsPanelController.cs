@@ -234,7 +234,6 @@ public class SessionControlsPanelController : Mediator {
             // of buttonActiveDelay; it stays locked if the panel is inactive, since no coroutine
             // starts then.
             _stbPause.isEnabled = false;
-            var info = this.info;
             if (info.gameObject.activeSelf)
                 StartCoroutine(PauseButtonDelay());
         }
