@@ -372,7 +372,6 @@ public class TutorialManager : Mediator {
 				// Each ValueTo drives one field through an On... update callback; the matching
 				// OnComplete callback snaps it to the exact target so CheckAnimationComplete's
 				// equality test can pass.
-				GameObjectInfo info = this.info;
 				//Запускаем анимашку для блока, где присваемая перемененная будет x, начальное значение from, конечное to, сама ани-я будет мен-ся за time секунд. по ходу анимации сработает Changex, по окончанию oncomplete.
 				iTween.ValueTo(info.gameObject, iTween.Hash(
 					"from", x,  
@@ -387,7 +386,6 @@ public class TutorialManager : Mediator {
 			if (y != _block.actions[curActionIndex].y) 
 			{
 
-				GameObjectInfo info = this.info;
 				iTween.ValueTo(info.gameObject, iTween.Hash(
 					"from", y, 
 					"to", _block.actions[curActionIndex].y, 
@@ -403,7 +401,6 @@ public class TutorialManager : Mediator {
 		// 1500.
 		if (sizeX != _block.actions[curActionIndex].sizeX) 
 		{
-			GameObjectInfo info = this.info;
 			iTween.ValueTo(info.gameObject, iTween.Hash(
 				"from", sizeX, 
 				"to", _block.actions[curActionIndex].sizeX, 
