@@ -1107,9 +1107,9 @@ public class CameraManager : GameEntity, ITouchable
                 {
                     // A preview object is made on demand under the tile, and it is dropped again
                     // by DeletePlaceholder.
-                    GameObject gameObject = (GameObject)GameObject.Instantiate(Library.Instance.GetTowerByName(Cards.None.ToString().ToLower()), hit.transform.position, Quaternion.identity);
+                    GameObject placeholder = (GameObject)GameObject.Instantiate(Library.Instance.GetTowerByName(Cards.None.ToString().ToLower()), hit.transform.position, Quaternion.identity);
 
-                    _entityPlaceholder.mediator = gameObject.GetComponent<BuildPlaceholderMediator>();
+                    _entityPlaceholder.mediator = placeholder.GetComponent<BuildPlaceholderMediator>();
                 }
 
                 if (item != null)
