@@ -99,13 +99,13 @@ public class TalentMenuController : MonoBehaviour
 	{
 		// Adds one strip per talent level, labelled with that level's value, then repositions the
 		// grid once after all strips are added.
-		for (int num = 0; num < ResourceManager.Instance.Talents.levels.Length; num++)
+		for (int i = 0; i < ResourceManager.Instance.Talents.levels.Length; i++)
 		{
-			GameObject gameObject = Object.Instantiate(talentGridStripPrefab);
-			gameObject.transform.parent = talentGridStripPapa;
-			gameObject.transform.localScale = new Vector3(1f, 1f, 1f);
-			gameObject.transform.localPosition = new Vector3(0f, 0f, -10f);
-			gameObject.GetComponentInChildren<UILabel>().text = ResourceManager.Instance.Talents.levels[num].ToString();
+			GameObject strip = Object.Instantiate(talentGridStripPrefab);
+			strip.transform.parent = talentGridStripPapa;
+			strip.transform.localScale = new Vector3(1f, 1f, 1f);
+			strip.transform.localPosition = new Vector3(0f, 0f, -10f);
+			strip.GetComponentInChildren<UILabel>().text = ResourceManager.Instance.Talents.levels[i].ToString();
 		}
 		talentGridStripPapa.GetComponent<UIGrid>().Reposition();
 	}
