@@ -72,28 +72,28 @@ public class FriendsDeckCard : MonoBehaviour
 
         // _friendName and _nameLabel both come from the same "Label" child, so ShowName hides the
         // same label that InitCard fills.
-        Transform name = transform.Find("Label");
-        if (null != name) {
-            _friendName = name.GetComponent<UILabel>();
+        Transform labelTransform = transform.Find("Label");
+        if (null != labelTransform) {
+            _friendName = labelTransform.GetComponent<UILabel>();
         }
 
         _cardButton = GetComponent<UICheckbox>();
         
         _eventCollider = GetComponent<BoxCollider>();
 
-        name = transform.Find("Label");
-        if (null != name) {
-            _nameLabel = name.GetComponent<UILabel>();
+        labelTransform = transform.Find("Label");
+        if (null != labelTransform) {
+            _nameLabel = labelTransform.GetComponent<UILabel>();
         }
 
-        name = transform.Find("LabelBg");
-        if (null != name) {
-            _nameBg = name.GetComponent<UISprite>();
+        labelTransform = transform.Find("LabelBg");
+        if (null != labelTransform) {
+            _nameBg = labelTransform.GetComponent<UISprite>();
         }
         
-        name = transform.Find("SecondLabel");
-        if (null != name) {
-            _secondLabel = name.GetComponent<UILabel>();
+        labelTransform = transform.Find("SecondLabel");
+        if (null != labelTransform) {
+            _secondLabel = labelTransform.GetComponent<UILabel>();
         }
     }
     
