@@ -80,11 +80,11 @@ public class HintManager : BaseMediator
         // this object.
         button.target = gameObject;
 
-        UILabel bb = currentUnlockHint.transform.FindChild( "Top_label" ).GetComponent<UILabel>();
-        bb.text = bigText;
+        UILabel topLabel = currentUnlockHint.transform.FindChild( "Top_label" ).GetComponent<UILabel>();
+        topLabel.text = bigText;
 
-        UILabel bs = currentUnlockHint.transform.FindChild("Bot_label").GetComponent<UILabel>();
-        bs.text = smallText;
+        UILabel bottomLabel = currentUnlockHint.transform.FindChild("Bot_label").GetComponent<UILabel>();
+        bottomLabel.text = smallText;
 	}
     public void CloseUnlockHint()
     {
