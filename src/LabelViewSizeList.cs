@@ -100,22 +100,22 @@ public class LabelViewSizeList : MonoBehaviour
         // defaultFont.
         labelList = new LabelData[4];
 
-        LabelData test = new LabelData();
-        test.sizeHeightMin = 100;
-        test.sizeHeightMax = 768;
-        labelList[0] = test;
-        test = new LabelData();
-        test.sizeHeightMin = 769;
-        test.sizeHeightMax = 1024;
-        labelList[1] = test;
-        test = new LabelData();
-        test.sizeHeightMin = 1025;
-        test.sizeHeightMax = 1200;
-        labelList[2] = test;
-        test = new LabelData();
-        test.sizeHeightMin = 1201;
-        test.sizeHeightMax = 1536;
-        labelList[3] = test;
+        LabelData range = new LabelData();
+        range.sizeHeightMin = 100;
+        range.sizeHeightMax = 768;
+        labelList[0] = range;
+        range = new LabelData();
+        range.sizeHeightMin = 769;
+        range.sizeHeightMax = 1024;
+        labelList[1] = range;
+        range = new LabelData();
+        range.sizeHeightMin = 1025;
+        range.sizeHeightMax = 1200;
+        labelList[2] = range;
+        range = new LabelData();
+        range.sizeHeightMin = 1201;
+        range.sizeHeightMax = 1536;
+        labelList[3] = range;
 
         // Throws if no object named "ComicsBook" exists.
         targetScale = GameObject.Find("ComicsBook").transform;
