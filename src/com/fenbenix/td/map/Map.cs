@@ -263,12 +263,12 @@ namespace com.fenbenix.td.map
             if (graph == null)
                 return null;
 
-            GraphPathFinder<T> test = new GraphPathFinder<T>();
+            GraphPathFinder<T> finder = new GraphPathFinder<T>();
 
-            test.InitWithGraph(graph);
+            finder.InitWithGraph(graph);
 
             // default shortests path
-            List<Node<T>> shortestPath = test.ShortestPath(pathToFind.fromNode, pathToFind.toNode);
+            List<Node<T>> shortestPath = finder.ShortestPath(pathToFind.fromNode, pathToFind.toNode);
 
             return shortestPath;
         }
