@@ -94,11 +94,11 @@ namespace com.fenbenix.td.logic
 
     private static void CheckLastLoginDay(Profile profile, ref ProfileParts parts)
     {
-      long qwe = DateTime.UtcNow.ToUnixTimeDays();
-      if (qwe > profile.Offers.LastLoginDay)
+      long today = DateTime.UtcNow.ToUnixTimeDays();
+      if (today > profile.Offers.LastLoginDay)
       {
         parts |= ProfileParts.Offers;
-        profile.Offers.LastLoginDay = qwe;
+        profile.Offers.LastLoginDay = today;
 
         bool alreadyBuy = profile.CheckFlag(FlagProperties.AlreadyBoughtSomething);
         var states = profile.Offers.OfferStates.Values;
