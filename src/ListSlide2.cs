@@ -161,9 +161,8 @@ public class ListSlide2 : MonoBehaviour
 			}
 			
 			if(grid.arrangement == UIGrid.Arrangement.Horizontal) {
-				// For a horizontal grid the step goes on y, which leaves x below the 10 threshold
-				// in Drag.
-				drag = new Vector2 (0, -10);
+				// Drag pages on x for either arrangement, so the step goes on x here too.
+				drag = new Vector2 (10, 0);
 			} 
 			Drag (drag);
 			return true;
@@ -179,7 +178,7 @@ public class ListSlide2 : MonoBehaviour
 			}
 			
 			if(grid.arrangement == UIGrid.Arrangement.Horizontal) {
-				drag = new Vector2 (0, 10);
+				drag = new Vector2 (-10, 0);
 			}
 			Drag (drag);
 			return true;
