@@ -397,17 +397,15 @@ public class NotificationManager : GameEntity {
 			// removed and the next is taken from the front of the list.
 			if(_nextDialogTime >= 0 && _playTime >= _nextDialogTime)
 			{
-				// List.Remove drops only the first equal entry, so two timer dialogs with the same
-				// value leave a duplicate that fires a second pass; DialogTimeDidHappen then
-				// replays every dialog with that time again.
-				_timerNotificationsQueue.Remove(_nextDialogTime);
+				// Every entry with this value goes, since DialogTimeDidHappen shows all the dialogs
+				// with that time at once.
+				_timerNotificationsQueue.RemoveAll(time => time == _nextDialogTime);
 				
 				DialogTimeDidHappen(_nextDialogTime);
 				
-				// The next time is the first entry left in the list, not the smallest, because the
-				// list keeps dialog order. Example: timers [30, 10] start at 10 (the minimum);
-				// after it fires, the next is 30.
-				_nextDialogTime = _timerNotificationsQueue.Count > 0 ? _timerNotificationsQueue.First() : -1;
+				// The next time is the smallest left, whatever the dialog order. Example: timers
+				// [30, 10, 20] fire at 10, 20, then 30.
+				_nextDialogTime = _timerNotificationsQueue.Count > 0 ? _timerNotificationsQueue.Min() : -1;
 			}
         }
 
@@ -641,6 +639,24 @@ public class NotificationManager : GameEntity {
                 Destroy(_currentCutsceneObject);
             }
 
+            // A running cutscene is ended as Update ends it: the HUD comes back and the camera
+            // animation stops.
+            if(null != _currentCutsceneSL)
+            {
+                if(_currentCutsceneSL.hideHUD)
+                {
+                    GameManager.Instance.SetPlayState(GamePlayStates.CutsceneHUD, System.EventArgs.Empty, false);
+                    GameManager.Instance.SetPlayState(GamePlayStates.None, System.EventArgs.Empty, false);
+                }
+
+                if(!string.IsNullOrEmpty(_currentCutsceneSL.cameraAnimation) && null != CameraManager.Instance)
+                {
+                    CameraManager.Instance.StopCutsceneAnimation();
+                }
+
+                _currentCutsceneSL = null;
+            }
+
             if(_destoyedObjectsByCutscene != null && _destoyedObjectsByCutscene.Count > 0)
             {
                 foreach(GameObject go in _destoyedObjectsByCutscene)
@@ -811,7 +827,7 @@ public class NotificationManager : GameEntity {
                     }
 
                     AddCutsceneWithDialog(dialog);
-					foreach(TalkSL talk in dialog.talks)
+					foreach(TalkSL talk in dialog.talks ?? new TalkSL[0])
 					{
                         AddTalkWithSetting(talk, dialog);
 					}
@@ -840,7 +856,7 @@ public class NotificationManager : GameEntity {
                 {
                     AddCutsceneWithDialog(dialog);
 
-                    foreach(TalkSL talk in dialog.talks)
+                    foreach(TalkSL talk in dialog.talks ?? new TalkSL[0])
                     {
                         // With a controller connected the prefab is swapped on the shared TalkSL
                         // itself, so the change persists for later uses of that setting.
@@ -945,7 +961,7 @@ public class NotificationManager : GameEntity {
 				if((int)dialog.trigger.value == (e.CurrentWave == null ? -1 : e.CurrentWave.waveIndex + 1))
 				{
 					AddCutsceneWithDialog(dialog);
-					foreach(TalkSL talk in dialog.talks)
+					foreach(TalkSL talk in dialog.talks ?? new TalkSL[0])
 					{
 						AddTalkWithSetting(talk, dialog);
 					}
@@ -965,7 +981,7 @@ public class NotificationManager : GameEntity {
 				if((int)dialog.trigger.value == (e.CurrentWave == null ? -1 : e.CurrentWave.waveIndex + 1))
 				{
 					AddCutsceneWithDialog(dialog);
-					foreach(TalkSL talk in dialog.talks)
+					foreach(TalkSL talk in dialog.talks ?? new TalkSL[0])
 					{
 						AddTalkWithSetting(talk, dialog);
 					}
@@ -985,7 +1001,7 @@ public class NotificationManager : GameEntity {
                 if((int)dialog.trigger.value == (e.CurrentStage == null ? -1 : e.CurrentStage.stageIndex + 1))
                 {
 					AddCutsceneWithDialog(dialog);
-                    foreach(TalkSL talk in dialog.talks)
+                    foreach(TalkSL talk in dialog.talks ?? new TalkSL[0])
                     {
                         AddTalkWithSetting(talk, dialog);
                     }
