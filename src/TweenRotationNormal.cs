@@ -43,9 +43,9 @@ public class TweenRotationNormal : UITweener
 	/// Start the tweening operation.
 	/// </summary>
 
-	static public TweenRotation Begin (GameObject go, float duration, Quaternion rot)
+	static public TweenRotationNormal Begin (GameObject go, float duration, Quaternion rot)
 	{
-		TweenRotation comp = UITweener.Begin<TweenRotation>(go, duration);
+		TweenRotationNormal comp = UITweener.Begin<TweenRotationNormal>(go, duration);
 		comp.from = comp.rotation.eulerAngles;
 		comp.to = rot.eulerAngles;
 		
