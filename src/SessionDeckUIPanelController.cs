@@ -98,7 +98,7 @@ public class SessionDeckUIPanelController : Mediator
         if(null != cardButton)
             cardButton.SetState(StateEnum.Deselected);
 
-        DragDropHandler(dragGO, dropGO);
+        DragDropHandler(dropGO, dragGO);
     }
 
     /// <summary>
@@ -246,14 +246,15 @@ public class SessionDeckUIPanelController : Mediator
                     SessionDeckCardUIButton localCardButton = _deckCards[cardIndex];
                     // A card that can be played and has no cooldown is disabled first, so it is
                     // re-initialised from a clean state. Cards with a cooldown stay as they are
-                    // and are re-initialised below.
-                    if ((localCardButton.currentState != StateEnum.Disabled) && localCardButton.currentState != StateEnum.Locked && localCardButton.currentState != StateEnum.Blocked && localCardButton.currentState != StateEnum.Cooldown && localCardButton.currentState != StateEnum.Blank)
+                    // and are re-initialised below. Whether it can be played is read before that.
+                    bool playable = (localCardButton.currentState != StateEnum.Disabled) && localCardButton.currentState != StateEnum.Locked && localCardButton.currentState != StateEnum.Blocked && localCardButton.currentState != StateEnum.Cooldown && localCardButton.currentState != StateEnum.Blank;
+                    if (playable)
                     {
                         if (localCardButton.Cooldown == 0.0f)
                             localCardButton.SetState(StateEnum.Disabled);
                     }
 
-                    if (localCardButton.currentState != StateEnum.Disabled && localCardButton.currentState != StateEnum.Locked && localCardButton.currentState != StateEnum.Blocked && localCardButton.currentState != StateEnum.Cooldown && localCardButton.currentState != StateEnum.Blank)
+                    if (playable)
                     {
                         localCardButton.InitWithCardItemAndController(cardSlot.Card, this);
                     }
@@ -262,7 +263,7 @@ public class SessionDeckUIPanelController : Mediator
                     // gold check uses the current price.
                     localCardButton.Price = cardSlot.Card.Params.PriceInGame;
 
-                    if ((localCardButton.currentState != StateEnum.Disabled) && localCardButton.currentState != StateEnum.Locked && localCardButton.currentState != StateEnum.Blocked && localCardButton.currentState != StateEnum.Cooldown && localCardButton.currentState != StateEnum.Blank)
+                    if (playable)
                     {
                         localCardButton.SetState(StateEnum.Normal);
                     }
