@@ -149,8 +149,8 @@ namespace com.fenbenix.td.ai
 
 
     /// <summary>
-    /// Requires InitializeWithGrid first. Rows may differ in length, so the y bound is checked
-    /// against the node's own column.
+    /// Requires InitializeWithGrid first. The grid is rectangular (Map.grid), so the node's own
+    /// column bounds y for the columns beside it too.
     /// </summary>
     List<GridNode<T>> Neighbors(GridNode<T> node)
     {

@@ -7,8 +7,8 @@ namespace com.fenbenix.td.logger
 	public enum TraceLevels
 	{
 		ALL,
-		INFO,
 		DEBUG,
+		INFO,
 		WARNING,
 		ERROR
 	}
