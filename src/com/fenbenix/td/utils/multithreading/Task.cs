@@ -49,14 +49,17 @@ namespace com.fenbenix.td.utils.multithreading
 
         /// <summary>
         /// A cancelled task is skipped. An exception from onDo is stored rather than thrown, so the
-        /// worker thread keeps running, and the status still ends as Done.
+        /// worker thread keeps running, and the status still ends as Done unless it was cancelled.
         /// </summary>
         public void Do()
         {
-            if (_taskStatus.Status == TaskStates.Cancel)
-                return;
+            lock (_taskStatus)
+            {
+                if (_taskStatus.Status == TaskStates.Cancel)
+                    return;
 
-            _taskStatus.Status = TaskStates.Doing;
+                _taskStatus.Status = TaskStates.Doing;
+            }
 
             try
             {
@@ -68,7 +71,12 @@ namespace com.fenbenix.td.utils.multithreading
                 Exception = e;
             }
 
-            _taskStatus.Status = TaskStates.Done;
+            // A cancel that came while onDo ran stands, so Complete skips the task.
+            lock (_taskStatus)
+            {
+                if (_taskStatus.Status != TaskStates.Cancel)
+                    _taskStatus.Status = TaskStates.Done;
+            }
         }
 
         /// <summary>
@@ -138,14 +146,17 @@ namespace com.fenbenix.td.utils.multithreading
 
         /// <summary>
         /// Same rules as the generic Do: cancelled tasks are skipped, and exceptions are stored so
-        /// the status still becomes Done.
+        /// the status still becomes Done unless it was cancelled.
         /// </summary>
         public void Do()
         {
-            if (_taskStatus.Status == TaskStates.Cancel)
-                return;
+            lock (_taskStatus)
+            {
+                if (_taskStatus.Status == TaskStates.Cancel)
+                    return;
 
-            _taskStatus.Status = TaskStates.Doing;
+                _taskStatus.Status = TaskStates.Doing;
+            }
 
             try
             {
@@ -157,7 +168,12 @@ namespace com.fenbenix.td.utils.multithreading
                 Exception = e;
             }
 
-            _taskStatus.Status = TaskStates.Done;
+            // A cancel that came while onDo ran stands, so Complete skips the task.
+            lock (_taskStatus)
+            {
+                if (_taskStatus.Status != TaskStates.Cancel)
+                    _taskStatus.Status = TaskStates.Done;
+            }
         }
 
         /// <summary>
