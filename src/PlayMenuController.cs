@@ -189,7 +189,7 @@ public class PlayMenuController : Mediator
 
     public void AchivesClickHandler()
     {
-        MessageBoxManager.Instance.ShowSettings(GlobalModes.Menu);
+        _panel.Manager.StartSetCurrentPanel("AchievesPanel", "PlayMenuPanel", null);
     }
 
     /// <summary>
