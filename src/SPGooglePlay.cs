@@ -213,7 +213,7 @@ public class SPGooglePlay : SocialPlatform
         foreach (var ach in metadata)
         {
             var key = string.Empty;
-            foreach (var pair in _achiveCrosstable)
+            foreach (var pair in _achiveCrosstable ?? new Dictionary<string, string>())
             {
                 if (pair.Value == ach.achievementId)
                 {
@@ -241,8 +241,9 @@ public class SPGooglePlay : SocialPlatform
             FillAchievmetsTable();
         }
 
-        string gpgId;
-        _achiveCrosstable.TryGetValue(id, out gpgId);
+        string gpgId = null;
+        if (_achiveCrosstable != null)
+            _achiveCrosstable.TryGetValue(id, out gpgId);
         if (string.IsNullOrEmpty(gpgId))
         {
             Logger.LogWarning("Android id for achievement '" + id + "' was not found!");
@@ -274,8 +275,9 @@ public class SPGooglePlay : SocialPlatform
             FillAchievmetsTable();
         }
 
-        string gpgId;
-        _achiveCrosstable.TryGetValue(id, out gpgId);
+        string gpgId = null;
+        if (_achiveCrosstable != null)
+            _achiveCrosstable.TryGetValue(id, out gpgId);
         if (string.IsNullOrEmpty(gpgId))
         {
             Logger.LogWarning("Android id for achievement '" + id + "' was not found!");
