@@ -196,12 +196,16 @@ namespace com.fenbenix.td.affecting.abilities
                     return;
 
                 Affect affect = GameManager.Instance.AffectsPool.GetFreeObject();
-                if (null != affect)
+                if (null != affect && null != _splashModifier)
                 {
-                    // The splash modifier may be null here if entry happens before any apply.
                     affect.InitializeAffect(_splashModifier, new List<IAbility>(), 1);
                     affect.Activate();
                     affect.ApplyToEntityBy(ge, parentComponent.Owner);
+                }
+                else
+                {
+                    // Before any apply there is no splash modifier; the affect goes back unused.
+                    GameManager.Instance.AffectsPool.ReleaseObject(affect);
                 }
             }
         }
