@@ -233,6 +233,12 @@ public class ModesRulesTests
 		Assert.Contains("Level01", drawn);
 		Assert.Contains("Random02", drawn);
 		Assert.Equal("Random02", GrindsHelper.GenerateGrindLevelSL("Level02", GameModes.RandomEasy, new List<string> { "Random01" }).sceneName);
+
+		// With more gold than any creep can answer, each wave takes the nearest creep at its fastest spawn.
+		RandomSL random = ResourceManager.Instance.Randoms.GetLevel("Level02", GameModes.RandomEasy);
+		random.start_gold_min = random.start_gold_max = 100000;
+		Assert.All(GrindsHelper.GenerateGrindLevelSL("Level02", GameModes.RandomEasy, null).waves.OrderedWaves,
+			wave => Assert.Equal(wave.waveCreep.randomRules.spawnTimeMin, wave.spawnTimer));
 	}
 
 	[Fact]

@@ -692,11 +692,11 @@ namespace com.fenbenix.td.logic {
                     Logger.LogError("random rules are null for creep " + minEntity.creep.name);
                 }
                 var finalHps = creep.creepHPS * hpCoef + (included_creep == null? 0 : included_creep.creepHPS * hpCoef);
-                // Fallback: if the creep is weaker than required, use the slowest spawn time;
-                // otherwise use the fastest.
+                // Fallback: if the creep is weaker than required, use the fastest spawn time;
+                // otherwise use the slowest.
                 spawnTimer = reqHPS > finalHps ?
-                    minEntity.creep.randomRules.spawnTimeMax :
-                    minEntity.creep.randomRules.spawnTimeMin;
+                    minEntity.creep.randomRules.spawnTimeMin :
+                    minEntity.creep.randomRules.spawnTimeMax;
             }
             var rawPathIndex = r.Next(waysLength);
 
@@ -995,8 +995,8 @@ namespace com.fenbenix.td.logic {
                 }
                 var finalHps = creep.creepHPS * hpCoef + (included_creep == null? 0 : included_creep.creepHPS * hpCoef);
                 spawnTimer = reqHPS > finalHps ?
-                    minEntity.creep.randomRules.spawnTimeMax :
-                    minEntity.creep.randomRules.spawnTimeMin;
+                    minEntity.creep.randomRules.spawnTimeMin :
+                    minEntity.creep.randomRules.spawnTimeMax;
             }
             var rawPathIndex = r.Next(waves.ways.Length);
 
