@@ -233,6 +233,9 @@ public class BattleTests
 		{
 			ProfileManager.Instance.Profile.openAllPanels = true;
 			ProfileManager.Instance.Profile.CurrentCollection["1"].EvolLevel = 3;
+			// Timer dialogs beside the level's own at 0, one time given twice, out of order and with no talks.
+			var map = MapManager.Instance.map;
+			map.dialogs = map.dialogs.Concat(new[] { 0.5f, 0.2f, 0.3f, 0.2f }.Select(t => new DialogSL { trigger = new DialogTriggerSL { type = DialogTriggerTypes.Timer, value = t } })).ToArray();
 			Click("StartButton");
 			Click("PauseButton");
 			Assert.Equal(GameStates.Pause, GameManager.Instance.currentGameState);
@@ -243,7 +246,15 @@ public class BattleTests
 			Assert.Equal(GameStates.Play, GameManager.Instance.currentGameState);
 			Click("SpeedButton");
 			Assert.Equal(2f, Time.timeScale);
-			EngineHost.RunFrames(60);
+			// Each timer comes once, the smallest first.
+			var times = new System.Collections.Generic.List<float> { NotificationManager.Instance.NextDialogTime };
+			for (int i = 0; i < 60; i++)
+			{
+				EngineHost.Step();
+				if (NotificationManager.Instance.NextDialogTime != times.Last())
+					times.Add(NotificationManager.Instance.NextDialogTime);
+			}
+			Assert.Equal(new[] { 0.2f, 0.3f, 0.5f, -1f }, times);
 			Click("SpeedButton");
 			Assert.Equal(1f, Time.timeScale);
 
