@@ -667,15 +667,12 @@ namespace com.fenbenix.td.affecting.modifiers
                         if (modCompField.isStackable && operand1.fieldsStack.ContainsKey(modValue.modType) &&
                             operand1.fieldsStack[modValue.modType].Count > 0)
                         {
-                            // Only when the removed bonus is the one currently applied is the
-                            // value recomputed, using the next stacked bonus if there is one;
-                            // removing a non-top entry just drops it from the stack and leaves the
-                            // value as is.
+                            // Only when the removed bonus is the one currently applied is its
+                            // effect taken off the value; removing a non-top entry just drops it
+                            // from the stack and leaves the value as is.
                             if (operand1.fieldsStack[modValue.modType][0] == modCompField)
                             {
                                 operand1.fieldsStack[modValue.modType].RemoveAt(0);
-                                if (operand1.fieldsStack[modValue.modType].Count > 0)
-                                    modCompField = operand1.fieldsStack[modValue.modType][0];
 
                                 if (modCompField.applyType == ModifierApplyTypes.Additive)
                                 {
