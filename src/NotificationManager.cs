@@ -394,7 +394,7 @@ public class NotificationManager : GameEntity {
             _playTime += Time.deltaTime;
 			
 			// A value of -1 means no timer dialog is pending. Each time one fires, that value is
-			// removed and the next is taken from the front of the list.
+			// removed and the next is taken from the list.
 			if(_nextDialogTime >= 0 && _playTime >= _nextDialogTime)
 			{
 				// Every entry with this value goes, since DialogTimeDidHappen shows all the dialogs
