@@ -827,7 +827,7 @@ public class NotificationManager : GameEntity {
                     }
 
                     AddCutsceneWithDialog(dialog);
-					foreach(TalkSL talk in dialog.talks ?? new TalkSL[0])
+					foreach(TalkSL talk in dialog.talks)
 					{
                         AddTalkWithSetting(talk, dialog);
 					}
@@ -856,7 +856,7 @@ public class NotificationManager : GameEntity {
                 {
                     AddCutsceneWithDialog(dialog);
 
-                    foreach(TalkSL talk in dialog.talks ?? new TalkSL[0])
+                    foreach(TalkSL talk in dialog.talks)
                     {
                         // With a controller connected the prefab is swapped on the shared TalkSL
                         // itself, so the change persists for later uses of that setting.
@@ -961,7 +961,7 @@ public class NotificationManager : GameEntity {
 				if((int)dialog.trigger.value == (e.CurrentWave == null ? -1 : e.CurrentWave.waveIndex + 1))
 				{
 					AddCutsceneWithDialog(dialog);
-					foreach(TalkSL talk in dialog.talks ?? new TalkSL[0])
+					foreach(TalkSL talk in dialog.talks)
 					{
 						AddTalkWithSetting(talk, dialog);
 					}
@@ -981,7 +981,7 @@ public class NotificationManager : GameEntity {
 				if((int)dialog.trigger.value == (e.CurrentWave == null ? -1 : e.CurrentWave.waveIndex + 1))
 				{
 					AddCutsceneWithDialog(dialog);
-					foreach(TalkSL talk in dialog.talks ?? new TalkSL[0])
+					foreach(TalkSL talk in dialog.talks)
 					{
 						AddTalkWithSetting(talk, dialog);
 					}
@@ -1001,7 +1001,7 @@ public class NotificationManager : GameEntity {
                 if((int)dialog.trigger.value == (e.CurrentStage == null ? -1 : e.CurrentStage.stageIndex + 1))
                 {
 					AddCutsceneWithDialog(dialog);
-                    foreach(TalkSL talk in dialog.talks ?? new TalkSL[0])
+                    foreach(TalkSL talk in dialog.talks)
                     {
                         AddTalkWithSetting(talk, dialog);
                     }

@@ -26,11 +26,12 @@ public class HintSL : NotificationSL {
 }
 
 /// <summary>
-/// Map dialog: its talks and cutscene start when the trigger fires.
+/// Map dialog: its talks and cutscene start when the trigger fires. A dialog without <talks> (a
+/// cutscene alone) keeps an empty list.
 /// </summary>
 public class DialogSL {
     [XmlElement("trigger")] public DialogTriggerSL trigger;
-    [XmlArray("talks"), XmlArrayItem("talk")] public TalkSL[] talks;
+    [XmlArray("talks"), XmlArrayItem("talk")] public TalkSL[] talks = new TalkSL[0];
     [XmlElement("cutscene")] public CutsceneSL cutscene;
 }
 
